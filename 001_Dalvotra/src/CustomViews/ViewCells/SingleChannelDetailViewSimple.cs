@@ -1,0 +1,74 @@
+using Dalvotra.Utility;
+using Xamarin.Forms;
+
+namespace Dalvotra.CustomViews.ViewCells {
+    /// <summary>
+    /// Same row as SingleChannelDetailView, except the details go into ChannelDetailGridSimplified.
+    /// </summary>
+    public class SingleChannelDetailViewSimple : ContentView {
+
+        public SingleChannelDetailViewSimple() {
+            ChannelCellDetailLabelTop TopTitle = new ChannelCellDetailLabelTop()
+            {
+                TextColor = DalvotraColors.DalvotraBlue()
+            };
+            ChannelCellDetailLabelBottom BottomTitle = new ChannelCellDetailLabelBottom()
+            {
+                TextColor = DalvotraColors.DalvotraBlue()
+            };
+            Image networkImage = new Image();
+            ChannelCellDetailLabelTop TopSubTitle = new ChannelCellDetailLabelTop()
+            {
+                TextColor = DalvotraColors.DalvotraBlue()
+            };
+            ChannelCellDetailLabelBottom BottomSubTitle = new ChannelCellDetailLabelBottom()
+            {
+                TextColor = DalvotraColors.DalvotraBlue()
+            };
+            Image detailImage = new Image();
+
+            // Fixed text, not bound, so every row shows the same value here.
+            ChannelCellDetailLabelTop detailDist = new ChannelCellDetailLabelTop()
+            {
+                TextColor = DalvotraColors.DalvotraBlue(),
+                Text = "NE 45"
+            };
+            ChannelCellDetailLabelBottom bottomDistance = new ChannelCellDetailLabelBottom()
+            {
+                TextColor = DalvotraColors.DalvotraBlue()
+            };
+            SignalLevel level = new SignalLevel();
+
+            // Binding paths are case-sensitive; a missing property leaves the label empty without
+            // an error.
+            TopTitle.SetBinding(Label.TextProperty, new Binding("vchannel"));
+            BottomTitle.SetBinding(Label.TextProperty, new Binding("channel"));
+            networkImage.SetBinding(Image.SourceProperty, new Binding("networkImage"));
+            TopSubTitle.SetBinding(Label.TextProperty, new Binding("callsign"));
+            BottomSubTitle.SetBinding(Label.TextProperty, new Binding("band"));
+            bottomDistance.SetBinding(Label.TextProperty, new Binding("distance"));
+            // level is never added to the layout, so this binding has no visible effect.
+            level.SetBinding(SignalLevel.BoundLevelProperty, new Binding("signal"));
+
+
+            // Argument order sets where each label goes in ChannelDetailGridSimplified. The last
+            // label is a new empty one.
+            ChannelDetailGridSimplified detailGrid = new ChannelDetailGridSimplified(TopTitle, BottomTitle, TopSubTitle, BottomSubTitle, detailDist, bottomDistance, new Label());
+
+
+            Grid cellGrid = new Grid() { Margin = new Thickness(2) };
+            cellGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star) });
+            // Star widths .3 and .7 give the logo 30% of the row and the details 70%.
+            cellGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(.3, GridUnitType.Star) });
+            cellGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(.7, GridUnitType.Star) });
+
+            // The 10-unit margin leaves room for the logo frame's shadow.
+            Frame imageFrame = new Frame() { HasShadow = true, Margin = new Thickness(10, 10, 10, 10), CornerRadius = 5, Content = networkImage };
+
+            cellGrid.Children.Add(imageFrame, 0, 0);
+            cellGrid.Children.Add(detailGrid, 1, 0);
+            Frame CheckFrame = new Frame() { HasShadow = false, Padding = new Thickness(0, 0, 0, 0), Margin = new Thickness(0, 0, 0, 0), CornerRadius = 0, BackgroundColor = Color.White, Content = cellGrid };
+            Content = CheckFrame;
+        }
+    }
+}

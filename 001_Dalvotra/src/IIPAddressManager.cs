@@ -1,0 +1,10 @@
+namespace Dalvotra
+{
+    /// <summary>
+    /// Returns the IP address of this phone.
+    /// </summary>
+    public interface IIPAddressManager
+    {
+        string GetIPAddress();
+    }
+}

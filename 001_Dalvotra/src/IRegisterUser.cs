@@ -1,0 +1,10 @@
+namespace Dalvotra
+{
+    /// <summary>
+    /// Creates a user account on the server.
+    /// </summary>
+    public interface IRegisterUser
+    {
+        RegisterUserErrorMsg RegisterUser(RegisterUser registerUser);
+    }
+}

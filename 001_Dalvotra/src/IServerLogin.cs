@@ -1,0 +1,10 @@
+namespace Dalvotra
+{
+    /// <summary>
+    /// Login and password reset against the server.
+    /// </summary>
+    public interface IServerLogin {
+        tokenResponse ServerLogin(LoginServer serverLogin);
+        RegisterUserErrorMsg ForgotPassword(LoginServer serverLogin);
+    }
+}

@@ -1,0 +1,10 @@
+namespace Dalvotra
+{
+    /// <summary>
+    /// Payload for the menu update message, with its text in message.
+    /// </summary>
+    public class UpdateMenuMessage
+    {
+        public string message { get; set; }
+    }
+}

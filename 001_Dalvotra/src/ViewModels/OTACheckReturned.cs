@@ -1,0 +1,7 @@
+namespace Dalvotra.ViewModels
+{
+    /// <summary>
+    /// True when an update is available and false otherwise.
+    /// </summary>
+    public delegate void OTACheckReturned(bool isAvailable);
+}

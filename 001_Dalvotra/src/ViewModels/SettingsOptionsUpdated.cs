@@ -1,0 +1,7 @@
+namespace Dalvotra.ViewModels
+{
+    /// <summary>
+    /// Carries no data; listeners must read the options themselves.
+    /// </summary>
+    public delegate void SettingsOptionsUpdated();
+}

@@ -1,0 +1,44 @@
+using Newtonsoft.Json;
+using System;
+using System.Net.Http;
+using Dalvotra;
+using Dalvotra.Droid;
+
+namespace Dalvotra.Droid
+{
+    public class GetDalvotraInfo_Android : IGetDalvotraInfo
+    {
+        public ConnectInformation GetDalvotraInformation(string hostIP)
+        {
+            try
+            {
+                var client = new HttpClient();
+                client.Timeout = new TimeSpan(0,0,5);
+                var responseString = client.GetAsync("http://" + hostIP + "/dalvotrajson.html");
+                
+                if (responseString.Result.IsSuccessStatusCode)
+                {
+                    var outputInfo = responseString.Result.Content.ReadAsStringAsync();
+                    try
+                    {
+                        var result = JsonConvert.DeserializeObject<ConnectInformation>(outputInfo.Result);
+                        return result;
+                    }
+                    catch
+                    {
+                        var result = new ConnectInformation { ValidPassword = "Invalid" };
+                        return result;
+                    }
+                }
+                var failedResult = new ConnectInformation { ValidPassword = "Invalid" };
+                return failedResult;
+            }
+            catch
+            {
+                var finalFailedResult = new ConnectInformation { ValidPassword = "Invalid" };
+                return finalFailedResult;
+            }
+            
+        }
+    }
+}
