@@ -9,8 +9,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Dalvotra.BluetoothViews;
 using Dalvotra.Views;
-using Dalvotra.ViewsConfTV;
-using Dalvotra.ViewsConfTV.SatelliteView;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -2,8 +2,6 @@ using System;
 using System.Linq;
 using Plugin.SecureStorage;
 using Dalvotra.CustomViews;
-using Dalvotra.CustomViews.Cells;
-using Dalvotra.Models.BluetoothModels;
 using Dalvotra.Models.Dalvotra.Device;
 using Dalvotra.Models.Dalvotra.Device.SmartWave;
 using Dalvotra.Models.Dalvotra.Enums;
@@ -23,7 +21,6 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Auth;
 using Rollbar;
 using Plugin.Clipboard;
-using Dalvotra.Models.LeasePlayer;
 using Xamarin.Forms.Maps;
 using Newtonsoft.Json.Linq;
 

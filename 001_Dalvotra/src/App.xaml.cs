@@ -2,19 +2,16 @@ using Dalvotra.BluetoothViews;
 using Dalvotra.Models.TowerData;
 using Dalvotra.Models.Dalvotra.WDAL;
 using Dalvotra.Views;
-using Dalvotra.Services;
-using Dalvotra.Views.Onboarding;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 using Plugin.SecureStorage;
 using SQLite;
 using Dalvotra.Models;
-using Dalvotra.Controls;
 
 namespace Dalvotra
 {
-    public partial class App : Application
+    public partial class App : Xamarin.Forms.Application
     {
         /// <summary>
         /// Shared app-wide state, reached through the static fields of App rather than passed
@@ -159,7 +156,7 @@ namespace Dalvotra
                 // The value is never used; only whether the key exists matters. The indexer throws
                 // when "terms" has not been stored, and the catch then opens the terms screen
                 // instead of login.
-                var termsOff = Application.Current.Properties["terms"];
+                var termsOff = Xamarin.Forms.Application.Current.Properties["terms"];
                 // The Master page needs a Title or MasterDetailPage throws. Gestures are off so
                 // the menu cannot be swiped open before login.
                 MasterDetailPage = new MasterDetailPage()

@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 namespace Dalvotra
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class DalvotraChangeInfo : PopupPage
+    public partial class DalvotraChangeInfo : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>
         /// When true, the hardware back button is swallowed so the popup stays open.

@@ -7,7 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using System.Net.Sockets;
-using Tcp;
 using Rg.Plugins.Popup.Services;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;

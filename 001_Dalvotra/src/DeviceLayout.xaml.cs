@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Dalvotra.Models;
-using Dalvotra.Models.Bluetooth.Dalvotra;
 using Dalvotra.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

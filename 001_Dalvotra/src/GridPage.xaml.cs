@@ -11,7 +11,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Dalvotra.Models.Dalvotra;
-using Dalvotra.Models.Dalvotra.Base;
 using Dalvotra.Models.Dalvotra.Device;
 using Dalvotra.Models.Dalvotra.Device.Traveler;
 using Xamarin.Auth;

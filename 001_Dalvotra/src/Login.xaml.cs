@@ -8,7 +8,6 @@ using Xamarin.Forms.Xaml;
 
 using Dalvotra.Utility;
 using Plugin.SecureStorage;
-using Dalvotra.Resources;
 using Newtonsoft.Json;
 using Rollbar;
 using Rg.Plugins.Popup.Services;

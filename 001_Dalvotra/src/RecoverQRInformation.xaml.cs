@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Dalvotra.DisplayMessages;
 using Rg.Plugins.Popup.Pages;
 using Dalvotra.Utility;
 

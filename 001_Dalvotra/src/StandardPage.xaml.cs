@@ -4,8 +4,6 @@ using System.Net.Sockets;
 using System.Threading.Tasks;
 using Dalvotra.CustomViews.PopupPageViews;
 using Dalvotra.Interfaces;
-using Dalvotra.Utility.StateMachines;
-using Dalvotra.Utility.WifiSignalStrength;
 using Dalvotra.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

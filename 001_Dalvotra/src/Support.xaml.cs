@@ -1,11 +1,9 @@
 using System;
 using System.Xml.Serialization;
-using Dalvotra.TcpModbus;
 using Dalvotra.Utility;
 using Xamarin.Forms;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using Dalvotra.Upgrader;
 using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json;
 using System.Threading.Tasks;

@@ -2,7 +2,6 @@ using Rollbar;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Threading.Tasks;
-using Dalvotra.templates;
 using Dalvotra.Utility;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -9,7 +9,7 @@ using Xamarin.Forms.Xaml;
 namespace Dalvotra
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class TravCommand : PopupPage
+    public partial class TravCommand : Rg.Plugins.Popup.Pages.PopupPage
     {
         public bool preventBackButton { set; get; }
         public string CommandSelected { set; get; }

@@ -5,7 +5,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Dalvotra.Utility;
 using Rg.Plugins.Popup.Services;
-using Dalvotra.UserControls;
 using Rollbar;
 
 namespace Dalvotra

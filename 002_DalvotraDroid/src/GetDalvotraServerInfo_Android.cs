@@ -7,11 +7,9 @@ using Dalvotra.Models;
 
 using Newtonsoft.Json;
 using RestSharp;
-using static Dalvotra.Configurations.URLs;
 using Xamarin.Forms;
 using Plugin.SecureStorage;
 using System.Threading;
-using Dalvotra.Models.Diagnostics;
 
 namespace Dalvotra.Droid
 {

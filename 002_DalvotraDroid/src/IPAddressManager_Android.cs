@@ -3,7 +3,6 @@ using System;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using Android.Widget;
-using Dalvotra.Interfaces.AssistClasses;
 using Dalvotra.Models;
 using Dalvotra.Utility;
 

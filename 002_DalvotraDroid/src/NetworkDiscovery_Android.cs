@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 using System.Net.NetworkInformation;
-using Dalvotra.Interfaces.AssistClasses;
 using RestSharp;
 using System.Net.Sockets;
 using Dalvotra.Interfaces;

@@ -6,10 +6,8 @@ using Dalvotra.Models;
 
 using Newtonsoft.Json;
 using RestSharp;
-using static Dalvotra.Configurations.URLs;
 using Xamarin.Forms;
 using Plugin.SecureStorage;
-using Dalvotra.Models.Diagnostics;
 
 namespace Dalvotra.Droid
 {

@@ -43,7 +43,7 @@ namespace Dalvotra.BluetoothViews
         {
             // Only SLMPro devices get content; any other type leaves the page empty, and the cast
             // below depends on this check.
-            if (App.deviceManager.selectedDalvotraDevice.Type != DalvotraDeviceType.SLMPRO)
+            if (App.deviceManager.selectedDalvotraDevice.Type != Models.Dalvotra.Enums.DalvotraDevice.SLMPro)
                 return;
             var device = ((SLMPro)App.deviceManager.selectedDalvotraDevice);
             headerView = new DefaultTableHeaderView("About", ImageSource.FromResource("Dalvotra.images.AddAntennaButton.png"));

@@ -1,14 +1,9 @@
 using System;
 using Dalvotra.BluetoothViews;
-using Dalvotra.CustomViews.Containers;
-using Dalvotra.CustomViews.Containers.TowerListContainers;
-using Dalvotra.CustomViews.ContentViews;
 using Dalvotra.CustomViews.HeaderViews;
 using Dalvotra.CustomViews.ListViews;
 using Dalvotra.Models;
 using Dalvotra.Models.TowerData;
-using Dalvotra.Models.TowerData.Signal;
-using Dalvotra.Utility.Translations;
 using Dalvotra.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -1,17 +1,12 @@
 using System;
-using Dalvotra.CustomViews.ContainerViews;
 using Dalvotra.CustomViews.HeaderViews;
-using Dalvotra.CustomViews.Labels;
 using Dalvotra.CustomViews.ListViews;
 using Dalvotra.CustomViews.PopupPageViews;
 using Dalvotra.CustomViews.SettingsConfigViews;
-using Dalvotra.Models.DynamicTable;
-using Dalvotra.Utility.Translations;
 using Dalvotra.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Translator = Dalvotra.Common.Device.TowerDeviceModels.StringToBytes;
 
 namespace Dalvotra.BluetoothViews
 {

@@ -1,6 +1,5 @@
 using System;
 using Dalvotra.CustomViews.MapViews;
-using Dalvotra.CustomViews.ViewModels;
 using Dalvotra.Models.TowerData;
 using Dalvotra.ViewModels;
 using Xamarin.Essentials;

@@ -4,10 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Dalvotra.Models.Scan;
 using Xamarin.Forms;
-using Dalvotra.Map;
 using Dalvotra.Models.Dalvotra.Device.SmartWave;
 using static Dalvotra.Models.Scan.ScanController;
-using Dalvotra.Map.CustomPin;
 using Dalvotra.Models.TowerData;
 
 

@@ -1,4 +1,3 @@
-using Dalvotra.Models.Dalvotra.Converters;
 using Dalvotra.Models.Dalvotra.Device.SmartWave;
 using Dalvotra.Models.TowerData;
 

@@ -5,7 +5,7 @@ using Dalvotra.Models.Scan;
 using Dalvotra.Models.Dalvotra.Device.SmartWave;
 using Dalvotra.Models.Dalvotra.Enums;
 using Dalvotra.Models.TowerData;
-using Dalvotra.Models.Scan.ScanController;
+using static Dalvotra.Models.Scan.ScanController;
 using Dalvotra.ViewModels;
 
 namespace Dalvotra.SmartWaveViewModels

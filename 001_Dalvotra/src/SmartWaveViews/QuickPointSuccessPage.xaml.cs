@@ -7,7 +7,6 @@ using Dalvotra.CustomViews;
 using Dalvotra.CustomViews.Components;
 using Dalvotra.Models.Dalvotra;
 using Dalvotra.Models.Dalvotra.Enums;
-using Dalvotra.Models.Dalvotra.Panel.SmartWave;
 using Dalvotra.Utility;
 using Dalvotra.ViewModels;
 using Xamarin.Forms;
@@ -242,14 +241,14 @@ namespace Dalvotra.SmartWaveViews
                                     {
                                         // New rows get their Id from the database. AdminPassword
                                         // is set to "N/A".
-                                        App.connection.Insert(new Models.Dalvotra.DalvotraProduct { AdminPassword = "N/A", SerialNumber = regInfo.serial_number, ModelImageFileName = regInfo.product.thumbnail.filename, isBLE=true});
+                                        App.connection.Insert(new DalvotraProduct { AdminPassword = "N/A", SerialNumber = regInfo.serial_number, ModelImageFileName = regInfo.product.thumbnail.filename, isBLE=true});
                                     }
                                     else
                                     {
                                         // Reusing the existing Id and nickname makes
                                         // InsertOrReplace overwrite that row, so the thumbnail
                                         // updates while the user's nickname stays.
-                                        App.connection.InsertOrReplace(new Models.Dalvotra.DalvotraProduct { AdminPassword = "N/A", SerialNumber = regInfo.serial_number, Id = id, ModelImageFileName = regInfo.product.thumbnail.filename, nickname = name, isBLE = true });
+                                        App.connection.InsertOrReplace(new DalvotraProduct { AdminPassword = "N/A", SerialNumber = regInfo.serial_number, Id = id, ModelImageFileName = regInfo.product.thumbnail.filename, nickname = name, isBLE = true });
                                     }
                                     // Stored under the serial as "model,thumbnail,title",
                                     // comma-joined. A comma inside any field would make the value

@@ -7,7 +7,6 @@ using Dalvotra.CustomViews.ListViews;
 using Dalvotra.CustomViews.ViewCells;
 using Dalvotra.Models.Dalvotra;
 using Dalvotra.Models.Dalvotra.Enums;
-using Dalvotra.Models.Dalvotra.Panel.SmartWave;
 using Dalvotra.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

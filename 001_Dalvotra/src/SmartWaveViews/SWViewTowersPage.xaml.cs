@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 using Newtonsoft.Json.Linq;
 using Dalvotra.SmartWaveViewModels;
 using Dalvotra.CustomViews.Components;
-using Dalvotra.Controllers;
 
 namespace Dalvotra.SmartWaveViews
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Dalvotra.BluetoothViews;
 using Dalvotra.Models;
 using Dalvotra.Models.Bluetooth.Interfaces;
-using Dalvotra.Models.Bluetooth.ScannedWGModel;
 using Dalvotra.Models.Dalvotra.Device.SmartWave;
 using Dalvotra.Models.Dalvotra.WDAL;
 using Xamarin.Forms;

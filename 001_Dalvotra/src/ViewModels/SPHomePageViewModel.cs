@@ -50,7 +50,7 @@ namespace Dalvotra.ViewModels
         public SPHomePageViewModel()
         {
             // Currently only supports SLM Pro. Return if this view model is used for another model
-            if (App.deviceManager.selectedDalvotraDevice.Type != Dalvotra.Models.Dalvotra.Device.DeviceTypes.PreferredModel)
+            if (App.deviceManager.selectedDalvotraDevice.Type != Dalvotra.Models.Dalvotra.Enums.DalvotraDevice.SLMPro)
                 return;
 
             slmPro = (SLMPro)App.deviceManager.selectedDalvotraDevice;

@@ -37,7 +37,7 @@ namespace Dalvotra.ViewModels
         public SPQuickCompareViewModel()
         {
             // Currently only supports SLM Pro. Return if this view model is used for another model
-            if (App.deviceManager.selectedDalvotraDevice.Type != Dalvotra.Models.Dalvotra.Device.DeviceTypes.PreferredModel)
+            if (App.deviceManager.selectedDalvotraDevice.Type != Dalvotra.Models.Dalvotra.Enums.DalvotraDevice.SLMPro)
                 return;
 
             // Only its starting value is set; it is never advanced, so every result with no name

@@ -8,7 +8,6 @@ using Dalvotra.Models.TowerData;
 using Dalvotra.Models.Scan;
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using Dalvotra.Models.Errors;
 
 namespace Dalvotra.ViewModels
 {

@@ -7,7 +7,6 @@ using Dalvotra.Models.TowerData;
 using Dalvotra.Models.Scan;
 using Xamarin.Forms;
 using Xamarin.Essentials;
-using Dalvotra.Models.Errors;
 
 namespace Dalvotra.ViewModels
 {

@@ -90,7 +90,7 @@ namespace Dalvotra.ViewModels
         int index = 0;
         public SpectrumAnalyzerViewModel()
         {
-            if (App.deviceManager.selectedDalvotraDevice.Type != Dalvotra.Models.Dalvotra.Device.DeviceTypes.PreferredModel)
+            if (App.deviceManager.selectedDalvotraDevice.Type != Dalvotra.Models.Dalvotra.Enums.DalvotraDevice.SLMPro)
                 return;
             slmPro = (SLMPro)App.deviceManager.selectedDalvotraDevice;
             ChartData = new ObservableCollection<SpectrumDataPoint>();
@@ -186,16 +186,16 @@ namespace Dalvotra.ViewModels
 
             switch (option)
             {
-                case (int)ScanCenter.Default:
+                case (int)QuickSettingOption.Default:
                     scanConfig = DefaultScanConfiguration;
                     break;
-                case (int)ScanCenter.LowVHF:
+                case (int)QuickSettingOption.LowVHF:
                     scanConfig = LowVHF;
                     break;
-                case (int)ScanCenter.HighVHF:
+                case (int)QuickSettingOption.HighVHF:
                     scanConfig = HighVHF;
                     break;
-                case (int)ScanCenter.UHF:
+                case (int)QuickSettingOption.UHF:
                     scanConfig = UHF;
                     break;
             }

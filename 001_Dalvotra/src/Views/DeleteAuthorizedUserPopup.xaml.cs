@@ -1,7 +1,6 @@
 using System;
 using Dalvotra.Interfaces;
 using Dalvotra.Models;
-using Dalvotra.Services;
 using Dalvotra.Utility;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Dalvotra.Controls;
 using Dalvotra.Utility;
 using Syncfusion.SfTabView.XForms;
 

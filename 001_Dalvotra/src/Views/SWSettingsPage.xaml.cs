@@ -4,7 +4,6 @@ using Dalvotra.Utility;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using Dalvotra.CustomViews.PopupPageViews;
-using Dalvotra.CustomDevicePlatformCode;
 using Rg.Plugins.Popup.Services;
 using Dalvotra.Models;
 

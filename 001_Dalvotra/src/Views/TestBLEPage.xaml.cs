@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Dalvotra.Utility;
-using Dalvotra.Parser;
 using Xamarin.Forms;
-using Dalvotra.Windows;
 using Dalvotra.Models.Bluetooth.Interfaces;
-using Dalvotra.Services;
 using Rg.Plugins.Popup.Services;
 
 namespace Dalvotra.Views

@@ -1,9 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Dalvotra.DAO;
-using Dalvotra.DataAccess.PresetInformationHandler;
-using Dalvotra.DataAccess.ServiceImplementation;
-using Dalvotra.SQLite.Tables;
 using Dalvotra.Utility;
 using Dalvotra.ViewModels.Trav;
 using Xamarin.Forms;

@@ -4,7 +4,6 @@ using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using Dalvotra.Controls;
 using Dalvotra.Models.Dalvotra.Device.Traveler;
 using Dalvotra.Utility;
 using Xamarin.Forms;
@@ -13,7 +12,7 @@ using Xamarin.Forms.Xaml;
 namespace Dalvotra.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class TravPowerOffPopup : PopupPage
+    public partial class TravPowerOffPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
         public PowerModes chosenPowerMode;
         /// <summary>

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 namespace Dalvotra.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class TravSearchPopup : PopupPage
+    public partial class TravSearchPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>
         /// Set by whichever button is tapped first, so repeated taps or tapping both buttons start

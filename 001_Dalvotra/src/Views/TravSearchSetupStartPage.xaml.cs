@@ -1,4 +1,3 @@
-using DalvotraAPI;
 using Dalvotra.CustomViews.Components;
 using Dalvotra.ViewModels;
 using CarouselView.FormsPlugin.Abstractions;
@@ -8,7 +7,6 @@ using Plugin.DeviceOrientation.Abstractions;
 using Dalvotra.Views;
 using Dalvotra.Utility;
 using Rg.Plugins.Popup.Extensions;
-using Dalvotra.CustomViews.Popups;
 using Xamarin.Essentials;
 
 using Xamarin.Forms;

@@ -367,7 +367,7 @@ namespace Dalvotra.Views
                     await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
                 }
                 catch { }
-                var popupPage = new Views.PopupPage(true);
+                var popupPage = new PopupPage(true);
                 popupPage.setLabelText("Successfully reconnected to device", false);
                 await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popupPage, true);
                 // The flag is cleared only after the success popup is pushed, so the next
@@ -386,7 +386,7 @@ namespace Dalvotra.Views
                 if (!deviceDisconnected)
                 {
                     deviceDisconnected = true;
-                    var popupPage = new Views.PopupPage(false);
+                    var popupPage = new PopupPage(false);
                     popupPage.setLabelText("Attempting to reconnect to device...", true);
                     await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popupPage, true);
                 }

@@ -12,7 +12,7 @@ namespace Dalvotra.Views
     /// Popup class that is the stow popup for TRAV
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class TravStowPopup : PopupPage
+    public partial class TravStowPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>
         /// Shared guard for every button: once any button has been handled, later taps are ignored,

@@ -9,7 +9,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using SQLite;
-using Dalvotra.Models.Dalvotra.Device.Traveler.Internal;
 
 namespace Dalvotra.Views
 {

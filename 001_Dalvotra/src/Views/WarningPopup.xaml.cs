@@ -10,7 +10,7 @@ namespace Dalvotra.Views
     /// A popup page that shows a warning or stop message with a confirm button and a go back button.
     /// </summary>
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class WarningPopup : PopupPage
+    public partial class WarningPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>
         /// Stores whether a button was already clicked.

@@ -1,5 +1,4 @@
 using Dalvotra.Utility;
-using Dalvotra.Extensions;
 using Xamarin.Forms;
 
 namespace Dalvotra.CustomViews.Components

@@ -11,7 +11,7 @@ using Xamarin.Forms.Xaml;
 
 namespace Dalvotra.CustomViews.PopupPageViews {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class GenericTaskInProgressPopup : PopupPage {
+    public partial class GenericTaskInProgressPopup : Rg.Plugins.Popup.Pages.PopupPage {
         Frame container;
         View containedView { get; set; }
         public bool didHide = false;

@@ -15,7 +15,7 @@ using Dalvotra.Utility;
 namespace Dalvotra.CustomViews.PopupPageViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class InfoPopupPage : PopupPage
+    public partial class InfoPopupPage : Rg.Plugins.Popup.Pages.PopupPage
     {
 
         /// <summary>

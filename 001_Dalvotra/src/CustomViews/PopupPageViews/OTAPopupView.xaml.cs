@@ -18,7 +18,7 @@ using Dalvotra.Utility;
 namespace Dalvotra.CustomViews.PopupPageViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class OTAPopupView : PopupPage
+    public partial class OTAPopupView : Rg.Plugins.Popup.Pages.PopupPage
     {
         private SfCircularProgressBar circularProgressBar;
         private Button startUpdateButton;

@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 namespace Dalvotra.CustomViews.PopupPageViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class ResultsMayVary : PopupPage
+    public partial class ResultsMayVary : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>
         /// Captured at construction so InitView can read it on every appearance; it decides whether

@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace Dalvotra.CustomViews.PopupPageViews
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class SettingsContainerPopup : PopupPage
+    public partial class SettingsContainerPopup : Rg.Plugins.Popup.Pages.PopupPage
     {
         /// <summary>
         /// Static, so one flag governs every instance; only Cancel checks it, and Save never closes

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using Syncfusion.SfCarousel.XForms;
 using Dalvotra.CustomViews.Components;
 using Dalvotra.Models.QuickCompare;
-using Dalvotra.Models.StorageElements;
 using Dalvotra.Models.TowerData;
 using Dalvotra.Utility;
 using Dalvotra.ViewModels;

@@ -2,12 +2,10 @@ using System;
 using Dalvotra.CustomViews.Components;
 using Dalvotra.CustomViews.PopupPageViews;
 using Dalvotra.Models.QuickCompare;
-using Dalvotra.Models.StorageElements;
 using Dalvotra.Models.TowerData;
 using Dalvotra.Utility;
 using Dalvotra.ViewModels;
 using Xamarin.Forms;
-using Dalvotra.CustomViews.Database;
 
 namespace Dalvotra.CustomViews.QuickCompare {
     /// <summary>

@@ -2,11 +2,9 @@ using System.Collections.Generic;
 using Syncfusion.SfPullToRefresh.XForms;
 using Dalvotra.CustomViews.Components;
 using Dalvotra.CustomViews.PopupPageViews;
-using Dalvotra.CustomViews.PopUpPages;
 using Dalvotra.Models.User;
 using Dalvotra.Models.Dalvotra.Device.SLMPro;
 using Dalvotra.ViewModels;
-using Dalvotra.ViewModels.Popups;
 using Xamarin.Forms;
 using static Dalvotra.Models.Dalvotra.Device.SLMPro.SLMPro;
 

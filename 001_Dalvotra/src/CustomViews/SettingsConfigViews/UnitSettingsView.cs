@@ -19,13 +19,13 @@ namespace Dalvotra.CustomViews.SettingsConfigViews
             // power unit is left as it was.
             switch (powerUnitsPicker.SelectedIndex)
             {
-                case 0: unitSettings.powerUnits = Models.User.PowerUnits.MILLIWATTS; break;
-                case 1: unitSettings.powerUnits = Models.User.PowerUnits.MILLIVOLTS; break;
-                case 2: unitSettings.powerUnits = Models.User.PowerUnits.MICROVOLTS; break;
+                case 0: unitSettings.powerUnits = PowerUnits.MILLIWATTS; break;
+                case 1: unitSettings.powerUnits = PowerUnits.MILLIVOLTS; break;
+                case 2: unitSettings.powerUnits = PowerUnits.MICROVOLTS; break;
             }
 
             // Any index other than 0, including no selection, saves MHz.
-            unitSettings.tuningUnits = tuningUnitsPicker.SelectedIndex == 0 ? Models.User.TuningUnits.RFCHANNEL : Models.User.TuningUnits.MHz;
+            unitSettings.tuningUnits = tuningUnitsPicker.SelectedIndex == 0 ? TuningUnits.RFChannel : TuningUnits.MHz;
 
             viewModel.UpdateUnitSettings(unitSettings);
 
@@ -75,7 +75,7 @@ namespace Dalvotra.CustomViews.SettingsConfigViews
             List<string> tuningTypes = new List<string>() { "RF Channel", "MHz" };
             tuningUnitsPicker.ItemsSource = tuningTypes;
             // Anything other than MHz shows as "RF Channel", matching the mapping in Save.
-            tuningUnitsPicker.SelectedIndex = UserSettings.GetInstance().unitSettings.tuningUnits == Models.User.TuningUnits.MHz ? 1 : 0;
+            tuningUnitsPicker.SelectedIndex = UserSettings.GetInstance().unitSettings.tuningUnits == TuningUnits.MHz ? 1 : 0;
 
 
             // Build the content view.

@@ -1,8 +1,6 @@
 using System;
 using System.ComponentModel;
 using Dalvotra.CustomViews.Components;
-using Dalvotra.CustomViews.Grids;
-using Dalvotra.CustomViews.Pages;
 using Dalvotra.Utility;
 using Xamarin.Forms;
 

@@ -1,4 +1,3 @@
-using Dalvotra.Models.EQCommands.Commands.Setters;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Syncfusion.Licensing;
-using Dalvotra.Views.ScanVisualizerScreen;
 
 namespace Dalvotra.Models.Scan
 {

@@ -477,7 +477,7 @@ namespace Dalvotra.Models.TowerData
                 }
                 if (entry.Value.responseData.shows != null)
                 {
-                    foreach (Dalvotra.Models.ServerComms.ShowData responseData in entry.Value.responseData.shows)
+                    foreach (global::Dalvotra.Models.ServerComms.ShowData responseData in entry.Value.responseData.shows)
                     {
                         Show newShow = new Show()
                         {
@@ -556,7 +556,7 @@ namespace Dalvotra.Models.TowerData
                 }
                 if (tower.shows != null)
                 {
-                    foreach (Dalvotra.Models.ServerComms.ShowData responseData in tower.shows)
+                    foreach (global::Dalvotra.Models.ServerComms.ShowData responseData in tower.shows)
                     {
                         Show newShow = new Show()
                         {

@@ -43,8 +43,8 @@ namespace Dalvotra.Models.User
 
                     unitSettings = new UnitSettings
                     {
-                        powerUnits = SLMPro.PowerUnits.MILLIWATTS,
-                        tuningUnits = SLMPro.TuningUnits.RFChannel,
+                        powerUnits = PowerUnits.MILLIWATTS,
+                        tuningUnits = TuningUnits.RFChannel,
                     },
 
                     preampFilterSettings = new PreampFilterSettings

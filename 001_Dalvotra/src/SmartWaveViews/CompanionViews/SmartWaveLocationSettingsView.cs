@@ -5,7 +5,6 @@ using Dalvotra.CustomViews.PopupPageViews;
 using Dalvotra.Models.User;
 using Dalvotra.Models.Dalvotra.Enums;
 using Dalvotra.SmartWaveViewModels;
-using Dalvotra.SmartWaveViews.TVListResults;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Dalvotra.Models.TowerData;

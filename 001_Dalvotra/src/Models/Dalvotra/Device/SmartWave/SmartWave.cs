@@ -16,7 +16,6 @@ using Dalvotra.APIs.Models;
 using Dalvotra.Models.TowerData;
 using System.Text.RegularExpressions;
 using System.Security;
-using Dalvotra.DAO;
 
 namespace Dalvotra.Models.Dalvotra.Device.SmartWave
 {
