@@ -13,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Dalvotra
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class AccountPage : ContentPage
 	{
 		/// <summary>
@@ -21,7 +20,7 @@ namespace Dalvotra
 		/// tap from starting another load while one is in progress, and it is cleared one second
 		/// after the work ends.
 		/// </summary>
-		private async void SelectRegistrations() 
+		private async void signInviewTapped(object sender, EventArgs e)
 		{
 			try{
 				// if there is internet
@@ -109,7 +108,7 @@ namespace Dalvotra
 		/// Works like SelectRegistrations, but asks the web service only for GPS-enabled products
 		/// and asks for location permission before opening the list.
 		/// </summary>
-		private async void SelectGPSRegistrations()
+		private async void Button_Clicked2()
 		{
 			try
 			{
@@ -157,7 +156,7 @@ namespace Dalvotra
 								bool goBackToHomeMenu = true;
 
 								// navigate to the registrations list
-								await App.MasterDetailPage.Detail.Navigation.PushAsync(new GPSDeviceListPage(connectInformation, registrations, goBackToHomeMenu));
+								await App.MasterDetailPage.Detail.Navigation.PushAsync(new GPSDeviceListPage(connectInfoProp, registrations, goBackToHomeMenu));
 								App.MasterDetailPage.IsPresented = false;
 							}
 
@@ -167,7 +166,7 @@ namespace Dalvotra
 
 								// navigate to the registrations list
 								bool goBackToHomeMenu = false;
-								await App.MasterDetailPage.Detail.Navigation.PushAsync(new GPSDeviceListPage(connectInformation, registrations, goBackToHomeMenu));
+								await App.MasterDetailPage.Detail.Navigation.PushAsync(new GPSDeviceListPage(connectInfoProp, registrations, goBackToHomeMenu));
 								App.MasterDetailPage.IsPresented = false;
 							}
 						}
@@ -223,7 +222,7 @@ namespace Dalvotra
 		/// ButtonClicked is not cleared here, so after this tap the guarded actions on this page
 		/// are ignored until ButtonClicked is reset.
 		/// </summary>
-		private async void LoginPageButtonTapped(object sender, EventArgs e)
+		private async void backButtonClicked(object sender, EventArgs e)
 		{
 			if (ButtonClicked == false)
 			{
@@ -237,7 +236,7 @@ namespace Dalvotra
 		/// Hides the sign-in controls and adds the reset-email controls to loginstack. A second
 		/// call would add the same views again, and the guard only blocks that for one second.
 		/// </summary>
-		private void ForgotPWLabelClicked(object sender, EventArgs e)
+		private void forgotPass(object sender, EventArgs e)
 		{
 			try{
 				if (ButtonClicked == false)

@@ -17,10 +17,6 @@ using System.Net.Http.Headers;
 using System.Runtime.InteropServices;
 using System.Security.Principal;
 using System.Threading.Tasks;
-using User = Dalvotra.User;
-using Dalvotra.BluetoothClasses;
-using Dalvotra.DataAccess;
-using Dalvotra.Navigation;
 using Dalvotra.Utility;
 using Xamarin.Auth;
 using Xamarin.Auth.Presenters;
@@ -28,11 +24,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using ZXing.Mobile;
-using Dalvotra.Source;
 using static Dalvotra.Utility.ValidationHelper;
-using Dalvotra.Source.BoosterTypes;
-using Dalvotra.Source.SetRole;
-using Dalvotra.Source.Troubleshooting;
 
 namespace Dalvotra
 {
@@ -42,7 +34,7 @@ namespace Dalvotra
         /// Returns the screen to the sign-in form. ButtonClicked is set here and not cleared in
         /// this method, so a second tap is ignored until another path clears the flag.
         /// </summary>
-        private async void OnContinueClicked(object sender, EventArgs e)
+        private async void CancelCreateClickedMethod(object sender, EventArgs e)
         {
             try
             {
@@ -129,15 +121,15 @@ namespace Dalvotra
 
         private void OnFindLabelTapped()
         {
-            OnForgotLabelClicked(findLabel, new EventArgs());
+            forgotPass(findLabel, new EventArgs());
         }
 
-        private void OnRegisterLabelTapped()
+        private void Button_Clicked1()
         {
             OnRegisterLabelClicked(registerLabel, new EventArgs());
         }
 
-        private void OnLogoutLabelTapped()
+        private void Button_Clicked3()
         {
             OnLogoutLabelClicked(logoutLabel, new EventArgs());
         }
@@ -224,7 +216,7 @@ namespace Dalvotra
             }
         }
 
-        private async void ShowServerLogin()
+        private async void dalvotraLogin_Clicked(object sender, EventArgs e)
         {
             // Subscribes before the login popup is pushed, so a token sent while the popup is open
             // is not missed. The handler unsubscribes itself so it runs only once.
@@ -253,7 +245,7 @@ namespace Dalvotra
             Device.StartTimer(TimeSpan.FromMilliseconds(1000), OnTokenTimer);
         }
 
-        private void OnUserTokenMessage(UserTokenMessage message)
+        private void userTokenMessageReceived(UserTokenMessage message)
         {
             Device.BeginInvokeOnMainThread(OnUserTokenReceived);
         }
@@ -264,7 +256,7 @@ namespace Dalvotra
             Device.StartTimer(TimeSpan.FromMilliseconds(200), OnTokenTimer);
         }
 
-        private void OnShowPowerReadingChecked(object sender, Syncfusion.XForms.Buttons.StateChangedEventArgs e)
+        private void StateChanged1(object sender, Syncfusion.XForms.Buttons.StateChangedEventArgs e)
         {
             // Checked means "show", so the password is masked only while the box is unchecked.
             // This assumes IsChecked has a value.
@@ -272,7 +264,7 @@ namespace Dalvotra
 
         }
 
-        private async void OnReset_Clicked(object sender, EventArgs e)
+        private async void accountResetButtonClicked(object sender, EventArgs e)
         {
             try
             {

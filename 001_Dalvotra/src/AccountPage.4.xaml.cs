@@ -16,16 +16,16 @@ using Xamarin.Auth.Presenters;
 
 namespace Dalvotra
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AccountPage : ContentPage
     {
-        TogoButton togo;
+        // togo.ButtonClicked, togo.rememberMe and togo.authenticator are this page's own.
+        AccountPage togo => this;
 
         /// <summary>
         /// Starts the external provider sign-in. togo.ButtonClicked acts as a re-entry guard, so
         /// taps are ignored until something clears it again.
         /// </summary>
-        async void OnTogoButtonClick(Object sender, EventArgs args)
+        async void OnButtonPressedTogoSignIn(Object sender, EventArgs args)
         {
             try
             {
@@ -121,7 +121,7 @@ namespace Dalvotra
                     // Both the button handler and the authenticator handlers are detached before
                     // any server call, so a second tap or a repeated Completed event cannot start
                     // another exchange while this one runs.
-                    TogoLoginButton.Clicked -= OnTogoButtonClick;
+                    TogoLoginButton.Clicked -= OnButtonPressedTogoSignIn;
                     //2. unsubscribe event handler
                     togo.authenticator.Completed -= OnTogoAuthCompleted;
                     togo.authenticator.Error -= OnAuthError;
@@ -215,7 +215,7 @@ namespace Dalvotra
 
 						// Only the exception path reattaches the button handler. The "failed"
 						// branch shows the buttons again but leaves OnTogoButtonClick detached.
-						TogoLoginButton.Clicked += OnTogoButtonClick;
+						TogoLoginButton.Clicked += OnButtonPressedTogoSignIn;
 
 						PopupPage credDialog = new PopupPage(true);
 						credDialog.setLabelText("There was an issue associating with the Dalvotra Server. Please try again later.", false);
@@ -250,7 +250,7 @@ namespace Dalvotra
         /// Handles email and password sign-in. Checks run in order: network, required fields, email
         /// format, then the re-entry guard.
         /// </summary>
-        async void HandleLoginButtonClicked(object sender, EventArgs args)
+        async void loginbutton_Clicked(object sender, EventArgs args)
         {
             try
             {

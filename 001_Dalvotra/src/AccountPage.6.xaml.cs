@@ -432,7 +432,7 @@ namespace Dalvotra
 
 
                     // The handler is attached again on each appearance that gets this far.
-                    TogoLoginButton.Clicked+=TogoLoginButton_Clicked;
+                    TogoLoginButton.Clicked+=OnButtonPressedTogoSignIn;
 
                     TogoLoginButton.IsVisible = true;
                     DalvotraLoginButton.IsVisible = true;

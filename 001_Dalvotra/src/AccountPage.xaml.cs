@@ -12,11 +12,6 @@ namespace Dalvotra
 {
     public partial class AccountPage : ContentPage
     {
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-        }
-
         protected override void OnDisappearing()
         {
             base.OnDisappearing();

@@ -6,8 +6,6 @@ namespace Dalvotra {
     using System;
     using Dalvotra.Utility;
     using Dalvotra.Views;
-    using Dalvotra.Views.CustomPopups;
-    using Dalvotra.Views.CustomPopups.PopupViewModels;
     using Xamarin.Forms;
     using Xamarin.Forms.Xaml;
     
@@ -25,6 +23,9 @@ namespace Dalvotra {
                 this.rememberMe = false;
                 this.connectInfoProp = connectInformation;
                 this.isStartUp = startUp;
+                this.MacAddress = MacAddress;
+                this.model = model;
+                this.internetPopup = internetPopup;
                 imagePath = "Dalvotra.images.";
                 this.BackgroundImageSource = "Background960x1440.png";
                 grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(45) });
@@ -36,7 +37,7 @@ namespace Dalvotra {
                 App.MasterDetailPage.IsPresented = false;
                 var logo = new Image
                 {
-                    Source = ImageSource.FromResource(imagePath + "WLogoWhite.png", null),
+                    Source = ImageSource.FromResource(imagePath + "WLogoWhite.png"),
                     Aspect = Aspect.AspectFit,
                     VerticalOptions = LayoutOptions.Start,
                     HorizontalOptions = LayoutOptions.End,
@@ -46,7 +47,7 @@ namespace Dalvotra {
                 ButtonClicked = true;
                 var togoLogo = new Image
                 {
-                    Source = ImageSource.FromResource(imagePath + "TogoLogoWhite.png", null),
+                    Source = ImageSource.FromResource(imagePath + "TogoLogoWhite.png"),
                     Aspect = Aspect.AspectFit,
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
@@ -58,7 +59,7 @@ namespace Dalvotra {
                 };
                 var backButton = new Image
                 {
-                    Source = ImageSource.FromResource(imagePath + "BackButtonWhite.png", null),
+                    Source = ImageSource.FromResource(imagePath + "BackButtonWhite.png"),
                     Aspect = Aspect.AspectFit,
                     VerticalOptions = LayoutOptions.Start,
                     HorizontalOptions = LayoutOptions.Start,
@@ -86,7 +87,7 @@ namespace Dalvotra {
                 };
                 var account = new Image
                 {
-                    Source = ImageSource.FromResource(imagePath + "Account.png", null),
+                    Source = ImageSource.FromResource(imagePath + "Account.png"),
                     Aspect = Aspect.AspectFit,
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.Center,
@@ -331,13 +332,13 @@ namespace Dalvotra {
                 this.ContinueButton1.Clicked += this.CancelCreateClickedMethod;
                 cancel.Clicked += this.CancelCreateClickedMethod;
                 var button0 = new ImageButton();
-                button0.Source = ImageSource.FromResource(imagePath + "DalvotraSignInButton.png", null);
+                button0.Source = ImageSource.FromResource(imagePath + "DalvotraSignInButton.png");
                 button0.VerticalOptions = LayoutOptions.Center;
                 button0.HorizontalOptions = LayoutOptions.Center;
                 button0.Margin = new Thickness(20, 10, 20, 0);
                 this.DalvotraLoginButton = button0;
                 var button1 = new ImageButton();
-                button1.Source = ImageSource.FromResource(imagePath + "TogoSignInButton.png", null);
+                button1.Source = ImageSource.FromResource(imagePath + "TogoSignInButton.png");
                 
                 button1.VerticalOptions = LayoutOptions.Center;
                 button1.HorizontalOptions = LayoutOptions.Center;
@@ -388,7 +389,7 @@ namespace Dalvotra {
                     Margin = new Thickness(20, 25, 20, 0),
                 };
                 var value1 = new Image();
-                value1.Source = ImageSource.FromResource(imagePath + "FindMyDevice.png", null);
+                value1.Source = ImageSource.FromResource(imagePath + "FindMyDevice.png");
                 value1.Aspect = Aspect.AspectFit;
                 value1.HorizontalOptions = LayoutOptions.Start;
                 value1.VerticalOptions = LayoutOptions.Center;
@@ -413,7 +414,7 @@ namespace Dalvotra {
                     Margin = new Thickness(20, 25, 20, 0),
                 };
                 var value2 = new Image();
-                value2.Source = ImageSource.FromResource(imagePath + "RegisterProduct.png", null);
+                value2.Source = ImageSource.FromResource(imagePath + "RegisterProduct.png");
                 value2.Aspect = Aspect.AspectFit;
                 value2.HorizontalOptions = LayoutOptions.Start;
                 value2.VerticalOptions = LayoutOptions.Center;
@@ -429,7 +430,7 @@ namespace Dalvotra {
                 this.registerLabel = registerText;
                 this.registerLabel.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(this.Button_Clicked1) });
                 var value3 = new Image();
-                value3.Source = ImageSource.FromResource(imagePath + "RegisteredProducts.png", null);
+                value3.Source = ImageSource.FromResource(imagePath + "RegisteredProducts.png");
                 value3.Aspect = Aspect.AspectFit;
                 value3.HorizontalOptions = LayoutOptions.Start;
                 value3.VerticalOptions = LayoutOptions.Center;
@@ -455,7 +456,7 @@ namespace Dalvotra {
                     Margin = new Thickness(20, 25, 20, 100),
                 };
                 var value4 = new Image();
-                value4.Source = ImageSource.FromResource(imagePath + "Signout.png", null);
+                value4.Source = ImageSource.FromResource(imagePath + "Signout.png");
                 value4.Aspect = Aspect.AspectFit;
                 value4.HorizontalOptions = LayoutOptions.Start;
                 value4.VerticalOptions = LayoutOptions.Center;

@@ -31,6 +31,19 @@ namespace Dalvotra
         public static string PhoneModel = "Model Unknown";
         public static string PhoneManufacturer = "Manufacturer Unknown";
         public static ConnectInformation debugConnectInformation;
+        /// <summary>
+        /// The signed-in user, read by the side menu (Menu.cs) to show Login or Logout. The
+        /// sign-in pages keep the user token in secure storage ("userToken") and do not set this.
+        /// </summary>
+        public static LoginInformation user;
+        /// <summary>
+        /// Used by the code scanner page (CodeScannerPage.xaml.cs): its "Contact Dalvotra support"
+        /// number (shown there as 1-800-555-0100), the permissions a Bluetooth device needs, and
+        /// whether the user left the scanner without registering a device.
+        /// </summary>
+        public static string supportPhoneNumber = "18005550100";
+        public static BLEHelper bleHelper = new BLEHelper();
+        public static bool UserIsNotRegistered;
         public const bool useDebugConnect = false;
         
         public App()

@@ -7,11 +7,8 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Dalvotra.Models.Bluetooth.Enums;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using ZXingBarcodeScanner.Common;
-using static Dalvotra.Helpers.Enums;
 using static ZXing.Net.Mobile.Forms.ZXingScannerView;
 using Dalvotra.Models.Bluetooth.Interfaces;
 

@@ -6,19 +6,17 @@ using Rg.Plugins.Popup.Services;
 using Rollbar;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
 
 namespace Dalvotra {
-    [XamlCompilation (XamlCompilationOptions.Compile)]
     public partial class CodeScannerPage : ContentPage {
         /// <summary>
         /// Runs from the Continue button. ButtonClicked is set here and never cleared in this
         /// method, so a second tap while it is set does nothing. Every path that reaches the end of
         /// the try or the catch starts the one-second ChangeIsBusy timer.
         /// </summary>
-        public async void startScanning () {
+        public async void OnContinueClicked (object sender, EventArgs e) {
             if (ButtonClicked)
                 return;
 
@@ -40,7 +38,7 @@ namespace Dalvotra {
                         if ((await Task.Run (recieveDataInformation)).Equals ("Invalid")) {
                             String _password = Application.Current.Properties["password"] as string;
                             ConnectInformation newUnit = await Task.Run (() => {
-                                return DalvotraWebServer.GET2 (_password);
+                                return DependencyService.Get<IConnectInformation> ().GetConnectInformation (hostIP, _password);
                             });
                             if (newUnit.ValidPassword.Equals ("Invalid")) {
                                 // Any exception from popping the progress popup is swallowed, so
@@ -177,7 +175,7 @@ namespace Dalvotra {
         /// Opens the AT&amp;T data purchase page for this modem. It uses the same ButtonClicked
         /// guard and one-second ChangeIsBusy timer as startScanning.
         /// </summary>
-        public async void buyData () {
+        public async void OnBuyDataClicked (object sender, EventArgs e) {
             if (ButtonClicked)
                 return;
 

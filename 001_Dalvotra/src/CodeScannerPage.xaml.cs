@@ -130,7 +130,7 @@ namespace Dalvotra
 
                 grid.Children.Add(imageDalvotraLogo, 2, 0); 
 
-                Label topBlueLabel = new Label
+                topBlueLabel = new Label
                 {
                     FontSize = App.fontSize + 8,
                     HorizontalOptions = LayoutOptions.Center,
@@ -140,7 +140,7 @@ namespace Dalvotra
                     Margin = new Thickness(0, 5, 0, 0)
                 };
 
-                Label secondaryLabel = new Label
+                secondaryLabel = new Label
                 {
                     FontSize = App.fontSize + 6,
                     HorizontalOptions = LayoutOptions.Center,
@@ -246,7 +246,7 @@ namespace Dalvotra
                 };
 
                 // The font scales with screen width: 360 units / 20 gives 18.
-                Label ssidLabel = new Label
+                ssidLabel = new Label
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     FontSize = App.ScreenWidth / App.PixelDensity / 20,
@@ -254,7 +254,7 @@ namespace Dalvotra
                     Margin = new Thickness(0, 10, 0, 0)
                 };
 
-                Label networkPasswordLabel = new Label
+                networkPasswordLabel = new Label
                 {
                     HorizontalOptions = LayoutOptions.Center,
                     FontSize = App.ScreenWidth / App.PixelDensity / 20,
@@ -262,7 +262,7 @@ namespace Dalvotra
                     Margin = new Thickness(0, 10, 0, 0)
                 };
 
-                Label myUnitIsNotListed = new Label
+                myUnitIsNotListed = new Label
                 {
                     Text = "I cannot find my device's network name (SSID)",
                     TextDecorations = TextDecorations.Underline,
@@ -272,7 +272,7 @@ namespace Dalvotra
                     HorizontalOptions = LayoutOptions.Center
                 };
 
-                Button ContinueButton = new Button
+                ContinueButton = new Button
                 {
                     Text = "Continue",
                     TextColor = Color.White,
@@ -282,7 +282,7 @@ namespace Dalvotra
                 };
                 ContinueButton.Clicked += OnContinueClicked;
 
-                Label supportText = new Label
+                supportText = new Label
                 {
                     Text = "Cannot find your network name (SSID)?",
                     FontSize = App.fontSize - 2,
@@ -291,7 +291,7 @@ namespace Dalvotra
                     Margin = new Thickness(0, 10, 0, 0)
                 };
 
-                Label supportPowerOn = new Label
+                supportPowerOn = new Label
                 {
                     Text = "- Make sure your device is powered on and try again",
                     FontSize = App.fontSize - 4,
@@ -300,7 +300,7 @@ namespace Dalvotra
                     Margin = new Thickness(0, 10, 0, 0)
                 };
 
-                Label turnOffMobileData = new Label
+                turnOffMobileData = new Label
                 {
                     Text = "- Make sure your mobile data is turned off and try again",
                     FontSize = App.fontSize - 4,
@@ -309,7 +309,7 @@ namespace Dalvotra
                     Margin = new Thickness(0, 10, 0, 0)
                 };
 
-                Label thisHelpedMe = new Label
+                thisHelpedMe = new Label
                 {
                     Text = "This helped me",
                     FontSize = App.fontSize - 4,
@@ -329,7 +329,7 @@ namespace Dalvotra
                     })
                 });
 
-                Label ContactSupport = new Label
+                ContactSupport = new Label
                 {
                     Text = "Contact Dalvotra support",
                     FontSize = App.fontSize - 2,
@@ -338,7 +338,7 @@ namespace Dalvotra
                     Margin = new Thickness(0, 10, 0, 0),
                 };
 
-                Label SupportNumberValueLabel = new Label
+                SupportNumberValueLabel = new Label
                 {
                     Text = "1-800-555-0100",
                     TextColor = Color.Blue,
@@ -358,7 +358,7 @@ namespace Dalvotra
                     }
                 };
 
-                Button supportContinue = new Button
+                supportContinue = new Button
                 {
                     Text = "Cannot Find Network Name",
                     TextColor = Color.White,
@@ -391,7 +391,7 @@ namespace Dalvotra
                     BackgroundColor = Color.FromHex("#008bce")
                 };
 
-                Grid datagrid = new Grid
+                datagrid = new Grid
                 {
                     Padding = new Thickness(20, 10, 20, 0)
                 };
@@ -408,7 +408,7 @@ namespace Dalvotra
 
                 unitIsNotConnected.Clicked += OnNotNowClicked;
                 unitIsConnected.Clicked += OnBuyDataClicked;
-                Button ContinueButton1 = new Button
+                ContinueButton1 = new Button
                 {
                     Text = "Close",
                     FontSize = App.fontSize,
@@ -442,7 +442,7 @@ namespace Dalvotra
                     HorizontalOptions = LayoutOptions.Start,
                     Margin = new Thickness(0, 10, 0, 0)
                 };
-                StackLayout optionsStack = new StackLayout();
+                optionsStack = new StackLayout();
                 optionsStack.Margin = new Thickness(0, 10, 0, 0);
                 optionsStack.Children.Add(registrationLabel);
                 optionsStack.Children.Add(mobileDataLabel);
@@ -476,7 +476,7 @@ namespace Dalvotra
                     BackgroundColor = Color.FromHex("#008bce")
                 };
 
-                Grid datagrid1 = new Grid
+                datagrid1 = new Grid
                 {
                     Padding = new Thickness(5, 2, 5, 0)
                 };
@@ -579,7 +579,7 @@ namespace Dalvotra
                                             {
 
                                                 var serialTxt = entry.Replace("dsn=", "");
-                                                registerProductClass.serialNumber = serialTxt;
+                                                registerProductClass.serial_number = serialTxt;
 
                                             }
                                             if(entry.Contains("SSID="))
@@ -613,7 +613,7 @@ namespace Dalvotra
                                         // Any other part that merely contains "pwd" is stored with
                                         // only that prefix removed.
                                         var lstText = part.Replace("/pwd.html?pwd=", "");
-                                        registerProductClass.adminPassword = lstText;
+                                        adminPassword = lstText;
 
                                    }
 
@@ -626,19 +626,19 @@ namespace Dalvotra
                                    }
                                 }
 
-                                registerProductClass.adminPassword = "test";
+                                adminPassword = "test";
 
                                 // Forward slashes and backslashes are stripped from the stored
                                 // password before it is shown.
-                                if (registerProductClass.adminPassword.Contains("/"))
+                                if (adminPassword.Contains("/"))
                                 {
-                                    registerProductClass.adminPassword = registerProductClass.adminPassword.Replace("/", string.Empty);
+                                    adminPassword = adminPassword.Replace("/", string.Empty);
 
                                 }
 
-                                if (registerProductClass.adminPassword.Contains("\\"))
+                                if (adminPassword.Contains("\\"))
                                 {
-                                   registerProductClass.adminPassword = registerProductClass.adminPassword.Replace("\\", string.Empty);
+                                   adminPassword = adminPassword.Replace("\\", string.Empty);
 
                                 }
 
@@ -664,14 +664,14 @@ namespace Dalvotra
 
                                 // The display form is the first four characters, upper-cased. For
                                 // example, "abcdef" becomes "ABCD".
-                                var displayPassword = "Administrator Password |" + registerProductClass.adminPassword.Substring(0, 4).ToUpper();
+                                var displayPassword = "Administrator Password |" + adminPassword.Substring(0, 4).ToUpper();
 
                                 // The check is on the label text, which includes the SSID. A "v3"
                                 // network shows the full password as the Wi-Fi password; any other
                                 // network shows the shortened admin form.
                                 if (ssidLabel.Text.Contains("v3"))
                                 {
-                                    networkPasswordLabel.Text = "Wifi Password |" + registerProductClass.adminPassword;
+                                    networkPasswordLabel.Text = "Wifi Password |" + adminPassword;
 
                                 }
                                 else

@@ -12,6 +12,10 @@ namespace Dalvotra
         /// </summary>
         public bool outdated { get; set; }
         public string IP { get; set; }
+        /// <summary>
+        /// The unit's own network name, read from its QR code by the code scanner page.
+        /// </summary>
+        public string SSID { get; set; }
         public string wifi_signal { get; set; }
         public string modem_signal { get; set; }
         public string internet_status { get; set; }

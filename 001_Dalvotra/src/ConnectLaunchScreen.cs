@@ -68,7 +68,7 @@ namespace Dalvotra
                 //Keep top and right frames same distance away dependent on device size
                 Thickness marginsTopRight = new Thickness(0, 5, 5, 5);
 
-                Image WLogo = new Image { Source = ImageSource.FromResource(imagePath + "WLogoWhite.png", null), Aspect = Aspect.AspectFit, VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.End, Margin = marginsTopRight, Opacity = 1 };
+                Image WLogo = new Image { Source = ImageSource.FromResource(imagePath + "WLogoWhite.png"), Aspect = Aspect.AspectFit, VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.End, Margin = marginsTopRight, Opacity = 1 };
 
                 Grid maingrid = new Grid() { Margin = new Thickness(10,5,10,0), BackgroundColor = Color.White };
                 maingrid.ColumnSpacing = 15;
@@ -105,7 +105,7 @@ namespace Dalvotra
                     BackgroundColor = Color.Transparent,
                     HasShadow = false,
                 };
-                Image Backbutton = new Image { Source = ImageSource.FromResource(imagePath + "BackButtonWhite.png", null), Aspect = Aspect.AspectFit, VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.Start, Margin = new Thickness(5,5,5,5), Opacity = 1 };
+                Image Backbutton = new Image { Source = ImageSource.FromResource(imagePath + "BackButtonWhite.png"), Aspect = Aspect.AspectFit, VerticalOptions = LayoutOptions.Start, HorizontalOptions = LayoutOptions.Start, Margin = new Thickness(5,5,5,5), Opacity = 1 };
 
                 Label Title = new Label() { TextColor = Color.White, FontSize = 20, VerticalOptions = LayoutOptions.Center, Margin = new Thickness(25, 0, 0, 0) };
 
@@ -164,13 +164,13 @@ namespace Dalvotra
                 //Load Image per the product type
                 Image RLModel = new Image { Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center, Margin = new Thickness(10, 0, 0, 10) };
 
-                Image NetworkScanButton = new Image { Source = ImageSource.FromResource(imagePath + "NetworkScanButton.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
-                Image AboutButton = new Image { Source = ImageSource.FromResource(imagePath + "AboutButton.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
+                Image NetworkScanButton = new Image { Source = ImageSource.FromResource(imagePath + "NetworkScanButton.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
+                Image AboutButton = new Image { Source = ImageSource.FromResource(imagePath + "AboutButton.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
                 ImageButton RVLinkButton = new ImageButton { Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
-                Image SettingsButton = new Image { Source = ImageSource.FromResource(imagePath + "SettingsButton.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
-                Image SupportButton = new Image { Source = ImageSource.FromResource(imagePath + "SupportButton.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
-                Image ShopButton = new Image { Source = ImageSource.FromResource(imagePath + "ShopButton.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
-                Image LoginButton = new Image { Source = ImageSource.FromResource(imagePath + "SettingsButton.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
+                Image SettingsButton = new Image { Source = ImageSource.FromResource(imagePath + "SettingsButton.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
+                Image SupportButton = new Image { Source = ImageSource.FromResource(imagePath + "SupportButton.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
+                Image ShopButton = new Image { Source = ImageSource.FromResource(imagePath + "ShopButton.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
+                Image LoginButton = new Image { Source = ImageSource.FromResource(imagePath + "SettingsButton.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
 
                 Button refreshButton = new Button()
                 {
@@ -179,7 +179,7 @@ namespace Dalvotra
                     VerticalOptions = LayoutOptions.Center,
                 };
 
-                Image ChangeInternetSourceButton = new Image { Source = ImageSource.FromResource(imagePath + "InternetSourceButton.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
+                Image ChangeInternetSourceButton = new Image { Source = ImageSource.FromResource(imagePath + "InternetSourceButton.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
                 var InternetSourceTap = new TapGestureRecognizer();
                 InternetSourceTap.Tapped += InternetSourceButton_Clicked;
                 ChangeInternetSourceButton.GestureRecognizers.Add(InternetSourceTap);//Go to Switch Internet Source
@@ -211,8 +211,8 @@ namespace Dalvotra
                     TextColor = Color.White,
                 };
 
-                Image MenuButton = new Image { Source = ImageSource.FromResource(imagePath + "MenuButtonWhite.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, HeightRequest = 20 };
-                Image InfoButton = new Image { Source = ImageSource.FromResource(imagePath + "InfoButtonWhite.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Start, HeightRequest = 20, Margin = new Thickness(0,0,5,0)};
+                Image MenuButton = new Image { Source = ImageSource.FromResource(imagePath + "MenuButtonWhite.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Start, VerticalOptions = LayoutOptions.Start, HeightRequest = 20 };
+                Image InfoButton = new Image { Source = ImageSource.FromResource(imagePath + "InfoButtonWhite.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.End, VerticalOptions = LayoutOptions.Start, HeightRequest = 20, Margin = new Thickness(0,0,5,0)};
                 menuimagecell.Content = MenuButton;
                 menuimagecell.HorizontalOptions = LayoutOptions.Start;
                 menuimagecell.HeightRequest = 25;
@@ -232,29 +232,29 @@ namespace Dalvotra
                     {
                         if (connectInformation.product.Contains("WF2-TH2"))
                         {
-                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT20.png", null);
+                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT20.png");
                         }
                         else if (connectInformation.product.Contains("WF2-35B"))
                         {
-                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT20.png", null);
+                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT20.png");
                         }
                         else if (connectInformation.product.StartsWith("GW"))
                         {
-                            RLModel.Source = ImageSource.FromResource(imagePath + "Gateway.png", null);
+                            RLModel.Source = ImageSource.FromResource(imagePath + "Gateway.png");
                         }
                         else if (connectInformation.model.Equals("Dalvotra Connect 2.0") || connectInformation.model.Contains("ConnecT") && connectInformation.model.Contains("2"))
                         {
-                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT20.png", null);
+                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT20.png");
                             Title.Text = "ConnecT 2.0";
                         }
                         else if (connectInformation.model.Equals("Dalvotra ConnecT 4G") || connectInformation.model.Contains("ConnecT") && (connectInformation.model.Contains("4G") || connectInformation.model.Contains("Marine")))
                         {
-                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT4G1.png", null);
+                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT4G1.png");
                             Title.Text = "ConnecT 4G";
                         }
                         else if (connectInformation.model.Equals("Dalvotra ConnecT WF1") || connectInformation.model.Contains("ConnecT"))
                         {
-                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecTWF1.png", null);
+                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecTWF1.png");
                             Title.Text = "ConnecT WF1";
                         }
                     }
@@ -262,24 +262,24 @@ namespace Dalvotra
                     {
                         if (connectInformation.model.Equals("Dalvotra Connect 2.0") || connectInformation.model.Contains("ConnecT") && connectInformation.model.Contains("2"))
                         {
-                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT20.png", null);
+                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT20.png");
                             Title.Text = "ConnecT 2.0";
                         }
                         else if (connectInformation.model.Equals("Dalvotra ConnecT 4G") || connectInformation.model.Contains("ConnecT") && (connectInformation.model.Contains("4G") || connectInformation.model.Contains("Marine")))
                         {
-                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT4G1.png", null);
+                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecT4G1.png");
                             Title.Text = "ConnecT 4G";
                         }
                         else if (connectInformation.model.Equals("Dalvotra ConnecT WF1") || connectInformation.model.Contains("ConnecT"))
                         {
-                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecTWF1.png", null);
+                            RLModel.Source = ImageSource.FromResource(imagePath + "ConnecTWF1.png");
                             Title.Text = "ConnecT WF1";
                         }
                     }
                 }
                 else
                 {
-                    RLModel.Source = ImageSource.FromResource(imagePath + "ConnecTWF1.png", null);
+                    RLModel.Source = ImageSource.FromResource(imagePath + "ConnecTWF1.png");
                     Title.Text = "Dalvotra ConnecT";
                 }
                 grid.Children.Add(Title, 1, 0);
@@ -542,29 +542,29 @@ namespace Dalvotra
                             // two, and anything lower or unparsed for one.
                             if (channel >= 90)
                             {
-                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig4.png", null);
+                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig4.png");
                             }
                             else if (channel >= 75 && channel < 90)
                             {
-                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig3.png", null);
+                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig3.png");
                             }
                             else if (channel >= 50 && channel < 75)
                             {
-                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig2.png", null);
+                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig2.png");
                             }
                             else
                             {
-                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig1.png", null);
+                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig1.png");
                             }
                         }
                         else
                         {
-                            WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig0x.png", null);
+                            WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig0x.png");
                         }
                     }
                     else
                     {
-                        WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig0x.png", null);
+                        WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig0x.png");
                     }
                 }
                 else if (connectInformation.policy == "wan_only")
@@ -573,7 +573,7 @@ namespace Dalvotra
                     {
                         if (connectInformation.wifi_signal.Equals("No signal until connected"))
                         {
-                            WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig0x.png", null);
+                            WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig0x.png");
                         }
                         else
                         {
@@ -589,41 +589,41 @@ namespace Dalvotra
                             Int32.TryParse(signal_number, out channel);
                             if (channel >= 90)
                             {
-                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig4.png", null);
+                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig4.png");
                             }
                             else if (channel >= 75 && channel < 90)
                             {
-                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig3.png", null);
+                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig3.png");
                             }
                             else if (channel >= 50 && channel < 75)
                             {
-                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig2.png", null);
+                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig2.png");
                             }
                             else
                             {
-                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig1.png", null);
+                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig1.png");
                             }
                         }
                     }
                     else
                     {
-                        WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig0x.png", null);
+                        WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig0x.png");
                     }
                 }
                 else if (connectInformation.policy.Equals("ewan_only"))
                 {
                     if (connectInformation.internet_status.StartsWith("Connected to"))
                     {
-                        WifiSignal.Source = ImageSource.FromResource(imagePath + "APSig.png", null);
+                        WifiSignal.Source = ImageSource.FromResource(imagePath + "APSig.png");
                     }
                     else
                     {
-                        WifiSignal.Source = ImageSource.FromResource(imagePath + "APSigx.png", null);
+                        WifiSignal.Source = ImageSource.FromResource(imagePath + "APSigx.png");
                     }
                 }
                 else
                 {
-                    WifiSignal.Source = ImageSource.FromResource(imagePath + "NoInternet.png", null);
+                    WifiSignal.Source = ImageSource.FromResource(imagePath + "NoInternet.png");
                 }
 
                 // The signal icon spans rows 0 to 2 of column 0, and the model image is placed
@@ -1196,29 +1196,29 @@ namespace Dalvotra
                                             Int32.TryParse(modemSignal, out channel);
                                             if (channel >= 90)
                                             {
-                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig4.png", null);
+                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig4.png");
                                             }
                                             else if (channel >= 75 && channel < 90)
                                             {
-                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig3.png", null);
+                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig3.png");
                                             }
                                             else if (channel >= 50 && channel < 75)
                                             {
-                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig2.png", null);
+                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig2.png");
                                             }
                                             else
                                             {
-                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig1.png", null);
+                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig1.png");
                                             }
                                         }
                                         else
                                         {
-                                            WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig0x.png", null);
+                                            WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig0x.png");
                                         }
                                     }
                                     else
                                     {
-                                        WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig0x.png", null);
+                                        WifiSignal.Source = ImageSource.FromResource(imagePath + "4gSig0x.png");
                                     }
                                 }
                                 //wan_only policy connection
@@ -1229,7 +1229,7 @@ namespace Dalvotra
                                     {
                                         if (currentConnectInformation.wifi_signal.Equals("No signal until connected"))
                                         {
-                                            WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig0x.png", null);
+                                            WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig0x.png");
                                         }
                                         else
                                         {
@@ -1243,25 +1243,25 @@ namespace Dalvotra
                                             Int32.TryParse(signal_number, out channel);
                                             if (channel >= 90)
                                             {
-                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig4.png", null);
+                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig4.png");
                                             }
                                             else if (channel >= 75 && channel < 90)
                                             {
-                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig3.png", null);
+                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig3.png");
                                             }
                                             else if (channel >= 50 && channel < 75)
                                             {
-                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig2.png", null);
+                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig2.png");
                                             }
                                             else
                                             {
-                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig1.png", null);
+                                                WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig1.png");
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig0x.png", null);
+                                        WifiSignal.Source = ImageSource.FromResource(imagePath + "WifiSig0x.png");
                                     }
                                 }
                                 //ewan_only policy connection
@@ -1269,16 +1269,16 @@ namespace Dalvotra
                                 {
                                     if (currentConnectInformation.internet_status.StartsWith("Connected to"))
                                     {
-                                        WifiSignal.Source = ImageSource.FromResource(imagePath + "APSig.png", null);
+                                        WifiSignal.Source = ImageSource.FromResource(imagePath + "APSig.png");
                                     }
                                     else
                                     {
-                                        WifiSignal.Source = ImageSource.FromResource(imagePath + "APSigx.png", null);
+                                        WifiSignal.Source = ImageSource.FromResource(imagePath + "APSigx.png");
                                     }
                                 }
                                 else
                                 {
-                                    WifiSignal.Source = ImageSource.FromResource(imagePath + "NoInternet.png", null);
+                                    WifiSignal.Source = ImageSource.FromResource(imagePath + "NoInternet.png");
                                 }
 
                                 //update buttons needed

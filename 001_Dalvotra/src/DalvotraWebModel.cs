@@ -42,7 +42,7 @@ namespace Dalvotra
 
         public String comment { get; set; }
 
-
+        public int id { get; set; }
     }
 
     public class UpdateUserRegistration { 
@@ -393,6 +393,15 @@ namespace Dalvotra
         public string id { get; set; }
         public string qr_code_initiated { get; set; }
         public string nickname { get; set; }
+
+        /// <summary>
+        /// Clears the registration being filled in, so a later scan starts from an empty one.
+        /// </summary>
+        public void ResetApp()
+        {
+            product_id = originated_from = serial_number = provider_id = retailer_id = null;
+            comment = purchased_at = receive_offers = gps_enabled = id = qr_code_initiated = nickname = null;
+        }
     }
 
     /// <summary>

@@ -11,7 +11,6 @@ using Rg.Plugins.Popup.Pages;
 
 namespace Dalvotra
 {
-    [XamlFilePath("Views\\DeleteRegistration.xaml")]
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class DeleteRegistration : Rg.Plugins.Popup.Pages.PopupPage
 	{

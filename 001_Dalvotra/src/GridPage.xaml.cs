@@ -130,18 +130,18 @@ namespace Dalvotra
 				// units; a 1920 pixel screen at density 3 gives 640 / 6.5, about 98.5.
 				double controlHeight = App.ScreenHeight / App.PixelDensity / 6.5;
 
-				var wifi1Button = new Image { Source = ImageSource.FromResource(imagePath + "ConnectWF1Button.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
-				var connect2Button = new Image { Source = ImageSource.FromResource(imagePath + "ConnecT20Button.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
-				var connect4GButton = new Image { Source = ImageSource.FromResource(imagePath + "Connect4G1Button.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
-				var addAntennaButton = new Image { Source = ImageSource.FromResource(imagePath + "AddAntennaButton.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
-				var supportButton = new Image { Source = ImageSource.FromResource(imagePath + "SupportButton.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
+				var wifi1Button = new Image { Source = ImageSource.FromResource(imagePath + "ConnectWF1Button.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
+				var connect2Button = new Image { Source = ImageSource.FromResource(imagePath + "ConnecT20Button.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
+				var connect4GButton = new Image { Source = ImageSource.FromResource(imagePath + "Connect4G1Button.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
+				var addAntennaButton = new Image { Source = ImageSource.FromResource(imagePath + "AddAntennaButton.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
+				var supportButton = new Image { Source = ImageSource.FromResource(imagePath + "SupportButton.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Start };
 				var scanButton = new Button { BackgroundColor = Color.Black, Text = "Bluetooth", TextColor = Color.White, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
 				scanButton.Clicked += handle_scanForDevices;
 				var menuImage = new Image { };
-                var qrToGoLink = new ImageButton { Source = ImageSource.FromResource(imagePath + "QRTogoButton.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
+                var qrToGoLink = new ImageButton { Source = ImageSource.FromResource(imagePath + "QRTogoButton.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End };
                 qrToGoLink.Clicked += QRCodeConnect;
                 var newDeviceLink = new Button { BackgroundColor = Color.FromHex("#008bce"), Text = "Add New Device", TextColor = Color.White, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Center, FontSize = App.fontSize, Margin = new Thickness(30, 25, 30, 10) };
-                menuImage.Source = ImageSource.FromResource(imagePath + "MenuButtonWhite.png", null);
+                menuImage.Source = ImageSource.FromResource(imagePath + "MenuButtonWhite.png");
 				menuImage.Aspect = Aspect.AspectFit;
 				menuImage.HorizontalOptions = LayoutOptions.Start;
 				menuImage.VerticalOptions = LayoutOptions.Start;
@@ -155,8 +155,8 @@ namespace Dalvotra
                 menuimagecell.HasShadow = false;
 
 
-				var topBar = new Image { Source = ImageSource.FromResource(imagePath + "WLogoWhite.png", null), Aspect = Aspect.AspectFit, VerticalOptions = LayoutOptions.Start, HorizontalOptions=LayoutOptions.End, Margin = new Thickness(0, 5, 10, 5), Opacity = 1 };
-				var dalvotraLogo = new Image { Source = ImageSource.FromResource(imagePath + "TogoLogoWhite.png", null), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
+				var topBar = new Image { Source = ImageSource.FromResource(imagePath + "WLogoWhite.png"), Aspect = Aspect.AspectFit, VerticalOptions = LayoutOptions.Start, HorizontalOptions=LayoutOptions.End, Margin = new Thickness(0, 5, 10, 5), Opacity = 1 };
+				var dalvotraLogo = new Image { Source = ImageSource.FromResource(imagePath + "TogoLogoWhite.png"), Aspect = Aspect.AspectFit, HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.Center };
 
 
 				bargrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(45) });

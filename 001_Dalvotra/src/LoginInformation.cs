@@ -9,6 +9,17 @@ namespace Dalvotra
     public class LoginInformation
     {
         public string _password;
+        /// <summary>
+        /// The provider sign-in (AccountPage.4.xaml.cs) carries the provider's access token and
+        /// the app's client id and secret here; the side menu reads token from App.user.
+        /// </summary>
+        public string token;
+        public string id;
+        public string secret;
+
+        public LoginInformation()
+        {
+        }
         
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Dalvotra
         /// Each handler is async void, so an exception escaping it cannot be awaited by the caller;
         /// the catch blocks here are the only place such failures get logged and shown.
         /// </summary>
-        public async void SupportView()
+        public async void RegisterTap(object sender, EventArgs args)
         {
             try
             {
@@ -47,7 +47,7 @@ namespace Dalvotra
             }
         }
 
-        public async void FindView()
+        public async void FindDeviceTap(object sender, EventArgs args)
         {
             try
             {
@@ -143,7 +143,7 @@ namespace Dalvotra
         /// Unlike the other handlers this one has no catch, so a failed logout call or a null
         /// result skips the timer and leaves btn_logout locked.
         /// </summary>
-        public async void LogoutView()
+        public async void LogoutTapped(object sender, EventArgs args)
         {
             if (btn_logout.ButtonClicked == false)
             {
@@ -170,7 +170,7 @@ namespace Dalvotra
             }
         }
 
-        public async void AccountView()
+        public async void AccountTapped(object sender, EventArgs args)
         {
             try
             {

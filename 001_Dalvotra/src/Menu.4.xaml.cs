@@ -10,7 +10,6 @@ using Rg.Plugins.Popup.Services;
 
 namespace Dalvotra
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class Menu : ContentPage
     {
         /// <summary>
@@ -18,7 +17,7 @@ namespace Dalvotra
         /// If no Internet connection, it displays an error pop up.
         /// </summary>
         /// <returns>returns nothing</returns>
-        async void does_nearby_click(object sender, EventArgs args)
+        async void DealerTap(object sender, EventArgs args)
         {
             try {
                 // btn.ButtonClicked is a shared guard across all menu handlers, so a tap on any
@@ -117,7 +116,7 @@ namespace Dalvotra
         /// The data calculator click event handler. Go to the data calculator page.
         /// </summary>
         /// <returns>returns nothing</returns>
-        async void does_wifi_manager_click(object sender, EventArgs args)
+        async void CalcTap(object sender, EventArgs args)
         {
             try
             {
@@ -162,7 +161,7 @@ namespace Dalvotra
         /// The scanner click event handler. Go to the barcode scanner.
         /// </summary>
         /// <returns>returns nothing</returns>
-        async void does_scanner_click(object sender, EventArgs args)
+        async void ScanTap(object sender, EventArgs args)
         {
             // This handler has no try/catch, so an exception from the scanner escapes the async
             // void method and the guard is never released.
@@ -200,7 +199,7 @@ namespace Dalvotra
         /// The support click event handler. Go to the support dialog page.
         /// </summary>
         /// <returns>returns nothing</returns>
-        async void does_support_click(object sender, EventArgs args)
+        async void SupportTapped(object sender, EventArgs args)
         {
             try
             {
@@ -242,7 +241,7 @@ namespace Dalvotra
         /// The website click event handler. Go to the website.
         /// </summary>
         /// <returns>returns nothing</returns>
-        async void does_website_click(object sender, EventArgs args)
+        async void ShopTapped(object sender, EventArgs args)
         {
             try
             {

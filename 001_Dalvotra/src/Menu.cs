@@ -9,6 +9,8 @@ namespace Dalvotra {
     public partial class Menu : global::Xamarin.Forms.ContentPage {
         public Menu(ConnectInformation connectInfo, string hostIP) {
             InitializeComponent ();
+            this.connectInfo = connectInfo;
+            this.hostIP = hostIP;
             // Prefix for embedded image resources. File names below are appended to it, for
             // example "Dalvotra.images." + "Shop.png".
             imagePath = "Dalvotra.images."; //new root node for images
@@ -74,14 +76,14 @@ namespace Dalvotra {
                 var logoutTap = new TapGestureRecognizer ();
                 logoutTap.Tapped+= LogoutTapped;
                 logout.GestureRecognizers.Add(logoutTap);
-                Label quickStartLabel= new Label{Text = "Quick Setup (ConnecT)", TextColor =  Color.FromHex("#565656"), FontSize = 18};
+                quickStartLabel= new Label{Text = "Quick Setup (ConnecT)", TextColor =  Color.FromHex("#565656"), FontSize = 18};
                 Label scan = new Label{Text = "QR Code Scanner", TextColor =  Color.FromHex("#565656"), FontSize = 18};
                 var scanTap = new TapGestureRecognizer ();
                 scanTap.Tapped+= ScanTap;
             	scan.GestureRecognizers.Add(scanTap);
-                Image quickStartImage= new Image{Source = ImageSource.FromResource(imagePath + "QuickStart.png"), Aspect = Aspect.AspectFit,HorizontalOptions = LayoutOptions.Center,VerticalOptions = LayoutOptions.End};
-                Image findDeviceImage= new Image{Source = ImageSource.FromResource(imagePath + "RegisteredProducts.png") , Aspect = Aspect.AspectFit,HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End};
-            	Label findDeviceLabel= new Label{Text = "Manage Devices", TextColor =  Color.FromHex("#565656"), FontSize = 18};
+                quickStartImage= new Image{Source = ImageSource.FromResource(imagePath + "QuickStart.png"), Aspect = Aspect.AspectFit,HorizontalOptions = LayoutOptions.Center,VerticalOptions = LayoutOptions.End};
+                findDeviceImage= new Image{Source = ImageSource.FromResource(imagePath + "RegisteredProducts.png") , Aspect = Aspect.AspectFit,HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End};
+            	findDeviceLabel= new Label{Text = "Manage Devices", TextColor =  Color.FromHex("#565656"), FontSize = 18};
 
 				Image calcImage= new Image{Source = ImageSource.FromResource(imagePath + "Calc.png") , Aspect = Aspect.AspectFit,HorizontalOptions = LayoutOptions.Center, VerticalOptions = LayoutOptions.End};
 				Label calc = new Label{Text = "Data Calculator", TextColor = Color.FromHex( "#565656"), FontSize = 18};
@@ -250,7 +252,7 @@ namespace Dalvotra {
                             }
                             if (list.Count > 0) {
                                 foreach (var device in list) {
-                                    if (device.Type == DalvotraDevice.SlmPro) {
+                                    if (device.Type == DalvotraDevice.SLMPro) {
                                         antennagrid.Children.Add(slmImage, 0, gridCount);
                                         antennagrid.Children.Add(slmPro, 1, gridCount);
                                         gridCount++;

@@ -20,7 +20,7 @@ namespace Dalvotra
         public bool CanClose { get; set; }
         public int timesTapped { get; set; }
 
-        public PopupPage(bool closeable)
+        public PopupPage(bool closeable = true)
         {
             InitializeComponent();
             IP = "Invalid";
@@ -57,7 +57,7 @@ namespace Dalvotra
         {
             Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
         }
-        public void setLabelText(string Label, bool ActivityRunning)
+        public void setLabelText(string Label, bool ActivityRunning = false)
         {
             PopUpLabel.Text = Label;
             if (!ActivityRunning)
@@ -69,7 +69,7 @@ namespace Dalvotra
                 preventBackButton = true;
             }
         }
-        public void SetLabels(string label1, string label2, bool ActivityRunning)
+        public void SetLabels(string label1, string label2, bool ActivityRunning = false)
         {
             PopUpLabel2.IsVisible = true;
             PopUpLabel.Text = label1;

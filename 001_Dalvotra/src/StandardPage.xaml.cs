@@ -169,7 +169,7 @@ namespace Dalvotra
             });
         }
 
-        public async Task ShowPopup(string title, CompletionHandler completionHandler)
+        public async Task ShowPopup(string title, CompletionHandler completionHandler = null)
         {
             // popupShown is static and shared by every page, so at most one popup is pushed at a
             // time; a second call while one is up does nothing and its handler is never attached.

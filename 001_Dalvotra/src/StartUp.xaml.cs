@@ -36,7 +36,7 @@ namespace Dalvotra
             var details = App.connection.Table<DalvotraProduct>().Select(x => x).ToList();
 
             Xamarin.Forms.Image image = new Xamarin.Forms.Image();
-            image.Source = ImageSource.FromResource(imagePath + "WLogoWhite.png", null);
+            image.Source = ImageSource.FromResource(imagePath + "WLogoWhite.png");
             image.Aspect = Aspect.Fill;
             image.VerticalOptions = LayoutOptions.Start;
             image.HorizontalOptions = LayoutOptions.End;

@@ -2,6 +2,7 @@ using System;
 using System.Xml.Serialization;
 using Dalvotra.Utility;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 using System.Security.Cryptography.X509Certificates;

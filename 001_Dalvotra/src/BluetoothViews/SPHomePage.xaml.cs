@@ -8,16 +8,12 @@ using Dalvotra.BluetoothViews;
 using Dalvotra.CustomViews;
 
 using System.Threading.Tasks;
-using Dalvotra.Models.Kafka;
-using Dalvotra.CustomViews.Charts;
 using Dalvotra.Utility;
 using Syncfusion.SfGauge.XForms;
-using Dalvotra.CustomViews.Channels;
 using Dalvotra.ViewModels;
 using Dalvotra.CustomViews.HeaderViews;
 using Plugin.DeviceOrientation;
 using Plugin.DeviceOrientation.Abstractions;
-using Dalvotra.Models.Local;
 
 
 namespace Dalvotra.BluetoothViews

@@ -1,7 +1,6 @@
 using System;
 using Dalvotra.CustomViews;
 using Dalvotra.CustomViews.QuickCompare;
-using Dalvotra.Models.Local;
 using Dalvotra.Utility;
 using Dalvotra.ViewModels;
 using Xamarin.Essentials;
@@ -18,7 +17,7 @@ namespace Dalvotra.BluetoothViews
         private int loadCount;
         private SPQuickCompareViewModel viewModel;
         public event BackButtonPressed OnBackbuttonPressed;
-        public SPQuickComparePage(BackButtonPressed backDelegate, SPQuickCompareViewModel viewModel) : base(isConnectedViewEnabled: true, headerText: "Quick Compare", showTitleView: true, titleText: "SLMPro")
+        public SPQuickComparePage(BackButtonPressed backDelegate, SPQuickCompareViewModel viewModel) : base(true, "Quick Compare", true, "SLMPro")
         {
             this.OnBackbuttonPressed += backDelegate;
             this.viewModel = viewModel;

@@ -10,6 +10,7 @@ using Dalvotra.Models.Dalvotra.Enums;
 using Dalvotra.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using static Dalvotra.SmartWaveViews.QuickPointBasePage;
 
 namespace Dalvotra.SmartWaveViews
 {

@@ -116,7 +116,7 @@ namespace Dalvotra.Views
                     {
                         DependencyService.Get<IGetDalvotraServerInformation>().SendErrorData(JsonConvert.SerializeObject(data), "app.vendor.example");
                     });
-                    PopupPage page = new PopupPage(displayWarning: true);
+                    PopupPage page = new PopupPage(closeable: true);
                     page.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                     await PopupNavigation.Instance.PushAsync(page, animate: true);
                 }
@@ -136,7 +136,7 @@ namespace Dalvotra.Views
             {
                 return;
             }
-            PopupPage page = new PopupPage(displayWarning: false);
+            PopupPage page = new PopupPage(closeable: false);
             page.setLabelText("Setting things up...", true);
             await PopupNavigation.Instance.PushAsync(page);
             await Task.Delay(TimeSpan.FromSeconds(2));

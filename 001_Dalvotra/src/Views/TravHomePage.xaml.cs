@@ -8,8 +8,6 @@ using Xamarin.Forms.Xaml;
 using Dalvotra.CustomViews.Components;
 using Dalvotra.Models.Dalvotra.Device.Traveler;
 using Dalvotra.ViewModels.Trav;
-using Dalvotra.Views.Popups;
-using Dalvotra.Views.Popups.Trav;
 using Rg.Plugins.Popup.Services;
 using Dalvotra.Utility;
 using System.Threading.Tasks;
@@ -70,7 +68,7 @@ namespace Dalvotra.Views
         public bool stowed { get; set; }
 
 
-        public TravHomePage(bool isAppSearching) : base(hasMenuButton: true, title: TravWifiSetupBasePage._displayName, resizePerScreen: false, currentPageEnumTitle: MenuItems.SLMPro.ToString())
+        public TravHomePage(bool isAppSearching) : base(false, TravWifiSetupBasePage._displayName, false, MenuItems.SLMPro.ToString())
         {
             InitializeComponent();
             iduSwitchCase = new Dictionary<string, string>();
@@ -971,7 +969,7 @@ namespace Dalvotra.Views
                         break;
                     case 6:
                         //Support
-                        fullClassPage = new Support(false, adminMode: false, new ConnectInformation(), true);
+                        fullClassPage = new Support(false, false, new ConnectInformation(), true);
                         await Navigation.PushAsync(fullClassPage);
                         break;
                     case 7:

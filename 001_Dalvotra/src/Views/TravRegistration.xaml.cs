@@ -1615,7 +1615,7 @@ namespace Dalvotra.Views
 
                 await Task.Delay(TimeSpan.FromSeconds(2));
                 BluetoothRegistration.CanNavigateToStartUp = false;
-                await Navigation.PushAsync(new GridPage(GridPage.currentConnectInformation, GridPage.currentConnectInformation.IP));
+                await Navigation.PushAsync(new GridPage(GridPage.currentConnectInformation, GridPage.currentConnectInformation.IP, false));
                 App.MasterDetailPage.Master = new Menu(GridPage.currentConnectInformation, GridPage.currentConnectInformation.IP);
                 try
                 {

@@ -103,7 +103,7 @@ namespace Dalvotra.Views
                     ResultsFromSearchGrid.Children.Add(
                     new Image()
                     {
-                        Source = ImageSource.FromResource("Dalvotra.images.GreenCheck.png", null),
+                        Source = ImageSource.FromResource("Dalvotra.images.GreenCheck.png"),
                         Aspect = Aspect.AspectFit,
                         HorizontalOptions = LayoutOptions.Center,
                         VerticalOptions = LayoutOptions.Center,
@@ -115,7 +115,7 @@ namespace Dalvotra.Views
                     ResultsFromSearchGrid.Children.Add(
                     new Image()
                     {
-                        Source = ImageSource.FromResource("Dalvotra.images.RedX.png", null),
+                        Source = ImageSource.FromResource("Dalvotra.images.RedX.png"),
                         Aspect = Aspect.AspectFit,
                         HorizontalOptions = LayoutOptions.Center,
                         VerticalOptions = LayoutOptions.Center,

@@ -25,7 +25,7 @@ namespace Dalvotra.Views
         /// </summary>
         public SizableFontLabel StatusTextFromIDU;
 
-        public TravSearchSetupStartPage() : base(pageLockToPortraitMode:false, showConfirmExitPopupWhenGoingBack:true, showProgress:false)
+        public TravSearchSetupStartPage() : base(false, true, false)
         {
             InitializeComponent();
 
@@ -63,7 +63,7 @@ namespace Dalvotra.Views
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Children = {
                             new SizableFontLabel { VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, Margin = new Thickness(10, 0, 10, 0), MaxLines=3, FontSizeFactor=1.0, Text="Status"},
-                            StatusTextFromIDU = new SizableFontLabel { VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, Margin = new Thickness(10, 0, 10, 0), MaxLines=3, FontSizeFactor=1.25, Text="Status Text from IDU goes here"},
+                            (StatusTextFromIDU = new SizableFontLabel { VerticalOptions = LayoutOptions.Center, HorizontalOptions = LayoutOptions.Center, HorizontalTextAlignment = TextAlignment.Center, Margin = new Thickness(10, 0, 10, 0), MaxLines=3, FontSizeFactor=1.25, Text="Status Text from IDU goes here"}),
                         }
             };
 

@@ -31,7 +31,7 @@ namespace Dalvotra.Views
         /// Passes isTravWifiSetup to the base page, so the base page knows it hosts a WiFi setup
         /// step.
         /// </summary>
-        public TravWifiSetupBasePage() : base(isTravWifiSetup: true)
+        public TravWifiSetupBasePage() : base(true, _displayName, false, "SLMPro")
         {
             InitializeComponent();
         }
@@ -46,7 +46,7 @@ namespace Dalvotra.Views
             // A new status bar is created on every appearance. A subclass must let this run (call
             // base.OnAppearing first) before touching travWifiSetupStatusBar or calling
             // AddPageContent.
-            travWifiSetupStatusBar = new TravWifiSetupStatusBar();
+            travWifiSetupStatusBar = new TravWifiSetupStatusBar(false);
 
         }
 

@@ -233,7 +233,7 @@ namespace Dalvotra.Views
             base.NextButtonPressed();
             // Next always goes to the home page. The software-update path navigates from the
             // status handler instead.
-            TravHomePage travHomePage = new TravHomePage();
+            TravHomePage travHomePage = new TravHomePage(false);
             Navigation.PushAsync(travHomePage);
         }
 

@@ -33,10 +33,10 @@ namespace Dalvotra.Views
             };
             // Any nonzero value selects the stop image; only 0 shows the warning image.
             if (image == 0)
-                exclamationImage.Source = ImageSource.FromResource("Dalvotra.images.WarningImage.png", null);
+                exclamationImage.Source = ImageSource.FromResource("Dalvotra.images.WarningImage.png");
             else
             {
-                exclamationImage.Source = ImageSource.FromResource("Dalvotra.images.StopImage.png", null);
+                exclamationImage.Source = ImageSource.FromResource("Dalvotra.images.StopImage.png");
             }
             Label warningLabel = new Label()
             {

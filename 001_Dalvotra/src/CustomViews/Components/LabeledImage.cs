@@ -16,8 +16,8 @@ namespace Dalvotra.CustomViews.Components
         /// Static so all markers share the two resource images instead of loading them per
         /// instance.
         /// </summary>
-        static ImageSource uncheckedStatus = ImageSource.FromResource("Dalvotra.images.Step.png", null);
-        static ImageSource checkedStatus = ImageSource.FromResource("Dalvotra.images.StepDone.png", null);
+        static ImageSource uncheckedStatus = ImageSource.FromResource("Dalvotra.images.Step.png");
+        static ImageSource checkedStatus = ImageSource.FromResource("Dalvotra.images.StepDone.png");
 
         public LabeledImage(string title)
         {

@@ -26,17 +26,17 @@ namespace Dalvotra.CustomViews.ListViews
             // for both icon and signal strength.
             ChannelListings = new ObservableCollection<ChannelData>();
             ChannelListings.Add(new ChannelData
-            {VirtualChannel = "26", RFChannel = "26.1", ChannelIcon = ImageSource.FromResource("Dalvotra.images.AddAntennaButton.png",null),
-             CallSign ="KGCW-TV", Band="UHF", SignalStrength = ImageSource.FromResource("Dalvotra.images.AddAntennaButton.png",null), 
+            {VirtualChannel = "26", RFChannel = "26.1", ChannelIcon = ImageSource.FromResource("Dalvotra.images.AddAntennaButton.png"),
+             CallSign ="KGCW-TV", Band="UHF", SignalStrength = ImageSource.FromResource("Dalvotra.images.AddAntennaButton.png"), 
              Direction="NE 45", Distance="28 Miles"});
             ChannelListings.Add(new ChannelData
             {
                 VirtualChannel = "15",
                 RFChannel = "26.1",
-                ChannelIcon = ImageSource.FromResource("Dalvotra.images.AddAntennaButton.png", null),
+                ChannelIcon = ImageSource.FromResource("Dalvotra.images.AddAntennaButton.png"),
                 CallSign = "KYOU-TV",
                 Band = "UHF",
-                SignalStrength = ImageSource.FromResource("Dalvotra.images.AddAntennaButton.png", null),
+                SignalStrength = ImageSource.FromResource("Dalvotra.images.AddAntennaButton.png"),
                 Direction = "W 270",
                 Distance = "49.5 Miles"
             });

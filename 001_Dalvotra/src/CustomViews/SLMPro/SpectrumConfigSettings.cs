@@ -6,7 +6,6 @@ using Xamarin.Forms;
 
 namespace Dalvotra.CustomViews.SLMPro
 {
-    public delegate void BackgroundTapped();
     /// <summary>
     /// Spectrum settings panel with picker rows above a save/cancel bar; it rebuilds itself
     /// whenever the view model reports new options.

@@ -6,8 +6,6 @@ namespace Dalvotra.CustomViews.Trav
     public delegate void TestAllAction();
     public delegate void DrillDownAction();
     public delegate void UpdateSatelliteAction();
-    public delegate void BackButtonPress();
-    public delegate void NextButtonPress();
 
     /// <summary>
     /// Bottom back/next bar on a five-column grid: back in column 0, a decorative image across

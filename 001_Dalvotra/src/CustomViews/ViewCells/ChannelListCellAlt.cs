@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using Dalvotra.CustomViews.Components;
-using Dalvotra.Model;
 using Dalvotra.Utility;
 using Dalvotra.ViewModels;
 using Dalvotra.Views;

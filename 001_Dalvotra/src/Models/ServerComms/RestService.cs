@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Plugin.SecureStorage;
 using Dalvotra.Models.Location;
-using Dalvotra.Models.Managers;
 using Xamarin.Forms;
 
 namespace Dalvotra.Models.ServerComms

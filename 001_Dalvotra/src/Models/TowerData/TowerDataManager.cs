@@ -473,7 +473,7 @@ namespace Dalvotra.Models.TowerData
                 {
                     // Entries without a usable logo URL get the bundled resource image so every
                     // tower shows some logo.
-                    entry.Value.tower.networkImage = Xamarin.Forms.ImageSource.FromResource("Dalvotra.images.parking_32.png", null);
+                    entry.Value.tower.networkImage = Xamarin.Forms.ImageSource.FromResource("Dalvotra.images.parking_32.png");
                 }
                 if (entry.Value.responseData.shows != null)
                 {
@@ -551,7 +551,7 @@ namespace Dalvotra.Models.TowerData
                 }
                 else
                 {
-                    newTower.networkImage = Xamarin.Forms.ImageSource.FromResource("Dalvotra.images.parking_32.png", null);
+                    newTower.networkImage = Xamarin.Forms.ImageSource.FromResource("Dalvotra.images.parking_32.png");
                     localTowerData.Add(newTower);
                 }
                 if (tower.shows != null)

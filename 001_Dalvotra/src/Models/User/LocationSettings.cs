@@ -8,6 +8,6 @@ namespace Dalvotra.Models.User
     public struct LocationSettings
     {
         public bool UseGPS;
-        public Location ManualLocation;
+        public Xamarin.Essentials.Location ManualLocation;
     }
 }

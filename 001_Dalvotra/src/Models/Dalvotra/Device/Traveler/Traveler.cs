@@ -548,7 +548,7 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
         /// int32, then primary, alt one and alt two as int16 each, then the last-known-location
         /// flag and the orbitals-only flag.
         /// </summary>
-        public void StartSearch(int searchType, SatelliteConfig sattelliteConfig, Location location, bool lastKnownLocation = false, bool orbitalsOnly = false)
+        public void StartSearch(int searchType, SatelliteConfig sattelliteConfig, Xamarin.Essentials.Location location, bool lastKnownLocation = false, bool orbitalsOnly = false)
         {
 
             Console.WriteLine("Search Started");

@@ -1,0 +1,326 @@
+using System;
+using System.Threading.Tasks;
+using Plugin.SecureStorage;
+using Rollbar;
+using Xamarin.Forms;
+
+namespace Dalvotra
+{
+    /// <summary>
+    /// Joins the CodeScannerPage parts. The constructor (CodeScannerPage.xaml.cs) builds the page
+    /// in code on the layout of InitializeComponent (CodeScannerPage.2.xaml.cs) and wires handlers
+    /// under names the other parts give other names. CodeScannerPage.7.xaml.cs carries two of them
+    /// under the wired names now; the other three were moved here from copies that stay out of the
+    /// build: CodeScannerPage.3.xaml.cs (another app's Active Directory sign-in, and it repeats
+    /// members of CodeScannerPage.xaml.cs) and CodeScannerPage.4.xaml.cs (its other members are
+    /// wired by nothing, and one calls SendSupportRequest, which exists nowhere).
+    /// </summary>
+    public partial class CodeScannerPage : ContentPage
+    {
+        // Created by InitializeComponent (CodeScannerPage.2.xaml.cs).
+        StackLayout layout;
+        Grid grid;
+        StackLayout content;
+
+        // The constructor switches between the scan, support and connect-type views by hiding
+        // and showing these stacks; it places neither of them.
+        StackLayout supportStack = new StackLayout();
+        StackLayout connectTypeStack = new StackLayout();
+
+        // Created by the constructor; the handlers add and remove them on content.
+        Label topBlueLabel;
+        Label secondaryLabel;
+        Label ssidLabel;
+        Label networkPasswordLabel;
+        Label myUnitIsNotListed;
+        Button ContinueButton;
+        Label supportText;
+        Label supportPowerOn;
+        Label turnOffMobileData;
+        Label thisHelpedMe;
+        Label ContactSupport;
+        Label SupportNumberValueLabel;
+        Button supportContinue;
+        Grid datagrid;
+        Button ContinueButton1;
+        StackLayout optionsStack;
+        Grid datagrid1;
+
+        // The tap lock (ButtonClicked) is released one second after a handler; the parts name
+        // the timer callback differently.
+        bool ResetButtonClicked()
+        {
+            ButtonClicked = false;
+            return false;
+        }
+
+        bool ResetTapBool() => ResetButtonClicked();
+        bool ChangeIsBusy() => ResetButtonClicked();
+
+        // The page's internet check (CodeScannerPage.2.xaml.cs) under the name
+        // CodeScannerPage.7.xaml.cs calls.
+        Task<bool> checkInternetConnection() => CheckInternetConnectionAsync();
+
+        // Continue (CodeScannerPage.7.xaml.cs) looks for the unit at hostIP the way the device
+        // search of AddDevicePage does: the unit answers hostIP/dalvotra.ico ...
+        Task<string> getInformation()
+        {
+            return DependencyService.Get<INetworkDiscovery>().NetworkPingAsync(hostIP + "/dalvotra.ico");
+        }
+
+        // ... and does not answer hostIP/models/ifthisworksthisisntus.html ("Invalid").
+        Task<string> recieveDataInformation()
+        {
+            return DependencyService.Get<INetworkDiscovery>().NetworkPingAsync(hostIP + "/models/ifthisworksthisisntus.html");
+        }
+
+        // "Close" after the setup (ContinueButton1). Moved from CodeScannerPage.3.xaml.cs
+        // (ContinueButton_ClickedAsync).
+        async void OnCloseButtonClicked(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!ButtonClicked)
+                {
+                    ButtonClicked = true;
+
+                    // Only a successful setup of a TH2 unit writes the product row and the
+                    // secure-storage flags; a plain successful setup only stores ModelValue before
+                    // moving on.
+                    if (TH2Unit && unitSetupSuccessful)
+                    {
+                        // type stays empty when model is null or when no rule matches, and that
+                        // empty string is then saved as ModelImageFileName.
+                        string type = "";
+                        if (newConnectInformation.model != null)
+                        {
+                            // The product string is checked before the model name, so a product
+                            // containing "WF2-TH2" or starting with "GW" wins over any model
+                            // match.
+                            if (newConnectInformation.product != null)
+                            {
+                                if (newConnectInformation.product.Contains("WF2-TH2"))
+                                {
+                                    type = "ConnecT20";
+                                }
+                                else if (newConnectInformation.product.StartsWith("GW"))
+                                {
+                                    type = "Gateway";
+                                }
+                                else if (newConnectInformation.model.Equals("Dalvotra Connect 2.0") || (newConnectInformation.model.Contains("ConnecT") && newConnectInformation.model.Contains("2")))
+                                {
+                                    type = "ConnecT20";
+                                }
+                                else if (newConnectInformation.model.Equals("Dalvotra ConnecT 4G") || (newConnectInformation.model.Contains("ConnecT") && newConnectInformation.model.Contains("4G")) || newConnectInformation.model.Contains("Marine"))
+                                {
+                                    type = "ConnecT4G1";
+                                }
+                                else if (newConnectInformation.model.Equals("Dalvotra ConnecT WF1") || (newConnectInformation.model.Contains("ConnecT")))
+                                {
+                                    type = "ConnecTWF1";
+                                }
+                            }
+                            else if (newConnectInformation.model.Equals("Dalvotra Connect 2.0") || (newConnectInformation.model.Contains("ConnecT") && newConnectInformation.model.Contains("2")))
+                            {
+                                type = "ConnecT20";
+                            }
+                            else if (newConnectInformation.model.Equals("Dalvotra ConnecT 4G") || (newConnectInformation.model.Contains("ConnecT") && newConnectInformation.model.Contains("4G")) || newConnectInformation.model.Contains("Marine"))
+                            {
+                                type = "ConnecT4G1";
+                            }
+                            else if (newConnectInformation.model.Equals("Dalvotra ConnecT WF1") || (newConnectInformation.model.Contains("ConnecT")))
+                            {
+                                type = "ConnecTWF1";
+                            }
+                        }
+
+                        // Id 0 and changeNickname true mean no stored row has this serial number
+                        // yet.
+                        int savePasswordId = 0;
+                        bool changeNickname = true;
+                        string currentNickname = "";
+
+                        // Every row is scanned with no break, so if several rows share the serial
+                        // number, the last match gives the Id and nickname that are kept.
+                        foreach (DalvotraProduct p in App.connection.Table<DalvotraProduct>())
+                        {
+                            if (newConnectInformation.board.serial_no.Equals(p.SerialNumber))
+                            {
+                                savePasswordId = p.Id;
+                                currentNickname = p.nickname;
+                                changeNickname = false;
+                            }
+                        }
+
+                        // A unit that is new to the list gets a fresh row with no nickname; a
+                        // known unit keeps its Id and nickname and gets a new password and image
+                        // type.
+                        if (changeNickname)
+                        {
+                            var wp = new DalvotraProduct()
+                            {
+                                AdminPassword = adminPassword,
+                                SerialNumber = newConnectInformation.board.serial_no,
+                                ModelImageFileName = type,
+                            };
+
+                            App.connection.Insert(wp);
+                        }
+                        else
+                        {
+                            var wp = new DalvotraProduct()
+                            {
+                                AdminPassword = adminPassword,
+                                SerialNumber = newConnectInformation.board.serial_no,
+                                Id = savePasswordId,
+                                ModelImageFileName = type,
+                                nickname = currentNickname
+                            };
+
+                            // The row is matched by Id, so it is replaced in place and no
+                            // duplicate is added for a serial number that is already stored.
+                            App.connection.InsertOrReplace(wp);
+                        }
+
+                        CrossSecureStorage.Current.SetValue("HasConnecT", "True");
+                        CrossSecureStorage.Current.SetValue("Variant", "TH2");
+                        CrossSecureStorage.Current.SetValue("ModelValue", modeltype);
+
+                        App.displayBLECodeScanError = false;
+
+                        // The main screen is put beneath this page before it is popped, so Back
+                        // never returns to the scanner.
+                        Navigation.InsertPageBefore(new GridPage(newConnectInformation, hostIP, false), this);
+                        // The menu is rebuilt around the new connection so that it points at the
+                        // same unit and host as the main screen.
+                        App.MasterDetailPage.Master = new Menu(newConnectInformation, hostIP);
+                        await Navigation.PopAsync();
+                    }
+                    else if (unitSetupSuccessful)
+                    {
+                        CrossSecureStorage.Current.SetValue("ModelValue", modeltype);
+                        App.displayBLECodeScanError = false;
+
+                        Navigation.InsertPageBefore(new GridPage(newConnectInformation, hostIP, false), this);
+                        App.MasterDetailPage.Master = new Menu(newConnectInformation, hostIP);
+                        await Navigation.PopAsync();
+                    }
+                    else
+                    {
+                        //Returns us to the AddDevicePage if the password changes were unsuccessful
+                        ConnectInformation c = new ConnectInformation();
+                        App.displayBLECodeScanError = false;
+                        Navigation.InsertPageBefore(new AddDevicePage(false, c), this);
+                        await Navigation.PopAsync();
+                    }
+
+                }
+            }
+            catch (Exception ex)
+            {
+                Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Error, ex);
+                if (App.displayErrorMSG)
+                {
+                    Console.WriteLine(ex.ToString());
+
+                    PopupPage appError = new PopupPage(true);
+                    appError.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
+
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(appError);
+                }
+                // ButtonClicked is cleared only by the timer: on a successful path this handler
+                // never resets it, and the page is popped instead.
+                Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), ResetTapBool);
+            }
+        }
+
+        // "Not Now" to buying data (datagrid). Moved from CodeScannerPage.3.xaml.cs
+        // (ThisHelpedMe_Tapped).
+        /// <summary>
+        /// This replaces the troubleshooting help with a success message and the continue button;
+        /// the wording depends on TH2Unit.
+        /// </summary>
+        void OnNotNowClicked(object sender, EventArgs e)
+        {
+            try
+            {
+                if (!ButtonClicked)
+                {
+                    ButtonClicked = true;
+                    content.Children.Remove(supportText);
+                    content.Children.Remove(datagrid);
+                    topBlueLabel.Text = "Success!";
+                    if (TH2Unit)
+                    {
+                        secondaryLabel.Text = "You have finished setting up the Runs with Togo unit!";
+                    }
+                    else
+                    {
+                        secondaryLabel.Text = "You have finished setting up the ConnecT unit!";
+                    }
+                    // ContinueButton1 is added only here, after the help panel has been removed.
+                    content.Children.Add(ContinueButton1);
+                    Device.StartTimer(TimeSpan.FromSeconds(1), ResetTapBool);
+                }
+            }
+            catch (Exception ex)
+            {
+                Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Error, ex);
+                if (App.displayErrorMSG)
+                {
+                    Console.WriteLine(ex.ToString());
+
+                    PopupPage appError = new PopupPage(true);
+                    appError.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
+
+                    Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(appError);
+                }
+                Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), ResetTapBool);
+            }
+        }
+
+        // "Skip" on the buy-data options (datagrid1). Moved from CodeScannerPage.4.xaml.cs
+        // (OnSkipDataPlanClicked).
+        /// <summary>
+        /// ButtonClicked guards against repeated taps; every path that sets it must start the
+        /// one-second ResetButtonClicked timer or all guarded buttons stay disabled.
+        /// </summary>
+        async void OnSkipClicked(object sender, EventArgs e) {
+            try
+            {
+                // A tap while ButtonClicked is set does nothing, so taps within about a second of
+                // the last handled one are ignored.
+                if (!ButtonClicked) {
+                    ButtonClicked = true;
+                    content.Children.Remove(supportText);
+                    content.Children.Remove(optionsStack);
+                    content.Children.Remove(datagrid1);
+                    topBlueLabel.Text = "Success!";
+                    if (TH2Unit) {
+                        secondaryLabel.Text = "You have finished setting up the Runs with Togo unit!";
+                    } else {
+                        secondaryLabel.Text = "You have finished setting up the ConnecT unit!";
+                    }
+                    // The same success layout is built after a purchase; the two must be kept in
+                    // step.
+                    content.Children.Add(ContinueButton1);
+                    Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
+                }
+            }
+            catch (Exception ex)
+            {
+                Rollbar.RollbarLocator.RollbarInstance.Log(ErrorLevel.Info, ex);
+                if (App.displayErrorMSG)
+                {
+                    Console.WriteLine(ex.ToString());
+                    PopupPage popup = new PopupPage(true);
+                    popup.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popup, true);
+                }
+                // The catch also starts the reset timer, because the exception may come after
+                // ButtonClicked was set and would otherwise leave it stuck true.
+                Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
+            }
+        }
+    }
+}
