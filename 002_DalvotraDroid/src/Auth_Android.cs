@@ -5,6 +5,7 @@ using RestSharp;
 using Dalvotra;
 using Dalvotra.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.Auth_Android))]
 namespace Dalvotra.Droid
 {
     public class Auth_Android : IAuth

@@ -3,6 +3,7 @@ using Xamarin.Forms;
 using Dalvotra;
 using Dalvotra.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.CloseApplication_Android))]
 namespace Dalvotra.Droid
 {
     class CloseApplication_Android : ICloseApplication

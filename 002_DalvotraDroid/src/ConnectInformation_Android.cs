@@ -4,6 +4,7 @@ using System;
 using Dalvotra;
 using Dalvotra.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.ConnectInformation_Android))]
 namespace Dalvotra.Droid
 {
     class ConnectInformation_Android: IConnectInformation

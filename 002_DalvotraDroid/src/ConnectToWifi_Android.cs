@@ -10,6 +10,7 @@ using Plugin.SecureStorage;
 using Dalvotra;
 using Plugin.Fingerprint.Abstractions;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.ConnectToWifi_Android))]
 namespace Dalvotra.Droid
 {
     public class ConnectToWifi_Android : IConnectToWifi

@@ -7,6 +7,7 @@ using RestSharp;
 using Dalvotra;
 using Dalvotra.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.ContactUs_Android))]
 namespace Dalvotra.Droid
 {
     public class ContactUs_Android : IContactUs

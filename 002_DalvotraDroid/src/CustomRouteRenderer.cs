@@ -8,6 +8,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Maps.Android;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Dalvotra.CustomRouteMap), typeof(Dalvotra.Droid.CustomRouteRenderer))]
 namespace Dalvotra.Droid
 {
     public class CustomRouteRenderer : MapRenderer

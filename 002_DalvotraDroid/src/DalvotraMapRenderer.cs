@@ -12,6 +12,7 @@ using Xamarin.Forms.Maps;
 using Xamarin.Forms.Maps.Android;
 
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Dalvotra.DalvotraMap), typeof(Dalvotra.Droid.DalvotraMapRenderer))]
 namespace Dalvotra.Droid
 {
     public class DalvotraMapRenderer : Xamarin.Forms.Maps.Android.MapRenderer, GoogleMap.IInfoWindowAdapter

@@ -5,6 +5,7 @@ using Xamarin.Forms;
 using Dalvotra;
 using Dalvotra.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.DatabaseConnection_Android))]
 namespace Dalvotra.Droid
 {
     public class DatabaseConnection_Android : IDatabaseConnection

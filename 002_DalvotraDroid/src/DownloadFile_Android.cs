@@ -6,6 +6,7 @@ using Dalvotra;
 using Dalvotra.Droid;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.DownloadFile_Android))]
 namespace Dalvotra.Droid
 {
     class DownloadFile_Android : IDownloadFile

@@ -12,6 +12,7 @@ using Dalvotra;
 using Dalvotra.Droid;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.FileSaver_Android))]
 namespace Dalvotra.Droid
 {
     public class FileSaver_Android : IFileSave

@@ -6,6 +6,7 @@ using System.Net;
 using Dalvotra.Droid;
 using Dalvotra.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.GeoFence_Android))]
 namespace Dalvotra.Droid
 {
     public class GeoFence_Android : IGeoFence

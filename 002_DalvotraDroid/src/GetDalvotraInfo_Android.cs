@@ -4,6 +4,7 @@ using System.Net.Http;
 using Dalvotra;
 using Dalvotra.Droid;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.GetDalvotraInfo_Android))]
 namespace Dalvotra.Droid
 {
     public class GetDalvotraInfo_Android : IGetDalvotraInfo

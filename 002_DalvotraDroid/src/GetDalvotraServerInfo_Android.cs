@@ -11,6 +11,7 @@ using Xamarin.Forms;
 using Plugin.SecureStorage;
 using System.Threading;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.GetDalvotraServerInfo_Android))]
 namespace Dalvotra.Droid
 {
     /// <summary>

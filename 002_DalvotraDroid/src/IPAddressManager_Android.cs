@@ -6,6 +6,7 @@ using Android.Widget;
 using Dalvotra.Models;
 using Dalvotra.Utility;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.IPAddressManager_Android))]
 namespace Dalvotra.Droid
 {
     class IPAddressManager_Android : IIPAddressManager

@@ -7,6 +7,7 @@ using Dalvotra.Models;
 
 using Newtonsoft.Json;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.IUDPConnectGPS_Android))]
 namespace Dalvotra.Droid
 {
     /// <summary>

@@ -5,6 +5,7 @@ using RestSharp;
 using System.Net.Sockets;
 using Dalvotra.Interfaces;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.NetworkDiscovery_Android))]
 namespace Dalvotra.Droid
 {
     /// <summary>

@@ -9,6 +9,7 @@ using RestSharp;
 using Xamarin.Forms;
 using Plugin.SecureStorage;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.OTAUpdate_Android))]
 namespace Dalvotra.Droid
 {
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using ZXing.Mobile;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.QrScanner_Android))]
 namespace Dalvotra.Droid
 {
     public class QrScanner_Android : IQrScanningService

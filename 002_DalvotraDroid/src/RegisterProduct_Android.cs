@@ -5,6 +5,7 @@ using RestSharp;
 using Newtonsoft.Json;
 using Plugin.SecureStorage;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.RegisterProduct_Android))]
 namespace Dalvotra.Droid
 {
     public class RegisterProduct_Android : IRegisterProduct

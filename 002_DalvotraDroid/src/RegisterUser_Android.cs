@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using Plugin.SecureStorage;
 
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.RegisterUser_Android))]
 namespace Dalvotra.Droid
 {
     public class RegisterUser_Android : IRegisterUser

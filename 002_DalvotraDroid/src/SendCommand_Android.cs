@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using System.Threading.Tasks;
 using System.Net.Http;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.SendCommand_Android))]
 namespace Dalvotra.Droid
 {
     class SendCommand_Android : ISendCommand

@@ -5,6 +5,7 @@ using RestSharp;
 using Newtonsoft.Json;
 using Plugin.SecureStorage;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.ServerLogin_Android))]
 namespace Dalvotra.Droid
 {
     public class ServerLogin_Android : IServerLogin

@@ -13,6 +13,7 @@ using Xamarin.Forms.Platform.Android;
 using Color = Xamarin.Forms.Color;
 using GoogleMap = Android.Gms.Maps.GoogleMap;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Dalvotra.CustomViews.MapViews.CustomMap), typeof(Dalvotra.Droid.CustomRenderers.CustomMapRenderer))]
 namespace Dalvotra.Droid.CustomRenderers
 {
     public class CustomMapRenderer : MapRenderer, GoogleMap.IInfoWindowAdapter
@@ -125,7 +126,7 @@ namespace Dalvotra.Droid.CustomRenderers
                 // icon.
                 switch (customPin.signalLevel)
                 {
-                    case CustomPin.SignalLevel.None:
+                    case CustomPin.SignalLevel.na:
                         var imageBitmapNone =
                             Android.Graphics.BitmapFactory.DecodeResource(Resources, Resource.Mipmap.signal_level_none);
                         var smallMarkerNone =
@@ -134,7 +135,7 @@ namespace Dalvotra.Droid.CustomRenderers
                         marker.SetIcon(iconNone);
 
                         break;
-                    case CustomPin.SignalLevel.Low:
+                    case CustomPin.SignalLevel.low:
                         var imageBitmapBars1 =
                             Android.Graphics.BitmapFactory.DecodeResource(Resources, Resource.Mipmap.signal_level_low);
                         var smallMarkerBars1 =
@@ -143,7 +144,7 @@ namespace Dalvotra.Droid.CustomRenderers
                         marker.SetIcon(iconBars1);
 
                         break;
-                    case CustomPin.SignalLevel.Medium:
+                    case CustomPin.SignalLevel.medium:
                         var imageBitmapBars2 = Android.Graphics.BitmapFactory.DecodeResource(Resources,
                             Resource.Mipmap.signal_level_medium);
                         var smallMarkerBars2 =
@@ -152,7 +153,7 @@ namespace Dalvotra.Droid.CustomRenderers
                         marker.SetIcon(iconBars2);
                         break;
 
-                    case CustomPin.SignalLevel.Full:
+                    case CustomPin.SignalLevel.high:
                         var imageBitmapBars3 = Android.Graphics.BitmapFactory.DecodeResource(Resources,
                             Resource.Mipmap.signal_level_high);
                         var smallMarkerBars3 =

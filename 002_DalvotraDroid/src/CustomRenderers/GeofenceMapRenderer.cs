@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using Android.Widget;
 using Dalvotra;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Dalvotra.CustomViews.MapViews.GeofenceMap), typeof(Dalvotra.Droid.CustomRenderers.GeofenceMapRenderer))]
 namespace Dalvotra.Droid.CustomRenderers
 
 {

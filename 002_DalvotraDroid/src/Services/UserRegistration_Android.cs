@@ -4,6 +4,7 @@ using RestSharp;
 using Dalvotra.Models;
 using Newtonsoft.Json;
 
+[assembly: Xamarin.Forms.Dependency(typeof(Dalvotra.Droid.Services.UserRegistration_Android))]
 namespace Dalvotra.Droid.Services
 {
     /// <summary>

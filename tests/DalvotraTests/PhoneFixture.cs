@@ -1,0 +1,36 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+// The app keeps process-wide state (the main-thread queue, App's statics), so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DalvotraTests
+{
+    // A phone with fresh app data (HOME) and a GPS fix, as a user's first run.
+    public abstract class PhoneTest
+    {
+        protected readonly Dalvotra.Phone.Phone Phone = new Dalvotra.Phone.Phone();
+
+        protected PhoneTest()
+        {
+            var home = Path.Combine(Path.GetTempPath(), "dalvotra-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("DALVOTRA_GPS", "40.7128,-74.0060");
+        }
+
+        protected string Page => Phone.Screen()[0].Text;
+
+        protected bool Shows(string text) => Phone.Screen().Any(l => l.Text.Contains(text));
+
+        // Waits (up to the given seconds) until the screen is the named page.
+        protected void WaitFor(string page, double seconds = 20)
+        {
+            for (double waited = 0; waited < seconds && !Page.StartsWith("== " + page); waited += 0.5)
+                Phone.Wait(0.5);
+            Assert.StartsWith("== " + page, Page);
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using Xunit;
+
+namespace DalvotraTests
+{
+    public class StartTests : PhoneTest
+    {
+        [Fact]
+        public void FirstRunAsksForTheTermsThenGoesOnToLoginAndRemembersThem()
+        {
+            Phone.Start();
+            WaitFor("TermsAndConditions");
+
+            Phone.Tap("Dalvotra.images.AcceptButton.png");
+            WaitFor("LoginStartUp", 2);
+            // Offline with no devices, start-up goes on to the account page.
+            WaitFor("AccountPage");
+            Assert.True(Shows("[Sign In]"));
+
+            Phone.Stop();
+            Phone.Start();
+            WaitFor("LoginStartUp", 2);
+            WaitFor("AccountPage");
+        }
+
+        [Fact]
+        public void DecliningTheTermsSaysTheyMustBeAccepted()
+        {
+            Phone.Start();
+            WaitFor("TermsAndConditions");
+
+            Phone.Tap("Dalvotra.images.DeclineButton.png");
+            WaitFor("PopupPage", 2);
+            Assert.True(Shows("You must accept the Terms and Conditions"));
+
+            Phone.Back();
+            WaitFor("TermsAndConditions", 2);
+        }
+    }
+}
