@@ -26,9 +26,11 @@ namespace Dalvotra.Phone
 
         public List<Line> Lines { get; private set; } = new List<Line>();
 
-        // Starts the app as Android does: the application, then the launcher activity.
+        // Starts the app as Android does: the application, then the launcher activity. The Bluetooth LE
+        // devices that DALVOTRA_BLE names are within reach.
         public void Start()
         {
+            Peripherals.Nearby.Update();
             if (PopupNavigation.Instance.PopupStack.Count > 0)
                 PopupNavigation.Instance.PopAllAsync(false);
             HeadlessPlatform.BeginInvokeOnMainThread(() =>
