@@ -101,7 +101,12 @@ namespace Xamarin.Forms.Platform.Android
                     before[i].SendDisappearing();
             foreach (var page in now)
                 if (!before.Contains(page))
+                {
+                    // A page is shown at the screen's size, as its renderer lays it out.
+                    if (page.Width < 0)
+                        page.Layout(new Rectangle(Point.Zero, Xamarin.Forms.Device.Info.ScaledScreenSize));
                     page.SendAppearing();
+                }
         }
 
         static void Add(Page page, List<Page> pages)

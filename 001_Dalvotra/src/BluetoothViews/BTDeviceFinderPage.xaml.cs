@@ -314,6 +314,9 @@ namespace Dalvotra.BluetoothViews
                             await Navigation.PopAsync();
                         });
                         break;
+                    case DalvotraDevice.SLMPro:
+                        await Navigation.PushAsync(new SPHomePage());
+                        break;
                     default:
                         break;
                 }
