@@ -44,7 +44,7 @@ namespace Dalvotra.Peripherals
         public abstract string Model { get; }
         public abstract string Serial { get; }
         public virtual string HardwareRevision => "B";
-        public virtual string FirmwareRevision => "1.4.0";
+        public virtual string FirmwareRevision => "2.1.0";
         public virtual string SoftwareRevision => "1.4.0";
 
         public void Connected(IPeripheralLink link)

@@ -13,7 +13,7 @@ namespace Dalvotra.Peripherals
         static readonly Dictionary<string, Func<IPeripheral>> kinds = new Dictionary<string, Func<IPeripheral>>
         {
             ["slmpro"] = () => new Meter("D0:5F:B8:4C:21:07", "SLM PRO", "SLM-PRO", "SP20417"),
-            ["smartwave"] = () => new Meter("00:17:1A:0B:0C:0D", "SW30871-00171A0B0C0D", "TH-3000", "SW30871"),
+            ["smartwave"] = () => new Meter("00:17:1A:0B:0C:0D", "SW30871-00171A0B0C0D", "TH-3000", "00171A0B0C0D"),
             ["traveler"] = () => new Traveler("00:17:1A:0E:0F:10", "TV40012-00171A0E0F10", "TV40012"),
         };
         static readonly Dictionary<string, IPeripheral> devices = new Dictionary<string, IPeripheral>();
