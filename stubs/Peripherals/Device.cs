@@ -54,6 +54,7 @@ namespace Dalvotra.Peripherals
                 subscribed.Clear();
                 this.link = link;
             }
+            Started();
         }
 
         public void Disconnected()
@@ -88,6 +89,11 @@ namespace Dalvotra.Peripherals
 
         // Values that are read rather than notified; null: the characteristic can't be read.
         protected virtual byte[] ReadValue(Guid service, Guid characteristic) => null;
+
+        // A phone connected.
+        protected virtual void Started()
+        {
+        }
 
         // The connection ended: work in progress stops.
         protected virtual void Reset()

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using Android.Bluetooth.StandIn;
 
 namespace Dalvotra.Peripherals
@@ -49,6 +50,7 @@ namespace Dalvotra.Peripherals
         int oduState = OduStowed;
         // Azimuth, elevation, skew (hundredths of a degree).
         readonly int[] angles = new int[3];
+        Timer heartbeat;
 
         public Traveler(string address, string name, string serial) : base(address, name)
         {
@@ -69,6 +71,19 @@ namespace Dalvotra.Peripherals
         public override string Model => "TRAVELER";
         public override string Serial { get; }
         string Mac => Name.Substring(8);
+
+        // While connected, the indoor unit reports its status, the dish's state and its angles every 2 s.
+        protected override void Started() =>
+            heartbeat = new Timer(_ => { lock (gate) Report(); }, null, 2000, 2000);
+
+        protected override void Reset() => heartbeat?.Dispose();
+
+        void Report()
+        {
+            SendIduStatus(iduStatus);
+            SendOduStatus(CommandComplete, oduState);
+            SendAngles();
+        }
 
         protected override byte[] ReadValue(Guid service, Guid characteristic)
         {
@@ -156,9 +171,7 @@ namespace Dalvotra.Peripherals
                     string[] info = { Serial, "1.0.4", "3.2.1", Mac, Address.Replace(":", ""), "2026-03-02", "IDU7", "C2", "D1" };
                     for (int field = 0; field < info.Length; field++)
                         Notify(Idu, IduInfo, new[] { (byte)field }.Concat(Encoding.ASCII.GetBytes(info[field])).ToArray());
-                    SendIduStatus(iduStatus);
-                    SendOduStatus(CommandComplete, oduState);
-                    SendAngles();
+                    Report();
                     OtaReport();
                     break;
                 case 0x02:
