@@ -219,7 +219,7 @@ namespace Dalvotra.Peripherals
             SendIduStatus(Searching);
             SendOduStatus(CommandInProgress, OduSearching);
             double west = primary == -6150 ? 61.5 : -primary / 100.0;
-            double lat = latitude * Math.PI / 180, delta = (-west - longitude) * Math.PI / 180;
+            double lat = latitude * Math.PI / 180, delta = (longitude + west) * Math.PI / 180;
             double c = Math.Cos(delta) * Math.Cos(lat);
             double elevation = Math.Atan((c - 0.1512) / Math.Sqrt(1 - c * c)) * 180 / Math.PI;
             double azimuth = 180 + Math.Atan(Math.Tan(delta) / Math.Sin(lat)) * 180 / Math.PI;
