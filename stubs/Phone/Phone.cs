@@ -30,6 +30,9 @@ namespace Dalvotra.Phone
         // devices that DALVOTRA_BLE names are within reach.
         public void Start()
         {
+            // Android gives each app a files folder (SpecialFolder.Personal, where the app keeps its SQLite file);
+            // here it is $HOME/Documents, and .NET answers "" for it (the working folder) until it exists.
+            System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
             Peripherals.Nearby.Update();
             if (PopupNavigation.Instance.PopupStack.Count > 0)
                 PopupNavigation.Instance.PopAllAsync(false);
@@ -145,7 +148,8 @@ namespace Dalvotra.Phone
                     return;
             }
             int before = Lines.Count;
-            foreach (var child in Children(element))
+            // A frame or content view can be empty (a null Content).
+            foreach (var child in Children(element).Where(c => c != null))
                 Walk(child);
             // A tappable layout with no tappable line of its own is one line, tapped as a whole.
             if (tap != null && !Lines.Skip(before).Any(l => l.Tap != null))

@@ -32,5 +32,13 @@ namespace DalvotraTests
                 Phone.Wait(0.5);
             Assert.StartsWith("== " + page, Page);
         }
+
+        // Waits (up to the given seconds) until the screen shows the text.
+        protected void WaitForText(string text, double seconds = 20)
+        {
+            for (double waited = 0; waited < seconds && !Shows(text); waited += 0.5)
+                Phone.Wait(0.5);
+            Assert.True(Shows(text), $"not on screen: {text}\n{Phone.Show()}");
+        }
     }
 }

@@ -1,0 +1,80 @@
+using System;
+using Dalvotra;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace DalvotraTests
+{
+    // The Bluetooth LE devices: stand-in peripherals (stubs/Peripherals) within the phone's reach by DALVOTRA_BLE.
+    public class BluetoothTests : PhoneTest
+    {
+        public BluetoothTests()
+        {
+            Environment.SetEnvironmentVariable("DALVOTRA_BLE", "slmpro,smartwave,traveler");
+        }
+
+        // A first run to the add-device page, offline: the terms, then start-up ends on the account page, whose menu's
+        // Add Device opens the add-device page when there is no internet.
+        void OpenAddDevicePage()
+        {
+            Phone.Start();
+            WaitFor("TermsAndConditions");
+            Phone.Tap("Dalvotra.images.AcceptButton.png");
+            WaitFor("AccountPage");
+            // That account page has no menu button and turns the menu's swipe off, so the menu is opened here.
+            HeadlessPlatform.BeginInvokeOnMainThread(() => App.MasterDetailPage.IsPresented = true);
+            Phone.Wait(0.5);
+            Phone.Tap("Add Device");
+            WaitFor("AddDevicePage");
+        }
+
+        // The Bluetooth scan lists the SLM Pro (the SmartWave and the Traveler are listed only when the web API
+        // knows them); choosing it connects and opens its home page.
+        void ConnectTheSlmPro()
+        {
+            OpenAddDevicePage();
+            Phone.Tap("Dalvotra.images.BTScanButton.png");
+            WaitFor("BTDeviceFinderPage", 2);
+            WaitForText("[row SLMPro]", 5);
+            Phone.Tap("SLMPro");
+            WaitFor("SPHomePage", 10);
+            Assert.True(Shows("SLMPro: Connected"));
+        }
+
+        [Fact]
+        public void TheBluetoothScanFindsTheSlmProAndItsHomePageShowsWhatTheMeterReports()
+        {
+            ConnectTheSlmPro();
+
+            // The app reads the meter's device information a second after finding its services; About shows it.
+            Phone.Wait(2);
+            Phone.Tap("Dalvotra.images.AboutButton.png");
+            WaitFor("SPAboutPage", 5);
+            WaitForText("[row Model# | SLM-PRO]", 5);
+            Assert.True(Shows("[row Serial# | SP20417]"));
+            Assert.True(Shows("[row Software Version | 1.4.0]"));
+            Phone.Back();
+            WaitFor("SPHomePage", 5);
+        }
+
+        [Fact]
+        public void TheDashboardListsTheConnectedSlmPro()
+        {
+            ConnectTheSlmPro();
+            // Leaving its home page updates the menu, which keeps the connected meter among the saved devices.
+            Phone.Back();
+            WaitFor("BTDeviceFinderPage", 5);
+            HeadlessPlatform.BeginInvokeOnMainThread(() => App.MasterDetailPage.IsPresented = true);
+            Phone.Wait(0.5);
+            Assert.True(Shows("[SLM Pro]"));
+            Phone.Tap("Add Device");
+            WaitFor("AddDevicePage");
+            Phone.Tap("Cancel");
+            WaitFor("GridPage", 5);
+            Assert.True(Shows("[Device Paired]"));
+
+            Phone.Tap("Device Paired");
+            WaitFor("SPHomePage", 5);
+        }
+    }
+}
