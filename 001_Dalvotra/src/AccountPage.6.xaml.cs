@@ -50,17 +50,16 @@ namespace Dalvotra
                         {
                         }
 
-                        // A stored user token is only trusted if a new DalvotraWebServer comes
-                        // back with a non-null countries list; a null list or any exception counts
-                        // as signed out.
+                        // A stored user token is only trusted if the countries list comes back
+                        // for it; a null list or any exception counts as signed out.
                         if (CrossSecureStorage.Current.HasKey("userToken"))
                         {
                             try
                             {
-                                // The server object is built on a worker thread so its network
-                                // calls do not block the UI thread, and the layout work below
+                                // The countries are asked for on a worker thread so the network
+                                // call does not block the UI thread, and the layout work below
                                 // resumes on the UI context.
-                                if ((await Task.Run(() => { return new DalvotraWebServer(); })).countries != null)
+                                if ((await Task.Run(() => { return DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.dalvotra.example/v2/locations/countries"); })).countries != null)
                                 {
                                     contentstack.Children.Add(loggedInLayout);
 
@@ -229,7 +228,7 @@ namespace Dalvotra
                                         // fetched through ResetTogoToken.
                                         try
                                         {
-                                            if ((await Task.Run(() => { return new DalvotraWebServer(); })).countries == null)
+                                            if ((await Task.Run(() => { return DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.dalvotra.example/v2/locations/countries"); })).countries == null)
                                             {
                                                 // client_id and client_secret fall back to null when
                                                 // they are not stored.
@@ -247,8 +246,8 @@ namespace Dalvotra
                                         }
                                         catch
                                         {
-                                            // If building the server object throws, the fallback
-                                            // is ResetDalvotraToken instead of ResetTogoToken.
+                                            // If the check throws, the fallback is
+                                            // ResetDalvotraToken instead of ResetTogoToken.
                                             workingIDs workingID = new workingIDs { id = CrossSecureStorage.Current.GetValue("client_id", null), secret = CrossSecureStorage.Current.GetValue("client_secret", null) };
                                             tokenResponse tempToken = await Task.Run(workingID.ResetDalvotraToken);
 
@@ -311,7 +310,7 @@ namespace Dalvotra
                                 {
                                     try
                                     {
-                                        if ((await Task.Run(() => { return new DalvotraWebServer(); })).countries == null)
+                                        if ((await Task.Run(() => { return DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.dalvotra.example/v2/locations/countries"); })).countries == null)
                                         {
                                             workingIDs newWebSite = new workingIDs { id = CrossSecureStorage.Current.GetValue("client_id", null), secret = CrossSecureStorage.Current.GetValue("client_secret", null) };
                                             tokenResponse tempToken = await Task.Run(newWebSite.ResetTogoToken);
@@ -370,7 +369,7 @@ namespace Dalvotra
                             {
                                 try
                                 {
-                                    if ((await Task.Run(() => { return new DalvotraWebServer(); })).countries == null)
+                                    if ((await Task.Run(() => { return DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.dalvotra.example/v2/locations/countries"); })).countries == null)
                                     {
                                         workingIDs newWebSite = new workingIDs { id = CrossSecureStorage.Current.GetValue("client_id", null), secret = CrossSecureStorage.Current.GetValue("client_secret", null) };
                                         tokenResponse tempToken = await Task.Run(newWebSite.ResetTogoToken);

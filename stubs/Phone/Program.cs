@@ -1,8 +1,16 @@
 // The start: `dotnet run --project stubs/Phone` starts the app and reads commands from stdin:
 // show | tap N|TEXT | type N TEXT | pick N ITEM | back | wait SECONDS | quit. After each it prints the screen;
 // at quit or the end of the input the user leaves the app (it goes to sleep and saves its properties).
+// The web API stand-in's CA and what it was told (accounts, tokens) are kept in $HOME/.webapi.
 using System;
+using System.IO;
 
+// The web APIs' stand-in (stubs/WebApi) runs in this process unless HTTPS_PROXY names one already running.
+if (Environment.GetEnvironmentVariable("HTTPS_PROXY") == null)
+{
+    var dir = Directory.CreateDirectory(Path.Combine(Environment.GetEnvironmentVariable("HOME"), ".webapi")).FullName;
+    new Dalvotra.WebApi.WebApiServer(Path.Combine(dir, "ca.pem"), 0, Path.Combine(dir, "state.json")).Start().UseInThisProcess();
+}
 var phone = new Dalvotra.Phone.Phone();
 phone.Start();
 Console.WriteLine(phone.Show());
