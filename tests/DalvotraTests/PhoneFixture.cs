@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Dalvotra.WebApi;
 using Xunit;
 
 // The app keeps process-wide state (the main-thread queue, App's statics), so tests run one at a time.
@@ -11,6 +12,16 @@ namespace DalvotraTests
     // A phone with fresh app data (HOME) and a GPS fix, as a user's first run.
     public abstract class PhoneTest
     {
+        // The web APIs' stand-in, one for the whole run, started before the first phone: the app's HTTPS clients
+        // take the proxy and the trusted CA once per process.
+        protected static readonly WebApiServer WebApi;
+
+        static PhoneTest()
+        {
+            var ca = Path.Combine(Path.GetTempPath(), $"dalvotra-test-webapi-{Environment.ProcessId}.pem");
+            WebApi = new WebApiServer(ca).Start().UseInThisProcess();
+        }
+
         protected readonly Dalvotra.Phone.Phone Phone = new Dalvotra.Phone.Phone();
 
         protected PhoneTest()
@@ -31,6 +42,24 @@ namespace DalvotraTests
             for (double waited = 0; waited < seconds && !Page.StartsWith("== " + page); waited += 0.5)
                 Phone.Wait(0.5);
             Assert.StartsWith("== " + page, Page);
+        }
+
+        // Waits (up to the given seconds) until the screen shows the text.
+        protected void WaitForText(string text, double seconds = 20)
+        {
+            for (double waited = 0; waited < seconds && !Shows(text); waited += 0.5)
+                Phone.Wait(0.5);
+            Assert.True(Shows(text), $"not on screen: {text}\n{Phone.Show()}");
+        }
+
+        // A first run up to the account page that start-up leaves a user on who is not signed in.
+        protected void StartToTheSignInForm()
+        {
+            Phone.Start();
+            WaitFor("TermsAndConditions");
+            Phone.Tap("Dalvotra.images.AcceptButton.png");
+            WaitFor("AccountPage", 30);
+            WaitForText("[Sign In]");
         }
     }
 }

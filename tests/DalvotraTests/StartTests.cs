@@ -12,7 +12,7 @@ namespace DalvotraTests
 
             Phone.Tap("Dalvotra.images.AcceptButton.png");
             WaitFor("LoginStartUp", 2);
-            // Offline with no devices, start-up goes on to the account page.
+            // Online (the web APIs' stand-in), not signed in and with no devices, start-up goes on to the account page.
             WaitFor("AccountPage");
             Assert.True(Shows("[Sign In]"));
 

@@ -1,0 +1,96 @@
+using Dalvotra.WebApi;
+using Xunit;
+
+namespace DalvotraTests
+{
+    // The account jobs, against the web APIs' stand-in.
+    public class AccountTests : PhoneTest
+    {
+        // An account the web API knows, as one registered earlier (each test its own: one server serves the run).
+        void Registered(string email, string password) =>
+            WebApi.Accounts[email] = new Account { Name = "Ann Lee", Email = email, Phone = "5551234567", Password = password };
+
+        [Fact]
+        public void CreatesAnAccountFromTheSignInForm()
+        {
+            StartToTheSignInForm();
+
+            Phone.Tap("Don't have an account? Create one");
+            WaitFor("RegisterPage", 2);
+            Phone.Type("Enter Email Address:", "new.user@example.com");
+            Phone.Type("Enter Name:", "New User");
+            Phone.Type("Enter password:", "secret123");
+            Phone.Type("Enter Phone Number:", "5551234567");
+            Phone.Type("Re-enter password:", "secret123");
+            Phone.Tap("Submit");
+            WaitForText("You have successfully created a Dalvotra account!", 10);
+
+            // The app's buttons stay locked for a second after a tap, as a user's next one comes later.
+            Phone.Wait(1);
+            Phone.Tap("Continue");
+            WaitForText("[Sign In]", 5);
+        }
+
+        [Fact]
+        public void SignsInWithItsOwnPasswordOnly()
+        {
+            Registered("signin@example.com", "secret123");
+            StartToTheSignInForm();
+
+            Phone.Type("Enter username (email address):", "signin@example.com");
+            Phone.Type("Enter account password:", "wrong-password");
+            Phone.Tap("Sign In");
+            WaitForText("Could not login. Please check your username and password and try again.", 10);
+
+            Phone.Wait(1);
+            Phone.Type("Enter account password:", "secret123");
+            Phone.Tap("Sign In");
+            // Signed in from start-up with no devices, the app goes on to add one.
+            WaitFor("CodeScannerPage", 20);
+        }
+
+        [Fact]
+        public void StartUpTakesASignedInUserOn()
+        {
+            Registered("session@example.com", "secret123");
+            StartToTheSignInForm();
+            Phone.Type("Enter username (email address):", "session@example.com");
+            Phone.Type("Enter account password:", "secret123");
+            Phone.Tap("Sign In");
+            WaitFor("CodeScannerPage", 20);
+
+            Phone.Stop();
+            Phone.Start();
+            WaitFor("LoginStartUp", 2);
+            WaitFor("CodeScannerPage", 30);
+        }
+
+        [Fact]
+        public void ResetsAForgottenPasswordForAKnownAddressOnly()
+        {
+            Registered("forgot@example.com", "secret123");
+            StartToTheSignInForm();
+
+            Phone.Tap("Forgot Password?");
+            WaitForText("Enter email to reset your password", 2);
+            Phone.Type("Enter username (email address):", "nobody@example.com");
+            Phone.Wait(1);
+            Phone.Tap("Reset Password");
+            WaitForText("We can't find a user with that email address.", 10);
+
+            Phone.Wait(1);
+            Phone.Tap("Continue");
+            WaitForText("[Forgot Password?]", 5);
+            Phone.Wait(1);
+            Phone.Tap("Forgot Password?");
+            WaitForText("Enter email to reset your password", 2);
+            Phone.Type("Enter username (email address):", "forgot@example.com");
+            Phone.Wait(1);
+            Phone.Tap("Reset Password");
+            WaitForText("Success! You should be receiving an email shortly with a link to reset your password.", 10);
+            Phone.Wait(1);
+            Phone.Tap("Continue");
+            WaitForText("[Sign In]", 5);
+        }
+    }
+}
