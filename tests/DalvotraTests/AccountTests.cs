@@ -1,3 +1,4 @@
+using System.Linq;
 using Dalvotra.WebApi;
 using Xunit;
 
@@ -7,8 +8,11 @@ namespace DalvotraTests
     public class AccountTests : PhoneTest
     {
         // An account the web API knows, as one registered earlier (each test its own: one server serves the run).
-        void Registered(string email, string password) =>
-            WebApi.Accounts[email] = new Account { Name = "Ann Lee", Email = email, Phone = "5551234567", Password = password };
+        void Registered(string email, string password)
+        {
+            lock (WebApi)
+                WebApi.Accounts[email] = new Account { Name = "Ann Lee", Email = email, Phone = "5551234567", Password = password };
+        }
 
         [Fact]
         public void CreatesAnAccountFromTheSignInForm()
@@ -50,7 +54,7 @@ namespace DalvotraTests
         }
 
         [Fact]
-        public void StartUpTakesASignedInUserOn()
+        public void StartUpTakesASignedInUserOnUntilTheSessionEnds()
         {
             Registered("session@example.com", "secret123");
             StartToTheSignInForm();
@@ -63,6 +67,16 @@ namespace DalvotraTests
             Phone.Start();
             WaitFor("LoginStartUp", 2);
             WaitFor("CodeScannerPage", 30);
+
+            // The server ends the session (as when it expires): the next start asks the user to sign in again.
+            Phone.Stop();
+            lock (WebApi)
+                foreach (var token in WebApi.Tokens.Where(t => t.Value.Email == "session@example.com").ToList())
+                    WebApi.Tokens.Remove(token.Key);
+            Phone.Start();
+            WaitFor("LoginStartUp", 2);
+            WaitFor("AccountPage", 30);
+            WaitForText("[Sign In]");
         }
 
         [Fact]
