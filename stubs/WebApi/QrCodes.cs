@@ -1,0 +1,33 @@
+// Stand-in for the maker's QR code API (v2/qr-codes/details): what product a code or a device's identifier (the MAC a
+// Bluetooth device advertises) stands for, and how it is set up (its type's onboarding processes), from the data
+// file's qr_codes. A signed-in user (or any token the server handed out) may ask.
+using System;
+using System.Linq;
+using System.Text.Json;
+
+namespace Dalvotra.WebApi
+{
+    public partial class WebApiServer
+    {
+        [Endpoint("POST", "/v2/qr-codes/details")]
+        Response QrCodeDetails(Request r)
+        {
+            if (Holder(r) == null)
+                return Unauthenticated();
+            var identifier = r["identifier"];
+            if (string.IsNullOrEmpty(identifier))
+                return Invalid("identifier", "The identifier field is required.");
+            var code = Data.GetProperty("qr_codes").EnumerateArray()
+                .FirstOrDefault(c => string.Equals(c.GetProperty("identifier").GetString(), identifier, StringComparison.OrdinalIgnoreCase));
+            if (code.ValueKind == JsonValueKind.Undefined)
+                return Json(404, new { message = "No query results for model [QrCode]." });
+            return Json(200, new
+            {
+                id = code.GetProperty("id").GetString(),
+                identifier = code.GetProperty("identifier").GetString(),
+                qrCodeType = code.GetProperty("qrCodeType"),
+                variant = code.GetProperty("variant")
+            });
+        }
+    }
+}
