@@ -69,6 +69,8 @@ namespace Dalvotra.WebApi
         public readonly string CaFile;
         // Where the [Kept] fields are kept between runs; null: only while the server runs.
         public readonly string StateFile;
+        // The phone has no internet: no host can be reached through the proxy.
+        public bool Offline;
         public int Port => ((IPEndPoint)listener.LocalEndpoint).Port;
         public string ProxyAddress => "http://127.0.0.1:" + Port;
 
@@ -157,7 +159,7 @@ namespace Dalvotra.WebApi
                         return;
                     var first = head[0].Split(' ');
                     var host = first.Length == 3 && first[0] == "CONNECT" ? first[1].Split(':')[0] : null;
-                    if (host == null || !endpoints.Any(e => e.host.IsMatch(host)))
+                    if (host == null || Offline || !endpoints.Any(e => e.host.IsMatch(host)))
                     {
                         Log(head[0] + " -> 502 (no such host here)");
                         await Write(net, "HTTP/1.1 502 Bad Gateway\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");

@@ -6,15 +6,19 @@ using Xunit;
 namespace DalvotraTests
 {
     // The Bluetooth LE devices: stand-in peripherals (stubs/Peripherals) within the phone's reach by DALVOTRA_BLE.
-    public class BluetoothTests : PhoneTest
+    public class BluetoothTests : PhoneTest, IDisposable
     {
+        // The SLM Pro needs no network: these run where the phone has no internet.
         public BluetoothTests()
         {
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", "slmpro,smartwave,traveler");
+            WebApi.Offline = true;
         }
 
-        // A first run to the add-device page, offline: the terms, then start-up ends on the account page, whose menu's
-        // Add Device opens the add-device page when there is no internet.
+        public void Dispose() => WebApi.Offline = false;
+
+        // A first run to the add-device page: the terms, then start-up ends on the account page, whose menu's Add Device
+        // opens the add-device page when there is no internet.
         void OpenAddDevicePage()
         {
             Phone.Start();
