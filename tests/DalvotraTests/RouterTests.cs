@@ -1,0 +1,99 @@
+using Dalvotra;
+using Xamarin.Forms.Platform.Android;
+using Xunit;
+
+namespace DalvotraTests
+{
+    // The ConnecT router on the phone's Wi-Fi: these run in the LAN of stubs/Router/lan.sh (the router stand-in
+    // at .1 of the phone's /24; the app finds it from the phone's own address).
+    public class RouterTests : PhoneTest
+    {
+        // The admin password on the router's label (its factory state, stubs/Router/factory.json).
+        const string AdminPassword = "connect2100";
+
+        // A first run to the add-device page: the terms, then start-up (no internet, no devices) ends on the
+        // account page, and the side menu's Add Device opens the add-device page when there is no internet.
+        void OpenAddDevicePage()
+        {
+            Phone.Start();
+            WaitFor("TermsAndConditions");
+            Phone.Tap("Dalvotra.images.AcceptButton.png");
+            WaitFor("AccountPage");
+            // That account page has no menu button and turns the menu's swipe off, so the menu is opened here.
+            HeadlessPlatform.BeginInvokeOnMainThread(() => App.MasterDetailPage.IsPresented = true);
+            Phone.Wait(0.5);
+            Phone.Tap("Add Device");
+            WaitFor("AddDevicePage");
+        }
+
+        // The Wi-Fi scan finds the router; with no admin password saved yet, the app asks for it.
+        void ScanForTheRouter()
+        {
+            OpenAddDevicePage();
+            Phone.Tap("Dalvotra.images.WiFiScanButton.png");
+            WaitFor("Login", 30);
+        }
+
+        void LogIn()
+        {
+            Phone.Type("Password", AdminPassword);
+            Phone.Tap("Enter");
+            WaitFor("GridPage");
+            // A router with factory settings offers the quick setup; not now.
+            WaitFor("QuickSetup", 5);
+            Phone.Tap("No");
+            WaitFor("GridPage", 5);
+        }
+
+        [Fact]
+        public void TheWiFiScanFindsTheRouterAndAsksForItsAdminPassword()
+        {
+            ScanForTheRouter();
+            Assert.True(Shows("Success! A ConnecT device has been found on the WiFi network"));
+            Assert.True(Shows("Please enter Admin Password for ConnecT"));
+        }
+
+        [Fact]
+        public void LoggingInWithTheAdminPasswordSavesTheRouterAndAWrongOneIsRefused()
+        {
+            ScanForTheRouter();
+            Phone.Type("Password", "not-the-password");
+            Phone.Tap("Enter");
+            Phone.Wait(2);
+            Assert.StartsWith("== Login", Page);
+            Assert.True(Shows("Invalid Password. Please Try Again."));
+
+            LogIn();
+            Assert.True(Shows("WGC00171A002100"));
+        }
+
+        [Fact]
+        public void TheRouterShowsItsStatus()
+        {
+            ScanForTheRouter();
+            LogIn();
+            Phone.Tap("WGC00171A002100");
+            WaitFor("ConnectLaunchScreen");
+            Assert.True(Shows("ConnecT 4G"));
+            Assert.True(Shows("Dalvotra ConnecT WF/4G"));
+            Assert.True(Shows("ConnecT: Dalvotra2ghz002100"));
+            Assert.True(Shows("Internet Source: 4G"));
+            Assert.True(Shows("Connected to Dalvotra FreedomGO"));
+            Assert.True(Shows("Ver: WGEX-BOTH-20190431"));
+        }
+
+        [Fact]
+        public void TheNextStartFindsTheSavedRouter()
+        {
+            ScanForTheRouter();
+            LogIn();
+
+            Phone.Stop();
+            Phone.Start();
+            WaitFor("StartUp");
+            WaitFor("GridPage", 30);
+            Assert.True(Shows("WGC00171A002100"));
+            Assert.True(Shows("Dalvotra.images.GreenCheck.png") || Shows("4G"));
+        }
+    }
+}
