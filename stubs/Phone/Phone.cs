@@ -29,6 +29,9 @@ namespace Dalvotra.Phone
         // Starts the app as Android does: the application, then the launcher activity.
         public void Start()
         {
+            // Android gives each app a files folder (SpecialFolder.Personal, where the app keeps its SQLite file);
+            // here it is $HOME/Documents, and .NET answers "" for it (the working folder) until it exists.
+            System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
             if (PopupNavigation.Instance.PopupStack.Count > 0)
                 PopupNavigation.Instance.PopAllAsync(false);
             HeadlessPlatform.BeginInvokeOnMainThread(() =>
@@ -143,7 +146,8 @@ namespace Dalvotra.Phone
                     return;
             }
             int before = Lines.Count;
-            foreach (var child in Children(element))
+            // A frame or content view can be empty (a null Content).
+            foreach (var child in Children(element).Where(c => c != null))
                 Walk(child);
             // A tappable layout with no tappable line of its own is one line, tapped as a whole.
             if (tap != null && !Lines.Skip(before).Any(l => l.Tap != null))
