@@ -79,6 +79,7 @@ namespace DalvotraTests
             Assert.True(Shows("ConnecT: Dalvotra2ghz002100"));
             Assert.True(Shows("Internet Source: 4G"));
             Assert.True(Shows("Connected to Dalvotra FreedomGO"));
+            Assert.True(Shows("Data Remaining: 1.024 GB"));
             Assert.True(Shows("Ver: WGEX-BOTH-20190431"));
         }
 
@@ -92,8 +93,8 @@ namespace DalvotraTests
             Phone.Start();
             WaitFor("StartUp");
             WaitFor("GridPage", 30);
-            Assert.True(Shows("WGC00171A002100"));
-            Assert.True(Shows("Dalvotra.images.GreenCheck.png") || Shows("4G"));
+            // Its row again shows it connected, with its internet source.
+            Assert.True(Shows("[WGC00171A002100 Device Paired Internet 4G]"));
         }
     }
 }
