@@ -77,10 +77,13 @@ namespace DalvotraTests
             Assert.True(Shows("ConnecT 4G"));
             Assert.True(Shows("Dalvotra ConnecT WF/4G"));
             Assert.True(Shows("ConnecT: Dalvotra2ghz002100"));
-            Assert.True(Shows("Internet Source: 4G"));
-            Assert.True(Shows("Connected to Dalvotra FreedomGO"));
             Assert.True(Shows("Data Remaining: 1.024 GB"));
             Assert.True(Shows("Ver: WGEX-BOTH-20190431"));
+            // Out of the box its internet source is Wi-Fi, not yet joined to a network: no signal, and a
+            // network scan is offered.
+            Assert.True(Shows("Internet Source: WiFi"));
+            Assert.True(Shows("Dalvotra.images.WifiSig0x.png"));
+            Assert.True(Shows("Dalvotra.images.NetworkScanButton.png"));
         }
 
         [Fact]
@@ -88,13 +91,12 @@ namespace DalvotraTests
         {
             ScanForTheRouter();
             LogIn();
-
             Phone.Stop();
             Phone.Start();
             WaitFor("StartUp");
             WaitFor("GridPage", 30);
             // Its row again shows it connected, with its internet source.
-            Assert.True(Shows("[WGC00171A002100 Device Paired Internet 4G]"));
+            Assert.True(Shows("[WGC00171A002100 Device Paired Internet WiFi]"));
         }
     }
 }
