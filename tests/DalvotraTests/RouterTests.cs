@@ -6,8 +6,13 @@ namespace DalvotraTests
 {
     // The ConnecT router on the phone's Wi-Fi: these run in the LAN of stubs/Router/lan.sh (the router stand-in
     // at .1 of the phone's /24; the app finds it from the phone's own address).
-    public class RouterTests : PhoneTest
+    public class RouterTests : PhoneTest, System.IDisposable
     {
+        // The phone's only network is the router's LAN, and the router, fresh from the factory, has no internet.
+        public RouterTests() => WebApi.Internet = false;
+
+        public void Dispose() => WebApi.Internet = true;
+
         // The admin password on the router's label (its factory state, stubs/Router/factory.json).
         const string AdminPassword = "connect2100";
 
