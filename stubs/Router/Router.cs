@@ -122,7 +122,6 @@ namespace Dalvotra.Router
                 : policy == "wwan_only" ? "Connected to 4G" : "Connected to Ethernet";
             status["wifi_signal"] = onWifi ? (string)wifi["quality_percent"] + "%" : "No signal until connected";
             status["modem_signal"] = auth["modem"]["iccid"] != null ? (string)state["cell_signal"] : "No signal until connected";
-            status["IP"] = (string)state["lan_address"];
             return status;
         }
 
