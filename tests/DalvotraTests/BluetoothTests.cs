@@ -12,10 +12,10 @@ namespace DalvotraTests
         public BluetoothTests()
         {
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", "slmpro,smartwave,traveler");
-            WebApi.Offline = true;
+            WebApi.Internet = false;
         }
 
-        public void Dispose() => WebApi.Offline = false;
+        public void Dispose() => WebApi.Internet = true;
 
         // A first run to the add-device page: the terms, then start-up ends on the account page, whose menu's Add Device
         // opens the add-device page when there is no internet.
