@@ -1,5 +1,7 @@
 using System;
 using System.Threading.Tasks;
+using Plugin.Permissions;
+using Plugin.Permissions.Abstractions;
 using Plugin.SecureStorage;
 using Rollbar;
 using Xamarin.Forms;
@@ -13,7 +15,9 @@ namespace Dalvotra
     /// under the wired names now; the other three were moved here from copies that stay out of the
     /// build: CodeScannerPage.3.xaml.cs (another app's Active Directory sign-in, and it repeats
     /// members of CodeScannerPage.xaml.cs) and CodeScannerPage.4.xaml.cs (its other members are
-    /// wired by nothing, and one calls SendSupportRequest, which exists nowhere).
+    /// wired by nothing, and one calls SendSupportRequest, which exists nowhere). The placement of
+    /// the scan view, which the constructor builds, stood in CodeScannerPage.4.xaml.cs and
+    /// CodeScannerPage.8.xaml.cs (after another app's sign-in, on a page object that does not exist).
     /// </summary>
     public partial class CodeScannerPage : ContentPage
     {
@@ -45,6 +49,62 @@ namespace Dalvotra
         Button ContinueButton1;
         StackLayout optionsStack;
         Grid datagrid1;
+
+        // Created by the constructor; CheckForPermission places them.
+        StackLayout scanStack;
+        Grid scannergrid;
+        Label permissionsLabel;
+        Image barcodeImage;
+        Label scanLabel;
+        Label manualLabel;
+        Button ContinueWOScanningButton;
+
+        /// <summary>
+        /// Places the scan view on the page once the camera permission is known: the scanner when
+        /// it is granted, the permission message in its place when not. The constructor calls it.
+        /// Moved from CodeScannerPage.4.xaml.cs (CheckForPermission) with the placement of
+        /// CodeScannerPage.8.xaml.cs (load_device_list).
+        /// </summary>
+        async void CheckForPermission()
+        {
+            try
+            {
+                var status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Camera);
+
+                if (status != PermissionStatus.Granted)
+                {
+                    var results = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Camera);
+                    if (results.ContainsKey(Permission.Camera))
+                        status = results[Permission.Camera];
+                }
+
+                // Both branches add the same controls except the first one.
+                if (status == PermissionStatus.Granted)
+                {
+                    scanStack.Children.Add(scannergrid);
+                }
+                else
+                {
+                    scanStack.Children.Add(permissionsLabel);
+                }
+                scanStack.Children.Add(barcodeImage);
+                scanStack.Children.Add(scanLabel);
+                scanStack.Children.Add(manualLabel);
+                scanStack.Children.Add(ContinueWOScanningButton);
+                content.Children.Add(scanStack);
+            }
+            catch (Exception ex)
+            {
+                Rollbar.RollbarLocator.RollbarInstance.Log(ErrorLevel.Info, ex);
+                if (App.displayErrorMSG)
+                {
+                    Console.WriteLine(ex.ToString());
+                    PopupPage popup = new PopupPage(true);
+                    popup.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popup, true);
+                }
+            }
+        }
 
         // The tap lock (ButtonClicked) is released one second after a handler; the parts name
         // the timer callback differently.

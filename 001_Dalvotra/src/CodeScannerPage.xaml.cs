@@ -174,7 +174,7 @@ namespace Dalvotra
                     scannerView.IsTorchOn = !scannerView.IsTorchOn;
                 };
 
-                Grid scannergrid = new Grid
+                scannergrid = new Grid
                 {
                     WidthRequest = App.ScreenWidth / App.PixelDensity - 20,
                     HeightRequest = App.ScreenWidth / App.PixelDensity - 20,
@@ -186,7 +186,7 @@ namespace Dalvotra
                 // flash-button taps.
                 scannergrid.Children.Add(overlay);
 
-                Label permissionsLabel = new Label
+                permissionsLabel = new Label
                 {
                     Text = "The camera permission is required to use this feature. Make sure that the Dalvotra Connected app has access to your device’s camera. You can verify this on your phone in the device's settings.",
                     HorizontalOptions = LayoutOptions.Center,
@@ -196,7 +196,7 @@ namespace Dalvotra
                     Margin = new Thickness(5, 20, 5, 20)
                 };
 
-                Image barcodeImage = new Image
+                barcodeImage = new Image
                 {
                     Source = ImageSource.FromResource(imagePath + "DataMatrix.png"),
                     Aspect = Aspect.AspectFit,
@@ -207,7 +207,7 @@ namespace Dalvotra
 
                 };
 
-                Label scanLabel = new Label
+                scanLabel = new Label
                 {
                     FontSize = App.fontSize + 6,
                     HorizontalOptions = LayoutOptions.Center,
@@ -218,7 +218,7 @@ namespace Dalvotra
                     Margin = new Thickness(5, 5, 5, 5)
                 };
 
-                Label manualLabel = new Label
+                manualLabel = new Label
                 {
                     FontSize = App.fontSize,
                     HorizontalOptions = LayoutOptions.Center,
@@ -229,7 +229,7 @@ namespace Dalvotra
                     Margin = new Thickness(15, 20, 15, 20)
                 };
 
-                Button ContinueWOScanningButton = new Button
+                ContinueWOScanningButton = new Button
                 {
                     Text = "Continue without scanning",
                     TextColor = Color.White,
@@ -239,7 +239,7 @@ namespace Dalvotra
                     Margin = new Thickness(20, 10, 20, 10)
                 };
 
-                StackLayout scanStack = new StackLayout
+                scanStack = new StackLayout
                 {
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -495,6 +495,7 @@ namespace Dalvotra
                 // Both labels start hidden. Only SendConnectTypeToDevice makes them visible here.
                 content.Children.Add(topBlueLabel);
                 content.Children.Add(secondaryLabel);
+                CheckForPermission();
 
                 skipButton.Clicked += OnSkipClicked;
                 // The scan view is hidden before the permission request. If permission is refused,
