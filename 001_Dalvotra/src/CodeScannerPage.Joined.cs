@@ -294,6 +294,24 @@ namespace Dalvotra
             }
         }
 
+        // "Continue without scanning" (ContinueWOScanningButton), beside the connect-type choice it
+        // also records. Moved from CodeScannerPage.3.xaml.cs.
+        /// <summary>
+        /// Skipping the scan drops any scanned data and opens the add-device page in place of this
+        /// one.
+        /// </summary>
+        async void ContinueWOScanningButton_ClickedAsync(System.Object sender, System.EventArgs e)
+        {
+            if (!ButtonClicked)
+            {
+                ButtonClicked = true;
+                newConnectInformation = new ConnectInformation();
+                App.displayBLECodeScanError = false;
+                Navigation.InsertPageBefore(new AddDevicePage(false, newConnectInformation), this);
+                await Navigation.PopAsync();
+            }
+        }
+
         // "Not Now" to buying data (datagrid). Moved from CodeScannerPage.3.xaml.cs
         // (ThisHelpedMe_Tapped).
         /// <summary>

@@ -520,6 +520,7 @@ namespace Dalvotra
                 togoDataPlanButton.Clicked += (o, e) => SendConnectTypeToDevice(true);
 
                 ContinueWOScanningButton.Clicked += (o, e) => SendConnectTypeToDevice(false);
+                ContinueWOScanningButton.Clicked += ContinueWOScanningButton_ClickedAsync;
 
                 TapGestureRecognizer onCloseTapped = new TapGestureRecognizer();
                 onCloseTapped.Tapped += CloseButtonClicked;

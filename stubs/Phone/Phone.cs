@@ -143,7 +143,7 @@ namespace Dalvotra.Phone
                     return;
             }
             int before = Lines.Count;
-            foreach (var child in Children(element))
+            foreach (var child in Children(element).Where(c => c != null))
                 Walk(child);
             // A tappable layout with no tappable line of its own is one line, tapped as a whole.
             if (tap != null && !Lines.Skip(before).Any(l => l.Tap != null))
