@@ -12,11 +12,11 @@ namespace Dalvotra
     /// Joins the CodeScannerPage parts. The constructor (CodeScannerPage.xaml.cs) builds the page
     /// in code on the layout of InitializeComponent (CodeScannerPage.2.xaml.cs) and wires handlers
     /// under names the other parts give other names. CodeScannerPage.7.xaml.cs carries two of them
-    /// under the wired names now; the other three were moved here from copies that stay out of the
+    /// under the wired names now; the others were moved here from copies that stay out of the
     /// build: CodeScannerPage.3.xaml.cs (another app's Active Directory sign-in, and it repeats
     /// members of CodeScannerPage.xaml.cs) and CodeScannerPage.4.xaml.cs (its other members are
-    /// wired by nothing, and one calls SendSupportRequest, which exists nowhere). The placement of
-    /// the scan view, which the constructor builds, stood in CodeScannerPage.4.xaml.cs and
+    /// wired by nothing, and one calls SendSupportRequest, which exists nowhere), with the placement
+    /// of the scan view the constructor builds, which stood in CodeScannerPage.4.xaml.cs and
     /// CodeScannerPage.8.xaml.cs (after another app's sign-in, on a page object that does not exist).
     /// </summary>
     public partial class CodeScannerPage : ContentPage

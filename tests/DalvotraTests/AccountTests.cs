@@ -80,6 +80,32 @@ namespace DalvotraTests
         }
 
         [Fact]
+        public void SignsOutFromTheAccountPageAndTheServerEndsTheSession()
+        {
+            Registered("signout@example.com", "secret123");
+            StartToTheSignInForm();
+            Phone.Type("Enter username (email address):", "signout@example.com");
+            Phone.Type("Enter account password:", "secret123");
+            Phone.Tap("Sign In");
+            WaitFor("CodeScannerPage", 20);
+
+            // With no device to scan, the user goes on to add one by hand and opens the side menu there.
+            WaitForText("[Continue without scanning]", 5);
+            Phone.Tap("Continue without scanning");
+            WaitFor("AddDevicePage", 5);
+            Phone.Tap("Dalvotra.images.MenuButtonWhite.png");
+            WaitFor("Menu", 2);
+            Phone.Tap("Account");
+            WaitForText("Signed In", 10);
+            Phone.Tap("Sign Out");
+            WaitForText("You have successfully signed out.", 10);
+            WaitFor("AccountPage", 5);
+            WaitForText("[Sign In]", 5);
+            lock (WebApi)
+                Assert.DoesNotContain(WebApi.Tokens.Values, t => t.Email == "signout@example.com");
+        }
+
+        [Fact]
         public void ResetsAForgottenPasswordForAKnownAddressOnly()
         {
             Registered("forgot@example.com", "secret123");
