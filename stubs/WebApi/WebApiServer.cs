@@ -157,9 +157,9 @@ namespace Dalvotra.WebApi
                         return;
                     var first = head[0].Split(' ');
                     var host = first.Length == 3 && first[0] == "CONNECT" ? first[1].Split(':')[0] : null;
-                    if (host == null || !endpoints.Any(e => e.host.IsMatch(host)))
+                    if (host == null || !Internet || !endpoints.Any(e => e.host.IsMatch(host)))
                     {
-                        Log(head[0] + " -> 502 (no such host here)");
+                        Log(head[0] + (Internet ? " -> 502 (no such host here)" : " -> 502 (no internet)"));
                         await Write(net, "HTTP/1.1 502 Bad Gateway\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
                         return;
                     }
