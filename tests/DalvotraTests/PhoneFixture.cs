@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Dalvotra.WebApi;
 using Xunit;
 
@@ -30,6 +31,9 @@ namespace DalvotraTests
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("DALVOTRA_GPS", "40.7128,-74.0060");
+            // A first run is a fresh process: no page of an earlier test's app still listens for the app's messages
+            // (an account page left from an offline start would answer a sign-out with its offline notice).
+            typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         }
 
         protected string Page => Phone.Screen()[0].Text;
