@@ -181,11 +181,30 @@ namespace Android.Bluetooth
         bool closed;
         List<BluetoothGattService> services = new List<BluetoothGattService>();
 
+        // The connections this process holds; a process that ends (the Phone starting the app anew) loses them.
+        static readonly List<BluetoothGatt> open = new List<BluetoothGatt>();
+
         internal BluetoothGatt(BluetoothDevice device, BluetoothGattCallback callback)
         {
             this.device = device;
             this.callback = callback;
             link = new Link(this);
+            lock (open)
+                open.Add(this);
+        }
+
+        // Every connection drops, as when the app's process ends: each peripheral and the app that held it are told.
+        public static int DropAll()
+        {
+            List<BluetoothGatt> all;
+            lock (open)
+            {
+                all = new List<BluetoothGatt>(open);
+                open.Clear();
+            }
+            foreach (var gatt in all)
+                gatt.Disconnect();
+            return all.Count;
         }
 
         IPeripheral Peripheral => device.Peripheral;

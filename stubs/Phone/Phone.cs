@@ -30,6 +30,9 @@ namespace Dalvotra.Phone
         // devices that DALVOTRA_BLE names are within reach.
         public void Start()
         {
+            // A new process: the Bluetooth connections of an earlier one are gone (and what the app did about it ends).
+            if (Android.Bluetooth.BluetoothGatt.DropAll() > 0)
+                Wait(3);
             // Android gives each app a files folder (SpecialFolder.Personal, where the app keeps its SQLite file);
             // here it is $HOME/Documents, and .NET answers "" for it (the working folder) until it exists.
             System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
