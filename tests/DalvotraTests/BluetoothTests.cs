@@ -110,6 +110,31 @@ namespace DalvotraTests
         }
 
         [Fact]
+        public void TheBluetoothScanFindsTheSmartWaveWhichIsRegisteredAndItsHomePageShowsWhatItReads()
+        {
+            SignInToTheBluetoothScan("smartwave@example.com");
+            WaitForText("[row SmartWave | 00171A0B0C0D]", 5);
+            Phone.Tap("SmartWave");
+            WaitFor("BluetoothRegistration", 10);
+            // The registration page registers the new antenna, then gets the TV stations around the phone.
+            WaitFor("QuickPointStartPage", 40);
+            // The antenna's pointing is left for later.
+            Phone.Wait(1);
+            Phone.Tap("Not now, I'll set this up later.");
+            WaitFor("SWHomePage", 10);
+            Phone.Wait(1);
+            // Its About shows what the app read from the antenna's device information.
+            Phone.Tap("Dalvotra.images.AboutButton.png");
+            WaitFor("SWAboutPage", 5);
+            WaitForText("[row Software Version | 1.4.0]", 5);
+            Assert.True(Shows("Dalvotra TH-3000: Connected"));
+            Phone.Back();
+            WaitFor("SWHomePage", 5);
+            lock (WebApi)
+                Assert.Contains(WebApi.Registrations, g => g.Email == "smartwave@example.com" && g.SerialNumber == "00171A0B0C0D");
+        }
+
+        [Fact]
         public void TheBluetoothScanFindsTheTravelerWhichIsRegisteredAndItsHomePageShowsTheDishsState()
         {
             SignInToTheBluetoothScan("traveler@example.com");
