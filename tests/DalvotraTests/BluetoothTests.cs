@@ -1,5 +1,6 @@
 using System;
 using Dalvotra;
+using Dalvotra.WebApi;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -63,6 +64,67 @@ namespace DalvotraTests
 
             Phone.Tap("Device Paired");
             WaitFor("SPHomePage", 5);
+        }
+
+        // The SmartWave and the Traveler are set up online: a signed-in user, from start-up's code scanner, adds one
+        // by hand; the web API tells them apart by the MAC they advertise.
+        void SignInToTheBluetoothScan(string email)
+        {
+            WebApi.Internet = true;
+            lock (WebApi)
+                WebApi.Accounts[email] = new Account { Name = "Ann Lee", Email = email, Phone = "5551234567", Password = "secret123" };
+            StartToTheSignInForm();
+            Phone.Type("Enter username (email address):", email);
+            Phone.Type("Enter account password:", "secret123");
+            Phone.Tap("Sign In");
+            WaitFor("CodeScannerPage", 20);
+            WaitForText("[Continue without scanning]", 5);
+            Phone.Tap("Continue without scanning");
+            WaitFor("AddDevicePage", 5);
+            Phone.Tap("Dalvotra.images.BTScanButton.png");
+            WaitFor("BTDeviceFinderPage", 5);
+        }
+
+        [Fact]
+        public void TheBluetoothScanFindsTheSmartWaveWhichIsRegisteredAndItsHomePageShowsWhatItReads()
+        {
+            SignInToTheBluetoothScan("smartwave@example.com");
+            WaitForText("[row SmartWave | 00171A0B0C0D]", 5);
+            Phone.Tap("SmartWave");
+            WaitFor("BluetoothRegistration", 10);
+            // The registration page registers the new antenna, then gets the TV stations around the phone.
+            WaitFor("QuickPointStartPage", 40);
+            // The antenna's pointing is left for later.
+            Phone.Wait(1);
+            Phone.Tap("Not now, I'll set this up later.");
+            WaitFor("SWHomePage", 10);
+            Phone.Wait(1);
+            // Its About shows what the app read from the antenna's device information.
+            Phone.Tap("Dalvotra.images.AboutButton.png");
+            WaitFor("SWAboutPage", 5);
+            WaitForText("[row Software Version | 1.4.0]", 5);
+            Assert.True(Shows("Dalvotra TH-3000: Connected"));
+            Phone.Back();
+            WaitFor("SWHomePage", 5);
+            lock (WebApi)
+                Assert.Contains(WebApi.Registrations, g => g.Email == "smartwave@example.com" && g.SerialNumber == "00171A0B0C0D");
+        }
+
+        [Fact]
+        public void TheBluetoothScanFindsTheTravelerWhichIsRegisteredAndItsHomePageShowsTheDishsState()
+        {
+            SignInToTheBluetoothScan("traveler@example.com");
+            WaitForText("[row Traveler | 00171A0E0F10]", 5);
+            Phone.Tap("Traveler");
+            WaitFor("TravRegistration", 10);
+            WaitForText("[Continue]", 20);
+            // Continue registers the new antenna with the signed-in account, then asks it for its network.
+            Phone.Tap("Continue");
+            WaitFor("TravHomePage", 30);
+            WaitForText("Stowed", 10);
+            WaitForText("AZ: 0.00, EL: 0.00, SK: 0.00", 5);
+            lock (WebApi)
+                Assert.Contains(WebApi.Registrations, g => g.Email == "traveler@example.com" && g.SerialNumber == "00171A0E0F10");
         }
     }
 }
