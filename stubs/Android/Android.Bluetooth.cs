@@ -254,6 +254,8 @@ namespace Android.Bluetooth
                 return false;
             Post(() =>
             {
+                // Discovery is a run of requests over the air: it takes a phone about half a second.
+                System.Threading.Thread.Sleep(500);
                 services = Peripheral.Services.Select(s => new BluetoothGattService(s.Uuid, s.Characteristics)).ToList();
                 callback.OnServicesDiscovered(this, GattStatus.Success);
             });
@@ -452,6 +454,8 @@ namespace Android.Bluetooth.LE
             {
                 if (!Running(callback, scan))
                     return false;
+                if (!device.Peripheral.Advertising)
+                    continue;
                 callback.OnScanResult(ScanCallbackType.AllMatches, new ScanResult(device));
             }
             return Running(callback, scan);

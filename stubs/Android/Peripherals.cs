@@ -18,6 +18,9 @@ namespace Android.Bluetooth.StandIn
         // Read each time the app asks for the bond state.
         bool IsBonded { get; }
 
+        // Whether it advertises now (a scan sees only advertising devices).
+        bool Advertising { get; }
+
         // The GATT profile, in discovery order.
         IReadOnlyList<PeripheralService> Services { get; }
 

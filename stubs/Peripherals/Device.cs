@@ -39,6 +39,12 @@ namespace Dalvotra.Peripherals
         public string Address { get; }
         public string Name { get; }
         public bool IsBonded => true;
+
+        // It takes one connection at a time, and stops advertising while it has one.
+        public bool Advertising
+        {
+            get { lock (subscribed) return link == null; }
+        }
         public abstract IReadOnlyList<PeripheralService> Services { get; }
 
         public abstract string Model { get; }

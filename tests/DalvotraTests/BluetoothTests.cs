@@ -47,6 +47,30 @@ namespace DalvotraTests
         }
 
         [Fact]
+        public void TheBluetoothScanFindsTheSlmProAndItsHomePageShowsWhatTheMeterReports()
+        {
+            ConnectTheSlmPro();
+
+            // The app reads the meter's device information a second after finding its services; About shows what was
+            // read by the time it opens, so it is opened again until the reads are in.
+            for (int tries = 0; ; tries++)
+            {
+                Phone.Wait(1);
+                Phone.Tap("Dalvotra.images.AboutButton.png");
+                WaitFor("SPAboutPage", 5);
+                if (Shows("[row Model# | SLM-PRO]") || tries == 10)
+                    break;
+                Phone.Back();
+                WaitFor("SPHomePage", 5);
+            }
+            Assert.True(Shows("[row Model# | SLM-PRO]"));
+            Assert.True(Shows("[row Serial# | SP20417]"));
+            Assert.True(Shows("[row Software Version | 1.4.0]"));
+            Phone.Back();
+            WaitFor("SPHomePage", 5);
+        }
+
+        [Fact]
         public void TheDashboardListsTheConnectedSlmPro()
         {
             ConnectTheSlmPro();
