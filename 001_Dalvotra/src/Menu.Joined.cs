@@ -97,10 +97,17 @@ namespace Dalvotra
             });
         }
 
-        // From Menu.2.xaml.cs: the Clicked handler of BtnHomePage (SmartWave home).
+        // From Menu.2.xaml.cs: the Clicked handlers of BtnHomePage (SWHomePage), BtnHomePageTravVstar
+        // (TravHomePage(false)) and BtnHomePagePortable (SPHomePage).
+        void WaveTap(object sender, EventArgs e) => OpenHomePage(() => new SWHomePage());
+
+        void TravelerTap(object sender, EventArgs e) => OpenHomePage(() => new TravHomePage(false));
+
+        void SLMProTap(object sender, EventArgs e) => OpenHomePage(() => new SPHomePage());
+
         // The three home entries share one pattern: a tap lock, push the device page if any
         // device is connected, otherwise rebuild the menu.
-        async void WaveTap(object sender, EventArgs e)
+        async void OpenHomePage(Func<Page> createHomePage)
         {
             try
             {
@@ -119,8 +126,7 @@ namespace Dalvotra
                         // try to navigate to home page
                         try
                         {
-                            SWHomePage swHome = new SWHomePage();
-                            await App.MasterDetailPage.Detail.Navigation.PushAsync(swHome);
+                            await App.MasterDetailPage.Detail.Navigation.PushAsync(createHomePage());
                             // Closing the side menu happens only after the push succeeds, so
                             // the new page is what shows.
                             App.MasterDetailPage.IsPresented = false;
@@ -162,144 +168,6 @@ namespace Dalvotra
             {
                 // This catch runs when the fallback rebuild itself throws. The error is always
                 // logged, and the popup appears only when the flag is set.
-                RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
-                if (App.displayErrorMSG)
-                {
-                    Console.WriteLine(ex.ToString());
-                    PopupPage popup = new PopupPage(true);
-                    popup.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
-                    await PopupNavigation.Instance.PushAsync(popup, true);
-                }
-
-                // Set a timer to lift the bool lock after 1 second.
-                Device.StartTimer(TimeSpan.FromSeconds(1), () =>
-                {
-                    ButtonClicked = false;
-                    return false;
-                });
-            }
-        }
-
-        // From Menu.2.xaml.cs: the Clicked handler of BtnHomePageTravVstar.
-        // Same flow as BtnHomePage, but the target is TravHomePage(false).
-        async void TravelerTap(object sender, EventArgs e)
-        {
-            try
-            {
-                if (ButtonClicked)
-                    return;
-                ButtonClicked = true;
-
-                try
-                {
-                    if (App.deviceManager.GetConnectedDevices().Count > 0)
-                    {
-                        // try to navigate to TRAV Home Page
-                        try
-                        {
-                            TravHomePage homePage = new TravHomePage(false);
-                            await App.MasterDetailPage.Detail.Navigation.PushAsync(homePage);
-                            App.MasterDetailPage.IsPresented = false;
-                        }
-                        catch
-                        {
-                            // load menu
-                            App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
-                            App.MasterDetailPage.IsPresented = false;
-                        }
-                    }
-                    else
-                    {
-                        // load menu
-                        App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
-                        App.MasterDetailPage.IsPresented = false;
-                    }
-                }
-                catch
-                {
-                    // load menu
-                    App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
-                    App.MasterDetailPage.IsPresented = false;
-                }
-
-                // Set a timer to lift the bool lock after 1 second.
-                Device.StartTimer(TimeSpan.FromSeconds(1), () =>
-                {
-                    ButtonClicked = false;
-                    return false;
-                });
-            }
-            catch (Exception ex)
-            {
-                RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
-                if (App.displayErrorMSG)
-                {
-                    Console.WriteLine(ex.ToString());
-                    PopupPage popup = new PopupPage(true);
-                    popup.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
-                    await PopupNavigation.Instance.PushAsync(popup, true);
-                }
-
-                // Set a timer to lift the bool lock after 1 second.
-                Device.StartTimer(TimeSpan.FromSeconds(1), () =>
-                {
-                    ButtonClicked = false;
-                    return false;
-                });
-            }
-        }
-
-        // From Menu.2.xaml.cs: the Clicked handler of BtnHomePagePortable.
-        // Same flow as BtnHomePage, but the target is SPHomePage.
-        async void SLMProTap(object sender, EventArgs e)
-        {
-            try
-            {
-                if (ButtonClicked)
-                    return;
-                ButtonClicked = true;
-
-                try
-                {
-                    if (App.deviceManager.GetConnectedDevices().Count > 0)
-                    {
-                        // try to navigate to Super Pro Home Page
-                        try
-                        {
-                            SPHomePage spHome = new SPHomePage();
-                            await App.MasterDetailPage.Detail.Navigation.PushAsync(spHome);
-                            App.MasterDetailPage.IsPresented = false;
-                        }
-                        catch
-                        {
-                            // load menu
-                            App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
-                            App.MasterDetailPage.IsPresented = false;
-                        }
-                    }
-                    else
-                    {
-                        // load menu
-                        App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
-                        App.MasterDetailPage.IsPresented = false;
-                    }
-                }
-                catch
-                {
-                    // load menu
-                    App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
-                    App.MasterDetailPage.IsPresented = false;
-                }
-
-                // Set a timer to lift the bool lock after 1 second.
-                Device.StartTimer(TimeSpan.FromSeconds(1), () =>
-                {
-                    ButtonClicked = false;
-                    return false;
-                });
-            }
-            catch (Exception ex)
-            {
                 RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
                 if (App.displayErrorMSG)
                 {

@@ -46,56 +46,10 @@ namespace Dalvotra
 
             layout = new StackLayout { Margin = new Thickness(0, 10, 0, 0) };
 
-            //Devices section
-            My_Antennas = new Grid { BackgroundColor = Color.FromHex("#d7d7d7") };
-            var antennaLabel = new Label
-            {
-                Text = "My Devices",
-                TextColor = Color.FromHex("#0089CE"),
-                FontSize = 20,
-                Margin = new Thickness(20, 0, 0, 0)
-            };
-            Grid.SetColumn(antennaLabel, 0);
-            Grid.SetRow(antennaLabel, 0);
-            My_Antennas.Children.Add(antennaLabel);
-            layout.Children.Add(My_Antennas);
-
-            antennagrid = new Grid { Padding = new Thickness(32, 5, 0, 5), ColumnSpacing = 10 };
-            layout.Children.Add(antennagrid);
-
-            //Tools section
-            My_Tools = new Grid { BackgroundColor = Color.FromHex("#d7d7d7") };
-            var toolsLabel = new Label
-            {
-                Text = "My Tools",
-                TextColor = Color.FromHex("#0089CE"),
-                FontSize = 20,
-                Margin = new Thickness(20, 0, 0, 0)
-            };
-            Grid.SetColumn(toolsLabel, 0);
-            Grid.SetRow(toolsLabel, 0);
-            My_Tools.Children.Add(toolsLabel);
-            layout.Children.Add(My_Tools);
-
-            toolsgrid = new Grid { Padding = new Thickness(32, 5, 0, 5), ColumnSpacing = 10 };
-            layout.Children.Add(toolsgrid);
-
-            //Company section
-            My_Dalvotra = new Grid { BackgroundColor = Color.FromHex("#d7d7d7") };
-            var dalvotraLabel = new Label
-            {
-                Text = "My Dalvotra",
-                TextColor = Color.FromHex("#0089CE"),
-                FontSize = 20,
-                Margin = new Thickness(20, 0, 0, 0)
-            };
-            Grid.SetColumn(dalvotraLabel, 0);
-            Grid.SetRow(dalvotraLabel, 0);
-            My_Dalvotra.Children.Add(dalvotraLabel);
-            layout.Children.Add(My_Dalvotra);
-
-            dalvotragrid = new Grid { Padding = new Thickness(32, 5, 0, 5), ColumnSpacing = 10 };
-            layout.Children.Add(dalvotragrid);
+            //Devices, tools and company sections: a grey header, then the grid the entries go in
+            My_Antennas = AddSection("My Devices", out antennagrid);
+            My_Tools = AddSection("My Tools", out toolsgrid);
+            My_Dalvotra = AddSection("My Dalvotra", out dalvotragrid);
 
             //Version label
             versionTag = new Label
@@ -109,6 +63,26 @@ namespace Dalvotra
             layout.Children.Add(versionTag);
 
             Content = layout;
+        }
+
+        Grid AddSection(string title, out Grid entries)
+        {
+            var header = new Grid { BackgroundColor = Color.FromHex("#d7d7d7") };
+            var label = new Label
+            {
+                Text = title,
+                TextColor = Color.FromHex("#0089CE"),
+                FontSize = 20,
+                Margin = new Thickness(20, 0, 0, 0)
+            };
+            Grid.SetColumn(label, 0);
+            Grid.SetRow(label, 0);
+            header.Children.Add(label);
+            layout.Children.Add(header);
+
+            entries = new Grid { Padding = new Thickness(32, 5, 0, 5), ColumnSpacing = 10 };
+            layout.Children.Add(entries);
+            return header;
         }
 
         /// <summary>
