@@ -7,13 +7,6 @@ namespace DalvotraTests
     // The account jobs, against the web APIs' stand-in.
     public class AccountTests : PhoneTest
     {
-        // An account the web API knows, as one registered earlier (each test its own: one server serves the run).
-        void Registered(string email, string password)
-        {
-            lock (WebApi)
-                WebApi.Accounts[email] = new Account { Name = "Ann Lee", Email = email, Phone = "5551234567", Password = password };
-        }
-
         [Fact]
         public void CreatesAnAccountFromTheSignInForm()
         {
@@ -58,10 +51,7 @@ namespace DalvotraTests
         {
             Registered("session@example.com", "secret123");
             StartToTheSignInForm();
-            Phone.Type("Enter username (email address):", "session@example.com");
-            Phone.Type("Enter account password:", "secret123");
-            Phone.Tap("Sign In");
-            WaitFor("CodeScannerPage", 20);
+            SignIn("session@example.com", "secret123");
 
             Phone.Stop();
             Phone.Start();
@@ -84,10 +74,7 @@ namespace DalvotraTests
         {
             Registered("signout@example.com", "secret123");
             StartToTheSignInForm();
-            Phone.Type("Enter username (email address):", "signout@example.com");
-            Phone.Type("Enter account password:", "secret123");
-            Phone.Tap("Sign In");
-            WaitFor("CodeScannerPage", 20);
+            SignIn("signout@example.com", "secret123");
 
             // With no device to scan, the user goes on to add one by hand and opens the side menu there.
             WaitForText("[Continue without scanning]", 5);

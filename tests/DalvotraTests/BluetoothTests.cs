@@ -1,7 +1,4 @@
 using System;
-using Dalvotra;
-using Dalvotra.WebApi;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace DalvotraTests
@@ -17,21 +14,6 @@ namespace DalvotraTests
         }
 
         public void Dispose() => WebApi.Internet = true;
-
-        // A first run to the add-device page: the terms, then start-up ends on the account page, whose menu's Add Device
-        // opens the add-device page when there is no internet.
-        void OpenAddDevicePage()
-        {
-            Phone.Start();
-            WaitFor("TermsAndConditions");
-            Phone.Tap("Dalvotra.images.AcceptButton.png");
-            WaitFor("AccountPage");
-            // That account page has no menu button and turns the menu's swipe off, so the menu is opened here.
-            HeadlessPlatform.BeginInvokeOnMainThread(() => App.MasterDetailPage.IsPresented = true);
-            Phone.Wait(0.5);
-            Phone.Tap("Add Device");
-            WaitFor("AddDevicePage");
-        }
 
         // The Bluetooth scan lists the SLM Pro (the SmartWave and the Traveler are listed only when the web API
         // knows them); choosing it connects and opens its home page.
@@ -77,8 +59,7 @@ namespace DalvotraTests
             // Leaving its home page updates the menu, which keeps the connected meter among the saved devices.
             Phone.Back();
             WaitFor("BTDeviceFinderPage", 5);
-            HeadlessPlatform.BeginInvokeOnMainThread(() => App.MasterDetailPage.IsPresented = true);
-            Phone.Wait(0.5);
+            OpenTheMenu();
             Assert.True(Shows("[SLM Pro]"));
             Phone.Tap("Add Device");
             WaitFor("AddDevicePage");
@@ -95,13 +76,9 @@ namespace DalvotraTests
         void SignInToTheBluetoothScan(string email)
         {
             WebApi.Internet = true;
-            lock (WebApi)
-                WebApi.Accounts[email] = new Account { Name = "Ann Lee", Email = email, Phone = "5551234567", Password = "secret123" };
+            Registered(email, "secret123");
             StartToTheSignInForm();
-            Phone.Type("Enter username (email address):", email);
-            Phone.Type("Enter account password:", "secret123");
-            Phone.Tap("Sign In");
-            WaitFor("CodeScannerPage", 20);
+            SignIn(email, "secret123");
             WaitForText("[Continue without scanning]", 5);
             Phone.Tap("Continue without scanning");
             WaitFor("AddDevicePage", 5);

@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Dalvotra;
 using Dalvotra.WebApi;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 // The app keeps process-wide state (the main-thread queue, App's statics), so tests run one at a time.
@@ -64,6 +66,43 @@ namespace DalvotraTests
             Phone.Tap("Dalvotra.images.AcceptButton.png");
             WaitFor("AccountPage", 30);
             WaitForText("[Sign In]");
+        }
+
+        // An account the web API knows, as one registered earlier (each test its own: one server serves the run).
+        protected void Registered(string email, string password)
+        {
+            lock (WebApi)
+                WebApi.Accounts[email] = new Account { Name = "Ann Lee", Email = email, Phone = "5551234567", Password = password };
+        }
+
+        // Signs in on the sign-in form; signed in from start-up with no devices, the app goes on to add one.
+        protected void SignIn(string email, string password)
+        {
+            Phone.Type("Enter username (email address):", email);
+            Phone.Type("Enter account password:", password);
+            Phone.Tap("Sign In");
+            WaitFor("CodeScannerPage", 20);
+        }
+
+        // The account page that start-up ends on with no internet has no menu button and turns the menu's swipe off,
+        // so the side menu is opened in code.
+        protected void OpenTheMenu()
+        {
+            HeadlessPlatform.BeginInvokeOnMainThread(() => App.MasterDetailPage.IsPresented = true);
+            Phone.Wait(0.5);
+        }
+
+        // A first run to the add-device page: the terms, then start-up (no internet, no devices) ends on the
+        // account page, and the side menu's Add Device opens the add-device page when there is no internet.
+        protected void OpenAddDevicePage()
+        {
+            Phone.Start();
+            WaitFor("TermsAndConditions");
+            Phone.Tap("Dalvotra.images.AcceptButton.png");
+            WaitFor("AccountPage");
+            OpenTheMenu();
+            Phone.Tap("Add Device");
+            WaitFor("AddDevicePage");
         }
     }
 }

@@ -1,5 +1,3 @@
-using Dalvotra;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace DalvotraTests
@@ -15,21 +13,6 @@ namespace DalvotraTests
 
         // The admin password on the router's label (its factory state, stubs/Router/factory.json).
         const string AdminPassword = "connect2100";
-
-        // A first run to the add-device page: the terms, then start-up (no internet, no devices) ends on the
-        // account page, and the side menu's Add Device opens the add-device page when there is no internet.
-        void OpenAddDevicePage()
-        {
-            Phone.Start();
-            WaitFor("TermsAndConditions");
-            Phone.Tap("Dalvotra.images.AcceptButton.png");
-            WaitFor("AccountPage");
-            // That account page has no menu button and turns the menu's swipe off, so the menu is opened here.
-            HeadlessPlatform.BeginInvokeOnMainThread(() => App.MasterDetailPage.IsPresented = true);
-            Phone.Wait(0.5);
-            Phone.Tap("Add Device");
-            WaitFor("AddDevicePage");
-        }
 
         // The Wi-Fi scan finds the router; with no admin password saved yet, the app asks for it.
         void ScanForTheRouter()
