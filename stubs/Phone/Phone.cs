@@ -120,10 +120,10 @@ namespace Dalvotra.Phone
             switch (element)
             {
                 case Button button:
-                    Add($"[{button.Text}]", button, () => { if (button.IsEnabled) button.SendClicked(); });
+                    Add($"[{button.Text}]", button, () => Press(button));
                     return;
                 case ImageButton imageButton:
-                    Add($"[image {Name(imageButton.Source)}]", imageButton, () => { if (imageButton.IsEnabled) imageButton.SendClicked(); });
+                    Add($"[image {Name(imageButton.Source)}]", imageButton, () => Press(imageButton));
                     return;
                 case Label label:
                     var text = label.Text ?? string.Concat(label.FormattedText?.Spans.Select(s => s.Text) ?? new string[0]);
@@ -154,13 +154,26 @@ namespace Dalvotra.Phone
             // A frame or content view can be empty (a null Content).
             foreach (var child in Children(element).Where(c => c != null))
                 Walk(child);
-            // A tappable layout with no tappable line of its own is one line, tapped as a whole.
-            if (tap != null && !Lines.Skip(before).Any(l => l.Tap != null))
+            // A tappable layout is a line of its own, tapped as a whole, that holds its untappable texts; its
+            // tappable lines (a card's delete button) follow it.
+            if (tap != null)
             {
-                var texts = Lines.Skip(before).Select(l => l.Text).ToList();
+                var texts = Lines.Skip(before).Where(l => l.Tap == null).Select(l => l.Text).ToList();
+                var tappable = Lines.Skip(before).Where(l => l.Tap != null).ToList();
                 Lines.RemoveRange(before, Lines.Count - before);
                 Add("[" + string.Join(" ", texts) + "]", element, tap);
+                Lines.AddRange(tappable);
             }
+        }
+
+        // A finger on an enabled button: down raises Pressed, up raises Released, then Clicked.
+        static void Press(IButtonController button)
+        {
+            if (!((VisualElement)button).IsEnabled)
+                return;
+            button.SendPressed();
+            button.SendReleased();
+            button.SendClicked();
         }
 
         static IEnumerable<Element> Children(Element element)
