@@ -8,6 +8,8 @@ using System.Linq;
 using Android.App;
 using Android.Runtime;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.SfRangeSlider.XForms;
+using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
@@ -93,9 +95,19 @@ namespace Dalvotra.Phone
             if (page != null)
             {
                 Add("== " + page.GetType().Name + (string.IsNullOrEmpty(page.Title) ? "" : ": " + page.Title), page, null);
+                Tabs(page);
                 Walk(page);
             }
             return Lines;
+        }
+
+        // The tabs of each tabbed page the shown page sits in, one line each; a tap shows that tab.
+        void Tabs(Page page)
+        {
+            for (var child = page; child?.Parent is Page parent; child = parent)
+                if (parent is TabbedPage tabbed)
+                    foreach (var tab in tabbed.Children)
+                        Add($"[tab {tab.Title}{(tab == tabbed.CurrentPage ? " (shown)" : "")}]", tab, () => tabbed.CurrentPage = tab);
         }
 
         public string Show() => string.Join("\n", Screen().Select((l, i) => $"{i,3} {l.Text}"));
@@ -147,7 +159,27 @@ namespace Dalvotra.Phone
                         Add($"[image {Name(image.Source)}]", image, tap);
                     return;
                 case ListView list:
-                    Rows(list);
+                    if (list.IsGroupingEnabled)
+                        Groups(list);
+                    else
+                        Rows(list);
+                    return;
+                case SfCheckBox box:
+                    Add($"[check {box.Text}: {(box.IsChecked == null ? "mixed" : box.IsChecked == true ? "on" : "off")}]", box, tap);
+                    return;
+                case Slider slider:
+                    Add(Bar($"slider {slider.Value} ({slider.Minimum}..{slider.Maximum})", slider), slider, null);
+                    return;
+                case SfRangeSlider range:
+                    Add(Bar($"slider {range.Value} ({range.Minimum}..{range.Maximum})", range), range, null);
+                    return;
+                case SfSegmentedControl segments:
+                    int segment = 0;
+                    foreach (var item in segments.ItemsSource?.Cast<object>() ?? new object[0])
+                    {
+                        int index = segment++;
+                        Add($"[segment {item}{(index == segments.SelectedIndex ? " (selected)" : "")}]", segments, () => segments.SelectedIndex = index);
+                    }
                     return;
             }
             int before = Lines.Count;
@@ -157,13 +189,7 @@ namespace Dalvotra.Phone
             // A tappable layout is a line of its own, tapped as a whole, that holds its untappable texts; its
             // tappable lines (a card's delete button) follow it.
             if (tap != null)
-            {
-                var texts = Lines.Skip(before).Where(l => l.Tap == null).Select(l => l.Text).ToList();
-                var tappable = Lines.Skip(before).Where(l => l.Tap != null).ToList();
-                Lines.RemoveRange(before, Lines.Count - before);
-                Add("[" + string.Join(" ", texts) + "]", element, tap);
-                Lines.AddRange(tappable);
-            }
+                Gather(before, texts => new Line { Text = "[" + string.Join(" ", texts) + "]", Element = element, Tap = tap });
         }
 
         // A finger on an enabled button: down raises Pressed, up raises Released, then Clicked.
@@ -195,21 +221,62 @@ namespace Dalvotra.Phone
             {
                 var cell = list.TemplatedItems[i];
                 int index = i;
-                Action tap = () => { list.SelectedItem = items[index]; list.NotifyRowTapped(index, cell); };
-                int before = Lines.Count;
-                switch (cell)
-                {
-                    case TextCell textCell:
-                        Add($"[{textCell.Text} {textCell.Detail}]".Replace(" ]", "]"), cell, tap);
-                        continue;
-                    case ViewCell viewCell:
-                        Walk(viewCell.View);
-                        break;
-                }
-                var texts = Lines.Skip(before).Where(l => l.Tap == null).Select(l => l.Text).ToList();
-                Lines.RemoveAll(l => Lines.IndexOf(l) >= before && l.Tap == null);
-                Lines.Insert(before, new Line { Text = "[row " + string.Join(" | ", texts) + "]", Element = cell, Tap = tap });
+                Row(cell, () => { list.SelectedItem = items[index]; list.NotifyRowTapped(index, cell); });
             }
+        }
+
+        // A slider a finger can move is bracketed; one that lets touches through only shows its value.
+        static string Bar(string text, View slider) => slider.InputTransparent || !slider.IsEnabled ? text : "[" + text + "]";
+
+        // A grouped list: each group's header, then its rows. The rows are numbered as the list numbers them,
+        // headers included, and a tap on one taps that row as a finger does.
+        void Groups(ListView list)
+        {
+            int global = 0;
+            var groups = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
+            for (int g = 0; g < groups.Count; g++)
+            {
+                var group = groups.GetGroup(g);
+                int before = Lines.Count;
+                switch (group.HeaderContent)
+                {
+                    case TextCell textCell: Add(textCell.Text, textCell, null); break;
+                    case ViewCell viewCell: Walk(viewCell.View); break;
+                }
+                Gather(before, texts => new Line { Text = "-- " + string.Join(" ", texts) + " --", Element = group.HeaderContent });
+                global++;
+                for (int i = 0; i < group.Count; i++)
+                {
+                    var cell = group[i];
+                    int index = global++;
+                    Row(cell, () => list.NotifyRowTapped(index, cell));
+                }
+            }
+        }
+
+        // One list row: its texts as one line that taps the row, then its own tappable lines.
+        void Row(Cell cell, Action tap)
+        {
+            int before = Lines.Count;
+            switch (cell)
+            {
+                case TextCell textCell:
+                    Add($"[{textCell.Text} {textCell.Detail}]".Replace(" ]", "]"), cell, tap);
+                    return;
+                case ViewCell viewCell:
+                    Walk(viewCell.View);
+                    break;
+            }
+            Gather(before, texts => new Line { Text = "[row " + string.Join(" | ", texts) + "]", Element = cell, Tap = tap });
+        }
+
+        // The lines from before on become one line made of their untappable texts, followed by their tappable lines.
+        void Gather(int before, Func<List<string>, Line> make)
+        {
+            var lines = Lines.Skip(before).ToList();
+            Lines.RemoveRange(before, lines.Count);
+            Lines.Add(make(lines.Where(l => l.Tap == null).Select(l => l.Text).ToList()));
+            Lines.AddRange(lines.Where(l => l.Tap != null));
         }
 
         // A file image by its file name; a resource image by the resource name its loader holds.
@@ -255,16 +322,50 @@ namespace Dalvotra.Phone
         public void Type(string what, string text)
         {
             var element = Find(what).Element;
+            bool slides = (element is Slider || element is SfRangeSlider) && !((View)element).InputTransparent && ((View)element).IsEnabled;
+            if (!(element is Entry || element is Editor || slides))
+                throw new ArgumentException($"{what} is not an entry or a slider");
+            double number = 0;
+            if (slides && !double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
+                throw new ArgumentException($"{text} is not a number");
             HeadlessPlatform.BeginInvokeOnMainThread(() =>
             {
                 switch (element)
                 {
                     case Entry entry: entry.Text = text; entry.SendCompleted(); break;
                     case Editor editor: editor.Text = text; break;
-                    default: throw new ArgumentException($"{what} is not an entry");
+                    case Slider slider: slider.Value = number; break;
+                    // A finger drags the knob within the track, onto a tick when it snaps to ticks.
+                    case SfRangeSlider range:
+                        var value = Math.Max(range.Minimum, Math.Min(range.Maximum, number));
+                        if (range.SnapsTo == SnapsTo.Ticks && range.TickFrequency > 0)
+                            value = Math.Min(range.Maximum, range.Minimum + Math.Round((value - range.Minimum) / range.TickFrequency) * range.TickFrequency);
+                        range.Value = value;
+                        break;
                 }
             });
             Wait(0.2);
+        }
+
+        // A finger pulls the view down (the nearest one around the line that follows a pan, as a pull-to-refresh
+        // does) by a third of the screen, and lets go.
+        public void Pull(string what)
+        {
+            Element element = Find(what).Element;
+            while (element != null && !(element is View v && v.GestureRecognizers.OfType<PanGestureRecognizer>().Any()))
+                element = element.Parent;
+            if (!(element is View view))
+                throw new ArgumentException($"nothing to pull at {what}");
+            HeadlessPlatform.BeginInvokeOnMainThread(() =>
+            {
+                foreach (var pan in view.GestureRecognizers.OfType<PanGestureRecognizer>().ToList())
+                {
+                    pan.SendPanStarted(view, 1);
+                    pan.SendPan(view, 0, 200, 1);
+                    pan.SendPanCompleted(view, 1);
+                }
+            });
+            Wait(0.5);
         }
 
         public void Pick(string what, string item)

@@ -1,5 +1,5 @@
 // The start: `dotnet run --project stubs/Phone` starts the app and reads commands from stdin:
-// show | tap N|TEXT | type N TEXT | pick N ITEM | back | wait SECONDS | quit. After each it prints the screen;
+// show | tap N|TEXT | type N TEXT|VALUE | pick N ITEM | pull N | back | wait SECONDS | quit. After each it prints the screen;
 // at quit or the end of the input the user leaves the app (it goes to sleep and saves its properties).
 // The web API stand-in's CA and what it was told (accounts, tokens) are kept in $HOME/.webapi.
 using System;
@@ -28,10 +28,11 @@ while ((command = Console.ReadLine()) != null)
             case "tap": phone.Tap(command.Trim().Substring(4).Trim()); break;
             case "type": phone.Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
             case "pick": phone.Pick(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+            case "pull": phone.Pull(parts[1]); break;
             case "back": phone.Back(); break;
             case "wait": phone.Wait(double.Parse(parts[1], System.Globalization.CultureInfo.InvariantCulture)); break;
             case "quit": phone.Stop(); return;
-            default: Console.WriteLine($"? {parts[0]}: show, tap, type, pick, back, wait, quit"); continue;
+            default: Console.WriteLine($"? {parts[0]}: show, tap, type, pick, pull, back, wait, quit"); continue;
         }
     }
     catch (ArgumentException e)

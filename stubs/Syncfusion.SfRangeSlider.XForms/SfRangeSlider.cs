@@ -15,14 +15,19 @@ namespace Syncfusion.SfRangeSlider.XForms
         public double Value { get; internal set; }
     }
 
-    // A slider. It keeps the Value it is given and raises ValueChanging with the new value whenever Value changes.
+    // A slider. It keeps the Value it is given within Minimum..Maximum (a value beyond them is the nearest end, and
+    // a Minimum or Maximum moved past the Value moves the Value along) and raises ValueChanging with the new value
+    // whenever Value changes.
     public class SfRangeSlider : View
     {
         static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(double),
             typeof(SfRangeSlider), 0d, propertyChanged: (b, o, n) =>
-                ((SfRangeSlider)b).ValueChanging?.Invoke(b, new ValueEventArgs { Value = (double)n }));
-        static readonly BindableProperty MinimumProperty = BindableProperty.Create(nameof(Minimum), typeof(double), typeof(SfRangeSlider), 0d);
-        static readonly BindableProperty MaximumProperty = BindableProperty.Create(nameof(Maximum), typeof(double), typeof(SfRangeSlider), 100d);
+                ((SfRangeSlider)b).ValueChanging?.Invoke(b, new ValueEventArgs { Value = (double)n }),
+            coerceValue: (b, v) => ((SfRangeSlider)b).Within((double)v));
+        static readonly BindableProperty MinimumProperty = BindableProperty.Create(nameof(Minimum), typeof(double), typeof(SfRangeSlider), 0d,
+            propertyChanged: (b, o, n) => ((SfRangeSlider)b).KeepValueWithin());
+        static readonly BindableProperty MaximumProperty = BindableProperty.Create(nameof(Maximum), typeof(double), typeof(SfRangeSlider), 100d,
+            propertyChanged: (b, o, n) => ((SfRangeSlider)b).KeepValueWithin());
         static readonly BindableProperty RangeStartProperty = BindableProperty.Create(nameof(RangeStart), typeof(double), typeof(SfRangeSlider), 0d);
         static readonly BindableProperty RangeEndProperty = BindableProperty.Create(nameof(RangeEnd), typeof(double), typeof(SfRangeSlider), 100d);
         static readonly BindableProperty ShowRangeProperty = BindableProperty.Create(nameof(ShowRange), typeof(bool), typeof(SfRangeSlider), false);
@@ -34,6 +39,14 @@ namespace Syncfusion.SfRangeSlider.XForms
         static readonly BindableProperty OrientationProperty = BindableProperty.Create(nameof(Orientation), typeof(Orientation), typeof(SfRangeSlider), Orientation.Horizontal);
         static readonly BindableProperty TrackColorProperty = BindableProperty.Create(nameof(TrackColor), typeof(Color), typeof(SfRangeSlider), Color.Default);
         static readonly BindableProperty KnobColorProperty = BindableProperty.Create(nameof(KnobColor), typeof(Color), typeof(SfRangeSlider), Color.Default);
+
+        double Within(double value) => Math.Max(Minimum, Math.Min(Maximum, value));
+
+        void KeepValueWithin()
+        {
+            if (Within(Value) != Value)
+                Value = Within(Value);
+        }
 
         public event EventHandler<ValueEventArgs> ValueChanging;
 
