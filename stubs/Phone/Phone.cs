@@ -8,6 +8,7 @@ using System.Linq;
 using Android.App;
 using Android.Runtime;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.SfPullToRefresh.XForms;
 using Syncfusion.SfRangeSlider.XForms;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
@@ -182,6 +183,9 @@ namespace Dalvotra.Phone
                     }
                     return;
             }
+            // A pull-to-refresh shows its spinner above its content while it refreshes.
+            if (element is SfPullToRefresh pullable && pullable.IsRefreshing)
+                Add("(refreshing)", pullable, null);
             int before = Lines.Count;
             // A frame or content view can be empty (a null Content).
             foreach (var child in Children(element).Where(c => c != null))

@@ -1,0 +1,74 @@
+using System;
+using Xunit;
+
+namespace DalvotraTests
+{
+    // The dashboard (GridPage): a card per saved device, opened by a tap on it; a pull looks for the ConnecT
+    // router on the LAN again and shows the dashboard afresh.
+    public class DashboardTests : PhoneTest, IDisposable
+    {
+        public DashboardTests() => Environment.SetEnvironmentVariable("DALVOTRA_BLE", "slmpro,smartwave,traveler");
+
+        public void Dispose() => WebApi.Internet = true;
+
+        // A SmartWave added by a signed-in user, its pointing left for later, is a card on the next start's dashboard;
+        // the card (not its delete button) connects to it again, and the app offers the pointing it still lacks.
+        [Fact]
+        public void ASavedSmartWaveOpensFromItsCardOnTheNextStart()
+        {
+            Registered("dashboard-smartwave@example.com", "secret123");
+            StartToTheSignInForm();
+            SignIn("dashboard-smartwave@example.com", "secret123");
+            WaitForText("[Continue without scanning]", 5);
+            Phone.Tap("Continue without scanning");
+            WaitFor("AddDevicePage", 5);
+            Phone.Tap("Dalvotra.images.BTScanButton.png");
+            WaitFor("BTDeviceFinderPage", 5);
+            WaitForText("[row SmartWave | 00171A0B0C0D]", 5);
+            Phone.Tap("SmartWave");
+            WaitFor("QuickPointStartPage", 40);
+            Phone.Wait(1);
+            Phone.Tap("Not now, I'll set this up later.");
+            WaitFor("SWHomePage", 10);
+
+            Phone.Stop();
+            Phone.Start();
+            WaitFor("GridPage", 30);
+            // Not connected now, its card offers to forget it.
+            Assert.True(Shows("[00171A0B0C0D Device Paired]"));
+            Assert.True(Shows("[image Dalvotra.images.Delete.png]"));
+            Phone.Tap("00171A0B0C0D Device Paired");
+            WaitFor("QuickPointStartPage", 30);
+            Phone.Wait(1);
+            Phone.Tap("Not now, I'll set this up later.");
+            WaitFor("SWHomePage", 10);
+            Assert.True(Shows("Dalvotra TH-3000"));
+        }
+
+        // A pull on the dashboard finds the saved router on the LAN again (its saved admin password still valid)
+        // and shows a new dashboard with it connected.
+        [Fact]
+        public void PullingTheDashboardFindsTheRouterAgain()
+        {
+            // The router, fresh from the factory, has no internet.
+            WebApi.Internet = false;
+            OpenAddDevicePage();
+            Phone.Tap("Dalvotra.images.WiFiScanButton.png");
+            WaitFor("Login", 30);
+            Phone.Type("Password", "connect2100");
+            Phone.Tap("Enter");
+            WaitFor("QuickSetup", 20);
+            Phone.Tap("No");
+            WaitFor("GridPage", 5);
+            var pulled = Phone.Current;
+
+            Phone.Pull("1");
+            for (int waited = 0; waited < 20 && Phone.Current == pulled; waited++)
+                Phone.Wait(0.5);
+            Assert.NotSame(pulled, Phone.Current);
+            WaitFor("GridPage", 1);
+            Assert.True(Shows("[WGC00171A002100 Device Paired Internet WiFi]"));
+            Assert.False(Shows("(refreshing)"));
+        }
+    }
+}
