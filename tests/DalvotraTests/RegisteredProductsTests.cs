@@ -95,5 +95,81 @@ namespace DalvotraTests
             lock (WebApi)
                 Assert.Equal(new[] { "101", "103" }, WebApi.Registrations.Where(g => g.Email == "form@registered.example").Select(g => g.ProductId));
         }
+
+        // A signed-in user's list of registered products (the account page's Manage Devices).
+        void OpenMyRegisteredProducts(string email)
+        {
+            SignInToTheAccountPage(email);
+            Phone.Tap("Manage Devices");
+            WaitFor("MyRegisteredProducts", 15);
+        }
+
+        // Taps an image of the row that shows the serial number.
+        void TapInRow(string serial, string image)
+        {
+            var lines = Phone.Screen();
+            int row = lines.FindIndex(l => l.Text == serial);
+            Assert.True(row >= 0, $"no row for {serial}\n{Phone.Show()}");
+            Phone.Tap(lines.FindIndex(row, l => l.Text == "[image Dalvotra.images." + image + "]").ToString());
+        }
+
+        [Fact]
+        public void RenamesARegistrationAndTheListShowsTheNewNickname()
+        {
+            Has("rename@registered.example", "SW-RENAME-0001", "101", "Den antenna");
+            var router = Has("rename@registered.example", "CT-RENAME-0002", "103");
+            OpenMyRegisteredProducts("rename@registered.example");
+            // With no nickname, the row shows the product's model number.
+            Assert.True(Shows("CT-2100"));
+
+            TapInRow("CT-RENAME-0002", "Edit.png");
+            WaitFor("EditGPSDevice", 5);
+            WaitForText("No nickname for this device", 5);
+            Phone.Type("Enter new nickname:", "Camper router");
+            Phone.Tap("Accept");
+            WaitForText("[Continue]", 10);
+            Phone.Wait(1);
+            Phone.Tap("Continue");
+            WaitFor("MyRegisteredProducts", 5);
+            WaitForText("Camper router", 15);
+            Assert.True(Shows("Den antenna"));
+            Assert.False(Shows("CT-2100"));
+            lock (WebApi)
+                Assert.Equal("Camper router", router.Nickname);
+        }
+
+        [Fact]
+        public void DeletesOwnRegistrationOnlyAndTheListNoLongerHasIt()
+        {
+            Has("delete@registered.example", "SW-DELETE-0001", "101", "Den antenna");
+            var router = Has("delete@registered.example", "CT-DELETE-0002", "103", "Camper router");
+            OpenMyRegisteredProducts("delete@registered.example");
+
+            TapInRow("CT-DELETE-0002", "Delete.png");
+            WaitFor("DeleteRegistration", 5);
+            Phone.Tap("Remove");
+            WaitForText("The registration has been removed from your account.", 10);
+            Phone.Wait(1);
+            Phone.Tap("Continue");
+            WaitFor("MyRegisteredProducts", 5);
+            for (int waited = 0; waited < 30 && Shows("CT-DELETE-0002"); waited++)
+                Phone.Wait(0.5);
+            Assert.False(Shows("Camper router"));
+            Assert.True(Shows("SW-DELETE-0001"));
+
+            // The antenna passes to another account while the list still shows it: it is no longer this user's to remove.
+            lock (WebApi)
+                WebApi.Registrations.Single(g => g.SerialNumber == "SW-DELETE-0001").Email = "other@registered.example";
+            Phone.Wait(1);
+            TapInRow("SW-DELETE-0001", "Delete.png");
+            WaitFor("DeleteRegistration", 5);
+            Phone.Tap("Remove");
+            WaitForText("There was an issue removing the registration. Please try again later.", 10);
+            lock (WebApi)
+            {
+                Assert.DoesNotContain(router, WebApi.Registrations);
+                Assert.Contains(WebApi.Registrations, g => g.SerialNumber == "SW-DELETE-0001" && g.Email == "other@registered.example");
+            }
+        }
     }
 }
