@@ -11,9 +11,13 @@ namespace DalvotraTests
         public void Dispose()
         {
             WebApi.Internet = true;
+            Environment.SetEnvironmentVariable("DALVOTRA_BLE", null);
             // A serial is registered once on the one server of the run: what these tests registered goes again.
             lock (WebApi)
+            {
+                WebApi.UserRegistrations.RemoveAll(u => WebApi.Registrations.Any(g => g.Id == u.RegistrationId && g.Email.EndsWith("@registered.example")));
                 WebApi.Registrations.RemoveAll(g => g.Email.EndsWith("@registered.example"));
+            }
         }
 
         // A signed-in user on their account page (start-up's code scanner, then the menu's Account).
@@ -169,6 +173,50 @@ namespace DalvotraTests
             {
                 Assert.DoesNotContain(router, WebApi.Registrations);
                 Assert.Contains(WebApi.Registrations, g => g.SerialNumber == "SW-DELETE-0001" && g.Email == "other@registered.example");
+            }
+        }
+
+        [Fact]
+        public void ATravelerAnotherAccountRegisteredOpensWithThePinCodeItsOwnerSent()
+        {
+            Environment.SetEnvironmentVariable("DALVOTRA_BLE", "traveler");
+            lock (WebApi)
+            {
+                // The Traveler is registered once, to its owner, who gave this user access (the code came by mail).
+                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0E0F10");
+                var owned = Has("owner@registered.example", "00171A0E0F10", null, "Family dish");
+                WebApi.UserRegistrations.Add(new UserRegistration
+                {
+                    Identifier = Guid.NewGuid().ToString(), RegistrationId = owned.Id, Owner = "0", Name = "Sam Guest", Email = "guest@registered.example",
+                    AccessExpiresAt = DateTime.Now.AddDays(30).ToString("yyyy-M-d 12:00:00", System.Globalization.CultureInfo.InvariantCulture), PairingCode = "482913"
+                });
+            }
+            Registered("guest@registered.example", "secret123");
+            StartToTheSignInForm();
+            SignIn("guest@registered.example", "secret123");
+            WaitForText("[Continue without scanning]", 5);
+            Phone.Tap("Continue without scanning");
+            WaitFor("AddDevicePage", 5);
+            Phone.Tap("Dalvotra.images.BTScanButton.png");
+            WaitFor("BTDeviceFinderPage", 5);
+            WaitForText("[row Traveler | 00171A0E0F10]", 10);
+            Phone.Tap("Traveler");
+            WaitFor("TravRegistration", 10);
+            WaitForText("[Continue]", 20);
+            Phone.Tap("Continue");
+            WaitForText("Please enter the 6 digit pin code provided in the email", 20);
+            Phone.Type("Enter pin code provided in email", "111111");
+            Phone.Tap("Continue");
+            WaitForText("The pairing code is incorrect.", 10);
+            Phone.Wait(1);
+            Phone.Type("Enter pin code provided in email", "482913");
+            Phone.Tap("Continue");
+            WaitForText("Access has been verified!", 10);
+            WaitFor("TravHomePage", 40);
+            lock (WebApi)
+            {
+                Assert.True(WebApi.UserRegistrations.Single(u => u.Email == "guest@registered.example").Verified);
+                Assert.DoesNotContain(WebApi.Registrations, g => g.Email == "guest@registered.example");
             }
         }
     }
