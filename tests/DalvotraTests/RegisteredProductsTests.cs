@@ -219,5 +219,74 @@ namespace DalvotraTests
                 Assert.DoesNotContain(WebApi.Registrations, g => g.Email == "guest@registered.example");
             }
         }
+
+        [Fact]
+        public void AddsTwoAuthorizedUsersUpdatesOneAndRemovesTheOther()
+        {
+            var router = Has("share@registered.example", "CT-SHARE-0001", "103", "Camper router");
+            OpenMyRegisteredProducts("share@registered.example");
+            TapInRow("CT-SHARE-0001", "AddAccount.png");
+            WaitFor("ManageAuthorizedUsers", 10);
+            WaitForText("There are no authorized users for this product. Please select the button below to add an authorized user.", 10);
+            // One user until the date the form offers, one as an owner (the form's one check box).
+            AddUser("Sam Guest", "sam@registered.example", owner: false);
+            WaitForText("Sam Guest", 15);
+            Assert.True(Shows("Not Verified"));
+            AddUser("Kim Owner", "kim@registered.example", owner: true);
+            WaitForText("Kim Owner", 15);
+            Assert.True(Shows("Access does not expire"));
+            string firstCode;
+            lock (WebApi)
+                firstCode = WebApi.UserRegistrations.Single(u => u.Email == "sam@registered.example").PairingCode;
+
+            // Sam becomes an owner (no end to the access) with a new code: the form's two check boxes, owner first.
+            Phone.Wait(1);
+            TapInRow("Sam Guest", "Edit.png");
+            WaitFor("UpdateAuthorizedUserPopup", 5);
+            Phone.Tap(Phone.Screen().FindIndex(l => l.Text == "[]").ToString());
+            Phone.Tap(Phone.Screen().FindLastIndex(l => l.Text == "[]").ToString());
+            Phone.Tap("Submit");
+            WaitForText("Changes were successful!", 10);
+            Phone.Wait(1);
+            Phone.Tap("Continue");
+            WaitFor("ManageAuthorizedUsers", 5);
+            for (int waited = 0; waited < 30 && Shows("Expires at"); waited++)
+                Phone.Wait(0.5);
+            Assert.False(Shows("Expires at"));
+
+            Phone.Wait(1);
+            TapInRow("Kim Owner", "Delete.png");
+            WaitFor("DeleteAuthorizedUserPopup", 5);
+            Phone.Tap("Remove");
+            WaitForText("The selected user's access has been revoked.", 10);
+            Phone.Wait(1);
+            Phone.Tap("Continue");
+            WaitFor("ManageAuthorizedUsers", 5);
+            for (int waited = 0; waited < 30 && Shows("Kim Owner"); waited++)
+                Phone.Wait(0.5);
+            Assert.False(Shows("Kim Owner"));
+            Assert.True(Shows("Sam Guest"));
+            lock (WebApi)
+            {
+                var left = WebApi.UserRegistrations.Single(u => u.RegistrationId == router.Id);
+                Assert.Equal(("sam@registered.example", "1", null), (left.Email, left.Owner, left.AccessExpiresAt));
+                Assert.NotEqual(firstCode, left.PairingCode);
+            }
+        }
+
+        void AddUser(string name, string email, bool owner)
+        {
+            Phone.Tap("Add new user");
+            WaitFor("AddAuthorizedUser", 5);
+            Phone.Type("Enter guest's name:", name);
+            Phone.Type("Enter guest's email address:", email);
+            if (owner)
+                Phone.Tap("[]");
+            Phone.Tap("Submit");
+            WaitForText("The guest user has been granted access!", 10);
+            Phone.Wait(1);
+            Phone.Tap("Continue");
+            WaitFor("ManageAuthorizedUsers", 5);
+        }
     }
 }
