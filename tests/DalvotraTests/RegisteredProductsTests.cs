@@ -288,5 +288,43 @@ namespace DalvotraTests
             Phone.Tap("Continue");
             WaitFor("ManageAuthorizedUsers", 5);
         }
+
+        // The pins of the map on screen.
+        string[] Pins() => Phone.Current is Dalvotra.MainPage page
+            ? ((Xamarin.Forms.StackLayout)page.FindByName("stack")).Children.OfType<Xamarin.Forms.Maps.Map>()
+                .SelectMany(m => m.Pins).Select(p => $"{p.Label} {p.Position.Latitude:0.0000},{p.Position.Longitude:0.0000}").ToArray()
+            : new string[0];
+
+        [Fact]
+        public void FindsARouterOnTheMapAtItsLastFixAndSharesIt()
+        {
+            lock (WebApi)
+                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "WGC00171A002100");
+            Has("gps@registered.example", "WGC00171A002100", null, "Camper router");
+            Has("gps@registered.example", "CT-GPS-0002", "103", "Cabin router");
+            OpenMyRegisteredProducts("gps@registered.example");
+
+            // A router that reported no position.
+            TapInRow("CT-GPS-0002", "FindMyDevice.png");
+            WaitFor("MainPage", 5);
+            WaitForText("Error: No GPS information available. Make sure GPS tracking is enabled and try again.", 15);
+            Phone.Wait(1);
+            Phone.Back();
+            WaitFor("MyRegisteredProducts", 5);
+
+            Phone.Wait(1);
+            TapInRow("WGC00171A002100", "FindMyDevice.png");
+            WaitFor("MainPage", 5);
+            WaitForText("[image Dalvotra.images.ShareLocation.png]", 15);
+            Assert.Equal(new[] { "My RV 40.7612,-73.9776" }, Pins());
+            Phone.Wait(1);
+            Phone.Tap("Dalvotra.images.ShareLocation.png");
+            WaitFor("ShareLocationPopup", 5);
+            // Opened from the product list, the map leaves the phone's own position out: only the router's is offered.
+            Assert.False(Shows("Share Phone Location"));
+            Phone.Tap("Share Device Location");
+            WaitForText("Your location information has been copied to the clipboard", 5);
+            Assert.Equal("40.7612, -73.9776", Plugin.Clipboard.CrossClipboard.Current.GetTextAsync().Result);
+        }
     }
 }
