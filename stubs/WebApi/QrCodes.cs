@@ -1,6 +1,7 @@
 // Stand-in for the maker's QR code API (v2/qr-codes/details): what product a code or a device's identifier (the MAC a
 // Bluetooth device advertises) stands for, and how it is set up (its type's onboarding processes), from the data
-// file's qr_codes. A signed-in user (or any token the server handed out) may ask.
+// file's qr_codes. Anyone may ask: a signed-in user, a client, or a phone whose user is signed out (the app then sends
+// no token); a token the server does not know (an ended session) is refused.
 using System;
 using System.Linq;
 using System.Text.Json;
@@ -12,7 +13,7 @@ namespace Dalvotra.WebApi
         [Endpoint("POST", "/v2/qr-codes/details")]
         Response QrCodeDetails(Request r)
         {
-            if (Holder(r) == null)
+            if (r.Bearer != null && Holder(r) == null)
                 return Unauthenticated();
             var identifier = r["identifier"];
             if (string.IsNullOrEmpty(identifier))

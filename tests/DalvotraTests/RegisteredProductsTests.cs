@@ -326,5 +326,34 @@ namespace DalvotraTests
             WaitForText("Your location information has been copied to the clipboard", 5);
             Assert.Equal("40.7612, -73.9776", Plugin.Clipboard.CrossClipboard.Current.GetTextAsync().Result);
         }
+
+        [Fact]
+        public void TheBluetoothScanSignedOutListsTheSmartWaveAndChoosingItAsksToSignInFirst()
+        {
+            Environment.SetEnvironmentVariable("DALVOTRA_BLE", "smartwave");
+            lock (WebApi)
+                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0B0C0D");
+            Registered("scan@registered.example", "secret123");
+            StartToTheSignInForm();
+            OpenTheMenu();
+            Phone.Tap("Add Device");
+            WaitFor("CodeScannerPage", 5);
+            Phone.Tap("Continue without scanning");
+            WaitFor("AddDevicePage", 5);
+            Phone.Tap("Dalvotra.images.BTScanButton.png");
+            WaitFor("BTDeviceFinderPage", 5);
+            WaitForText("[row SmartWave | 00171A0B0C0D]", 10);
+
+            Phone.Tap("SmartWave");
+            WaitFor("AccountPage", 10);
+            WaitForText("[Sign In]", 10);
+            Phone.Type("Enter username (email address):", "scan@registered.example");
+            Phone.Type("Enter account password:", "secret123");
+            Phone.Tap("Sign In");
+            // Signed in from there, the app registers the antenna it chose.
+            WaitForText("Product has been successfully registered!", 20);
+            lock (WebApi)
+                Assert.Contains(WebApi.Registrations, g => g.Email == "scan@registered.example" && g.SerialNumber == "00171A0B0C0D");
+        }
     }
 }
