@@ -352,7 +352,7 @@ namespace Dalvotra.Phone
         }
 
         // A finger pulls the view down (the nearest one around the line that follows a pan, as a pull-to-refresh
-        // does) by a third of the screen, and lets go.
+        // does) by 200 units, about a third of the screen, and lets go.
         public void Pull(string what)
         {
             Element element = Find(what).Element;
