@@ -104,8 +104,13 @@ namespace Xamarin.Forms
 
         public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore();
 
-        // No browser here: the request is written to the log.
-        public void OpenUriAction(Uri uri) => Console.WriteLine("Android stand-in: open " + uri);
+        // No browser here: the request is written to the log and kept in HeadlessPlatform.Opened.
+        public void OpenUriAction(Uri uri)
+        {
+            Console.WriteLine("Android stand-in: open " + uri);
+            lock (HeadlessPlatform.Opened)
+                HeadlessPlatform.Opened.Add(uri);
+        }
 
         public void QuitApplication() => HeadlessPlatform.Activity?.Finish();
 

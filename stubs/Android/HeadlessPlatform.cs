@@ -32,6 +32,9 @@ namespace Xamarin.Forms.Platform.Android
         // The running Xamarin.Forms application (set by FormsAppCompatActivity.LoadApplication).
         public static Xamarin.Forms.Application Application { get; internal set; }
 
+        // What the app asked the browser (or the dialler, the mail app) to open, in order (Device.OpenUri).
+        public static readonly List<Uri> Opened = new List<Uri>();
+
         // The main thread is the one that called Forms.Init or last pumped the queue.
         public static bool IsMainThread => Thread.CurrentThread.ManagedThreadId == mainThreadId;
 

@@ -55,6 +55,8 @@ namespace Dalvotra.WebApi
         public int Status;
         public string Body;
         public string ContentType = "application/json";
+        // A file's bytes, sent instead of Body (no charset).
+        public byte[] File;
     }
 
     public partial class WebApiServer : IDisposable
@@ -198,9 +200,9 @@ namespace Dalvotra.WebApi
 
             var answer = Dispatch(r);
             Log($"{r.Method} {host}{target} -> {answer.Status}");
-            var body = Encoding.UTF8.GetBytes(answer.Body ?? "");
+            var body = answer.File ?? Encoding.UTF8.GetBytes(answer.Body ?? "");
             var close = r.Headers.TryGetValue("Connection", out var c) && c.Equals("close", StringComparison.OrdinalIgnoreCase);
-            await Write(tls, $"HTTP/1.1 {answer.Status} {(HttpStatusCode)answer.Status}\r\nContent-Type: {answer.ContentType}; charset=utf-8\r\n" +
+            await Write(tls, $"HTTP/1.1 {answer.Status} {(HttpStatusCode)answer.Status}\r\nContent-Type: {answer.ContentType}{(answer.File == null ? "; charset=utf-8" : "")}\r\n" +
                 $"Content-Length: {body.Length}\r\nConnection: {(close ? "close" : "keep-alive")}\r\n\r\n");
             await tls.WriteAsync(body);
             await tls.FlushAsync();
