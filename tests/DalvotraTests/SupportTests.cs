@@ -58,5 +58,51 @@ namespace DalvotraTests
             Phone.Tap("Terms and Conditions");
             WaitUntilOpened(before, "https://www.dalvotra.example/legal/privacy-policy");
         }
+
+        // A first run to the side menu's Support page (the account page that start-up leaves a new user on).
+        void OpenSupport()
+        {
+            StartToTheSignInForm();
+            OpenTheMenu();
+            Phone.Tap("Support");
+            WaitFor("Support", 10);
+        }
+
+        [Fact]
+        public void SendsAHelpRequestFromTheSupportPageOnceTheFormIsComplete()
+        {
+            OpenSupport();
+            int before = OpenedCount();
+            Phone.Tap("1-800-555-0199");
+            Phone.Wait(1.2);
+            Phone.Tap("help@dalvotra.example");
+            Assert.Equal(new[] { "tel:18005550199", "mailto:help@dalvotra.example" }, OpenedSince(before));
+
+            Phone.Wait(1.2);
+            Phone.Tap("Submit Help Request");
+            WaitForText("Complete Help Request", 15);
+            Phone.Type("Enter Name", "Ann Lee");
+            Phone.Type("Enter Email Address", "ann.lee@example.com");
+            Phone.Type("Enter Phone Number", "5551234567");
+            // The form's own checks: with no category and no message, the last failing check's message shows.
+            Phone.Tap("Submit");
+            WaitForText("A message greater than 5 characters is required", 2);
+            Phone.Type(Phone.Screen().FindIndex(l => l.Text.StartsWith("[editor")).ToString(), "My antenna finds no channels.");
+            Phone.Wait(1);
+            Phone.Tap("Submit");
+            WaitForText("A product category must be selected", 2);
+            Phone.Pick("Select Product Category", "TV Antennas");
+            Phone.Pick("Select Country", "United States");
+            Phone.Pick("Select State", "New York");
+            Phone.Wait(1);
+            Phone.Tap("Submit");
+            WaitForText("Your request has been received! You should expect an email confirming that Dalvotra has received your request.", 15);
+            lock (WebApi)
+                Assert.Contains(WebApi.ContactRequests, c => c.Email == "ann.lee@example.com" && c.Name == "Ann Lee" && c.CategoryId == "2"
+                    && c.StateId == "4" && c.Message == "My antenna finds no channels." && c.OriginatedFrom == "app.dalvotra.example");
+            Phone.Wait(1);
+            Phone.Tap("Continue");
+            WaitFor("Support", 5);
+        }
     }
 }
