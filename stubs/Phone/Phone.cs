@@ -149,6 +149,10 @@ namespace Dalvotra.Phone
                 case ListView list:
                     Rows(list);
                     return;
+                case Xamarin.Forms.Maps.Map map:
+                    foreach (var pin in map.Pins)
+                        Add($"(pin {pin.Label}{(string.IsNullOrEmpty(pin.Address) ? "" : ": " + pin.Address)})", map, null);
+                    return;
             }
             int before = Lines.Count;
             // A frame or content view can be empty (a null Content).

@@ -29,20 +29,34 @@ namespace Xamarin.Essentials
         // The GPS fix, or null when there is none.
         public static Task<Location> GetLocationAsync(GeolocationRequest request)
         {
-            var parts = (Environment.GetEnvironmentVariable("DALVOTRA_GPS") ?? "").Split(',');
-            if (parts.Length == 2
-                && double.TryParse(parts[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
-                && double.TryParse(parts[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude))
-                return Task.FromResult(new Location(latitude, longitude));
-            return Task.FromResult<Location>(null);
+            return Task.FromResult(Geocoding.Parse(Environment.GetEnvironmentVariable("DALVOTRA_GPS")));
         }
     }
 
     public static class Geocoding
     {
-        // No geocoding service can be reached from here: no address resolves.
-        public static Task<IEnumerable<Location>> GetLocationsAsync(string address) =>
-            Task.FromResult<IEnumerable<Location>>(new List<Location>());
+        // No geocoding service can be reached from here: an address written as a position, "latitude,longitude"
+        // (invariant culture, within range), resolves to that position, as a phone's geocoder does; nothing else
+        // resolves.
+        public static Task<IEnumerable<Location>> GetLocationsAsync(string address)
+        {
+            var found = new List<Location>();
+            var location = Parse(address);
+            if (location != null)
+                found.Add(location);
+            return Task.FromResult<IEnumerable<Location>>(found);
+        }
+
+        internal static Location Parse(string text)
+        {
+            var parts = (text ?? "").Split(',');
+            if (parts.Length == 2
+                && double.TryParse(parts[0].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
+                && double.TryParse(parts[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude)
+                && Math.Abs(latitude) <= 90 && Math.Abs(longitude) <= 180)
+                return new Location(latitude, longitude);
+            return null;
+        }
     }
 
     public class FeatureNotSupportedException : NotSupportedException

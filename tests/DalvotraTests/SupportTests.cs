@@ -104,5 +104,63 @@ namespace DalvotraTests
             Phone.Tap("Continue");
             WaitFor("Support", 5);
         }
+
+        string[] Pins() => Phone.Screen().Where(l => l.Text.StartsWith("(pin ")).Select(l => l.Text).ToArray();
+
+        void Reset()
+        {
+            Phone.Wait(1.2);
+            Phone.Tap("Reset");
+            WaitForText("[picker Select Search Type: ]", 2);
+            Phone.Pick("Select Dealer Type", "RV Dealer");
+        }
+
+        [Fact]
+        public void FindsDealersByStateNearThePhoneAndNearAnAddress()
+        {
+            StartToTheSignInForm();
+            OpenTheMenu();
+            Phone.Tap("Find a Dealer");
+            WaitFor("DealerMapPage", 10);
+            WaitForText("[picker Select Dealer Type: ]", 15);
+            Phone.Pick("Select Dealer Type", "RV Dealer");
+
+            // By state: the RV dealers in New York.
+            Phone.Pick("Select Search Type", "Select State or Province");
+            Phone.Pick("Select Country", "United States");
+            Phone.Pick("picker Select State or Province:", "New York");
+            Phone.Tap("Find Dealers");
+            WaitForText("[Reset]", 10);
+            Assert.Equal(new[] { "(pin Hudson RV Center: 120 West St New York, NY)", "(pin Queens Camping World: 88-10 Queens Blvd Queens, NY)",
+                "(pin Capital Region RV: 9 Wolf Rd Albany, NY)" }, Pins());
+
+            // Near the phone (its GPS, in Manhattan): those within 20 miles, nearest first.
+            Reset();
+            Phone.Pick("Select Search Type", "Use My Current Location");
+            Phone.Type("Within how many miles?", "20");
+            Phone.Tap("Find Dealers");
+            WaitForText("[Reset]", 10);
+            Assert.Equal(new[] { "(pin Hudson RV Center: 120 West St New York, NY)", "(pin Queens Camping World: 88-10 Queens Blvd Queens, NY)" }, Pins());
+
+            // Near an address: one the phone's geocoder can't place is refused; a position typed as one is used.
+            Reset();
+            Phone.Pick("Select Search Type", "Enter Address");
+            Phone.Type("Enter address", "Wolf Road, Colonie");
+            Phone.Type("Within how many miles?", "25");
+            Phone.Tap("Find Dealers");
+            WaitForText("A valid location could not be determined from the address entered", 5);
+            Phone.Type("Enter address", "42.6526,-73.7562");
+            WaitForText("Valid Address", 5);
+            Phone.Wait(1.2);
+            Phone.Tap("Find Dealers");
+            WaitForText("[Reset]", 10);
+            Assert.Equal(new[] { "(pin Capital Region RV: 9 Wolf Rd Albany, NY)" }, Pins());
+
+            Reset();
+            Phone.Pick("Select Search Type", "Enter Address");
+            Assert.Empty(Pins());
+            Phone.Tap("Cancel");
+            WaitFor("AccountPage", 5);
+        }
     }
 }
