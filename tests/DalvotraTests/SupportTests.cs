@@ -162,5 +162,24 @@ namespace DalvotraTests
             Phone.Tap("Cancel");
             WaitFor("AccountPage", 5);
         }
+
+        [Fact]
+        public void TestsTheInternetSpeedWithTheTenMegabytePicture()
+        {
+            StartToTheSignInForm();
+            OpenTheMenu();
+            Phone.Tap("Test Internet Speed");
+            WaitForText("Would you like to test your internet download speed?", 10);
+            Phone.Tap("Yes");
+            WaitForText("Your internet download speed is ", 30);
+            // The app times the 10 MB download: megabits per second over the time it took.
+            var shown = Phone.Screen().First(l => l.Text.StartsWith("Your internet download speed is ")).Text;
+            var speed = double.Parse(shown.Substring(32).Replace(" Mb/Sec.", ""), System.Globalization.CultureInfo.InvariantCulture);
+            Assert.InRange(speed, 0.01, 1e6);
+            Phone.Wait(1.2);
+            Phone.Tap("Continue");
+            Phone.Wait(1);
+            Assert.False(Shows("Your internet download speed is "));
+        }
     }
 }
