@@ -181,5 +181,31 @@ namespace DalvotraTests
             Phone.Wait(1);
             Assert.False(Shows("Your internet download speed is "));
         }
+
+        [Fact]
+        public void OpensTheNewestManualOfAProductThatHasOne()
+        {
+            OpenSupport();
+            Phone.Tap("Product Manual");
+            WaitForText("[picker Select Product: ]", 15);
+            Phone.Tap("Get Manual");
+            WaitForText("You must select a product.", 2);
+
+            int before = OpenedCount();
+            Phone.Pick("Select Product", "TH-3000 (SmartWave)");
+            Phone.Tap("Get Manual");
+            WaitUntilOpened(before, "https://files.device-cloud.example/documents/th-3000-owners-manual-2.0.pdf");
+
+            // The router has no manual: the server's list for it is empty, which the app takes as a failed lookup.
+            Phone.Wait(1.2);
+            WaitForText("[picker Select Product: TH-3000 (SmartWave)]", 5);
+            Phone.Pick("Select Product", "CT-2100 (ConnecT)");
+            Phone.Tap("Get Manual");
+            WaitForText("There was an error communicating with the server. Please try again later.", 15);
+            Assert.Single(OpenedSince(before));
+            Phone.Wait(1.2);
+            Phone.Tap("Continue");
+            WaitFor("Support", 5);
+        }
     }
 }
