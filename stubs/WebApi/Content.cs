@@ -3,6 +3,7 @@
 // model number, newest version first, each by its id as a link (delivery_type=url) to its file, and the update files
 // themselves on the file host. All from the data file's policies, documents and updates.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
@@ -12,6 +13,9 @@ namespace Dalvotra.WebApi
     public partial class WebApiServer
     {
         const string FileHost = "files.device-cloud.example";
+
+        // The update files downloaded, in order (a test's record, not kept).
+        public readonly List<string> UpdateDownloads = new List<string>();
 
         [Endpoint("GET", "/admin/policies/{name}")]
         Response Policy(Request r)
@@ -70,6 +74,7 @@ namespace Dalvotra.WebApi
             var item = ContentItem("updates", i => i.GetProperty("file").GetString() == r["file"]);
             if (item.ValueKind == JsonValueKind.Undefined)
                 return Json(404, new { message = "Not Found" });
+            UpdateDownloads.Add(r["file"]);
             var text = string.Concat(item.GetProperty("lines").EnumerateArray().Select(line => line.GetString() + "\n"));
             return new Response { Status = 200, File = Encoding.ASCII.GetBytes(text), ContentType = "application/octet-stream" };
         }

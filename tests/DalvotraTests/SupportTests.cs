@@ -10,7 +10,11 @@ namespace DalvotraTests
     {
         public SupportTests() => WebApi.Internet = true;
 
-        public void Dispose() => WebApi.Internet = true;
+        public void Dispose()
+        {
+            WebApi.Internet = true;
+            Environment.SetEnvironmentVariable("DALVOTRA_BLE", null);
+        }
 
         // What the app opened (browser, dialler, mail) since the given count.
         static string[] OpenedSince(int count)
@@ -206,6 +210,73 @@ namespace DalvotraTests
             Phone.Wait(1.2);
             Phone.Tap("Continue");
             WaitFor("Support", 5);
+        }
+
+        // A signed-in user's first run, from start-up's code scanner to the Bluetooth scan, with the given devices in reach.
+        void SignInToTheBluetoothScan(string email, string devices)
+        {
+            Environment.SetEnvironmentVariable("DALVOTRA_BLE", devices);
+            Registered(email, "secret123");
+            StartToTheSignInForm();
+            SignIn(email, "secret123");
+            WaitForText("[Continue without scanning]", 5);
+            Phone.Tap("Continue without scanning");
+            WaitFor("AddDevicePage", 5);
+            Phone.Tap("Dalvotra.images.BTScanButton.png");
+            WaitFor("BTDeviceFinderPage", 5);
+        }
+
+        [Fact]
+        public void TheSmartWavesSetupLooksUpItsUpdateTakesATypedPositionAndReportsTheInstallation()
+        {
+            int downloads, reports;
+            lock (WebApi)
+                (downloads, reports) = (WebApi.UpdateDownloads.Count, WebApi.Reports.Count);
+            SignInToTheBluetoothScan("smartwave.setup@example.com", "smartwave");
+            WaitForText("[row SmartWave | 00171A0B0C0D]", 5);
+            Phone.Tap("SmartWave");
+            WaitFor("QuickPointStartPage", 40);
+            // The start page looks up the antenna's newest firmware update, its link and its file.
+            for (double waited = 0; waited < 10 && !UpdateDownloaded(downloads); waited += 0.5)
+                Phone.Wait(0.5);
+            Assert.True(UpdateDownloaded(downloads));
+            Phone.Wait(1);
+            Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
+            WaitFor("QuickPointSetupPage", 10);
+            Phone.Wait(1);
+            // A typed position is the address the phone's geocoder resolves; a street name it can't place is refused.
+            Phone.Tap("Enter Address Instead");
+            WaitFor("SettingsContainerPopup", 5);
+            Phone.Tap("switch on");
+            Phone.Type("Enter zip or Address", "Empire State Building");
+            Phone.Tap("Save");
+            WaitForText("The entered address did not provide valid GPS coordinates. Please try entering a valid address.", 5);
+            Phone.Wait(1);
+            Phone.Type("Enter zip or Address", "40.7484,-73.9857");
+            Phone.Wait(0.5);
+            Phone.Tap("Save");
+            WaitForText("Your entered address (40.7484,-73.9857) will be used during installation.", 20);
+            Phone.Wait(1);
+            Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
+            WaitFor("SWTabbedScanView", 10);
+            // The towers are those around the typed position (two stand at it), and the first channel summary is
+            // reported as the installation's.
+            WaitForText("(pin ABC: 0.0miles)", 15);
+            for (double waited = 0; waited < 10 && !InstallationReported(reports); waited += 0.5)
+                Phone.Wait(0.5);
+            Assert.True(InstallationReported(reports));
+        }
+
+        bool UpdateDownloaded(int since)
+        {
+            lock (WebApi)
+                return WebApi.UpdateDownloads.Skip(since).Contains("th-3000-1.5.0.cyacd");
+        }
+
+        bool InstallationReported(int since)
+        {
+            lock (WebApi)
+                return WebApi.Reports.Skip(since).Any(r => r.Kind == "installation" && r.SerialNumber == "00171A0B0C0D" && r.Data.Contains("\"CS\":\"WABC-TV\""));
         }
     }
 }
