@@ -1,8 +1,9 @@
-// Stand-in for the maker's web APIs (https://api.*.example) and the internet check (https://www.google.com). The app
-// reaches it as its HTTPS proxy (HTTPS_PROXY): it answers CONNECT for a host that one of its endpoints serves, then
-// speaks TLS as that host with a certificate from a CA it makes at start and writes to a PEM file (the app trusts it
-// through SSL_CERT_FILE), then HTTP/1.1 (keep-alive; Content-Length or chunked bodies). The endpoints are methods
-// marked [Endpoint] in the area files (Accounts.cs, Locations.cs, Internet.cs, ...); their data is WebApiData.json.
+// Stand-in for the maker's web APIs (https://api.*.example, the update files' host), the internet check
+// (https://www.google.com) and the speed test's picture (upload.wikimedia.org). The app reaches it as its HTTPS proxy
+// (HTTPS_PROXY): it answers CONNECT for a host that one of its endpoints serves, then speaks TLS as that host with a
+// certificate from a CA it makes at start and writes to a PEM file (the app trusts it through SSL_CERT_FILE), then
+// HTTP/1.1 (keep-alive; Content-Length or chunked bodies). The endpoints are methods marked [Endpoint] in the area
+// files (Accounts.cs, Locations.cs, Internet.cs, ...); their data is WebApiData.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
