@@ -14,6 +14,9 @@ namespace DalvotraTests
         {
             WebApi.Internet = true;
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", null);
+            // A serial is registered to one account only: the SmartWave this class registered is free again.
+            lock (WebApi)
+                WebApi.Registrations.RemoveAll(g => g.Email == SmartWaveOwner);
         }
 
         // What the app opened (browser, dialler, mail) since the given count.
@@ -226,13 +229,18 @@ namespace DalvotraTests
             WaitFor("BTDeviceFinderPage", 5);
         }
 
+        const string SmartWaveOwner = "smartwave.setup@example.com";
+
         [Fact]
         public void TheSmartWavesSetupLooksUpItsUpdateTakesATypedPositionAndReportsTheInstallation()
         {
             int downloads, reports;
             lock (WebApi)
                 (downloads, reports) = (WebApi.UpdateDownloads.Count, WebApi.Reports.Count);
-            SignInToTheBluetoothScan("smartwave.setup@example.com", "smartwave");
+            // A SmartWave out of its box: registered to no one yet (an earlier test may have registered it).
+            lock (WebApi)
+                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0B0C0D");
+            SignInToTheBluetoothScan(SmartWaveOwner, "smartwave");
             WaitForText("[row SmartWave | 00171A0B0C0D]", 5);
             Phone.Tap("SmartWave");
             WaitFor("QuickPointStartPage", 40);
