@@ -144,6 +144,11 @@ namespace DalvotraTests
             // Near the phone (its GPS, in Manhattan): those within 20 miles, nearest first.
             Reset();
             Phone.Pick("Select Search Type", "Use My Current Location");
+            // The app sends the miles as typed; the server refuses what is not a number.
+            Phone.Type("Within how many miles?", "ten");
+            Phone.Tap("Find Dealers");
+            WaitForText("There was an issue getting information from the server. Please try again", 10);
+            Phone.Wait(1.2);
             Phone.Type("Within how many miles?", "20");
             Phone.Tap("Find Dealers");
             WaitForText("[Reset]", 10);
