@@ -5,7 +5,8 @@ using Xunit;
 
 namespace DalvotraTests
 {
-    // The support and content jobs (policies, contact form, manual, dealers, speed test), against the web APIs' stand-in.
+    // The support and content jobs (policies, contact form, manual, dealers, speed test) and the SmartWave setup's
+    // update lookup, typed position and installation report, against the web APIs' stand-in.
     public class SupportTests : PhoneTest, IDisposable
     {
         public SupportTests() => WebApi.Internet = true;
