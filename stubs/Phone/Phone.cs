@@ -182,6 +182,10 @@ namespace Dalvotra.Phone
                         Add($"[segment {item}{(index == segments.SelectedIndex ? " (selected)" : "")}]", segments, () => segments.SelectedIndex = index);
                     }
                     return;
+                case Xamarin.Forms.Maps.Map map:
+                    foreach (var pin in map.Pins)
+                        Add($"(pin {pin.Label}{(string.IsNullOrEmpty(pin.Address) ? "" : ": " + pin.Address)})", map, null);
+                    return;
             }
             // A pull-to-refresh shows its spinner above its content while it refreshes.
             if (element is SfPullToRefresh pullable && pullable.IsRefreshing)

@@ -1,8 +1,9 @@
-// Stand-in for the maker's web APIs (https://api.*.example) and the internet check (https://www.google.com). The app
-// reaches it as its HTTPS proxy (HTTPS_PROXY): it answers CONNECT for a host that one of its endpoints serves, then
-// speaks TLS as that host with a certificate from a CA it makes at start and writes to a PEM file (the app trusts it
-// through SSL_CERT_FILE), then HTTP/1.1 (keep-alive; Content-Length or chunked bodies). The endpoints are methods
-// marked [Endpoint] in the area files (Accounts.cs, Locations.cs, Internet.cs, ...); their data is WebApiData.json.
+// Stand-in for the maker's web APIs (https://api.*.example, the update files' host), the internet check
+// (https://www.google.com) and the speed test's picture (upload.wikimedia.org). The app reaches it as its HTTPS proxy
+// (HTTPS_PROXY): it answers CONNECT for a host that one of its endpoints serves, then speaks TLS as that host with a
+// certificate from a CA it makes at start and writes to a PEM file (the app trusts it through SSL_CERT_FILE), then
+// HTTP/1.1 (keep-alive; Content-Length or chunked bodies). The endpoints are methods marked [Endpoint] in the area
+// files (Accounts.cs, Locations.cs, Internet.cs, ...); their data is WebApiData.json.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -55,6 +56,8 @@ namespace Dalvotra.WebApi
         public int Status;
         public string Body;
         public string ContentType = "application/json";
+        // A file's bytes, sent instead of Body (no charset).
+        public byte[] File;
     }
 
     public partial class WebApiServer : IDisposable
@@ -198,9 +201,9 @@ namespace Dalvotra.WebApi
 
             var answer = Dispatch(r);
             Log($"{r.Method} {host}{target} -> {answer.Status}");
-            var body = Encoding.UTF8.GetBytes(answer.Body ?? "");
+            var body = answer.File ?? Encoding.UTF8.GetBytes(answer.Body ?? "");
             var close = r.Headers.TryGetValue("Connection", out var c) && c.Equals("close", StringComparison.OrdinalIgnoreCase);
-            await Write(tls, $"HTTP/1.1 {answer.Status} {(HttpStatusCode)answer.Status}\r\nContent-Type: {answer.ContentType}; charset=utf-8\r\n" +
+            await Write(tls, $"HTTP/1.1 {answer.Status} {(HttpStatusCode)answer.Status}\r\nContent-Type: {answer.ContentType}{(answer.File == null ? "; charset=utf-8" : "")}\r\n" +
                 $"Content-Length: {body.Length}\r\nConnection: {(close ? "close" : "keep-alive")}\r\n\r\n");
             await tls.WriteAsync(body);
             await tls.FlushAsync();
