@@ -5,6 +5,9 @@ using Plugin.Permissions.Abstractions;
 using Plugin.SecureStorage;
 using Rollbar;
 using Xamarin.Forms;
+using Dalvotra.Models.Bluetooth.Interfaces;
+using Dalvotra.Views;
+using WDAL = Dalvotra.Models.Dalvotra.WDAL;
 
 namespace Dalvotra
 {
@@ -18,6 +21,10 @@ namespace Dalvotra
     /// wired by nothing, and one calls SendSupportRequest, which exists nowhere), with the placement
     /// of the scan view the constructor builds, which stood in CodeScannerPage.4.xaml.cs and
     /// CodeScannerPage.8.xaml.cs (after another app's sign-in, on a page object that does not exist).
+    /// The constructor's scan handler reads a ConnecT's code; the lookup of every other code by its
+    /// product type, with the TOGO, SmartWave and Traveler set-ups it leads to, stood in
+    /// CodeScannerPage.9.xaml.cs (on that page object) and CodeScannerPage.3.xaml.cs, and is joined
+    /// below, with the placement of the network labels and Continue that CodeScannerPage.xaml lays out.
     /// </summary>
     public partial class CodeScannerPage : ContentPage
     {
@@ -399,6 +406,330 @@ namespace Dalvotra
                 // ButtonClicked was set and would otherwise leave it stuck true.
                 Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
             }
+        }
+
+        // The connection type of the last code looked up (CodeScannerPage.9.xaml.cs).
+        string connectionType = "";
+
+        /// <summary>
+        /// A scanned code that is not a ConnecT's: "serial type", looked up in the server's product
+        /// types (qr-codes/types, loaded on the first such scan as CodeScannerPage.8.xaml.cs loads
+        /// them). TOGO sets up a router, BLE connects to the SmartWave with that MAC and opens its
+        /// registration, Travler the same for a Traveler; any other code is not recognised and the
+        /// camera looks again. The scan handler of the constructor hands it every code but a
+        /// ConnecT's. Moved from CodeScannerPage.9.xaml.cs (written there against a page object
+        /// `bit`, which is this page).
+        /// </summary>
+        public void Scanner_OnScanResult(ZXing.Result result)
+        {
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                var code = result.ToString();
+
+                // "backed out" is a sentinel text, not a device code. It returns to
+                // AddDevicePage with the scan error popup turned off.
+                if (code.Equals("backed out"))
+                {
+                    App.displayBLECodeScanError = false;
+                    Navigation.InsertPageBefore(new AddDevicePage(false, new ConnectInformation()), this);
+                    await Navigation.PopAsync();
+                    return;
+                }
+
+                var serialNumber = "nothing";
+                var productCode = "";
+                try
+                {
+                    // "serial product", for example "ABC123 th2". With no space, arr[1] throws and
+                    // the whole text becomes the serial, leaving productCode empty.
+                    var arr = code.Split(' ');
+                    serialNumber = arr[0];
+                    productCode = arr[1];
+                }
+                catch
+                {
+                    serialNumber = code;
+                }
+
+                if (webServerInfo.types == null)
+                {
+                    var server = await Task.Run(GetDalvotraQRCodeInformation);
+                    if (server.types == null)
+                    {
+                        PopupPage popup = new PopupPage(true);
+                        popup.setLabelText("There was an issue communicating with the server. Please check your internet connection and try again.", false);
+                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(popup);
+                        Device.StartTimer(TimeSpan.FromSeconds(1), timerCallBackBLE);
+                        return;
+                    }
+                    webServerInfo = server;
+                }
+
+                // If several types share the identifier, the last match wins; only the first
+                // onboarding process of the matched type decides the connection path.
+                foreach (Types type in webServerInfo.types)
+                {
+                    if (type.identifier.Equals(productCode, StringComparison.OrdinalIgnoreCase))
+                    {
+                        connectionType = type.description.onboarding_processes[0];
+                    }
+                }
+
+                if (connectionType.Contains("TOGO"))
+                {
+                    SetUpRouter(serialNumber);
+                }
+                else if (connectionType.Contains("BLE"))
+                {
+                    ConnectToScannedDevice(serialNumber, new WDAL.ConnectedToTargetDevice(Iid), WDAL.TargettedProduct.Smartwave);
+                }
+                else if (connectionType.Equals("travler", StringComparison.OrdinalIgnoreCase))
+                {
+                    ConnectToScannedDevice(serialNumber, new WDAL.ConnectedToTargetDevice(TravlerConnected), WDAL.TargettedProduct.Travler);
+                }
+                else
+                {
+                    // The error popup is skipped when a back-out has cleared
+                    // displayBLECodeScanError. The timer still starts either way.
+                    if (App.displayBLECodeScanError)
+                    {
+                        var errorPopup = new PopupPage(true);
+                        errorPopup.setLabelText("The code that was scanned was not recognized. Please double check that the code is a Dalvotra code and try again.", false);
+                        await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(errorPopup);
+                    }
+                    Device.StartTimer(TimeSpan.FromSeconds(1), timerCallBackBLE);
+                }
+            });
+        }
+
+        /// <summary>
+        /// The TOGO process: a router's registration fields, then the page shows the unit's
+        /// network in place of the scan view. Moved from CodeScannerPage.9.xaml.cs (its TOGO
+        /// branch); the scan handler of the constructor calls it after reading a ConnecT's code.
+        /// </summary>
+        void SetUpRouter(string serialNumber)
+        {
+            // TH2Unit makes Continue mark the unit set up and Close save it.
+            TH2Unit = true;
+
+            registerProductClass.serial_number = serialNumber;
+            registerProductClass.receive_offers = "0";
+            registerProductClass.retailer_id = "8";
+            registerProductClass.provider_id = "11";
+            registerProductClass.originated_from = "app.vendor.example";
+            registerProductClass.qr_code_initiated = "true";
+
+            if (Device.RuntimePlatform.Equals("iOS"))
+            {
+                CrossSecureStorage.Current.SetValue("RVType", "Togo - Default,th2-abe,https://apps.apple.com/us/app/rv-companion/id0000000000,TogoButton.png,TogoSmall.png");
+            }
+            else
+            {
+                CrossSecureStorage.Current.SetValue("RVType", "Togo - Default,th2-abe,https://play.google.com/store/apps/details?id=com.example.rvcompanion,TogoButton.png,TogoSmall.png");
+            }
+
+            content.Children.Remove(scanStack);
+            topBlueLabel.IsVisible = true;
+            secondaryLabel.IsVisible = true;
+            // In place of typeLower, which exists nowhere: the network name and password the scan
+            // handler set, the not-listed link and Continue, in the order CodeScannerPage.xaml lays
+            // them out (as CodeScannerPage.5/.6.xaml.cs add them); Continue's handlers remove them.
+            foreach (View view in new View[] { ssidLabel, networkPasswordLabel, myUnitIsNotListed, ContinueButton })
+            {
+                if (!content.Children.Contains(view))
+                    content.Children.Add(view);
+            }
+            secondaryLabel.Margin = new Thickness(0, 20, 0, 0);
+        }
+
+        /// <summary>
+        /// BLE and Travler: with the location permission, connects to the device with the scanned
+        /// MAC, whose connection (or null after the search's timeout) goes to the callback. Moved
+        /// from CodeScannerPage.9.xaml.cs (its two branches differ only in these arguments).
+        /// </summary>
+        async void ConnectToScannedDevice(string serialNumber, WDAL.ConnectedToTargetDevice connected, WDAL.TargettedProduct product)
+        {
+            var permissionStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
+
+            if (permissionStatus != PermissionStatus.Granted)
+            {
+                var results = await CrossPermissions.Current.RequestPermissionsAsync(new[] { Permission.Location });
+
+                if (results.ContainsKey(Permission.Location))
+                    permissionStatus = results[Permission.Location];
+            }
+
+            if (permissionStatus == PermissionStatus.Granted)
+            {
+                // The flag is set and the callback marker is cleared before SearchAndConnectTo
+                // starts, so the result handler sees this attempt as new.
+                BLECodeScanned = true;
+                var connectingPopup = new PopupPage(false);
+                connectingPopup.setLabelText("Connecting to device...", true);
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(connectingPopup);
+
+                BLECallbackCalled = false;
+
+                App.deviceManager.SearchAndConnectTo(serialNumber, connected, product);
+            }
+            else
+            {
+                var permissionPopup = new PopupPage(true);
+                permissionPopup.setLabelText("Location permission is required to use this product. Make sure that the Dalvotra Connected app has access to your device’s location. You can verify this on your phone in the device's settings.", false);
+                await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(permissionPopup);
+
+                Device.StartTimer(TimeSpan.FromSeconds(1), timerCallBackBLE);
+            }
+        }
+
+        // The product types (CodeScannerPage.9.xaml.cs).
+        DalvotraWebServer GetDalvotraQRCodeInformation() =>
+            DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.vendor.example/qr-codes/types");
+
+        // The callbacks CodeScannerPage.9.xaml.cs names for a SmartWave and a Traveler are
+        // setupBluetoothFromManual and setupBluetoothFromManualWithMac (below).
+        void Iid(IDalvotraDevice device) => setupBluetoothFromManual(device);
+        void TravlerConnected(IDalvotraDevice device) => setupBluetoothFromManualWithMac(device);
+
+        // After a code that was not recognised (or no permission) the camera looks again, as the
+        // scan handler of the constructor resumes it after an empty code. CodeScannerPage.9.xaml.cs
+        // names it; no copy has it.
+        bool timerCallBackBLE()
+        {
+            scannerView.IsAnalyzing = true;
+            return false;
+        }
+
+        // A Traveler and a SmartWave connected after a scan. Moved from CodeScannerPage.3.xaml.cs.
+        /// <summary>
+        /// This handles the Bluetooth lookup result by opening TravRegistration for the device's
+        /// MAC address.
+        /// </summary>
+        public async void setupBluetoothFromManualWithMac(IDalvotraDevice device)
+        {
+            try
+            {
+                //Prior to making a new connection, see if any existing PopupPages exist and remove it
+                //if it exists
+                try
+                {
+                    // PopAsync throws when no popup is open; the empty catch lets setup go on in
+                    // that case.
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+                }
+                catch
+                {
+
+                }
+
+                // if we are physically scanning the code, we need to handle the setup the bluetooth connection
+                if (!BLECallbackCalled)
+                {
+                    BLECallbackCalled = true;
+                    if (device != null)
+                    {
+                        // Navigation uses the master-detail page's stack, not this page's own
+                        // stack.
+                        await App.MasterDetailPage.Detail.Navigation.PushAsync(new TravRegistration(device.MacAddress.ToString()));
+                        App.displayBLECodeScanError = false;
+                        // After a successful hand-off the flags are cleared, so a later failure
+                        // does not show a stale scan error.
+                        BLECodeScanned = false;
+                    }
+                    else
+                    {
+                        // The error popup appears only when a code was really scanned and the
+                        // error display is still enabled; a null device that comes from manual
+                        // entry stays silent.
+                        if (App.displayBLECodeScanError && BLECodeScanned)
+                        {
+                            PopupPage bluetoothError = new PopupPage(true);
+                            bluetoothError.setLabelText("The device that was scanned could not be connected to. Please make sure the device is powered on and try again.", false);
+                            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(bluetoothError);
+                        }
+
+                        // BLECallbackCalled is not cleared here, so another callback on this page
+                        // is still ignored after a failure.
+                        Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), ResetTapBool);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Critical, ex.ToString());
+                if (App.displayErrorMSG)
+                {
+                    Console.WriteLine(ex.ToString());
+
+                    PopupPage appError = new PopupPage(true);
+                    appError.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
+
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(appError);
+                }
+
+                Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), ResetTapBool);
+            }
+
+        }
+
+        /// <summary>
+        /// This is the same flow as setupBluetoothFromManualWithMac, but it opens
+        /// BluetoothRegistration with the "TH-3000" model name.
+        /// </summary>
+        public async void setupBluetoothFromManual(IDalvotraDevice device)
+        {
+            try
+            {
+                //Prior to making a new connection, see if any existing PopupPages exist and remove it
+                //if it exists
+                try
+                {
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
+                }
+                catch
+                {
+
+                }
+
+                // if we are physically scanning the code, we need to handle the setup the bluetooth connection
+                if (!BLECallbackCalled)
+                {
+                    BLECallbackCalled = true;
+                    if (device != null)
+                    {
+                        await App.MasterDetailPage.Detail.Navigation.PushAsync(new BluetoothRegistration(device.MacAddress.ToString(), "TH-3000", false));
+                        App.displayBLECodeScanError = false;
+                        BLECodeScanned = false;
+                    }
+                    else
+                    {
+                        if (App.displayBLECodeScanError && BLECodeScanned)
+                        {
+                            PopupPage bluetoothError = new PopupPage(true);
+                            bluetoothError.setLabelText("The device that was scanned could not be connected to. Please make sure the device is powered on and try again.", false);
+                            await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(bluetoothError);
+                        }
+
+                        Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), ResetTapBool);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Critical, ex.ToString());
+                if (App.displayErrorMSG)
+                {
+                    Console.WriteLine(ex.ToString());
+
+                    PopupPage appError = new PopupPage(true);
+                    appError.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
+
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(appError);
+                }
+
+                Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(1), ResetTapBool);
+            }
+
         }
     }
 }

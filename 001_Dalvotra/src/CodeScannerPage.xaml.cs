@@ -559,6 +559,14 @@ namespace Dalvotra
                                     return;
                                 }
 
+                                // Only a ConnecT's code has a "dpm=" part; any other code names its
+                                // product type, which the server's types tell how to set up.
+                                if (!result.ToString().Contains("dpm="))
+                                {
+                                    Scanner_OnScanResult(result);
+                                    return;
+                                }
+
                                 // The payload is '|'-separated. Inside a part holding "dpm=",
                                 // entries are '#'-separated. Each test is a plain substring match,
                                 // so one part can feed more than one branch, and Replace strips
@@ -628,8 +636,6 @@ namespace Dalvotra
                                    }
                                 }
 
-                                adminPassword = "test";
-
                                 // Forward slashes and backslashes are stripped from the stored
                                 // password before it is shown.
                                 if (adminPassword.Contains("/"))
@@ -644,6 +650,9 @@ namespace Dalvotra
 
                                 }
 
+                                // Continue logs in to the unit with it.
+                                Application.Current.Properties["password"] = adminPassword;
+
                                 // Used only when no "ip=" part gave a value.
                                 if (String.IsNullOrEmpty(hostIP))
                                 {
@@ -651,8 +660,8 @@ namespace Dalvotra
 
                                 }
 
-                                // Analysis resumes, so a later scan re-runs this handler and
-                                // overwrites the serial, SSID, password and host fields.
+                                // Analysis resumes, but SetUpRouter below takes the scan view off
+                                // the page, so no later scan re-runs this handler.
                                 scannerView.IsAnalyzing = true;
                                 scanLabel.IsVisible = false;
                                 barcodeImage.IsVisible = false;
@@ -684,6 +693,7 @@ namespace Dalvotra
 
                                 supportStack.IsVisible = false;
                                 scanStack.IsVisible = true;
+                                SetUpRouter(registerProductClass.serial_number);
                             }
 
                         });

@@ -1,6 +1,7 @@
 // Stand-in for the maker's QR code API (v2/qr-codes/details): what product a code or a device's identifier (the MAC a
 // Bluetooth device advertises) stands for, and how it is set up (its type's onboarding processes), from the data
-// file's qr_codes. A signed-in user (or any token the server handed out) may ask.
+// file's qr_codes; and qr-codes/types: the product types the codes are of, each with its onboarding processes.
+// A signed-in user (or any token the server handed out) may ask.
 using System;
 using System.Linq;
 using System.Text.Json;
@@ -9,6 +10,17 @@ namespace Dalvotra.WebApi
 {
     public partial class WebApiServer
     {
+        // The types of the data file's codes, each once (a scanned code names its type by the identifier).
+        [Endpoint("GET", "/qr-codes/types")]
+        Response QrCodeTypes(Request r)
+        {
+            if (Holder(r) == null)
+                return Unauthenticated();
+            var types = Data.GetProperty("qr_codes").EnumerateArray().Select(c => c.GetProperty("qrCodeType"))
+                .GroupBy(t => t.GetProperty("identifier").GetString()).Select(g => g.First());
+            return Json(200, new { types });
+        }
+
         [Endpoint("POST", "/v2/qr-codes/details")]
         Response QrCodeDetails(Request r)
         {

@@ -10,7 +10,7 @@ namespace ZXing.Net.Mobile.Forms
 {
     // A camera view. Each time it starts looking (IsScanning and IsAnalyzing both become true), the code the
     // camera sees is reported once through OnScanResult, from a background thread, as soon as someone listens
-    // and while it is still looking.
+    // and the view is on a page, and while it is still looking.
     public class ZXingScannerView : View
     {
         static readonly BindableProperty IsScanningProperty = BindableProperty.Create(nameof(IsScanning), typeof(bool),
@@ -24,6 +24,15 @@ namespace ZXing.Net.Mobile.Forms
         Action<Result> onScanResult;
         bool looking;
         bool pending;
+        bool placed;
+
+        bool OnAPage()
+        {
+            for (var e = Parent; e != null; e = e.Parent)
+                if (e is Page)
+                    return true;
+            return false;
+        }
 
         public bool IsScanning
         {
@@ -73,6 +82,16 @@ namespace ZXing.Net.Mobile.Forms
                 var result = await new MobileBarcodeScanner().Scan(new MobileBarcodeScanningOptions());
                 if (result == null)
                     return;
+                // The camera shows through the view once the view is on a page, and a view taken off its page
+                // (its camera released) sees nothing more. The page is as the main thread has left it.
+                while (!await Device.InvokeOnMainThreadAsync(OnAPage))
+                {
+                    lock (gate)
+                        if (placed || !pending || !looking)
+                            return;
+                    await Task.Delay(250);
+                }
+                placed = true;
                 Action<Result> handlers;
                 lock (gate)
                 {

@@ -1,0 +1,106 @@
+using System;
+using Xunit;
+
+namespace DalvotraTests
+{
+    // Adding a device by its code: signed in with no devices, start-up opens the code scanner, and the camera sees
+    // DALVOTRA_CAMERA_CODE (the codes of the data file's qr_codes).
+    public class CodeScannerTests : PhoneTest, IDisposable
+    {
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("DALVOTRA_CAMERA_CODE", null);
+            Environment.SetEnvironmentVariable("DALVOTRA_BLE", null);
+            WebApi.Internet = true;
+        }
+
+        void ScanFromTheStart(string email, string code, string devices = null)
+        {
+            Environment.SetEnvironmentVariable("DALVOTRA_CAMERA_CODE", code);
+            Environment.SetEnvironmentVariable("DALVOTRA_BLE", devices);
+            Registered(email, "secret123");
+            StartToTheSignInForm();
+            SignIn(email, "secret123");
+        }
+
+        bool RegisteredFor(string email, string serial)
+        {
+            lock (WebApi)
+                return WebApi.Registrations.Exists(g => g.Email == email && g.SerialNumber == serial);
+        }
+
+        // A ConnecT's code: the network to join and the admin password are read from it; the phone then is on the
+        // router's Wi-Fi (the router stand-in at .1, no internet), and Continue logs in to it with that password.
+        [Fact]
+        public void AConnecTsCodeShowsItsNetworkAndContinueLogsInToTheRouterWhichTheDashboardThenLists()
+        {
+            ScanFromTheStart("scan-connect@example.com", "dpm=dsn=WGC00171A002100#SSID=Dalvotra 2GHZ002100|/pwd.html?pwd=connect2100");
+            WebApi.Internet = false;
+            WaitForText("Device Network Dalvotra2ghz002100", 10);
+            // The admin password read from the code, shown by its first four characters.
+            Assert.True(Shows("Administrator Password |CONN"));
+            Assert.False(Shows("Continue without scanning"));
+
+            Phone.Tap("Continue");
+            WaitForText("Your Runs with Togo device has been registered and is now ready for use.", 20);
+            // Each button of the page ignores taps for a second after the last one.
+            Phone.Wait(1.5);
+            Phone.Tap("Not Now");
+            WaitForText("Success!", 5);
+            Phone.Wait(1.5);
+            Phone.Tap("Close");
+            WaitFor("GridPage", 10);
+            WaitForText("[WGC00171A002100 Device Paired Internet WiFi]", 10);
+            // A router with factory settings offers the quick setup; not now.
+            WaitFor("QuickSetup", 10);
+            Phone.Tap("No");
+            WaitFor("GridPage", 5);
+            Assert.True(Shows("WGC00171A002100"));
+        }
+
+        // A SmartWave's code names its MAC and type: the app connects to it and registers it as the Bluetooth
+        // scan does, then its home page.
+        [Fact]
+        public void ASmartWavesCodeOpensItsRegistrationAndThenItsHomePage()
+        {
+            ScanFromTheStart("scan-smartwave@example.com", "00171A0B0C0D smartwave", "smartwave");
+            WaitFor("BluetoothRegistration", 20);
+            WaitFor("QuickPointStartPage", 40);
+            Phone.Wait(1);
+            Phone.Tap("Not now, I'll set this up later.");
+            WaitFor("SWHomePage", 10);
+            Assert.True(RegisteredFor("scan-smartwave@example.com", "00171A0B0C0D"));
+        }
+
+        [Fact]
+        public void ATravelersCodeOpensItsRegistrationAndThenItsHomePage()
+        {
+            ScanFromTheStart("scan-traveler@example.com", "00171A0E0F10 traveler", "traveler");
+            WaitFor("TravRegistration", 20);
+            WaitForText("[Continue]", 20);
+            Phone.Tap("Continue");
+            WaitFor("TravHomePage", 30);
+            WaitForText("Stowed", 10);
+            Assert.True(RegisteredFor("scan-traveler@example.com", "00171A0E0F10"));
+        }
+
+        // A code of no known type: the app says so and the camera looks again; the user can go on without scanning.
+        [Fact]
+        public void AnUnknownCodeIsNotRecognisedAndTheUserScansAgainOrGoesOnWithoutScanning()
+        {
+            const string NotRecognised = "The code that was scanned was not recognized. Please double check that the code is a Dalvotra code and try again.";
+            ScanFromTheStart("scan-unknown@example.com", "00171A999999 toaster");
+            WaitForText(NotRecognised, 15);
+            Phone.Tap(NotRecognised);
+            WaitFor("CodeScannerPage", 5);
+            // The camera looks again and sees the same code.
+            WaitForText(NotRecognised, 10);
+            Environment.SetEnvironmentVariable("DALVOTRA_CAMERA_CODE", null);
+            Phone.Tap(NotRecognised);
+            WaitFor("CodeScannerPage", 5);
+            Assert.True(Shows("Scan the Code"));
+            Phone.Tap("Continue without scanning");
+            WaitFor("AddDevicePage", 10);
+        }
+    }
+}
