@@ -5,7 +5,10 @@
 // GET sys_response?resourceid= (SendCommand_Android). It keeps its state (factory.json at first, then the --state
 // file after each change) and does the work: a wrong admin password is refused (403), a scan reports the networks
 // in the air around it ("nearby" in its state), joining one needs its key, and sys_status tells what it is
-// connected to through the chosen internet source.
+// connected to through the chosen internet source. GET / serves its web UI's first page (DalvotraConnect's WebView).
+// Not the unit's, for tests (as they put accounts into the web-API stand-in): GET /stand-in/state answers its state,
+// POST /stand-in/factory (optionally ?firmware=BUILD) puts it back to its factory state. DALVOTRA_ROUTER_FIRMWARE
+// starts it (and its factory state) with another firmware build installed.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,7 +34,8 @@ namespace Dalvotra.Router
             string listen = i >= 0 ? args[i + 1] : "127.0.0.1:8080";
             i = Array.IndexOf(args, "--state");
             stateFile = i >= 0 ? args[i + 1] : null;
-            state = JsonNode.Parse(File.ReadAllText(stateFile != null && File.Exists(stateFile) ? stateFile : FactoryFile));
+            state = stateFile != null && File.Exists(stateFile) ? JsonNode.Parse(File.ReadAllText(stateFile))
+                : Factory(Environment.GetEnvironmentVariable("DALVOTRA_ROUTER_FIRMWARE"));
             var listener = new HttpListener();
             listener.Prefixes.Add("http://" + listen + "/");
             listener.Start();
@@ -74,8 +78,19 @@ namespace Dalvotra.Router
                         ["wifi_version"] = (string)status["wifi_version"], ["api_version"] = (string)status["api_version"],
                     });
                     return;
-                case "/syslog.log":
+                case "/":
+                    Reply(context, 200, "text/html", Encoding.UTF8.GetBytes(WebUi()));
+                    return;
+                case "/cgi-bin/luci/savelogs":
                     Reply(context, 200, "text/plain", Encoding.UTF8.GetBytes(syslog.ToString()));
+                    return;
+                case "/stand-in/state":
+                    Json(context, 200, state.AsObject());
+                    return;
+                case "/stand-in/factory" when request.HttpMethod == "POST":
+                    state = Factory(query.GetValueOrDefault("firmware") ?? Environment.GetEnvironmentVariable("DALVOTRA_ROUTER_FIRMWARE"));
+                    answers.Clear();
+                    Json(context, 200, Done(new JsonObject { ["task"] = "success" }));
                     return;
                 case "/cgi-bin/luci/sys_status" when admin:
                     Json(context, 200, Status());
@@ -107,6 +122,25 @@ namespace Dalvotra.Router
                     return;
             }
         }
+
+        // Its state out of the factory, with another firmware build installed when one is given.
+        static JsonNode Factory(string firmware)
+        {
+            var factory = JsonNode.Parse(File.ReadAllText(FactoryFile));
+            if (!string.IsNullOrEmpty(firmware))
+            {
+                factory["status"]["board"]["firmware"] = firmware;
+                factory["status"]["app_version"] = firmware;
+            }
+            return factory;
+        }
+
+        // The first page of its web UI: the admin sign-in that leads to its settings.
+        static string WebUi() =>
+            "<!DOCTYPE html><html><head><title>" + (string)state["status"]["model"] + "</title></head><body>"
+            + "<h1>" + (string)state["status"]["model"] + "</h1><p>Firmware " + (string)state["status"]["board"]["firmware"] + "</p>"
+            + "<form method=\"get\" action=\"/cgi-bin/luci/sys_status\"><input type=\"hidden\" name=\"luci_username\" value=\"admin\">"
+            + "<label>Admin password <input type=\"password\" name=\"luci_password\"></label> <button>Log in</button></form></body></html>";
 
         // The stored status with what the router reports from its state: its own network, its link and signals.
         static JsonObject Status()
@@ -281,9 +315,19 @@ namespace Dalvotra.Router
                     auth["modem"]["apn"] = S("APN");
             }
             else if (S("RestartUnit") != null)
-                Log("restart");
+                state["boots"] = (int)state["boots"] + 1;
             else if (S("RestoreFactoryDefaults") != null)
-                state = JsonNode.Parse(File.ReadAllText(FactoryFile));
+            {
+                // The settings go back to the factory's; the installed software stays; it restarts.
+                var board = status["board"].DeepClone();
+                string app = (string)status["app_version"], modem = (string)auth["modem"]["firmware"];
+                int boots = (int)state["boots"];
+                state = Factory(null);
+                state["boots"] = boots + 1;
+                state["status"]["board"] = board;
+                state["status"]["app_version"] = app;
+                state["status"]["auth"]["modem"]["firmware"] = modem;
+            }
             else if (S("CheckForSoftware") != null || S("CheckForModemSoftware") != null)
             {
                 slow = true;
@@ -303,12 +347,14 @@ namespace Dalvotra.Router
                 {
                     status["board"]["firmware"] = (string)state["available_firmware"];
                     status["app_version"] = (string)state["available_firmware"];
+                    status["board"]["version"] = (string)state["available_version"];
                 }
             }
             else if (S("GetSyslog") != null)
             {
                 slow = true;
-                answer["url"] = "/syslog.log";
+                // As the unit's: the file name follows the last "=".
+                answer["url"] = "/cgi-bin/luci/savelogs?file=syslog-" + (string)status["board"]["serial_no"] + ".log";
             }
             else
                 ok = false;
