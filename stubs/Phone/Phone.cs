@@ -181,6 +181,10 @@ namespace Dalvotra.Phone
                         Add($"[segment {item}{(index == segments.SelectedIndex ? " (selected)" : "")}]", segments, () => segments.SelectedIndex = index);
                     }
                     return;
+                case Xamarin.Forms.Maps.Map map:
+                    foreach (var pin in map.Pins)
+                        Add($"(pin {pin.Label}{(string.IsNullOrEmpty(pin.Address) ? "" : ": " + pin.Address)})", map, null);
+                    return;
             }
             int before = Lines.Count;
             // A frame or content view can be empty (a null Content).
