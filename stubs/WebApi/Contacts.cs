@@ -1,6 +1,7 @@
 // Stand-in for the maker's support contact API: the product categories a help request is about
 // (v2/contacts/product-categories, from the data file) and the help requests themselves (POST v2/contacts, a form
-// with the sender's name, e-mail, phone, optional address, category and message), kept while the server runs.
+// with the sender's name, e-mail, phone, optional address, category and message, and the files attached to it, as a
+// router's log), kept while the server runs.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -9,6 +10,7 @@ namespace Dalvotra.WebApi
     public class ContactRequest
     {
         public string Name, Email, Phone, Street, City, PostalCode, StateId, Message, OriginatedFrom, CategoryId;
+        public Dictionary<string, string> Attachments;
     }
 
     public partial class WebApiServer
@@ -40,7 +42,8 @@ namespace Dalvotra.WebApi
             ContactRequests.Add(new ContactRequest
             {
                 Name = r["name"], Email = r["email"], Phone = r["phone"], Street = r["street"], City = r["city"], PostalCode = r["postal_code"],
-                StateId = r["state_id"], Message = r["message"], OriginatedFrom = r["originated_from"], CategoryId = r["contact_product_category_id"]
+                StateId = r["state_id"], Message = r["message"], OriginatedFrom = r["originated_from"], CategoryId = r["contact_product_category_id"],
+                Attachments = r.Files
             });
             return Json(201, new { message = "Your request has been received." });
         }

@@ -2,7 +2,7 @@
 // (https://www.google.com) and the speed test's picture (upload.wikimedia.org). The app reaches it as its HTTPS proxy
 // (HTTPS_PROXY): it answers CONNECT for a host that one of its endpoints serves, then speaks TLS as that host with a
 // certificate from a CA it makes at start and writes to a PEM file (the app trusts it through SSL_CERT_FILE), then
-// HTTP/1.1 (keep-alive; Content-Length or chunked bodies). The endpoints are methods marked [Endpoint] in the area
+// HTTP/1.1 (keep-alive; Content-Length or chunked bodies; JSON, URL-encoded or multipart forms). The endpoints are methods marked [Endpoint] in the area
 // files (Accounts.cs, Locations.cs, Internet.cs, ...); their data is WebApiData.json.
 using System;
 using System.Collections.Generic;
@@ -43,6 +43,8 @@ namespace Dalvotra.WebApi
         public string Method, Host, Path, Body;
         public Dictionary<string, string> Headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, string> Query, Form, Route = new Dictionary<string, string>();
+        // A multipart form's files: their contents by file name.
+        public Dictionary<string, string> Files = new Dictionary<string, string>();
 
         // A field of the body (form or JSON), else of the query string, else of the path; null when absent.
         public string this[string name] =>
@@ -197,6 +199,7 @@ namespace Dalvotra.WebApi
                 await Write(tls, "HTTP/1.1 100 Continue\r\n\r\n");
             r.Body = Encoding.UTF8.GetString(await ReadBody(tls, r.Headers));
             r.Form = r.Headers.TryGetValue("Content-Type", out var type) && type.StartsWith("application/json") ? JsonFields(r.Body)
+                : type != null && type.StartsWith("multipart/form-data") ? Parts(r, type)
                 : r.Headers.ContainsKey("Content-Type") ? Fields(r.Body) : new Dictionary<string, string>();
 
             var answer = Dispatch(r);
@@ -317,6 +320,25 @@ namespace Dalvotra.WebApi
         static Dictionary<string, string> Fields(string urlencoded) =>
             urlencoded.Split('&', StringSplitOptions.RemoveEmptyEntries).Select(p => p.Split('=', 2))
                 .GroupBy(p => Unescape(p[0])).ToDictionary(g => g.Key, g => g.Last().Length > 1 ? Unescape(g.Last()[1]) : "");
+
+        // A multipart form's fields; its files go to r.Files by file name.
+        static Dictionary<string, string> Parts(Request r, string type)
+        {
+            var fields = new Dictionary<string, string>();
+            string boundary = "--" + type.Substring(type.IndexOf("boundary=") + 9).Trim('"');
+            foreach (var part in r.Body.Split(boundary).Skip(1).Where(p => !p.StartsWith("--")))
+            {
+                int end = part.IndexOf("\r\n\r\n");
+                string head = part.Substring(0, end), content = part.Substring(end + 4).TrimEnd('\r', '\n');
+                var name = System.Text.RegularExpressions.Regex.Match(head, "name=\"?([^\";\r]*)").Groups[1].Value;
+                var file = System.Text.RegularExpressions.Regex.Match(head, "filename=\"?([^\";\r]*)");
+                if (file.Success)
+                    r.Files[file.Groups[1].Value] = content;
+                else
+                    fields[name] = content;
+            }
+            return fields;
+        }
 
         static string Unescape(string s) => Uri.UnescapeDataString(s.Replace('+', ' '));
 

@@ -327,7 +327,7 @@ namespace DalvotraTests
         }
 
         [Fact]
-        public void TheHealthCheckDownloadsTheRoutersLogAndOffersTheHelpRequest()
+        public void TheHealthCheckDownloadsTheRoutersLogAndSendsItWithAHelpRequest()
         {
             OpenTheRouter();
             Phone.Tap("Dalvotra.images.SupportButton.png");
@@ -346,6 +346,20 @@ namespace DalvotraTests
             Phone.Tap("Yes");
             WaitFor("ContactUsPage");
             WaitForText("Complete Help Request");
+            Phone.Type("Enter Name", "Ann Lee");
+            Phone.Type("Enter Email Address", "router.owner@example.com");
+            Phone.Type("Enter Phone Number", "5551234567");
+            Phone.Type(Phone.Screen().FindIndex(l => l.Text.StartsWith("[editor")).ToString(), "My ConnecT drops its 4G link.");
+            Phone.Pick("Select Product Category", "ConnecT Wi-Fi/4G Router");
+            Phone.Wait(1);
+            Phone.Tap("Submit");
+            WaitForText("Your request has been received!", 15);
+            lock (WebApi)
+            {
+                var sent = WebApi.ContactRequests.Last(c => c.Email == "router.owner@example.com");
+                Assert.StartsWith("My ConnecT drops its 4G link.", sent.Message);
+                Assert.Contains("GET /cgi-bin/luci/sys_status", sent.Attachments["syslog-" + Serial + ".bin"]);
+            }
         }
 
         [Fact]
