@@ -300,13 +300,26 @@ namespace DalvotraTests
         public void BuyDataOpensTheShopForTheRoutersSim()
         {
             OpenTheRouter();
-            // With its 4G link the phone has internet through the router.
-            WebApi.Internet = true;
-            int before;
-            lock (Xamarin.Forms.Platform.Android.HeadlessPlatform.Opened)
-                before = Xamarin.Forms.Platform.Android.HeadlessPlatform.Opened.Count;
+            int Opened()
+            {
+                lock (Xamarin.Forms.Platform.Android.HeadlessPlatform.Opened)
+                    return Xamarin.Forms.Platform.Android.HeadlessPlatform.Opened.Count;
+            }
+            int before = Opened();
+            // Not online yet: the shop needs the internet.
             Phone.Tap("Dalvotra.images.ShopButton.png");
-            Phone.Wait(3);
+            WaitForText("No internet connection. Check your network and try again.");
+            Phone.Back();
+            WaitFor("ConnectLaunchScreen", 5);
+            Assert.Equal(before, Opened());
+
+            // On its 4G link, the phone has internet through the router.
+            RouterCommand("{\"resourceid\":\"1\",\"InternetSource\":\"4g\"}");
+            WebApi.Internet = true;
+            Phone.Wait(1);
+            Phone.Tap("Dalvotra.images.ShopButton.png");
+            for (int waited = 0; waited < 20 && Opened() == before; waited++)
+                Phone.Wait(0.5);
             lock (Xamarin.Forms.Platform.Android.HeadlessPlatform.Opened)
                 Assert.Equal("https://shop.example/Merchant5/merchant.mvc?Screen=connect&iccid=8901260000000021001",
                     Xamarin.Forms.Platform.Android.HeadlessPlatform.Opened.Skip(before).Single().ToString());
