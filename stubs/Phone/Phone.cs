@@ -8,6 +8,7 @@ using System.Linq;
 using Android.App;
 using Android.Runtime;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.SfPullToRefresh.XForms;
 using Syncfusion.SfRangeSlider.XForms;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
@@ -186,6 +187,9 @@ namespace Dalvotra.Phone
                         Add($"(pin {pin.Label}{(string.IsNullOrEmpty(pin.Address) ? "" : ": " + pin.Address)})", map, null);
                     return;
             }
+            // A pull-to-refresh shows its spinner above its content while it refreshes.
+            if (element is SfPullToRefresh pullable && pullable.IsRefreshing)
+                Add("(refreshing)", pullable, null);
             int before = Lines.Count;
             // A frame or content view can be empty (a null Content).
             foreach (var child in Children(element).Where(c => c != null))
@@ -352,7 +356,7 @@ namespace Dalvotra.Phone
         }
 
         // A finger pulls the view down (the nearest one around the line that follows a pan, as a pull-to-refresh
-        // does) by a third of the screen, and lets go.
+        // does) by 200 units, about a third of the screen, and lets go.
         public void Pull(string what)
         {
             Element element = Find(what).Element;
