@@ -54,8 +54,8 @@ namespace DalvotraTests
             Assert.Equal("success", (string)JsonNode.Parse(answer.Content.ReadAsStringAsync().Result)["task"]);
         }
 
-        // A later start of a phone that saved the router: the first test of the run makes that phone (the Wi-Fi scan,
-        // the admin password, no quick setup now), the others start from a copy of its app data. What was done to the
+        // A later start of a phone that saved the router: the first test of the run makes that phone (its user signed
+        // in, then the Wi-Fi scan, the admin password, no quick setup now), the others start from a copy of its app data. What was done to the
         // router meanwhile is done before the start.
         void LaterStartWithTheSavedRouter(Action meanwhile = null, bool toTheDashboard = true)
         {
