@@ -18,6 +18,13 @@ namespace Dalvotra.Peripherals
         };
         static readonly Dictionary<string, IPeripheral> devices = new Dictionary<string, IPeripheral>();
 
+        // The device of a kind (the same one Update puts within reach), for reading its state.
+        public static IPeripheral Device(string kind)
+        {
+            lock (devices)
+                return devices.TryGetValue(kind, out var device) ? device : devices[kind] = kinds[kind]();
+        }
+
         public static void Update()
         {
             var wanted = (Environment.GetEnvironmentVariable("DALVOTRA_BLE") ?? "")

@@ -1,0 +1,185 @@
+using System;
+using System.Globalization;
+using Dalvotra.Peripherals;
+using Xunit;
+
+namespace DalvotraTests
+{
+    // The Traveler's jobs past its home page, on the Traveler stand-in (stubs/Peripherals/Traveler.cs), which is one
+    // unit for the whole run: each test starts from a unit as it left the factory, not yet registered.
+    public class TravelerTests : PhoneTest, IDisposable
+    {
+        static readonly Traveler Unit = (Traveler)Nearby.Device("traveler");
+
+        public TravelerTests()
+        {
+            Environment.SetEnvironmentVariable("DALVOTRA_BLE", "traveler");
+            Unit.Restore();
+            lock (WebApi)
+                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0E0F10");
+        }
+
+        public void Dispose() => Environment.SetEnvironmentVariable("DALVOTRA_TRAVELER_FIRMWARE", null);
+
+        // A new user signs in, finds the Traveler with the Bluetooth scan and registers it: its home page, the dish stowed.
+        void ToTheHomePage(string email)
+        {
+            Registered(email, "secret123");
+            StartToTheSignInForm();
+            SignIn(email, "secret123");
+            WaitForText("[Continue without scanning]", 5);
+            Phone.Tap("Continue without scanning");
+            WaitFor("AddDevicePage", 5);
+            Phone.Tap("Dalvotra.images.BTScanButton.png");
+            WaitFor("BTDeviceFinderPage", 5);
+            WaitForText("[row Traveler | 00171A0E0F10]", 5);
+            Phone.Tap("Traveler");
+            WaitFor("TravRegistration", 10);
+            WaitForText("[Continue]", 20);
+            Phone.Tap("Continue");
+            WaitFor("TravHomePage", 30);
+            WaitForText("Stowed", 10);
+        }
+
+        void OpenSettings()
+        {
+            Phone.Tap("Dalvotra.images.SettingsButton.png");
+            WaitFor("TravSettingsPage", 5);
+        }
+
+        // Taps the n-th (from 0) tappable line that shows the text.
+        void TapNth(string text, int n)
+        {
+            var lines = Phone.Screen();
+            var matching = lines.FindAll(l => l.Tap != null && l.Text.Contains(text));
+            Phone.Tap(lines.IndexOf(matching[n]).ToString());
+        }
+
+        // The elevation the home page shows for the stand-in's dish.
+        static string Elevation() => "EL: " + (Unit.Angles[1] / 100.0).ToString("0.00", CultureInfo.InvariantCulture);
+
+        // Searches from the home page with the phone's position: the dish points at the primary target satellite.
+        void Search(string targets)
+        {
+            Phone.Tap("Dalvotra.images.SearchButton.png");
+            WaitFor("TravSearchPopup", 5);
+            Assert.True(Shows("Target Satellites: " + targets));
+            Phone.Tap("Search");
+            WaitFor("TravHomePage", 10);
+            WaitForText("Antenna Raised", 10);
+            Assert.NotEqual(0, Unit.Angles[1]);
+            WaitForText(Elevation(), 5);
+        }
+
+        [Fact]
+        public void RaiseTheDishToAnElevation()
+        {
+            ToTheHomePage("trav-raise@example.com");
+            OpenSettings();
+            Phone.Tap("Raise");
+            WaitFor("TravInstallAntennaPopup", 5);
+            Assert.True(Shows("13 degrees"));
+            // The popup waits while the ODU reports the command in progress, then checks where the dish ended up.
+            Phone.Tap("Adjust");
+            WaitForText("Adjusting elevation to 13 degrees...", 2);
+            WaitForText("The elevation has been adjusted to 13 degrees", 15);
+            Assert.Equal(new[] { 0, 1300, 0 }, Unit.Angles);
+            Phone.Wait(1);
+            Phone.Tap("Continue");
+            WaitFor("TravSettingsPage", 5);
+            Phone.Back();
+            WaitFor("TravHomePage", 5);
+            WaitForText("EL: 13.00", 5);
+            WaitForText("Antenna Raised", 5);
+        }
+
+        [Fact]
+        public void CalibrateTheElevation()
+        {
+            ToTheHomePage("trav-elcal@example.com");
+            OpenSettings();
+            Phone.Tap("Go");
+            WaitFor("TravElCalPopup", 5);
+            Phone.Tap("Calibrate");
+            WaitForText("Calibrating the elevation...", 2);
+            // The dish rises to its backstop; the user confirms it is there, and the ODU takes it as its reference.
+            WaitForText("Is the antenna in the backstop position?", 15);
+            Assert.Equal(7000, Unit.Angles[1]);
+            Assert.False(Unit.ElevationCalibrated);
+            Phone.Wait(1);
+            Phone.Tap("Yes");
+            WaitForText("Confirming...", 2);
+            WaitFor("TravSettingsPage", 10);
+            Assert.True(Unit.ElevationCalibrated);
+            // Then it stows.
+            Phone.Back();
+            WaitFor("TravHomePage", 5);
+            WaitForText("EL: 0.00", 10);
+            WaitForText("Stowed", 5);
+        }
+
+        [Fact]
+        public void ChangeTheAntennaType()
+        {
+            ToTheHomePage("trav-antenna@example.com");
+            OpenSettings();
+            TapNth("Dalvotra.images.Edit.png", 0);
+            WaitFor("TravChangeAntennaPopup", 5);
+            Phone.Pick("Select Antenna Type", "DISH WESTERN ARC");
+            Phone.Tap("Save");
+            WaitForText("Changing the Antenna Type...", 2);
+            // The ODU restarts as the new type; the popup reads it back.
+            WaitForText("The antenna type has been changed.", 40);
+            Assert.Equal(0xC, Unit.AntennaId);
+            WaitFor("TravSettingsPage", 10);
+            Assert.True(Shows("DISH WESTERN ARC"));
+            Assert.True(Shows("Dish 110, 119, 129"));
+            Phone.Back();
+            WaitFor("TravHomePage", 5);
+            Assert.Equal("DISH WESTERN ARC", Phone.Screen()[1].Text);
+            Assert.True(Shows("SK2DISH WA - Multi-Sat"));
+            // The next search is for the new type's satellites.
+            Search("119, 110, 129");
+            Assert.Equal(new[] { 11900, 11000, 12900 }, Unit.Satellites);
+        }
+
+        [Fact]
+        public void SaveASearchModeForTheNextSearch()
+        {
+            ToTheHomePage("trav-searchmode@example.com");
+            OpenSettings();
+            TapNth("Dalvotra.images.Edit.png", 1);
+            WaitFor("TravSearchModePopup", 5);
+            Phone.Pick("Select Search Mode", "Manual Satellite Search");
+            Phone.Pick("Select Target Satellite(s)", "DISH 129 MANUAL SEARCH");
+            Phone.Tap("Accept");
+            WaitForText("Changing the Search Mode...", 2);
+            WaitFor("TravSettingsPage", 10);
+            Assert.True(Shows("Manual Satellite Search"));
+            Assert.True(Shows("Dish 129"));
+            // The unit keeps the satellites; the dish stays stowed until the next search.
+            Assert.Equal(new[] { 12900, 0, 0 }, Unit.Satellites);
+            Assert.Equal(new[] { 0, 0, 0 }, Unit.Angles);
+            Phone.Back();
+            WaitFor("TravHomePage", 5);
+            WaitForText("Stowed", 5);
+            Search("129");
+            Assert.Equal(12900, Unit.Satellites[0]);
+            Assert.True(Shows("SK2SWM3 - Manual 129"));
+        }
+
+        [Fact]
+        public void ChangeThePowerMode()
+        {
+            ToTheHomePage("trav-power@example.com");
+            Phone.Tap("Dalvotra.images.PowerModeButton2.png");
+            WaitFor("TravPowerOffPopup", 5);
+            Assert.True(Shows("[picker Select Power Mode: Normal Mode]"));
+            Phone.Pick("Select Power Mode", "Travel Mode");
+            Phone.Tap("Accept");
+            WaitForText("Changing the power mode...", 2);
+            WaitFor("TravHomePage", 10);
+            Assert.Equal(2, Unit.PowerMode);
+        }
+    }
+}
