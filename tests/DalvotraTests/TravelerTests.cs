@@ -169,6 +169,51 @@ namespace DalvotraTests
         }
 
         [Fact]
+        public void JoinAProtectedNetworkThenAnOpenOne()
+        {
+            ToTheHomePage("trav-wifi@example.com");
+            Phone.Tap("Dalvotra.images.SetupWiFiButton.png");
+            WaitFor("TravWifiSetupOverviewPage", 5);
+            Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
+            WaitFor("TravWifiSetupPage", 5);
+            WaitForText("[row 31 | Cabin 12 | WPA2 AES]", 10);
+            Assert.True(Shows("[row 47 | Marina Guest | Open]"));
+            Phone.Tap("Cabin 12");
+            WaitForText("Network: Cabin 12", 2);
+            Phone.Wait(1);
+            // A wrong password is refused.
+            Phone.Type("Enter network password", "southwoods");
+            Phone.Tap("Accept");
+            WaitForText("There was an issue connecting to the network. Please check the password and try again.", 10);
+            Assert.Null(Unit.Joined);
+            Phone.Wait(1);
+            Phone.Tap("Back to WiFi");
+            Phone.Wait(1);
+            Phone.Type("Enter network password", "northwoods");
+            Phone.Tap("Accept");
+            WaitFor("TravWifiSetupCheckPage", 10);
+            WaitForText("Your device is connected to the Cloud.", 10);
+            Assert.Equal("Cabin 12", Unit.Joined);
+            Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
+            WaitFor("TravHomePage", 5);
+
+            // An open network has no password box, and joins without one.
+            Phone.Tap("Dalvotra.images.SetupWiFiButton.png");
+            WaitFor("TravWifiSetupOverviewPage", 5);
+            Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
+            WaitFor("TravWifiSetupPage", 5);
+            WaitForText("Select a WiFi network", 10);
+            Phone.Tap("Marina Guest");
+            WaitForText("Network: Marina Guest", 2);
+            Assert.False(Shows("Enter network password"));
+            Phone.Wait(1);
+            Phone.Tap("Accept");
+            WaitFor("TravWifiSetupCheckPage", 10);
+            WaitForText("Your device is connected to the Cloud.", 10);
+            Assert.Equal("Marina Guest", Unit.Joined);
+        }
+
+        [Fact]
         public void ChangeThePowerMode()
         {
             ToTheHomePage("trav-power@example.com");

@@ -549,8 +549,7 @@ namespace Dalvotra.Views
                 this.listView.IsVisible = false;
                 this.ScanAgainButton.IsVisible = false;
                 this.network.IsVisible = true;
-                // Open networks hide the password box, but AcceptButton_Clicked still needs more
-                // than four characters of text, so it does nothing for them.
+                // Open networks hide the password box and need no password.
                 if (selected.security != "Open")
                 {
                     this.passwordEntry.IsVisible = true;
@@ -593,9 +592,9 @@ namespace Dalvotra.Views
             if (!ButtonClicked)
             {
                 ButtonClicked = true;
-                // A password must be longer than four characters; otherwise the tap is ignored
-                // without any message, but the lockout still runs.
-                if (passwordEntry.Text != null && passwordEntry.Text.Length > 4)
+                // A password must be longer than four characters (an open network needs none);
+                // otherwise the tap is ignored without any message, but the lockout still runs.
+                if (security == SecurityType.Open || passwordEntry.Text != null && passwordEntry.Text.Length > 4)
                 {
                     UpdateToConnectinglayout();
                 }
@@ -627,7 +626,7 @@ namespace Dalvotra.Views
         public void UpdateToConnectinglayout()
         {
             viewModel.SSIDChosen = networkChosen;
-            viewModel.networkPassword = passwordEntry.Text;
+            viewModel.networkPassword = security == SecurityType.Open ? "" : passwordEntry.Text;
             viewModel.security = security;
 
             pageGrid.Children.Remove(chooseNetworkLayout);
