@@ -226,5 +226,72 @@ namespace DalvotraTests
             WaitFor("TravHomePage", 10);
             Assert.Equal(2, Unit.PowerMode);
         }
+
+        [Fact]
+        public void UpdateTheIduAndOduFirmware()
+        {
+            Environment.SetEnvironmentVariable("DALVOTRA_TRAVELER_FIRMWARE", "3.3.0,2.4.0");
+            ToTheHomePage("trav-update@example.com");
+            // Stowed first, as the update check asks.
+            Phone.Tap("Dalvotra.images.StowButton.png");
+            WaitFor("TravStowPopup", 5);
+            Phone.Tap("Stow");
+            WaitFor("TravHomePage", 10);
+            WaitForText("App: Stow", 5);
+            // The unit learns of updates over its own Wi-Fi, which has joined no network yet.
+            Phone.Tap("Dalvotra.images.UpdateButton.png");
+            WaitFor("TravUpdateCheckPage", 5);
+            WaitForText("Unable to connect to Cloud and AWS", 25);
+            Phone.Tap("Configure WiFi");
+            WaitFor("TravWifiSetupOverviewPage", 5);
+            Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
+            WaitFor("TravWifiSetupPage", 5);
+            WaitForText("Lakeside RV Park", 10);
+            Phone.Tap("Lakeside RV Park");
+            Phone.Wait(1);
+            Phone.Type("Enter network password", "campfire42");
+            Phone.Tap("Accept");
+            // Joined, the setup goes back to the update check, which knows the dish is stowed (no warning popup).
+            WaitFor("TravUpdateCheckPage", 20);
+            WaitForText("Update available. Press continue to configure update.", 25);
+            Assert.Equal("== TravUpdateCheckPage", Page);
+            Assert.True(Shows("IDU Update Available"));
+            Assert.True(Shows("ODU Update Available"));
+            Phone.Tap("Continue");
+            WaitFor("TravUpdateConfigurePage", 5);
+            Assert.True(Shows("IDU: 3.2.1 -> 3.3.0"));
+            Phone.Wait(1);
+            // The IDU's check box, then Continue: it downloads, installs and restarts, and the app reconnects.
+            TapNth("[]", 0);
+            Phone.Tap("Continue");
+            WaitFor("TravUpdatePage", 5);
+            WaitForText("Downloading IDU update...", 10);
+            WaitForText("Waiting for IDU to reboot...", 20);
+            WaitForText("Update completed.", 60);
+            Assert.Equal("3.3.0", Unit.IduVersion);
+            Phone.Tap("Done");
+            WaitFor("TravHomePage", 5);
+
+            // Then the ODU.
+            WaitForText("App: Stow", 10);
+            Phone.Tap("Dalvotra.images.UpdateNeededButton.png");
+            WaitFor("TravUpdateCheckPage", 5);
+            WaitForText("ODU Update Available", 25);
+            Assert.True(Shows("IDU is up-to-date"));
+            Assert.True(Shows("Current Version: 3.3.0"));
+            Phone.Tap("Continue");
+            WaitFor("TravUpdateConfigurePage", 5);
+            Assert.True(Shows("ODU: 2.3.14 -> 2.4.0"));
+            Phone.Wait(1);
+            TapNth("[]", 0);
+            Phone.Tap("Continue");
+            WaitFor("TravUpdatePage", 5);
+            WaitForText("Downloading ODU update...", 10);
+            WaitForText("Update completed. Waiting for ODU to reboot...", 20);
+            WaitForText("[Done]", 20);
+            Assert.Equal("2.4.0", Unit.OduVersion);
+            Phone.Tap("Done");
+            WaitFor("TravHomePage", 5);
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -35,6 +36,9 @@ namespace Dalvotra.Views
         /// skipped.
         /// </summary>
         public bool statusRecieved;
+
+        // Whether the home page this setup started from last saw the dish stowed, as the update check needs.
+        bool HomePageStowed => Navigation.NavigationStack.OfType<TravHomePage>().LastOrDefault()?.stowed ?? false;
 
         public TravWifiSetupCheckPage(bool fromUpdate = false)
         {
@@ -164,7 +168,7 @@ namespace Dalvotra.Views
                 // automatically. Otherwise the user is offered the Next button.
                 if (fromSWUpdate)
                 {
-                    Navigation.PushAsync(new TravUpdateCheckPage());
+                    Navigation.PushAsync(new TravUpdateCheckPage(HomePageStowed));
                 }
                 else
                 {
@@ -190,7 +194,7 @@ namespace Dalvotra.Views
                         activityIndicator.IsVisible = false;
                         if (fromSWUpdate)
                         {
-                            Navigation.PushAsync(new TravUpdateCheckPage());
+                            Navigation.PushAsync(new TravUpdateCheckPage(HomePageStowed));
                         }
                         else
                         {
