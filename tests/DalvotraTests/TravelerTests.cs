@@ -1,12 +1,14 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using Dalvotra.Peripherals;
 using Xunit;
 
 namespace DalvotraTests
 {
     // The Traveler's jobs past its home page, on the Traveler stand-in (stubs/Peripherals/Traveler.cs), which is one
-    // unit for the whole run: each test starts from a unit as it left the factory, not yet registered.
+    // unit for the whole run: each test starts from a unit as it left the factory, registered to no one. (Its PIN step,
+    // for a Traveler another account registered, is RegisteredProductsTests'.)
     public class TravelerTests : PhoneTest, IDisposable
     {
         static readonly Traveler Unit = (Traveler)Nearby.Device("traveler");
@@ -15,11 +17,25 @@ namespace DalvotraTests
         {
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", "traveler");
             Unit.Restore();
-            lock (WebApi)
-                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0E0F10");
+            Unregister();
         }
 
-        public void Dispose() => Environment.SetEnvironmentVariable("DALVOTRA_TRAVELER_FIRMWARE", null);
+        // The Traveler is left as new, registered to no one (a serial registers to one account only).
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("DALVOTRA_TRAVELER_FIRMWARE", null);
+            Unit.Restore();
+            Unregister();
+        }
+
+        static void Unregister()
+        {
+            lock (WebApi)
+            {
+                WebApi.UserRegistrations.RemoveAll(u => WebApi.Registrations.Any(g => g.Id == u.RegistrationId && g.SerialNumber == "00171A0E0F10"));
+                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0E0F10");
+            }
+        }
 
         // A new user signs in, finds the Traveler with the Bluetooth scan and registers it: its home page, the dish stowed.
         void ToTheHomePage(string email)
@@ -79,17 +95,21 @@ namespace DalvotraTests
             Phone.Tap("Raise");
             WaitFor("TravInstallAntennaPopup", 5);
             Assert.True(Shows("13 degrees"));
+            // The slider's middle tick is 45 degrees.
+            var slider = Phone.Screen().FindIndex(l => l.Text.StartsWith("[slider"));
+            Phone.Type(slider.ToString(), "40");
+            WaitForText("45 degrees", 2);
             // The popup waits while the ODU reports the command in progress, then checks where the dish ended up.
             Phone.Tap("Adjust");
-            WaitForText("Adjusting elevation to 13 degrees...", 2);
-            WaitForText("The elevation has been adjusted to 13 degrees", 15);
-            Assert.Equal(new[] { 0, 1300, 0 }, Unit.Angles);
+            WaitForText("Adjusting elevation to 45 degrees...", 2);
+            WaitForText("The elevation has been adjusted to 45 degrees", 20);
+            Assert.Equal(new[] { 0, 4500, 0 }, Unit.Angles);
             Phone.Wait(1);
             Phone.Tap("Continue");
             WaitFor("TravSettingsPage", 5);
             Phone.Back();
             WaitFor("TravHomePage", 5);
-            WaitForText("EL: 13.00", 5);
+            WaitForText("EL: 45.00", 5);
             WaitForText("Antenna Raised", 5);
         }
 
