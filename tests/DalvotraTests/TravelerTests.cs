@@ -282,7 +282,8 @@ namespace DalvotraTests
             Assert.True(Shows("IDU: 3.2.1 -> 3.3.0"));
             Phone.Wait(1);
             // The IDU's check box, then Continue: it downloads, installs and restarts, and the app reconnects.
-            TapNth("[]", 0);
+            Phone.Tap("Update IDU Only");
+            Assert.True(Shows("[check Update IDU Only: on]"));
             Phone.Tap("Continue");
             WaitFor("TravUpdatePage", 5);
             WaitForText("Downloading IDU update...", 10);
@@ -303,7 +304,7 @@ namespace DalvotraTests
             WaitFor("TravUpdateConfigurePage", 5);
             Assert.True(Shows("ODU: 2.3.14 -> 2.4.0"));
             Phone.Wait(1);
-            TapNth("[]", 0);
+            Phone.Tap("Update ODU Only");
             Phone.Tap("Continue");
             WaitFor("TravUpdatePage", 5);
             WaitForText("Downloading ODU update...", 10);
@@ -312,6 +313,54 @@ namespace DalvotraTests
             Assert.Equal("2.4.0", Unit.OduVersion);
             Phone.Tap("Done");
             WaitFor("TravHomePage", 5);
+        }
+
+        [Fact]
+        public void AboutShowsWhatTheUnitReports()
+        {
+            ToTheHomePage("trav-about@example.com");
+            Phone.Tap("Dalvotra.images.AboutButton.png");
+            WaitFor("TravAboutPage", 5);
+            var lines = Phone.Screen().Select(l => l.Text.Trim()).ToList();
+            string Row(string name) => lines[lines.IndexOf(name) + 1];
+            Assert.Equal("00171A0E0F10", Row("Serial #"));
+            Assert.Equal("101, 99, 103", Row("Satellites"));
+            Assert.Equal(Unit.IduVersion, Row("IDU Application Software Version"));
+            Assert.Equal(Unit.OduVersion, Row("ODU Application Software Version"));
+            Assert.Equal("DIRECTV", Row("Antenna ID"));
+            Phone.Tap("Dalvotra.images.BackButtonWhite.png");
+            WaitFor("TravHomePage", 5);
+        }
+
+        [Fact]
+        public void AdjustTheDishWithTheArrows()
+        {
+            ToTheHomePage("trav-adjust@example.com");
+            OpenSettings();
+            TapNth("Adjust", 0);
+            // The stowed dish is below the safe angle.
+            WaitForText("The unit is below the safe angle!", 5);
+            Phone.Tap("Adjust Anyway");
+            WaitFor("TravAdjustPage", 5);
+            Phone.Pick("Select movement increment in degrees", "5");
+            Phone.Wait(1);
+            // Up raises the elevation by the increment; the page waits until the angles stop changing.
+            Phone.Tap("Dalvotra.images.Arrow.png");
+            WaitForText("Adjusting antenna...", 2);
+            WaitFor("TravAdjustPage", 20);
+            Assert.Equal(new[] { 0, 500, 0 }, Unit.Angles);
+            WaitForText("5.00", 5);
+        }
+
+        [Fact]
+        public void DisconnectFromTheHomePage()
+        {
+            ToTheHomePage("trav-disconnect@example.com");
+            Phone.Tap("Dalvotra.images.DisconnectButton.png");
+            WaitForText("Device Disconnected", 5);
+            WaitFor("GridPage", 10);
+            Assert.True(Shows("[00171A0E0F10 Device Paired]"));
+            Assert.True(Unit.Advertising);
         }
     }
 }
