@@ -1,7 +1,8 @@
 // Stand-in for the maker's Traveler satellite antenna (no package): its indoor unit's Wi-Fi provisioning
 // (…0004), indoor unit (…0007), outdoor unit (…0008) and OTA (…0009) services. It keeps the networks in
-// reach and the one it joined, its power mode, the dish's state and angles, and answers in the formats
-// Traveler.cs parses (big-endian; angles and satellites in hundredths of a degree).
+// reach and the one it joined, its power mode, antenna type, satellites, elevation calibration and firmware
+// versions, the dish's state and angles, and answers in the formats Traveler.cs parses (big-endian; angles
+// and satellites in hundredths of a degree).
 using System;
 using System.Collections.Generic;
 using System.Linq;
