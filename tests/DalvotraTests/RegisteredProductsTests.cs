@@ -243,8 +243,8 @@ namespace DalvotraTests
             Phone.Wait(1);
             TapInRow("Sam Guest", "Edit.png");
             WaitFor("UpdateAuthorizedUserPopup", 5);
-            Phone.Tap(Phone.Screen().FindIndex(l => l.Text == "[]").ToString());
-            Phone.Tap(Phone.Screen().FindLastIndex(l => l.Text == "[]").ToString());
+            Phone.Tap(Phone.Screen().FindIndex(l => l.Text.StartsWith("[check ")).ToString());
+            Phone.Tap(Phone.Screen().FindLastIndex(l => l.Text.StartsWith("[check ")).ToString());
             Phone.Tap("Submit");
             WaitForText("Changes were successful!", 10);
             Phone.Wait(1);
@@ -281,7 +281,7 @@ namespace DalvotraTests
             Phone.Type("Enter guest's name:", name);
             Phone.Type("Enter guest's email address:", email);
             if (owner)
-                Phone.Tap("[]");
+                Phone.Tap("[check ");
             Phone.Tap("Submit");
             WaitForText("The guest user has been granted access!", 10);
             Phone.Wait(1);
