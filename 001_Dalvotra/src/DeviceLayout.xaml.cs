@@ -895,7 +895,7 @@ namespace Dalvotra
             }
 
             // Connect callback for other Bluetooth devices. It follows the same once-only and null
-            // handling as the Trav callback, but opens BluetoothRegistration.
+            // handling as the Trav callback, but opens the SLM Pro's home page or BluetoothRegistration.
             async void ConnectedToDevice(IDalvotraDevice device)
             {
                 try
@@ -906,7 +906,11 @@ namespace Dalvotra
                 {
                     BLECallbackCalled = true;
 
-                    if (device != null)
+                    if (device != null && device.Type == Dalvotra.Models.Dalvotra.Enums.DalvotraDevice.SLMPro)
+                    {
+                        await App.MasterDetailPage.Detail.Navigation.PushAsync(new Dalvotra.BluetoothViews.SPHomePage());
+                    }
+                    else if (device != null)
                     {
                         await App.MasterDetailPage.Detail.Navigation.PushAsync(new BluetoothRegistration(device.MacAddress.ToString(), "TH-3000", false));
                     }

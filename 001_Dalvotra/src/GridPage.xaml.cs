@@ -365,19 +365,17 @@ namespace Dalvotra
                     {
                         if(deviceList.Count > 0)
                         {
-                            foreach(Models.Bluetooth.Interfaces.IDalvotraDevice device in deviceList)
+                            foreach(Models.Bluetooth.Interfaces.IDalvotraDevice device in deviceList.OrderByDescending(d => wg.SerialNumber.Equals(d.MacAddress, StringComparison.OrdinalIgnoreCase)).Take(1))
                             {
                                 // A Bluetooth or Trav product is matched on its serial number
-                                // against each connected device's MAC address, ignoring case.
+                                // against the connected devices' MAC addresses, ignoring case:
+                                // the matching device is taken first, so the product is listed once.
                                 if(wg.SerialNumber.Equals(device.MacAddress, StringComparison.OrdinalIgnoreCase))
                                 {
                                     productList.Add(wg);
                                 }
                                 else
                                 {
-                                    // This runs once for every connected device that does not
-                                    // match, so with two connected devices a product can land in
-                                    // both lists or twice in one.
                                     deviceNotList.Add(wg);
                                 }
                             }
@@ -391,7 +389,7 @@ namespace Dalvotra
                     {
                         if (deviceList.Count > 0)
                         {
-                            foreach (Models.Bluetooth.Interfaces.IDalvotraDevice device in deviceList)
+                            foreach (Models.Bluetooth.Interfaces.IDalvotraDevice device in deviceList.OrderByDescending(d => wg.SerialNumber.Equals(d.MacAddress, StringComparison.OrdinalIgnoreCase)).Take(1))
                             {
                                 if (wg.SerialNumber.Equals(device.MacAddress, StringComparison.OrdinalIgnoreCase))
                                 {
@@ -454,9 +452,9 @@ namespace Dalvotra
                     {
                         if (deviceList.Count > 0)
                         {
-                            // For each connected device one layout and one row are added, so a
-                            // product can take more than one row here.
-                            foreach (Models.Bluetooth.Interfaces.IDalvotraDevice device in deviceList)
+                            // One layout and one row per product: the matching connected device
+                            // comes first.
+                            foreach (Models.Bluetooth.Interfaces.IDalvotraDevice device in deviceList.OrderByDescending(d => wgproduct.SerialNumber.Equals(d.MacAddress, StringComparison.OrdinalIgnoreCase)).Take(1))
                             {
                                 if (wgproduct.SerialNumber.Equals(device.MacAddress, StringComparison.OrdinalIgnoreCase))
                                 {
@@ -485,7 +483,7 @@ namespace Dalvotra
                     {
                         if (deviceList.Count > 0)
                         {
-                            foreach (Models.Bluetooth.Interfaces.IDalvotraDevice device in deviceList)
+                            foreach (Models.Bluetooth.Interfaces.IDalvotraDevice device in deviceList.OrderByDescending(d => wgproduct.SerialNumber.Equals(d.MacAddress, StringComparison.OrdinalIgnoreCase)).Take(1))
                             {
                                 if (wgproduct.SerialNumber.Equals(device.MacAddress, StringComparison.OrdinalIgnoreCase))
                                 {

@@ -1,7 +1,8 @@
 // Stand-in for the maker's signal meters (SLM Pro, SmartWave; no package): the spectrum analyzer
 // service (0x7AF0), the configuration service (539E1F0A…) and the OTA service, over the TV stations in
-// the air around it. It keeps its scan configuration, channel selection, amplifier, filter and power
-// settings, and reports what it measures with them in the formats SLMPro.cs and SmartWave.cs parse.
+// the air around it. It keeps its scan configuration, channel selection, amplifier, filter (auxiliary
+// and LTE), power (internal, and to an antenna on its output) and sleep settings, and reports what it
+// measures with them in the formats SLMPro.cs and SmartWave.cs parse.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,6 +33,9 @@ namespace Dalvotra.Peripherals
         // Amplifier stages (0x08 15 dB, 0x09 10 dB) -> bypassed.
         readonly Dictionary<byte, bool> bypassed = new Dictionary<byte, bool> { [0x08] = true, [0x09] = true };
         byte auxFilter = 0xFF;
+        // The LTE filter (0x0B: 0x00 in, 0x01 bypassed), internal power (0x0C), the power it gives an antenna on its
+        // output (0x06 on/off, 0x07 voltage: 0x00 5 V, 0x01 12 V) and the minutes it waits before it sleeps (0x0A).
+        byte lteFilter = 0x01, internalPower = 0x01, externalPower = 0x00, externalVoltage = 0xDD, sleepMinutes = 0x0A;
 
         public Meter(string address, string name, string model, string serial) : base(address, name)
         {
@@ -48,6 +52,17 @@ namespace Dalvotra.Peripherals
         }
 
         public override IReadOnlyList<PeripheralService> Services => services;
+
+        // Its settings as its own display shows them.
+        public string Settings
+        {
+            get
+            {
+                lock (gate)
+                    return $"amplifier {(bypassed[0x08] ? bypassed[0x09] ? "off" : "10 dB" : "15 dB")}, filter {(auxFilter == 0x00 ? "612 MHz" : auxFilter == 0x01 ? "698 MHz" : "none")}, " +
+                        $"LTE filter {(lteFilter == 0x00 ? "in" : "bypassed")}, antenna power {(externalPower == 0x01 ? externalVoltage == 0x01 ? "12 V" : "5 V" : "off")}, sleep {sleepMinutes} min";
+            }
+        }
         public override string Model { get; }
         public override string Serial { get; }
 
@@ -98,6 +113,18 @@ namespace Dalvotra.Peripherals
                     case 0x0A when value.Length >= 2:
                         auxFilter = value[1];
                         break;
+                    case 0x0B when value.Length >= 2:
+                        lteFilter = value[1];
+                        break;
+                    case 0x0C when value.Length >= 2:
+                        internalPower = value[1];
+                        break;
+                    case 0x06 when value.Length >= 2:
+                        externalPower = value[1];
+                        break;
+                    case 0x07 when value.Length >= 2:
+                        externalVoltage = value[1];
+                        break;
                 }
             }
         }
@@ -109,6 +136,10 @@ namespace Dalvotra.Peripherals
                 case 0x02:
                     // Restarts into its bootloader.
                     DropConnection();
+                    break;
+                case 0x0A when value.Length >= 2:
+                    lock (gate)
+                        sleepMinutes = value[1];
                     break;
                 case 0x04:
                     // Status: type, 0, battery %, 0, boost (0x00 on, 0x01 off).

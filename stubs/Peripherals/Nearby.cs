@@ -18,6 +18,13 @@ namespace Dalvotra.Peripherals
         };
         static readonly Dictionary<string, IPeripheral> devices = new Dictionary<string, IPeripheral>();
 
+        // The device of a kind, once the phone has started with it in reach (null before).
+        public static IPeripheral Get(string kind)
+        {
+            lock (devices)
+                return devices.TryGetValue(kind, out var device) ? device : null;
+        }
+
         public static void Update()
         {
             var wanted = (Environment.GetEnvironmentVariable("DALVOTRA_BLE") ?? "")

@@ -39,8 +39,6 @@ namespace Dalvotra.BluetoothViews
         {
             InitializeComponent();
             deviceFinderViewModel = new BTDeviceFinderViewModel();
-            // This handler unsubscribes itself after the first connection, so only one connection
-            // per page instance moves on to registration.
             deviceFinderViewModel.OnConnectedDevice += DeviceFinderViewModel_OnConnectedDevice;
             ButtonClicked = false;
 
@@ -155,7 +153,6 @@ namespace Dalvotra.BluetoothViews
             Device.BeginInvokeOnMainThread(async () =>{
                 await HidePopup();
                 await GoToHomePageAsync();
-                deviceFinderViewModel.OnConnectedDevice -= DeviceFinderViewModel_OnConnectedDevice; 
             });
 
 

@@ -90,10 +90,10 @@ namespace Dalvotra.ViewModels
                 // Set local tower and channel filter data
                 foreach (var t in App.towerDataManager.localTowerData)
                 {
-                    // Int32.Parse throws on a non-numeric channel. A duplicate channel keeps the
+                    // Int32.Parse throws on a non-numeric RF channel. A duplicate RF channel keeps the
                     // last tower.
-                    towerMap[Int32.Parse(t.channel)] = t; // Build Tower hashmap for quick filtering of scanned channels
-                    channelFilterMap[Int32.Parse(t.channel)] = 1; // Build filter map of all known towers by channel
+                    towerMap[Int32.Parse(t.rfchannel)] = t; // Build Tower hashmap for quick filtering of scanned channels
+                    channelFilterMap[Int32.Parse(t.rfchannel)] = 1; // Build filter map of all known towers by channel
                 }
 
                 BeginChannelScan();

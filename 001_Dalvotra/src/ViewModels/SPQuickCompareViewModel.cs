@@ -113,8 +113,8 @@ namespace Dalvotra.ViewModels
 
             foreach (var t in App.towerDataManager.localTowerData)
             {
-                towerMap[Int32.Parse(t.channel)] = t; // Build Tower hashmap for quick filtering of scanned channels
-                channelFilterMap[Int32.Parse(t.channel)] = 1; // Build filter map of all known towers by channel
+                towerMap[Int32.Parse(t.rfchannel)] = t; // Build Tower hashmap for quick filtering of scanned channels
+                channelFilterMap[Int32.Parse(t.rfchannel)] = 1; // Build filter map of all known towers by channel
             }
         }
 
@@ -126,8 +126,8 @@ namespace Dalvotra.ViewModels
             {
                 foreach (var t in localTowers)
                 {
-                    towerMap[Int32.Parse(t.channel)] = t; // Build Tower hashmap for quick filtering of scanned channels
-                    channelFilterMap[Int32.Parse(t.channel)] = 1; // Build filter map of all known towers by channel
+                    towerMap[Int32.Parse(t.rfchannel)] = t; // Build Tower hashmap for quick filtering of scanned channels
+                    channelFilterMap[Int32.Parse(t.rfchannel)] = 1; // Build filter map of all known towers by channel
                 }
                 slmPro.SetChannelsToDetect(channelFilterMap);
             };

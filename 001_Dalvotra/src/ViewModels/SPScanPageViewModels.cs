@@ -12,7 +12,7 @@ using Xamarin.Essentials;
 namespace Dalvotra.ViewModels
 {
     /// <summary>
-    /// Scan results for an SLMPro meter. Towers are keyed by channel number, and each tower's
+    /// Scan results for an SLMPro meter. Towers are keyed by RF channel number, and each tower's
     /// signal is set from the latest channel summary.
     /// </summary>
     public class SPScanResultsViewModel
@@ -91,12 +91,12 @@ namespace Dalvotra.ViewModels
             {
                 foreach (Tower tower in App.towerDataManager.localTowerData)
                 {
-                    // int.Parse throws if a tower's channel is not an integer. Towers sharing a
-                    // channel overwrite each other, and the last one wins.
-                    towerMap[int.Parse(tower.channel)] = tower;
+                    // int.Parse throws if a tower's RF channel is not an integer. Towers sharing an
+                    // RF channel overwrite each other, and the last one wins.
+                    towerMap[int.Parse(tower.rfchannel)] = tower;
                     // Only the keys of the filter are read here; the value 1 just marks a channel
                     // as selected.
-                    channelFilterMap[int.Parse(tower.channel)] = 1;
+                    channelFilterMap[int.Parse(tower.rfchannel)] = 1;
                 }
                 List<int> channels = new List<int>();
                 foreach(KeyValuePair<int, int> pair in channelFilterMap)
@@ -119,8 +119,8 @@ namespace Dalvotra.ViewModels
                 towerMap.Clear();
                 foreach(Tower tower in localTowers)
                 {
-                    towerMap[int.Parse(tower.channel)] = tower;
-                    channelFilterMap[int.Parse(tower.channel)] = 1;
+                    towerMap[int.Parse(tower.rfchannel)] = tower;
+                    channelFilterMap[int.Parse(tower.rfchannel)] = 1;
                 }
                 slmPro.SetChannelsToDetect(channelFilterMap);
                 List<int> channels = new List<int>();
@@ -145,6 +145,8 @@ namespace Dalvotra.ViewModels
                 scanProgress = 0;
                 OnUpdatedScanProgress.Invoke(scanProgress);
                 scannedChannelMap.Clear();
+                foreach (var channelData in summaryChannelUpdate)
+                    scannedChannelMap[channelData.channel] = channelData.power;
                 ProcessChannelData();
             });
         }
@@ -239,7 +241,7 @@ namespace Dalvotra.ViewModels
             }
             slmPro = (SLMPro)App.deviceManager.selectedDalvotraDevice;
             channel = new Dictionary<int, int>();
-            channel[int.Parse(tower.channel)] = 1;
+            channel[int.Parse(tower.rfchannel)] = 1;
             slmPro.SetScanMode(ScanController.ScanMode.SingleChannel);
             System.Console.WriteLine("Set channel " + tower.channel);
             slmPro.SetChannelsToDetect(channel);

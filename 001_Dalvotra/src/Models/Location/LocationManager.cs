@@ -132,14 +132,14 @@ namespace Dalvotra.Models.Location
                         // stays at the last reported point, so several small moves that add up
                         // past a mile still raise it once. For example, three 0.4 mile steps
                         // report on the third.
-                        OnLocationUpdated?.Invoke(loc);
                         lastKnownLocation = loc;
+                        OnLocationUpdated?.Invoke(loc);
                     }
                 } else {
-                    // Display event once the location is updated
-                    OnLocationUpdated?.Invoke(loc);
                     // Last Knowmn the current location
                     lastKnownLocation = loc;
+                    // Display event once the location is updated
+                    OnLocationUpdated?.Invoke(loc);
                 }
             } catch (Exception ex) {
                 // Display exceptions

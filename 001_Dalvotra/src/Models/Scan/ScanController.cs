@@ -128,7 +128,7 @@ namespace Dalvotra.Models.Scan
             frequency |= data[1] << 16;
             frequency |= data[2] << 8;
             frequency |= data[3];
-            spectralData.Clear();
+            spectralData = new List<SpectrumScanDataPoint>();
             spectralData.Add(new SpectrumScanDataPoint
             {
                 frequency = frequency,

@@ -333,6 +333,8 @@ namespace Dalvotra.Models.Dalvotra.WDAL
                 {
                     SLMPro device = new SLMPro(new Bluetooth.Peripheral(peripheral.ID, peripheral.name, bleManager), peripheral.ID);
                     OnFoundDalvotraDevice?.Invoke(device);
+                    if (scanMode == ScanMode.Targetted && device.MacAddress.Equals(TargetMacAddress, StringComparison.OrdinalIgnoreCase))
+                        ConnectDalvotraDevice(device, new ConnectedDalvotraDevice(HandleTargettedConnection));
                     dalvotraDevice = device;
                     discoveredDalvotraDevices[peripheral.ID] = device;
                 }

@@ -49,6 +49,7 @@ namespace Dalvotra.Models.Dalvotra.Device.SLMPro
         {
             this.associatedPeripheral = associatedPeripheral;
             this.DeviceID = deviceID;
+            this.MacAddress = deviceID;
             // A fresh record here clears values read from any earlier device, because the field is
             // shared across instances.
             deviceInfo = new SLMProDeviceInfo();
