@@ -6,6 +6,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Android.Bluetooth.StandIn;
 
 namespace Dalvotra.Peripherals
@@ -29,13 +30,15 @@ namespace Dalvotra.Peripherals
         readonly IReadOnlyList<PeripheralService> services;
         readonly object gate = new object();
         bool[] selected = new bool[52];
+        // Counts the spectrum configurations and the ends of sweeping: a sweep runs while it is the latest.
+        int sweeps;
         int battery = 87;
         // Amplifier stages (0x08 15 dB, 0x09 10 dB) -> bypassed.
         readonly Dictionary<byte, bool> bypassed = new Dictionary<byte, bool> { [0x08] = true, [0x09] = true };
         byte auxFilter = 0xFF;
         // The LTE filter (0x0B: 0x00 in, 0x01 bypassed), internal power (0x0C), the power it gives an antenna on its
         // output (0x06 on/off, 0x07 voltage: 0x00 5 V, 0x01 12 V) and the minutes it waits before it sleeps (0x0A).
-        byte lteFilter = 0x01, internalPower = 0x01, externalPower = 0x00, externalVoltage = 0xDD, sleepMinutes = 0x0A;
+        byte lteFilter = 0x01, internalPower = 0x01, externalPower = 0x00, externalVoltage = 0xDD, sleepMinutes = 0x0E;
 
         public Meter(string address, string name, string model, string serial) : base(address, name)
         {
@@ -60,7 +63,7 @@ namespace Dalvotra.Peripherals
             {
                 lock (gate)
                     return $"amplifier {(bypassed[0x08] ? bypassed[0x09] ? "off" : "10 dB" : "15 dB")}, filter {(auxFilter == 0x00 ? "612 MHz" : auxFilter == 0x01 ? "698 MHz" : "none")}, " +
-                        $"LTE filter {(lteFilter == 0x00 ? "in" : "bypassed")}, antenna power {(externalPower == 0x01 ? externalVoltage == 0x01 ? "12 V" : "5 V" : "off")}, sleep {sleepMinutes} min";
+                        $"LTE filter {(lteFilter == 0x00 ? "in" : "bypassed")}, antenna power {(externalPower == 0x01 ? externalVoltage == 0x01 ? "12 V" : "5 V" : "off")}, sleep code 0x{sleepMinutes:X2}";
             }
         }
         public override string Model { get; }
@@ -85,13 +88,15 @@ namespace Dalvotra.Peripherals
                     case 0x00:
                         // Scanning stops; the channel selection is cleared.
                         selected = new bool[52];
+                        sweeps++;
                         break;
                     case 0x01 when value.Length >= 13:
-                        Sweep(Int(value, 1), Int(value, 5), Int(value, 9));
+                        Sweeping(++sweeps, Int(value, 1), Int(value, 5), Int(value, 9));
                         break;
                     case 0x02 when value.Length >= 3:
                     case 0x0D when value.Length >= 3:
                         selected = new bool[52];
+                        sweeps++;
                         for (int channel = Math.Max(2, (int)value[1]); channel <= Math.Min(51, (int)value[2]); channel++)
                             selected[channel] = true;
                         Summary();
@@ -99,6 +104,7 @@ namespace Dalvotra.Peripherals
                     case 0x0E when value.Length >= 8:
                         // Channels 2-51, eight to a byte, the lowest on the high bit.
                         selected = new bool[52];
+                        sweeps++;
                         for (int channel = 2; channel < 52; channel++)
                             selected[channel] = (value[1 + (channel - 2) / 8] & (0x80 >> ((channel - 2) % 8))) != 0;
                         Summary();
@@ -147,6 +153,28 @@ namespace Dalvotra.Peripherals
                         Notify(Configuration, ScanConfiguration, 0x04, 0x00, (byte)battery, 0x00, (byte)(bypassed[0x08] ? 0x01 : 0x00));
                     break;
             }
+        }
+
+        // The spectrum analyzer sweeps start..stop once a second until scanning stops, it is configured anew, it
+        // is set to channels, or the phone disconnects.
+        void Sweeping(int run, int start, int stop, int resolution)
+        {
+            new Thread(() =>
+            {
+                for (; ; Thread.Sleep(1000))
+                    lock (gate)
+                    {
+                        if (sweeps != run)
+                            return;
+                        Sweep(start, stop, resolution);
+                    }
+            }) { IsBackground = true }.Start();
+        }
+
+        protected override void Reset()
+        {
+            lock (gate)
+                sweeps++;
         }
 
         // One pass over start..stop: each notification carries two points, `resolution` apart.

@@ -49,8 +49,8 @@ namespace Dalvotra.ViewModels
 
         public Setting QuickSetting = new Setting
         {
-            options = new List<string> { "Default", "LowVHF", "HighVHF", "UHF" },
-            currentSelection = 0
+            options = new List<string> { "LowVHF", "HighVHF", "UHF", "Default" },
+            currentSelection = 3
         };
         public Setting AveragingSetting = new Setting
         {
