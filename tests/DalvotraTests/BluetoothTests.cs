@@ -65,7 +65,7 @@ namespace DalvotraTests
             WaitFor("AddDevicePage");
             Phone.Tap("Cancel");
             WaitFor("GridPage", 5);
-            Assert.True(Shows("[Device Paired]"));
+            Assert.True(Shows("[D0:5F:B8:4C:21:07 Device Paired]"));
 
             Phone.Tap("Device Paired");
             WaitFor("SPHomePage", 5);

@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
+using Syncfusion.SfChart.XForms;
+using Dalvotra;
+using Dalvotra.ViewModels;
 using Android.Bluetooth.StandIn;
 using Dalvotra.Peripherals;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -22,8 +26,15 @@ namespace DalvotraTests
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", "slmpro,smartwave");
         }
 
+        static Meter SlmPro => (Meter)Nearby.Get("slmpro");
+
+        // The meter keeps its settings and the app its user settings for the run: both as they came.
         public void Dispose()
         {
+            foreach (var setting in new[] { new byte[] { 0xFF }, new byte[] { 0x0A, 0xFF }, new byte[] { 0x0B, 0x01 }, new byte[] { 0x06, 0x00 }, new byte[] { 0x07, 0xDD } })
+                SlmPro?.Write(Meter.SpectrumAnalyzer, Meter.ScanConfiguration, setting);
+            SlmPro?.Write(Meter.Configuration, Meter.ScanConfiguration, new byte[] { 0x0A, 0x0E });
+            Dalvotra.Models.User.UserSettings.instance = null;
         }
 
         void Dump(string what) => output.WriteLine("---- " + what + "\n" + Phone.Show());
@@ -103,6 +114,197 @@ namespace DalvotraTests
             // A pin per station with its place (the second channel of a station has none of its own) and the phone's.
             var pins = OnScreen<Map>().Single().Pins.Select(p => p.Label + " " + p.Address).OrderBy(p => p).ToList();
             Assert.Equal(new[] { "ABC 2.7miles", "CBS 0.4miles", "FOX 2.7miles", "NBC 0.4miles", "PBS 0.4miles" }, pins.Where(p => p.Contains("miles")));
+        }
+    
+        // The frequencies (MHz) the spectrum analyzer's chart shows.
+        List<int> ChartFrequencies() => OnScreen<SfChart>().Single().Series.Single().ItemsSource.Cast<SpectrumDataPoint>()
+            .Select(p => (int)p.Frequency).Distinct().OrderBy(f => f).ToList();
+
+        [Fact]
+        public void TheSpectrumAnalyzerChartsTheMetersWholeSweepAndFollowsItsSettings()
+        {
+            ConnectTheSlmPro("slmpro-spectrum@example.com");
+            Phone.Tap("Dalvotra.images.SpectrumAnalyzerButton.png");
+            WaitFor("SPSpectrumAnalyzerPage", 5);
+            // The meter sweeps 122 to 820 MHz in 6 MHz steps, two to a notification.
+            for (int waited = 0; waited < 10 && ChartFrequencies().Count < 118; waited++)
+                Phone.Wait(1);
+            var frequencies = ChartFrequencies();
+            Assert.Equal(118, frequencies.Count);
+            Assert.Equal(122, frequencies.First());
+            Assert.Equal(824, frequencies.Last());
+
+            // The settings popup: UHF's range, saved, and the next sweeps are of that range alone.
+            Phone.Tap("Settings");
+            WaitFor("SpectrumConfigPopup", 5);
+            Phone.Pick("Quick Settings", "UHF");
+            Assert.True(Shows("[picker Start: 450 MHz]"));
+            Assert.True(Shows("[picker Stop: 696 MHz]"));
+            // Save is on a bar the panel hides while it is smaller than a phone lays it out (nothing is laid out on
+            // this screen), so it is pressed where it is.
+            var save = OnScreen<Button>().Single(b => b.Text == "Save");
+            HeadlessPlatform.BeginInvokeOnMainThread(() => ((IButtonController)save).SendPressed());
+            Phone.Wait(0.5);
+            WaitFor("SPSpectrumAnalyzerPage", 5);
+            for (int waited = 0; waited < 10 && ChartFrequencies().Count < 42; waited++)
+                Phone.Wait(1);
+            frequencies = ChartFrequencies();
+            Assert.Equal(450, frequencies.First());
+            Assert.Equal(Enumerable.Range(0, 42).Select(i => 450 + 6 * i), frequencies);
+        }
+
+        [Fact]
+        public void QuickCompareAtTwoLocationsListsBothInTheSummary()
+        {
+            ConnectTheSlmPro("slmpro-compare@example.com");
+            Phone.Tap("Dalvotra.images.QuickCompareButton.png");
+            WaitFor("SPQuickCompareSummaryPage", 5);
+            Phone.Tap("Locations");
+            WaitFor("SPQuickComparePage", 5);
+            Phone.Type("Location Description", "Kitchen");
+            Phone.Tap("Start Scan");
+            WaitForText("5 Channels", 10);
+            // A second location, scanned where the first was.
+            Phone.Tap("New Location");
+            Phone.Wait(1);
+            Phone.Type("13", "Attic");
+            Assert.True(Shows("[entry Location Description: Attic]"));
+            Phone.Tap("15");
+            Phone.Wait(2);
+            Phone.Tap("Summary");
+            WaitFor("SPQuickCompareSummaryPage", 5);
+            WaitForText("[row Location: Kitchen, 5 Channels]", 5);
+            Assert.True(Shows("[row Location: Attic, 5 Channels]"));
+        }
+
+        // Saves the settings popup's choices, then closes it (saving leaves it open).
+        void SaveAndClose()
+        {
+            Phone.Tap("Save");
+            Phone.Wait(0.5);
+            Phone.Tap("Cancel");
+            WaitFor("SPSettingsPage", 5);
+        }
+
+        [Fact]
+        public void TheSettingsChangeWhatTheMeterDoesAndWhatThePagesShow()
+        {
+            ConnectTheSlmPro("slmpro-settings@example.com");
+            Phone.Tap("Dalvotra.images.SettingsButton.png");
+            WaitFor("SPSettingsPage", 5);
+
+            // The pre-amplifier and the LTE filter: the meter's amplifier and its filter.
+            Phone.Tap("Preamplifier");
+            WaitFor("SettingsContainerPopup", 5);
+            Phone.Pick("Power pass-through", "High pre-am gain");
+            Phone.Pick("No LTE Filters", "612 MHz LTE Filter");
+            SaveAndClose();
+            Assert.True(Shows("[row Preamplifier | High pre-amp gain]"));
+            Assert.True(Shows("[row LTE Filtering | 612 MHz LTE Filter]"));
+            Assert.StartsWith("amplifier 15 dB, filter 612 MHz, LTE filter in,", SlmPro.Settings);
+
+            // Energy: 12 V to the antenna on the meter's output, and sleep after 5 minutes.
+            Phone.Tap("Sleep When Inactive");
+            WaitFor("SettingsContainerPopup", 5);
+            Phone.Pick(": Off", "12V");
+            Phone.Pick("15 mins", "5 mins");
+            SaveAndClose();
+            Assert.True(Shows("[row Antenna External Power | 12V]"));
+            Assert.True(Shows("[row Sleep When Inactive | FIVE_MINUTES mins]"));
+            Assert.EndsWith("antenna power 12 V, sleep code 0x05", SlmPro.Settings);
+
+            // Units, the app's own: power in millivolts.
+            Phone.Tap("row Power |");
+            WaitFor("SettingsContainerPopup", 5);
+            Phone.Pick("Milliwatts", "Millivolts");
+            SaveAndClose();
+            Assert.True(Shows("[row Power | mV]"));
+
+            // The scan reads the channels through the 15 dB amplifier.
+            Phone.Back();
+            WaitFor("SPHomePage", 5);
+            Phone.Tap("Scan");
+            WaitForText("5 Channels Available", 10);
+            Phone.Tap("Dalvotra.images.ScanResultsButton.png");
+            WaitFor("SPScanResultsPage", 5);
+            WaitForText("Total Channels: 5", 10);
+            Assert.EndsWith("| 58]", LineWith("| WNET |"));
+        }
+
+        // Signed in on a first run, from start-up's code scanner to the Bluetooth scan.
+        void SignInToTheBluetoothScan(string email)
+        {
+            Registered(email, "secret123");
+            StartToTheSignInForm();
+            SignIn(email, "secret123");
+            WaitForText("[Continue without scanning]", 5);
+            Phone.Tap("Continue without scanning");
+            WaitFor("AddDevicePage", 5);
+            Phone.Tap("Dalvotra.images.BTScanButton.png");
+            WaitFor("BTDeviceFinderPage", 5);
+        }
+
+        [Fact]
+        public void TheFinderPageOpensTheSmartWaveChosenAfterTheSlmPro()
+        {
+            SignInToTheBluetoothScan("slmpro-then-smartwave@example.com");
+            WaitForText("[row SLMPro]", 5);
+            Phone.Tap("SLMPro");
+            WaitFor("SPHomePage", 10);
+            // The finder takes taps again a second after it opened a page.
+            Phone.Wait(2);
+            Phone.Back();
+            WaitFor("BTDeviceFinderPage", 5);
+            WaitForText("[row SmartWave | 00171A0B0C0D]", 10);
+            Phone.Tap("SmartWave");
+            WaitFor("BluetoothRegistration", 10);
+            WaitFor("QuickPointStartPage", 40);
+        }
+
+        [Fact]
+        public void TheDashboardReopensASavedSlmProAndSmartWaveOnALaterStartAndListsEachOnce()
+        {
+            // A first run: the SLM Pro, then the SmartWave, connected from the finder; the dashboard lists each once.
+            SignInToTheBluetoothScan("slmpro-dashboard@example.com");
+            WaitForText("[row SLMPro]", 5);
+            Phone.Tap("SLMPro");
+            WaitFor("SPHomePage", 10);
+            Phone.Wait(2);
+            Phone.Back();
+            WaitFor("BTDeviceFinderPage", 5);
+            WaitForText("[row SmartWave | 00171A0B0C0D]", 10);
+            Phone.Tap("SmartWave");
+            WaitFor("QuickPointStartPage", 40);
+            Phone.Wait(1);
+            Phone.Tap("Not now, I'll set this up later.");
+            WaitFor("SWHomePage", 10);
+            Phone.Wait(1);
+            Phone.Back();
+            WaitFor("GridPage", 5);
+            Assert.Single(Phone.Screen(), l => l.Text.Contains("D0:5F:B8:4C:21:07"));
+            Assert.Single(Phone.Screen(), l => l.Text.Contains("00171A0B0C0D"));
+
+            // A later start lists both, saved; each opens from its card.
+            Phone.Stop();
+            Phone.Start();
+            WaitFor("GridPage", 40);
+            Phone.Tap("D0:5F:B8:4C:21:07");
+            WaitFor("SPHomePage", 20);
+            Phone.Wait(2);
+            Phone.Back();
+            WaitFor("GridPage", 5);
+            Phone.Tap("00171A0B0C0D");
+            WaitFor("QuickPointStartPage", 40);
+            Phone.Wait(1);
+            Phone.Tap("Not now, I'll set this up later.");
+            WaitFor("SWHomePage", 10);
+            Phone.Wait(1);
+            Phone.Back();
+            WaitFor("GridPage", 5);
+            // Both connected at once, each listed once.
+            Assert.Equal(2, App.deviceManager.GetConnectedDevices().Count);
+            Assert.Single(Phone.Screen(), l => l.Text.Contains("D0:5F:B8:4C:21:07"));
+            Assert.Single(Phone.Screen(), l => l.Text.Contains("00171A0B0C0D"));
         }
     }
 }
