@@ -6,11 +6,9 @@ using Xamarin.Forms.Maps;
 using Syncfusion.SfChart.XForms;
 using Dalvotra;
 using Dalvotra.ViewModels;
-using Android.Bluetooth.StandIn;
 using Dalvotra.Peripherals;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace DalvotraTests
 {
@@ -18,11 +16,8 @@ namespace DalvotraTests
     // the web-API stand-in's TV towers.
     public class SlmProTests : PhoneTest, IDisposable
     {
-        readonly ITestOutputHelper output;
-
-        public SlmProTests(ITestOutputHelper output)
+        public SlmProTests()
         {
-            this.output = output;
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", "slmpro,smartwave");
         }
 
@@ -35,9 +30,13 @@ namespace DalvotraTests
                 SlmPro?.Write(Meter.SpectrumAnalyzer, Meter.ScanConfiguration, setting);
             SlmPro?.Write(Meter.Configuration, Meter.ScanConfiguration, new byte[] { 0x0A, 0x0E });
             Dalvotra.Models.User.UserSettings.instance = null;
+            // A serial is registered once on the one server of the run: what these tests registered goes again.
+            lock (WebApi)
+            {
+                WebApi.UserRegistrations.RemoveAll(u => WebApi.Registrations.Any(g => g.Id == u.RegistrationId && g.Email.EndsWith("@meter.example")));
+                WebApi.Registrations.RemoveAll(g => g.Email.EndsWith("@meter.example"));
+            }
         }
-
-        void Dump(string what) => output.WriteLine("---- " + what + "\n" + Phone.Show());
 
         // Signed in, from start-up's code scanner to the Bluetooth scan, then the SLM Pro to its home page.
         void ConnectTheSlmPro(string email)
@@ -45,7 +44,8 @@ namespace DalvotraTests
             Registered(email, "secret123");
             StartToTheSignInForm();
             SignIn(email, "secret123");
-            // On a later start the app has its client token when it asks for the towers around the phone.
+            // A first run asks for the towers around the phone before the app has its client token, and is refused;
+            // a later start has it.
             Phone.Stop();
             Phone.Start();
             WaitFor("CodeScannerPage", 40);
@@ -82,7 +82,7 @@ namespace DalvotraTests
         [Fact]
         public void TheChannelScanListsTheChannelsTheMeterFoundOverTheTowersAroundThePhoneWithTheirLevels()
         {
-            ConnectTheSlmPro("slmpro-scan@example.com");
+            ConnectTheSlmPro("slmpro-scan@meter.example");
             Phone.Tap("Scan");
             // The towers within 70 miles of the phone are on RF channels 7, 13, 27, 33 (two channels) and 36.
             WaitForText("5 Channels Available", 10);
@@ -107,7 +107,7 @@ namespace DalvotraTests
         [Fact]
         public void ViewTowersShowsTheTowersAroundThePhoneOnTheMap()
         {
-            ConnectTheSlmPro("slmpro-towers@example.com");
+            ConnectTheSlmPro("slmpro-towers@meter.example");
             Phone.Tap("Dalvotra.images.ViewTowersButton.png");
             WaitFor("SPViewTowersPage", 5);
             WaitForText("70 mi", 5);
@@ -123,7 +123,7 @@ namespace DalvotraTests
         [Fact]
         public void TheSpectrumAnalyzerChartsTheMetersWholeSweepAndFollowsItsSettings()
         {
-            ConnectTheSlmPro("slmpro-spectrum@example.com");
+            ConnectTheSlmPro("slmpro-spectrum@meter.example");
             Phone.Tap("Dalvotra.images.SpectrumAnalyzerButton.png");
             WaitFor("SPSpectrumAnalyzerPage", 5);
             // The meter sweeps 122 to 820 MHz in 6 MHz steps, two to a notification.
@@ -156,7 +156,7 @@ namespace DalvotraTests
         [Fact]
         public void QuickCompareAtTwoLocationsListsBothInTheSummary()
         {
-            ConnectTheSlmPro("slmpro-compare@example.com");
+            ConnectTheSlmPro("slmpro-compare@meter.example");
             Phone.Tap("Dalvotra.images.QuickCompareButton.png");
             WaitFor("SPQuickCompareSummaryPage", 5);
             Phone.Tap("Locations");
@@ -189,7 +189,7 @@ namespace DalvotraTests
         [Fact]
         public void TheSettingsChangeWhatTheMeterDoesAndWhatThePagesShow()
         {
-            ConnectTheSlmPro("slmpro-settings@example.com");
+            ConnectTheSlmPro("slmpro-settings@meter.example");
             Phone.Tap("Dalvotra.images.SettingsButton.png");
             WaitFor("SPSettingsPage", 5);
 
@@ -247,7 +247,7 @@ namespace DalvotraTests
         [Fact]
         public void TheFinderPageOpensTheSmartWaveChosenAfterTheSlmPro()
         {
-            SignInToTheBluetoothScan("slmpro-then-smartwave@example.com");
+            SignInToTheBluetoothScan("slmpro-then-smartwave@meter.example");
             WaitForText("[row SLMPro]", 5);
             Phone.Tap("SLMPro");
             WaitFor("SPHomePage", 10);
@@ -265,7 +265,7 @@ namespace DalvotraTests
         public void TheDashboardReopensASavedSlmProAndSmartWaveOnALaterStartAndListsEachOnce()
         {
             // A first run: the SLM Pro, then the SmartWave, connected from the finder; the dashboard lists each once.
-            SignInToTheBluetoothScan("slmpro-dashboard@example.com");
+            SignInToTheBluetoothScan("slmpro-dashboard@meter.example");
             WaitForText("[row SLMPro]", 5);
             Phone.Tap("SLMPro");
             WaitFor("SPHomePage", 10);
@@ -305,6 +305,23 @@ namespace DalvotraTests
             Assert.Equal(2, App.deviceManager.GetConnectedDevices().Count);
             Assert.Single(Phone.Screen(), l => l.Text.Contains("D0:5F:B8:4C:21:07"));
             Assert.Single(Phone.Screen(), l => l.Text.Contains("00171A0B0C0D"));
+        }
+
+        [Fact]
+        public void TheHdtvTowerFinderButtonOpensTheTowerFinderApp()
+        {
+            SignInToTheBluetoothScan("slmpro-towerfinder@meter.example");
+            WaitForText("[row SLMPro]", 5);
+            Phone.Tap("SLMPro");
+            WaitFor("SPHomePage", 10);
+            int before;
+            lock (HeadlessPlatform.Opened)
+                before = HeadlessPlatform.Opened.Count;
+            Phone.Tap("Dalvotra.images.HDTVTowerFinderButton.png");
+            Phone.Wait(1);
+            lock (HeadlessPlatform.Opened)
+                Assert.Equal(new[] { "wc-hdtv-tower-finder://welcome/" }, HeadlessPlatform.Opened.Skip(before).Select(u => u.ToString()));
+            Assert.StartsWith("== SPHomePage", Page);
         }
     }
 }
