@@ -182,6 +182,10 @@ namespace Dalvotra.Phone
                         Add($"[segment {item}{(index == segments.SelectedIndex ? " (selected)" : "")}]", segments, () => segments.SelectedIndex = index);
                     }
                     return;
+                case Xamarin.Forms.Maps.Map map:
+                    foreach (var pin in map.Pins)
+                        Add($"(pin {pin.Label}{(string.IsNullOrEmpty(pin.Address) ? "" : ": " + pin.Address)})", map, null);
+                    return;
             }
             // A pull-to-refresh shows its spinner above its content while it refreshes.
             if (element is SfPullToRefresh pullable && pullable.IsRefreshing)
@@ -352,7 +356,7 @@ namespace Dalvotra.Phone
         }
 
         // A finger pulls the view down (the nearest one around the line that follows a pan, as a pull-to-refresh
-        // does) by a third of the screen, and lets go.
+        // does) by 200 units, about a third of the screen, and lets go.
         public void Pull(string what)
         {
             Element element = Find(what).Element;
