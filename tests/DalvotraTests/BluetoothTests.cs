@@ -13,13 +13,7 @@ namespace DalvotraTests
             WebApi.Internet = false;
         }
 
-        public void Dispose()
-        {
-            WebApi.Internet = true;
-            // A serial is registered once on the one server of the run: what these tests registered goes again.
-            lock (WebApi)
-                WebApi.Registrations.RemoveAll(g => g.Email == "smartwave@example.com" || g.Email == "traveler@example.com");
-        }
+        public void Dispose() => WebApi.Internet = true;
 
         // The Bluetooth scan lists the SLM Pro (the SmartWave and the Traveler are listed only when the web API
         // knows them); choosing it connects and opens its home page.

@@ -7,23 +7,11 @@ namespace DalvotraTests
     // DALVOTRA_CAMERA_CODE (the codes of the data file's qr_codes).
     public class CodeScannerTests : PhoneTest, IDisposable
     {
-        // A serial is registered to one account: the devices this class registers are free before and after it.
-        public CodeScannerTests()
-        {
-            Unregister();
-            // A first run is a fresh process: no earlier page's Bluetooth scan is still marked as going on.
-            Dalvotra.CodeScannerPage.BLECodeScanned = false;
-        }
-
-        static void Unregister()
-        {
-            lock (WebApi)
-                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0B0C0D" || g.SerialNumber == "00171A0E0F10");
-        }
+        // A first run is a fresh process: no earlier page's Bluetooth scan is still marked as going on.
+        public CodeScannerTests() => Dalvotra.CodeScannerPage.BLECodeScanned = false;
 
         public void Dispose()
         {
-            Unregister();
             Environment.SetEnvironmentVariable("DALVOTRA_CAMERA_CODE", null);
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", null);
             WebApi.Internet = true;

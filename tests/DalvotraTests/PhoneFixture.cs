@@ -36,6 +36,12 @@ namespace DalvotraTests
             // A first run is a fresh process: no page of an earlier test's app still listens for the app's messages
             // (an account page left from an offline start would answer a sign-out with its offline notice).
             typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            // The devices are out of their boxes: registered to no one (a serial is one account's) on the one server of the run.
+            lock (WebApi)
+            {
+                WebApi.Registrations.Clear();
+                WebApi.UserRegistrations.Clear();
+            }
         }
 
         protected string Page => Phone.Screen()[0].Text;

@@ -12,12 +12,6 @@ namespace DalvotraTests
         {
             WebApi.Internet = true;
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", null);
-            // A serial is registered once on the one server of the run: what these tests registered goes again.
-            lock (WebApi)
-            {
-                WebApi.UserRegistrations.RemoveAll(u => WebApi.Registrations.Any(g => g.Id == u.RegistrationId && g.Email.EndsWith("@registered.example")));
-                WebApi.Registrations.RemoveAll(g => g.Email.EndsWith("@registered.example"));
-            }
         }
 
         // A signed-in user on their account page (start-up's code scanner, then the menu's Account).
@@ -183,7 +177,6 @@ namespace DalvotraTests
             lock (WebApi)
             {
                 // The Traveler is registered once, to its owner, who gave this user access (the code came by mail).
-                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0E0F10");
                 var owned = Has("owner@registered.example", "00171A0E0F10", null, "Family dish");
                 WebApi.UserRegistrations.Add(new UserRegistration
                 {
@@ -298,8 +291,6 @@ namespace DalvotraTests
         [Fact]
         public void FindsARouterOnTheMapAtItsLastFixAndSharesIt()
         {
-            lock (WebApi)
-                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "WGC00171A002100");
             Has("gps@registered.example", "WGC00171A002100", null, "Camper router");
             Has("gps@registered.example", "CT-GPS-0002", "103", "Cabin router");
             OpenMyRegisteredProducts("gps@registered.example");
@@ -331,8 +322,6 @@ namespace DalvotraTests
         public void TheBluetoothScanSignedOutListsTheSmartWaveAndChoosingItAsksToSignInFirst()
         {
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", "smartwave");
-            lock (WebApi)
-                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0B0C0D");
             Registered("scan@registered.example", "secret123");
             StartToTheSignInForm();
             OpenTheMenu();

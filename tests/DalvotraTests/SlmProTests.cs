@@ -30,12 +30,6 @@ namespace DalvotraTests
                 SlmPro?.Write(Meter.SpectrumAnalyzer, Meter.ScanConfiguration, setting);
             SlmPro?.Write(Meter.Configuration, Meter.ScanConfiguration, new byte[] { 0x0A, 0x0E });
             Dalvotra.Models.User.UserSettings.instance = null;
-            // A serial is registered once on the one server of the run: what these tests registered goes again.
-            lock (WebApi)
-            {
-                WebApi.UserRegistrations.RemoveAll(u => WebApi.Registrations.Any(g => g.Id == u.RegistrationId && g.Email.EndsWith("@meter.example")));
-                WebApi.Registrations.RemoveAll(g => g.Email.EndsWith("@meter.example"));
-            }
         }
 
         // Signed in, from start-up's code scanner to the Bluetooth scan, then the SLM Pro to its home page.

@@ -18,12 +18,6 @@ namespace DalvotraTests
         {
             // The antenna keeps its amplifier for the run: off, as it came.
             TheSmartWave?.Write(Meter.SpectrumAnalyzer, Meter.ScanConfiguration, new byte[] { 0xFF });
-            // A serial is registered once on the one server of the run: what these tests registered goes again.
-            lock (WebApi)
-            {
-                WebApi.UserRegistrations.RemoveAll(u => WebApi.Registrations.Any(g => g.Id == u.RegistrationId && g.Email.EndsWith("@meter.example")));
-                WebApi.Registrations.RemoveAll(g => g.Email.EndsWith("@meter.example"));
-            }
         }
 
         // Signed in, from start-up's code scanner to the Bluetooth scan and the SmartWave, registered, to the start

@@ -15,9 +15,6 @@ namespace DalvotraTests
         {
             WebApi.Internet = true;
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", null);
-            // A serial is registered to one account only: the SmartWave this class registered is free again.
-            lock (WebApi)
-                WebApi.Registrations.RemoveAll(g => g.Email == SmartWaveOwner);
         }
 
         // What the app opened (browser, dialler, mail) since the given count.
@@ -243,9 +240,6 @@ namespace DalvotraTests
             int downloads, reports;
             lock (WebApi)
                 (downloads, reports) = (WebApi.UpdateDownloads.Count, WebApi.Reports.Count);
-            // A SmartWave out of its box: registered to no one yet (an earlier test may have registered it).
-            lock (WebApi)
-                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0B0C0D");
             SignInToTheBluetoothScan(SmartWaveOwner, "smartwave");
             WaitForText("[row SmartWave | 00171A0B0C0D]", 5);
             Phone.Tap("SmartWave");

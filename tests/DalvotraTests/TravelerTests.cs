@@ -17,24 +17,13 @@ namespace DalvotraTests
         {
             Environment.SetEnvironmentVariable("DALVOTRA_BLE", "traveler");
             Unit.Restore();
-            Unregister();
         }
 
-        // The Traveler is left as new, registered to no one (a serial registers to one account only).
+        // The Traveler is left as new.
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("DALVOTRA_TRAVELER_FIRMWARE", null);
             Unit.Restore();
-            Unregister();
-        }
-
-        static void Unregister()
-        {
-            lock (WebApi)
-            {
-                WebApi.UserRegistrations.RemoveAll(u => WebApi.Registrations.Any(g => g.Id == u.RegistrationId && g.SerialNumber == "00171A0E0F10"));
-                WebApi.Registrations.RemoveAll(g => g.SerialNumber == "00171A0E0F10");
-            }
         }
 
         // A new user signs in, finds the Traveler with the Bluetooth scan and registers it: its home page, the dish stowed.
