@@ -60,6 +60,16 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        // A new process: the queue and the timers of an earlier one are gone.
+        public static void Reset()
+        {
+            lock (gate)
+            {
+                ready.Clear();
+                timers.Clear();
+            }
+        }
+
         // Runs, on the calling thread (which becomes the main thread), everything that is due now:
         // queued actions, including those they queue, and timers whose time has come. Returns how
         // many actions and timer ticks ran.
