@@ -142,7 +142,7 @@ namespace Xamarin.Forms
                     return false;
                 SendSignals(-1);
                 return enabled;
-            });
+            }, platform: true);
         }
 
         protected override void DisableTimer() => enabled = false;

@@ -24,6 +24,7 @@ namespace Xamarin.Forms.Platform.Android
             public long Sequence;
             public TimeSpan Interval;
             public Func<bool> Callback;
+            public bool Platform;
         }
 
         // The activity that loaded the application (set by FormsAppCompatActivity.OnCreate).
@@ -50,24 +51,22 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
-        // Calls callback on the main thread every interval (real time) for as long as it answers true.
-        public static void StartTimer(TimeSpan interval, Func<bool> callback)
+        // Calls callback on the main thread every interval (real time) for as long as it answers true. A platform
+        // timer (the animation ticker's) outlives a new start.
+        public static void StartTimer(TimeSpan interval, Func<bool> callback, bool platform = false)
         {
             lock (gate)
             {
-                timers.Add(new Timer { Due = clock.Elapsed + interval, Sequence = timerSequence++, Interval = interval, Callback = callback });
+                timers.Add(new Timer { Due = clock.Elapsed + interval, Sequence = timerSequence++, Interval = interval, Callback = callback, Platform = platform });
                 Monitor.PulseAll(gate);
             }
         }
 
-        // A new process: the queue and the timers of an earlier one are gone.
+        // A new process: the app's timers of an earlier one are gone.
         public static void Reset()
         {
             lock (gate)
-            {
-                ready.Clear();
-                timers.Clear();
-            }
+                timers.RemoveAll(t => !t.Platform);
         }
 
         // Runs, on the calling thread (which becomes the main thread), everything that is due now:

@@ -36,7 +36,7 @@ namespace Dalvotra.Phone
             // A new process: the Bluetooth connections of an earlier one are gone (and what the app did about it ends).
             if (Android.Bluetooth.BluetoothGatt.DropAll() > 0)
                 Wait(3);
-            // ... and so are its main-thread queue and timers (a page's poll that runs for as long as its app does).
+            // ... and so are its timers (a page's poll that runs for as long as its app does).
             HeadlessPlatform.Reset();
             // Android gives each app a files folder (SpecialFolder.Personal, where the app keeps its SQLite file);
             // here it is $HOME/Documents, and .NET answers "" for it (the working folder) until it exists.

@@ -46,7 +46,7 @@ namespace DalvotraTests
             ConnectTheSmartWave("smartwave-quickpoint@meter.example");
             Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
             WaitFor("QuickPointSetupPage", 10);
-            Assert.True(Shows("Your GPS location will be used during installation."));
+            WaitForText("Your GPS location will be used during installation.", 10);
             Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
             // The antenna's scan over the towers' channels, with the levels it reads.
             WaitFor("SWTabbedScanView", 20);
