@@ -36,6 +36,8 @@ namespace DalvotraTests
             // A first run is a fresh process: no page of an earlier test's app still listens for the app's messages
             // (an account page left from an offline start would answer a sign-out with its offline notice).
             typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+            // nor an address an earlier test typed for the SmartWave's setup (the app keeps it in a static).
+            Dalvotra.SmartWaveViews.QuickPointBasePage.titanTVMethod = "USEGPS";
             // The devices are out of their boxes: registered to no one (a serial is one account's) on the one server of the run.
             lock (WebApi)
             {

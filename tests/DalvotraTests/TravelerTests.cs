@@ -236,7 +236,7 @@ namespace DalvotraTests
             Assert.Equal(2, Unit.PowerMode);
         }
 
-        [Fact(Skip = "intermittent: the IDU's restart drops the connection while the app's BLEPeripheral.retryOperation runs on a closed GATT (NullReferenceException in the app's own code); passes in most runs")]
+        [Fact]
         public void UpdateTheIduAndOduFirmware()
         {
             Environment.SetEnvironmentVariable("DALVOTRA_TRAVELER_FIRMWARE", "3.3.0,2.4.0");

@@ -57,7 +57,7 @@ namespace Dalvotra.Droid.Bluetooth
         /// Null means idle. Each completion callback clears it only when its request type matches
         /// the pending one.
         /// </summary>
-        private GATTRequest? pendingRequest;
+        private GATTRequest pendingRequest;
 
         private ConcurrentQueue<GATTRequest> gattRequestQueue = new ConcurrentQueue<GATTRequest>();
         private Dictionary<string, GATTService> gattProfile = new Dictionary<string, GATTService>();

@@ -15,7 +15,7 @@ namespace Dalvotra.Droid.Bluetooth
     /// Pairs a request kind with the operation that runs it; the bool the operation returns is its
     /// result.
     /// </summary>
-    public struct GATTRequest
+    public class GATTRequest
     {
         public GATTRequestType requestType;
         public Func<bool> operation;
