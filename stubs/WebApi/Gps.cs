@@ -12,12 +12,9 @@ namespace Dalvotra.WebApi
         [Endpoint("GET", "/iot/mqtt/gps/{id}")]
         Response GpsFixes(Request r)
         {
-            var user = Holder(r)?.Email;
-            if (user == null)
-                return Unauthenticated();
-            var registration = OwnRegistration(r, user);
+            var registration = OwnRegistration(r, out var refused);
             if (registration == null)
-                return NotFound();
+                return refused;
             if (r["limit"] != null && (!int.TryParse(r["limit"], out var limit) || limit < 1))
                 return Invalid("limit", "The limit must be at least 1.");
             var fixes = Data.GetProperty("gps_fixes").EnumerateArray()

@@ -81,20 +81,24 @@ namespace Dalvotra.WebApi
             return Json(200, new { registrations = Registrations.Where(g => g.Email == user).Select(g => Shown(g, "redactedQrCodes", user)) });
         }
 
-        // The caller's registration of that id; a missing one and another account's answer the same 404.
-        Registration OwnRegistration(Request r, string user) => Registrations.FirstOrDefault(g => g.Id == r.Route["id"] && g.Email == user);
+        // The caller's registration of that id, else the answer: 401 signed out; a missing one and another account's
+        // answer the same 404.
+        Registration OwnRegistration(Request r, out Response refused)
+        {
+            var user = Holder(r)?.Email;
+            var registration = user == null ? null : Registrations.FirstOrDefault(g => g.Id == r.Route["id"] && g.Email == user);
+            refused = user == null ? Unauthenticated() : registration == null ? NotFound() : null;
+            return registration;
+        }
 
         static Response NotFound() => Json(404, new { message = "No query results for model [Registration]." });
 
         [Endpoint("PUT", "/v2/products/registrations/{id}")]
         Response RenameRegistration(Request r)
         {
-            var user = Holder(r)?.Email;
-            if (user == null)
-                return Unauthenticated();
-            var registration = OwnRegistration(r, user);
+            var registration = OwnRegistration(r, out var refused);
             if (registration == null)
-                return NotFound();
+                return refused;
             if ((r["nickname"] ?? "").Length > 255)
                 return Invalid("nickname", "The nickname may not be greater than 255 characters.");
             registration.Nickname = r["nickname"];
@@ -106,12 +110,9 @@ namespace Dalvotra.WebApi
         [Endpoint("DELETE", "/v2/products/registrations/{id}")]
         Response DeleteRegistration(Request r)
         {
-            var user = Holder(r)?.Email;
-            if (user == null)
-                return Unauthenticated();
-            var registration = OwnRegistration(r, user);
+            var registration = OwnRegistration(r, out var refused);
             if (registration == null)
-                return NotFound();
+                return refused;
             Registrations.Remove(registration);
             UserRegistrations.RemoveAll(u => u.RegistrationId == registration.Id);
             return new Response { Status = 204 };

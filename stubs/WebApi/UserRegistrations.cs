@@ -92,19 +92,23 @@ namespace Dalvotra.WebApi
             });
         }
 
-        // The user registration of that identifier on one of the caller's registrations; null: not theirs to change.
-        UserRegistration OwnedUserRegistration(Request r, string user) => UserRegistrations.FirstOrDefault(u => u.Identifier == r.Route["identifier"]
-            && Registrations.Any(g => g.Id == u.RegistrationId && g.Email == user));
+        // The user registration of that identifier on one of the caller's registrations, else the answer: 401 signed
+        // out, 404 when it is not theirs to change.
+        UserRegistration OwnedUserRegistration(Request r, out Response refused)
+        {
+            var user = Holder(r)?.Email;
+            var found = user == null ? null : UserRegistrations.FirstOrDefault(u => u.Identifier == r.Route["identifier"]
+                && Registrations.Any(g => g.Id == u.RegistrationId && g.Email == user));
+            refused = user == null ? Unauthenticated() : found == null ? Json(404, new { message = "No query results for model [UserRegistration]." }) : null;
+            return found;
+        }
 
         [Endpoint("PATCH", "/v2/products/user-registrations/{identifier}")]
         Response UpdateUserRegistration(Request r)
         {
-            var user = Holder(r)?.Email;
-            if (user == null)
-                return Unauthenticated();
-            var u = OwnedUserRegistration(r, user);
+            var u = OwnedUserRegistration(r, out var refused);
             if (u == null)
-                return Json(404, new { message = "No query results for model [UserRegistration]." });
+                return refused;
             if (!IsTime(r["access_expires_at"]))
                 return Invalid("access_expires_at", "The access expires at is not a valid date.");
             u.Owner = r["owner"] == "1" ? "1" : "0";
@@ -120,12 +124,9 @@ namespace Dalvotra.WebApi
         [Endpoint("DELETE", "/v2/products/user-registrations/{identifier}")]
         Response DeleteUserRegistration(Request r)
         {
-            var user = Holder(r)?.Email;
-            if (user == null)
-                return Unauthenticated();
-            var u = OwnedUserRegistration(r, user);
+            var u = OwnedUserRegistration(r, out var refused);
             if (u == null)
-                return Json(404, new { message = "No query results for model [UserRegistration]." });
+                return refused;
             UserRegistrations.Remove(u);
             return new Response { Status = 204 };
         }
