@@ -55,7 +55,7 @@ namespace DalvotraTests
         {
             for (double waited = 0; waited < seconds && !Page.StartsWith("== " + page); waited += 0.5)
                 Phone.Wait(0.5);
-            Assert.StartsWith("== " + page, Page);
+            Assert.True(Page.StartsWith("== " + page), $"not on {page}:\n{Phone.Show()}");
         }
 
         // Waits (up to the given seconds) until the screen shows the text.
