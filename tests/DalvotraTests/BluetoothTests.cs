@@ -71,24 +71,12 @@ namespace DalvotraTests
             WaitFor("SPHomePage", 5);
         }
 
-        // The SmartWave and the Traveler are set up online: a signed-in user, from start-up's code scanner, adds one
-        // by hand; the web API tells them apart by the MAC they advertise.
-        void SignInToTheBluetoothScan(string email)
-        {
-            WebApi.Internet = true;
-            Registered(email, "secret123");
-            StartToTheSignInForm();
-            SignIn(email, "secret123");
-            WaitForText("[Continue without scanning]", 5);
-            Phone.Tap("Continue without scanning");
-            WaitFor("AddDevicePage", 5);
-            Phone.Tap("Dalvotra.images.BTScanButton.png");
-            WaitFor("BTDeviceFinderPage", 5);
-        }
-
         [Fact]
         public void TheBluetoothScanFindsTheSmartWaveWhichIsRegisteredAndItsHomePageShowsWhatItReads()
         {
+            // The SmartWave and the Traveler are set up online: a signed-in user, from start-up's code scanner, adds one
+            // by hand; the web API tells them apart by the MAC they advertise.
+            WebApi.Internet = true;
             SignInToTheBluetoothScan("smartwave@example.com");
             WaitForText("[row SmartWave | 00171A0B0C0D]", 5);
             Phone.Tap("SmartWave");
@@ -114,6 +102,7 @@ namespace DalvotraTests
         [Fact]
         public void TheBluetoothScanFindsTheTravelerWhichIsRegisteredAndItsHomePageShowsTheDishsState()
         {
+            WebApi.Internet = true;
             SignInToTheBluetoothScan("traveler@example.com");
             WaitForText("[row Traveler | 00171A0E0F10]", 5);
             Phone.Tap("Traveler");

@@ -92,6 +92,19 @@ namespace DalvotraTests
             WaitFor("CodeScannerPage", 20);
         }
 
+        // A signed-in user's first run, from start-up's code scanner ("Continue without scanning") to the Bluetooth scan.
+        protected void SignInToTheBluetoothScan(string email)
+        {
+            Registered(email, "secret123");
+            StartToTheSignInForm();
+            SignIn(email, "secret123");
+            WaitForText("[Continue without scanning]", 5);
+            Phone.Tap("Continue without scanning");
+            WaitFor("AddDevicePage", 5);
+            Phone.Tap("Dalvotra.images.BTScanButton.png");
+            WaitFor("BTDeviceFinderPage", 5);
+        }
+
         // The account page that start-up ends on with no internet has no menu button and turns the menu's swipe off,
         // so the side menu is opened in code.
         protected void OpenTheMenu()

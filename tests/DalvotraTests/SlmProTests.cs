@@ -225,19 +225,6 @@ namespace DalvotraTests
             Assert.EndsWith("| 58]", LineWith("| WNET |"));
         }
 
-        // Signed in on a first run, from start-up's code scanner to the Bluetooth scan.
-        void SignInToTheBluetoothScan(string email)
-        {
-            Registered(email, "secret123");
-            StartToTheSignInForm();
-            SignIn(email, "secret123");
-            WaitForText("[Continue without scanning]", 5);
-            Phone.Tap("Continue without scanning");
-            WaitFor("AddDevicePage", 5);
-            Phone.Tap("Dalvotra.images.BTScanButton.png");
-            WaitFor("BTDeviceFinderPage", 5);
-        }
-
         [Fact]
         public void TheFinderPageOpensTheSmartWaveChosenAfterTheSlmPro()
         {

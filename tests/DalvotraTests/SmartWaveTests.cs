@@ -24,14 +24,7 @@ namespace DalvotraTests
         // of its QuickPoint setup.
         void ConnectTheSmartWave(string email)
         {
-            Registered(email, "secret123");
-            StartToTheSignInForm();
-            SignIn(email, "secret123");
-            WaitForText("[Continue without scanning]", 5);
-            Phone.Tap("Continue without scanning");
-            WaitFor("AddDevicePage", 5);
-            Phone.Tap("Dalvotra.images.BTScanButton.png");
-            WaitFor("BTDeviceFinderPage", 5);
+            SignInToTheBluetoothScan(email);
             WaitForText("[row SmartWave | 00171A0B0C0D]", 10);
             Phone.Tap("SmartWave");
             WaitFor("QuickPointStartPage", 40);

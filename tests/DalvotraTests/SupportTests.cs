@@ -218,20 +218,6 @@ namespace DalvotraTests
             WaitFor("Support", 5);
         }
 
-        // A signed-in user's first run, from start-up's code scanner to the Bluetooth scan, with the given devices in reach.
-        void SignInToTheBluetoothScan(string email, string devices)
-        {
-            Environment.SetEnvironmentVariable("DALVOTRA_BLE", devices);
-            Registered(email, "secret123");
-            StartToTheSignInForm();
-            SignIn(email, "secret123");
-            WaitForText("[Continue without scanning]", 5);
-            Phone.Tap("Continue without scanning");
-            WaitFor("AddDevicePage", 5);
-            Phone.Tap("Dalvotra.images.BTScanButton.png");
-            WaitFor("BTDeviceFinderPage", 5);
-        }
-
         const string SmartWaveOwner = "smartwave.setup@example.com";
 
         [Fact]
@@ -240,7 +226,8 @@ namespace DalvotraTests
             int downloads, reports;
             lock (WebApi)
                 (downloads, reports) = (WebApi.UpdateDownloads.Count, WebApi.Reports.Count);
-            SignInToTheBluetoothScan(SmartWaveOwner, "smartwave");
+            Environment.SetEnvironmentVariable("DALVOTRA_BLE", "smartwave");
+            SignInToTheBluetoothScan(SmartWaveOwner);
             WaitForText("[row SmartWave | 00171A0B0C0D]", 5);
             Phone.Tap("SmartWave");
             WaitFor("QuickPointStartPage", 40);

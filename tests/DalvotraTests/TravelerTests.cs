@@ -29,14 +29,7 @@ namespace DalvotraTests
         // A new user signs in, finds the Traveler with the Bluetooth scan and registers it: its home page, the dish stowed.
         void ToTheHomePage(string email)
         {
-            Registered(email, "secret123");
-            StartToTheSignInForm();
-            SignIn(email, "secret123");
-            WaitForText("[Continue without scanning]", 5);
-            Phone.Tap("Continue without scanning");
-            WaitFor("AddDevicePage", 5);
-            Phone.Tap("Dalvotra.images.BTScanButton.png");
-            WaitFor("BTDeviceFinderPage", 5);
+            SignInToTheBluetoothScan(email);
             WaitForText("[row Traveler | 00171A0E0F10]", 5);
             Phone.Tap("Traveler");
             WaitFor("TravRegistration", 10);
