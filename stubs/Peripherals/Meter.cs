@@ -1,7 +1,7 @@
 // Stand-in for the maker's signal meters (SLM Pro, SmartWave; no package): the spectrum analyzer
 // service (0x7AF0), the configuration service (539E1F0A…) and the OTA service, over the TV stations in
 // the air around it. It keeps its scan configuration, channel selection, amplifier, filter (auxiliary
-// and LTE), power (internal, and to an antenna on its output) and sleep settings, and reports what it
+// and LTE), power to an antenna on its output and sleep settings, and reports what it
 // measures with them in the formats SLMPro.cs and SmartWave.cs parse.
 using System;
 using System.Collections.Generic;
@@ -36,9 +36,9 @@ namespace Dalvotra.Peripherals
         // Amplifier stages (0x08 15 dB, 0x09 10 dB) -> bypassed.
         readonly Dictionary<byte, bool> bypassed = new Dictionary<byte, bool> { [0x08] = true, [0x09] = true };
         byte auxFilter = 0xFF;
-        // The LTE filter (0x0B: 0x00 in, 0x01 bypassed), internal power (0x0C), the power it gives an antenna on its
-        // output (0x06 on/off, 0x07 voltage: 0x00 5 V, 0x01 12 V) and the minutes it waits before it sleeps (0x0A).
-        byte lteFilter = 0x01, internalPower = 0x01, externalPower = 0x00, externalVoltage = 0xDD, sleepMinutes = 0x0E;
+        // The LTE filter (0x0B: 0x00 in, 0x01 bypassed), the power it gives an antenna on its output (0x06 on/off,
+        // 0x07 voltage: 0x00 5 V, 0x01 12 V) and the minutes it waits before it sleeps (0x0A).
+        byte lteFilter = 0x01, externalPower = 0x00, externalVoltage = 0xDD, sleepMinutes = 0x0E;
 
         public Meter(string address, string name, string model, string serial) : base(address, name)
         {
@@ -121,9 +121,6 @@ namespace Dalvotra.Peripherals
                         break;
                     case 0x0B when value.Length >= 2:
                         lteFilter = value[1];
-                        break;
-                    case 0x0C when value.Length >= 2:
-                        internalPower = value[1];
                         break;
                     case 0x06 when value.Length >= 2:
                         externalPower = value[1];
