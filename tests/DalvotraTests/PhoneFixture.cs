@@ -38,6 +38,8 @@ namespace DalvotraTests
             typeof(Xamarin.Forms.MessagingCenter).GetMethod("ClearSubscribers", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             // nor an address an earlier test typed for the SmartWave's setup (the app keeps it in a static).
             Dalvotra.SmartWaveViews.QuickPointBasePage.titanTVMethod = "USEGPS";
+            // nor the connection of an earlier test's router, which the dashboard would reopen on a Bluetooth unit's disconnect.
+            GridPage.currentConnectInformation = new ConnectInformation();
             // The devices are out of their boxes: registered to no one (a serial is one account's) on the one server of the run.
             lock (WebApi)
             {
