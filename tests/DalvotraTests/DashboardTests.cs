@@ -16,14 +16,7 @@ namespace DalvotraTests
         [Fact]
         public void ASavedSmartWaveOpensFromItsCardOnTheNextStart()
         {
-            Registered("dashboard-smartwave@example.com", "secret123");
-            StartToTheSignInForm();
-            SignIn("dashboard-smartwave@example.com", "secret123");
-            WaitForText("[Continue without scanning]", 5);
-            Phone.Tap("Continue without scanning");
-            WaitFor("AddDevicePage", 5);
-            Phone.Tap("Dalvotra.images.BTScanButton.png");
-            WaitFor("BTDeviceFinderPage", 5);
+            SignInToTheBluetoothScan("dashboard-smartwave@example.com");
             WaitForText("[row SmartWave | 00171A0B0C0D]", 5);
             Phone.Tap("SmartWave");
             WaitFor("QuickPointStartPage", 40);

@@ -94,8 +94,8 @@ namespace DalvotraTests
             WaitFor("CodeScannerPage", 20);
         }
 
-        // A signed-in user's first run, from start-up's code scanner ("Continue without scanning") to the Bluetooth scan.
-        protected void SignInToTheBluetoothScan(string email)
+        // A signed-in user's first run, from start-up's code scanner ("Continue without scanning") to the add-device page.
+        protected void SignInToTheAddDevicePage(string email)
         {
             Registered(email, "secret123");
             StartToTheSignInForm();
@@ -103,6 +103,12 @@ namespace DalvotraTests
             WaitForText("[Continue without scanning]", 5);
             Phone.Tap("Continue without scanning");
             WaitFor("AddDevicePage", 5);
+        }
+
+        // ... and on to the Bluetooth scan.
+        protected void SignInToTheBluetoothScan(string email)
+        {
+            SignInToTheAddDevicePage(email);
             Phone.Tap("Dalvotra.images.BTScanButton.png");
             WaitFor("BTDeviceFinderPage", 5);
         }

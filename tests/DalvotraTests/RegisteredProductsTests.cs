@@ -17,12 +17,7 @@ namespace DalvotraTests
         // A signed-in user on their account page (start-up's code scanner, then the menu's Account).
         void SignInToTheAccountPage(string email)
         {
-            Registered(email, "secret123");
-            StartToTheSignInForm();
-            SignIn(email, "secret123");
-            WaitForText("[Continue without scanning]", 5);
-            Phone.Tap("Continue without scanning");
-            WaitFor("AddDevicePage", 5);
+            SignInToTheAddDevicePage(email);
             Phone.Tap("Dalvotra.images.MenuButtonWhite.png");
             WaitFor("Menu", 2);
             Phone.Tap("Account");
@@ -184,14 +179,7 @@ namespace DalvotraTests
                     AccessExpiresAt = DateTime.Now.AddDays(30).ToString("yyyy-M-d 12:00:00", System.Globalization.CultureInfo.InvariantCulture), PairingCode = "482913"
                 });
             }
-            Registered("guest@registered.example", "secret123");
-            StartToTheSignInForm();
-            SignIn("guest@registered.example", "secret123");
-            WaitForText("[Continue without scanning]", 5);
-            Phone.Tap("Continue without scanning");
-            WaitFor("AddDevicePage", 5);
-            Phone.Tap("Dalvotra.images.BTScanButton.png");
-            WaitFor("BTDeviceFinderPage", 5);
+            SignInToTheBluetoothScan("guest@registered.example");
             WaitForText("[row Traveler | 00171A0E0F10]", 10);
             Phone.Tap("Traveler");
             WaitFor("TravRegistration", 10);
