@@ -505,7 +505,7 @@ namespace Dalvotra
         /// <summary>
         /// The TOGO process: a router's registration fields, then the page shows the unit's
         /// network in place of the scan view. Moved from CodeScannerPage.9.xaml.cs (its TOGO
-        /// branch); the scan handler of the constructor calls it after reading a ConnecT's code.
+        /// branch).
         /// </summary>
         void SetUpRouter(string serialNumber)
         {
@@ -528,6 +528,15 @@ namespace Dalvotra
                 CrossSecureStorage.Current.SetValue("RVType", "Togo - Default,th2-abe,https://play.google.com/store/apps/details?id=com.example.rvcompanion,TogoButton.png,TogoSmall.png");
             }
 
+            ShowUnitNetwork();
+        }
+
+        /// <summary>
+        /// The unit's network in place of the scan view, for a TOGO code and (from the scan handler
+        /// of the constructor) a ConnecT's code.
+        /// </summary>
+        void ShowUnitNetwork()
+        {
             content.Children.Remove(scanStack);
             topBlueLabel.IsVisible = true;
             secondaryLabel.IsVisible = true;

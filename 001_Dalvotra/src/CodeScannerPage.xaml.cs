@@ -660,7 +660,7 @@ namespace Dalvotra
 
                                 }
 
-                                // Analysis resumes, but SetUpRouter below takes the scan view off
+                                // Analysis resumes, but ShowUnitNetwork below takes the scan view off
                                 // the page, so no later scan re-runs this handler.
                                 scannerView.IsAnalyzing = true;
                                 scanLabel.IsVisible = false;
@@ -693,7 +693,7 @@ namespace Dalvotra
 
                                 supportStack.IsVisible = false;
                                 scanStack.IsVisible = true;
-                                SetUpRouter(registerProductClass.serial_number);
+                                ShowUnitNetwork();
                             }
 
                         });

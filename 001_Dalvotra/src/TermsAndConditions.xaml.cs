@@ -118,9 +118,8 @@ namespace Dalvotra
                     try
                     {
 
-                        // ButtonClicked is one guard for both buttons, so the first tap on either
-                        // button blocks both. It is never set back to false here, so after Decline
-                        // this page instance ignores Accept as well.
+                        // ButtonClicked is one guard for both buttons, so a tap on either button
+                        // blocks both until Decline's notice has been shown.
                         if (!ButtonClicked)
                         {
                             ButtonClicked = true;
@@ -161,7 +160,7 @@ namespace Dalvotra
                 decline.Tapped += async (object sender, EventArgs e) =>
                 {
                     // Decline sets the same guard that Accept checks, so a second tap cannot stack
-                    // another notice popup. It also leaves Accept inert on this page.
+                    // another notice popup. Once the notice is up, both buttons work again.
                     if (!ButtonClicked)
                     {
                         ButtonClicked = true;
@@ -169,6 +168,7 @@ namespace Dalvotra
                         PopupPage declinepopuppage = new PopupPage(true);
                         declinepopuppage.setLabelText("You must accept the Terms and Conditions in order to use this app.", false);
                         await PopupNavigation.Instance.PushAsync(declinepopuppage, true);
+                        ButtonClicked = false;
                     }
                 };
 

@@ -8,6 +8,7 @@ using System.Linq;
 using Android.App;
 using Android.Runtime;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.SfChart.XForms;
 using Syncfusion.SfPullToRefresh.XForms;
 using Syncfusion.SfRangeSlider.XForms;
 using Syncfusion.XForms.Buttons;
@@ -184,6 +185,20 @@ namespace Dalvotra.Phone
                         Add($"[segment {item}{(index == segments.SelectedIndex ? " (selected)" : "")}]", segments, () => segments.SelectedIndex = index);
                     }
                     return;
+                case DatePicker date:
+                    Add($"[date {date.Date:yyyy-MM-dd}]", date, () => date.Focus());
+                    return;
+                case WebView web:
+                    Add($"(web {(web.Source as UrlWebViewSource)?.Url})", web, null);
+                    return;
+                case SfChart chart:
+                    foreach (var series in chart.Series)
+                    {
+                        var points = series.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+                        object X(object point) => point.GetType().GetProperty(series.XBindingPath)?.GetValue(point);
+                        Add($"(chart {series.Label}: {points.Count} points" + (points.Count == 0 ? ")" : $", {X(points[0])}..{X(points[points.Count - 1])})"), chart, null);
+                    }
+                    return;
                 case Xamarin.Forms.Maps.Map map:
                     foreach (var pin in map.Pins)
                         Add($"(pin {pin.Label}{(string.IsNullOrEmpty(pin.Address) ? "" : ": " + pin.Address)})", map, null);
@@ -333,11 +348,14 @@ namespace Dalvotra.Phone
         {
             var element = Find(what).Element;
             bool slides = (element is Slider || element is SfRangeSlider) && !((View)element).InputTransparent && ((View)element).IsEnabled;
-            if (!(element is Entry || element is Editor || slides))
-                throw new ArgumentException($"{what} is not an entry or a slider");
+            if (!(element is Entry || element is Editor || element is DatePicker || slides))
+                throw new ArgumentException($"{what} is not an entry, a date picker or a slider");
             double number = 0;
             if (slides && !double.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out number))
                 throw new ArgumentException($"{text} is not a number");
+            DateTime day = default;
+            if (element is DatePicker && !DateTime.TryParseExact(text, "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out day))
+                throw new ArgumentException($"{text} is not a date (yyyy-MM-dd)");
             HeadlessPlatform.BeginInvokeOnMainThread(() =>
             {
                 switch (element)
@@ -345,6 +363,8 @@ namespace Dalvotra.Phone
                     case Entry entry: entry.Text = text; entry.SendCompleted(); break;
                     case Editor editor: editor.Text = text; break;
                     case Slider slider: slider.Value = number; break;
+                    // A day the calendar offers, within its first and last.
+                    case DatePicker date: date.Date = day < date.MinimumDate ? date.MinimumDate : day > date.MaximumDate ? date.MaximumDate : day; break;
                     // A finger drags the knob within the track, onto a tick when it snaps to ticks.
                     case SfRangeSlider range:
                         var value = Math.Max(range.Minimum, Math.Min(range.Maximum, number));

@@ -44,6 +44,14 @@ namespace Rg.Plugins.Popup.Services
             }
             if (Application.Current != null)
                 page.Parent = Application.Current;
+            // A popup fills the screen, as a page does, and its views, each with a renderer on a phone (platform-
+            // enabled), are laid out in it, those it adds later too.
+            if (page.Width < 0)
+            {
+                Enable(page);
+                page.DescendantAdded += (sender, e) => Enable(e.Element);
+                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
+            }
             await page.ShowAsync();
         });
 
@@ -85,6 +93,14 @@ namespace Rg.Plugins.Popup.Services
             }
             await CloseAsync(page);
         });
+
+        static void Enable(Element element)
+        {
+            if (element is VisualElement visual)
+                visual.IsPlatformEnabled = true;
+            foreach (var child in ((IElementController)element).LogicalChildren)
+                Enable(child);
+        }
 
         static async Task CloseAsync(PopupPage page)
         {

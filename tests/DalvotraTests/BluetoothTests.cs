@@ -53,25 +53,6 @@ namespace DalvotraTests
         }
 
         [Fact]
-        public void TheDashboardListsTheConnectedSlmPro()
-        {
-            ConnectTheSlmPro();
-            // Leaving its home page updates the menu, which keeps the connected meter among the saved devices.
-            Phone.Back();
-            WaitFor("BTDeviceFinderPage", 5);
-            OpenTheMenu();
-            Assert.True(Shows("[SLM Pro]"));
-            Phone.Tap("Add Device");
-            WaitFor("AddDevicePage");
-            Phone.Tap("Cancel");
-            WaitFor("GridPage", 5);
-            Assert.True(Shows("[D0:5F:B8:4C:21:07 Device Paired]"));
-
-            Phone.Tap("Device Paired");
-            WaitFor("SPHomePage", 5);
-        }
-
-        [Fact]
         public void TheBluetoothScanFindsTheSmartWaveWhichIsRegisteredAndItsHomePageShowsWhatItReads()
         {
             // The SmartWave and the Traveler are set up online: a signed-in user, from start-up's code scanner, adds one
@@ -103,15 +84,7 @@ namespace DalvotraTests
         public void TheBluetoothScanFindsTheTravelerWhichIsRegisteredAndItsHomePageShowsTheDishsState()
         {
             WebApi.Internet = true;
-            SignInToTheBluetoothScan("traveler@example.com");
-            WaitForText("[row Traveler | 00171A0E0F10]", 5);
-            Phone.Tap("Traveler");
-            WaitFor("TravRegistration", 10);
-            WaitForText("[Continue]", 20);
-            // Continue registers the new antenna with the signed-in account, then asks it for its network.
-            Phone.Tap("Continue");
-            WaitFor("TravHomePage", 30);
-            WaitForText("Stowed", 10);
+            RegisterTheTravelerToItsHomePage("traveler@example.com");
             WaitForText("AZ: 0.00, EL: 0.00, SK: 0.00", 5);
             lock (WebApi)
                 Assert.Contains(WebApi.Registrations, g => g.Email == "traveler@example.com" && g.SerialNumber == "00171A0E0F10");

@@ -34,8 +34,9 @@ namespace DalvotraTests
 
         // A ConnecT's code: the network to join and the admin password are read from it; the phone then is on the
         // router's Wi-Fi (the router stand-in at .1, no internet), and Continue logs in to it with that password.
+        // It is not a TOGO unit: nothing registers it, and Close goes back to adding a device.
         [Fact]
-        public void AConnecTsCodeShowsItsNetworkAndContinueLogsInToTheRouterWhichTheDashboardThenLists()
+        public void AConnecTsCodeShowsItsNetworkAndContinueLogsInToTheRouter()
         {
             ScanFromTheStart("scan-connect@example.com", "dpm=dsn=WGC00171A002100#SSID=Dalvotra 2GHZ002100|/pwd.html?pwd=connect2100");
             WebApi.Internet = false;
@@ -45,20 +46,15 @@ namespace DalvotraTests
             Assert.False(Shows("Continue without scanning"));
 
             Phone.Tap("Continue");
-            WaitForText("Your Runs with Togo device has been registered and is now ready for use.", 20);
+            WaitForText("You have successfully logged into the ConnecT unit.", 20);
+            Assert.False(Shows("Roadlink 4G LTE Data"));
             // Each button of the page ignores taps for a second after the last one.
             Phone.Wait(1.5);
             Phone.Tap("Not Now");
-            WaitForText("Success!", 5);
+            WaitForText("You have finished setting up the ConnecT unit!", 5);
             Phone.Wait(1.5);
             Phone.Tap("Close");
-            WaitFor("GridPage", 10);
-            WaitForText("[WGC00171A002100 Device Paired Internet WiFi]", 10);
-            // A router with factory settings offers the quick setup; not now.
-            WaitFor("QuickSetup", 10);
-            Phone.Tap("No");
-            WaitFor("GridPage", 5);
-            Assert.True(Shows("WGC00171A002100"));
+            WaitFor("AddDevicePage", 10);
         }
 
         // A SmartWave's code names its MAC and type: the app connects to it and registers it as the Bluetooth

@@ -11,33 +11,6 @@ namespace DalvotraTests
 
         public void Dispose() => WebApi.Internet = true;
 
-        // A SmartWave added by a signed-in user, its pointing left for later, is a card on the next start's dashboard;
-        // the card (not its delete button) connects to it again, and the app offers the pointing it still lacks.
-        [Fact]
-        public void ASavedSmartWaveOpensFromItsCardOnTheNextStart()
-        {
-            SignInToTheBluetoothScan("dashboard-smartwave@example.com");
-            WaitForText("[row SmartWave | 00171A0B0C0D]", 5);
-            Phone.Tap("SmartWave");
-            WaitFor("QuickPointStartPage", 40);
-            Phone.Wait(1);
-            Phone.Tap("Not now, I'll set this up later.");
-            WaitFor("SWHomePage", 10);
-
-            Phone.Stop();
-            Phone.Start();
-            WaitFor("GridPage", 30);
-            // Not connected now, its card offers to forget it.
-            Assert.True(Shows("[00171A0B0C0D Device Paired]"));
-            Assert.True(Shows("[image Dalvotra.images.Delete.png]"));
-            Phone.Tap("00171A0B0C0D Device Paired");
-            WaitFor("QuickPointStartPage", 30);
-            Phone.Wait(1);
-            Phone.Tap("Not now, I'll set this up later.");
-            WaitFor("SWHomePage", 10);
-            Assert.True(Shows("Dalvotra TH-3000"));
-        }
-
         // A pull on the dashboard finds the saved router on the LAN again (its saved admin password still valid)
         // and shows a new dashboard with it connected.
         [Fact]

@@ -113,6 +113,20 @@ namespace DalvotraTests
             WaitFor("BTDeviceFinderPage", 5);
         }
 
+        // ... and the Traveler it finds: Continue registers it with the signed-in account, then asks it for its network;
+        // its home page shows the dish stowed.
+        protected void RegisterTheTravelerToItsHomePage(string email)
+        {
+            SignInToTheBluetoothScan(email);
+            WaitForText("[row Traveler | 00171A0E0F10]", 5);
+            Phone.Tap("Traveler");
+            WaitFor("TravRegistration", 10);
+            WaitForText("[Continue]", 20);
+            Phone.Tap("Continue");
+            WaitFor("TravHomePage", 30);
+            WaitForText("Stowed", 10);
+        }
+
         // The account page that start-up ends on with no internet has no menu button and turns the menu's swipe off,
         // so the side menu is opened in code.
         protected void OpenTheMenu()

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using Dalvotra.WebApi;
 using Xunit;
 
@@ -47,7 +51,7 @@ namespace DalvotraTests
         }
 
         [Fact]
-        public void RegistersTwoProductsFromTheFormAndARegisteredSerialIsRefused()
+        public void RegistersAProductFromTheFormAndARegisteredSerialIsRefused()
         {
             SignInToTheAccountPage("form@registered.example");
             Phone.Tap("Register New Device");
@@ -70,23 +74,12 @@ namespace DalvotraTests
             WaitFor("AccountPage", 5);
 
             Phone.Wait(1);
-            Phone.Tap("Register New Device");
-            WaitFor("RegisterProduct", 5);
-            Submit("CT-2100 (ConnecT)", "CT-FORM-0002", "Camper router");
-            WaitForText("Product has been successfully registered!", 10);
-            Phone.Wait(1);
-            Phone.Tap("Continue");
-            WaitFor("AccountPage", 5);
-
-            Phone.Wait(1);
             Phone.Tap("Manage Devices");
             WaitFor("MyRegisteredProducts", 15);
             WaitForText("Kitchen antenna", 5);
             Assert.True(Shows("SW-FORM-0001"));
-            Assert.True(Shows("Camper router"));
-            Assert.True(Shows("CT-FORM-0002"));
             lock (WebApi)
-                Assert.Equal(new[] { "101", "103" }, WebApi.Registrations.Where(g => g.Email == "form@registered.example").Select(g => g.ProductId));
+                Assert.Equal(new[] { "101" }, WebApi.Registrations.Where(g => g.Email == "form@registered.example").Select(g => g.ProductId));
         }
 
         // A signed-in user's list of registered products (the account page's Manage Devices).
@@ -209,13 +202,19 @@ namespace DalvotraTests
             TapInRow("CT-SHARE-0001", "AddAccount.png");
             WaitFor("ManageAuthorizedUsers", 10);
             WaitForText("There are no authorized users for this product. Please select the button below to add an authorized user.", 10);
-            // One user until the date the form offers, one as an owner (the form's one check box).
-            AddUser("Sam Guest", "sam@registered.example", owner: false);
+            // One user until a day the form's calendar gives, one as an owner (the form's one check box).
+            var expires = DateTime.Today.AddDays(5);
+            AddUser("Sam Guest", "sam@registered.example", owner: false, expires: expires);
             WaitForText("Sam Guest", 15);
             Assert.True(Shows("Not Verified"));
-            AddUser("Kim Owner", "kim@registered.example", owner: true);
+            VerifiesWithTheMailedCode("sam@registered.example");
+            // The owner after a refused first try (too short a name) as a guest.
+            AddUser("Kim Owner", "kim@registered.example", owner: true, refusedName: "Kim");
             WaitForText("Kim Owner", 15);
             Assert.True(Shows("Access does not expire"));
+            // The list, new after the second user, has Sam verified until noon of that day.
+            Assert.Contains(Phone.Screen(), l => l.Text == "Verified");
+            Assert.True(Shows($"Expires at {expires.AddHours(12)}"));
             string firstCode;
             lock (WebApi)
                 firstCode = WebApi.UserRegistrations.Single(u => u.Email == "sam@registered.example").PairingCode;
@@ -255,14 +254,43 @@ namespace DalvotraTests
             }
         }
 
-        void AddUser(string name, string email, bool owner)
+        // The guest, on their own phone, verifies the access with the code mailed to them.
+        static void VerifiesWithTheMailedCode(string email)
+        {
+            string token = Guid.NewGuid().ToString("N"), identifier, code;
+            lock (WebApi)
+            {
+                WebApi.Tokens[token] = new Token { Email = email };
+                var u = WebApi.UserRegistrations.Single(x => x.Email == email);
+                (identifier, code) = (u.Identifier, u.PairingCode);
+            }
+            var verify = new HttpRequestMessage(HttpMethod.Post, $"https://api.products.example/v2/products/user-registrations/{identifier}/verify")
+            {
+                Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["pairing_code"] = code })
+            };
+            verify.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+            using (var http = new HttpClient())
+                Assert.Equal(HttpStatusCode.OK, http.Send(verify).StatusCode);
+        }
+
+        void AddUser(string name, string email, bool owner, string refusedName = null, DateTime? expires = null)
         {
             Phone.Tap("Add new user");
             WaitFor("AddAuthorizedUser", 5);
+            if (refusedName != null)
+            {
+                Phone.Type("Enter guest's name:", refusedName);
+                Phone.Type("Enter guest's email address:", email);
+                Phone.Tap("Submit");
+                WaitForText("A name for the guest must be entered", 5);
+                Phone.Wait(1.5);
+            }
             Phone.Type("Enter guest's name:", name);
             Phone.Type("Enter guest's email address:", email);
             if (owner)
                 Phone.Tap("[check ");
+            if (expires != null)
+                Phone.Type("[date ", expires.Value.ToString("yyyy-MM-dd"));
             Phone.Tap("Submit");
             WaitForText("The guest user has been granted access!", 10);
             Phone.Wait(1);

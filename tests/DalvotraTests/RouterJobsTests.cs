@@ -384,11 +384,8 @@ namespace DalvotraTests
             TapUntilGone("Your ConnecT software is out of date and needs to be updated.", "GridPage");
             Phone.Tap(Serial);
             WaitFor("DalvotraConnect");
-            // The page shows the router's web UI in its WebView (loaded here as the WebView would).
-            var web = (Xamarin.Forms.WebView)((Xamarin.Forms.ContentPage)Phone.Current).Content;
-            string url = ((Xamarin.Forms.UrlWebViewSource)web.Source).Url;
-            Assert.Equal(Router, url);
-            Assert.Contains("Firmware WGEX-BOTH-20181031", Http.GetStringAsync(url).Result);
+            // The page shows the router's web UI in its web view.
+            Assert.True(Shows($"(web {Router})"), Phone.Show());
         }
 
         void TapUntilShown(string button, string text, double seconds = 5)

@@ -34,17 +34,11 @@ namespace DalvotraTests
         }
 
         [Fact]
-        public void TheWiFiScanFindsTheRouterAndAsksForItsAdminPassword()
+        public void LoggingInWithTheAdminPasswordSavesTheRouterAndAWrongOneIsRefused()
         {
             ScanForTheRouter();
             Assert.True(Shows("Success! A ConnecT device has been found on the WiFi network"));
             Assert.True(Shows("Please enter Admin Password for ConnecT"));
-        }
-
-        [Fact]
-        public void LoggingInWithTheAdminPasswordSavesTheRouterAndAWrongOneIsRefused()
-        {
-            ScanForTheRouter();
             Phone.Type("Password", "not-the-password");
             Phone.Tap("Enter");
             Phone.Wait(2);

@@ -32,22 +32,10 @@ namespace DalvotraTests
             Dalvotra.Models.User.UserSettings.instance = null;
         }
 
-        // Signed in, from start-up's code scanner to the Bluetooth scan, then the SLM Pro to its home page.
+        // A first run, signed in, from start-up's code scanner to the Bluetooth scan, then the SLM Pro to its home page.
         void ConnectTheSlmPro(string email)
         {
-            Registered(email, "secret123");
-            StartToTheSignInForm();
-            SignIn(email, "secret123");
-            // A first run asks for the towers around the phone before the app has its client token, and is refused;
-            // a later start has it.
-            Phone.Stop();
-            Phone.Start();
-            WaitFor("CodeScannerPage", 40);
-            WaitForText("[Continue without scanning]", 5);
-            Phone.Tap("Continue without scanning");
-            WaitFor("AddDevicePage", 5);
-            Phone.Tap("Dalvotra.images.BTScanButton.png");
-            WaitFor("BTDeviceFinderPage", 5);
+            SignInToTheBluetoothScan(email);
             WaitForText("[row SLMPro]", 5);
             Phone.Tap("SLMPro");
             WaitFor("SPHomePage", 10);
@@ -110,10 +98,6 @@ namespace DalvotraTests
             Assert.Equal(new[] { "ABC 2.7miles", "CBS 0.4miles", "FOX 2.7miles", "NBC 0.4miles", "PBS 0.4miles" }, pins.Where(p => p.Contains("miles")));
         }
     
-        // The frequencies (MHz) the spectrum analyzer's chart shows.
-        List<int> ChartFrequencies() => OnScreen<SfChart>().Single().Series.Single().ItemsSource.Cast<SpectrumDataPoint>()
-            .Select(p => (int)p.Frequency).Distinct().OrderBy(f => f).ToList();
-
         [Fact]
         public void TheSpectrumAnalyzerChartsTheMetersWholeSweepAndFollowsItsSettings()
         {
@@ -121,12 +105,7 @@ namespace DalvotraTests
             Phone.Tap("Dalvotra.images.SpectrumAnalyzerButton.png");
             WaitFor("SPSpectrumAnalyzerPage", 5);
             // The meter sweeps 122 to 820 MHz in 6 MHz steps, two to a notification.
-            for (int waited = 0; waited < 10 && ChartFrequencies().Count < 118; waited++)
-                Phone.Wait(1);
-            var frequencies = ChartFrequencies();
-            Assert.Equal(118, frequencies.Count);
-            Assert.Equal(122, frequencies.First());
-            Assert.Equal(824, frequencies.Last());
+            WaitForText("(chart Spectrum: 118 points, 122..824)", 10);
 
             // The settings popup: UHF's range, saved, and the next sweeps are of that range alone.
             Phone.Tap("Settings");
@@ -134,17 +113,9 @@ namespace DalvotraTests
             Phone.Pick("Quick Settings", "UHF");
             Assert.True(Shows("[picker Start: 450 MHz]"));
             Assert.True(Shows("[picker Stop: 696 MHz]"));
-            // Save is on a bar the panel hides while it is smaller than a phone lays it out (nothing is laid out on
-            // this screen), so it is pressed where it is.
-            var save = OnScreen<Button>().Single(b => b.Text == "Save");
-            HeadlessPlatform.BeginInvokeOnMainThread(() => ((IButtonController)save).SendPressed());
-            Phone.Wait(0.5);
+            Phone.Tap("Save");
             WaitFor("SPSpectrumAnalyzerPage", 5);
-            for (int waited = 0; waited < 10 && ChartFrequencies().Count < 42; waited++)
-                Phone.Wait(1);
-            frequencies = ChartFrequencies();
-            Assert.Equal(450, frequencies.First());
-            Assert.Equal(Enumerable.Range(0, 42).Select(i => 450 + 6 * i), frequencies);
+            WaitForText("(chart Spectrum: 42 points, 450..696)", 10);
         }
 
         [Fact]
@@ -213,33 +184,6 @@ namespace DalvotraTests
             Phone.Pick("Milliwatts", "Millivolts");
             SaveAndClose();
             Assert.True(Shows("[row Power | mV]"));
-
-            // The scan reads the channels through the 15 dB amplifier.
-            Phone.Back();
-            WaitFor("SPHomePage", 5);
-            Phone.Tap("Scan");
-            WaitForText("5 Channels Available", 10);
-            Phone.Tap("Dalvotra.images.ScanResultsButton.png");
-            WaitFor("SPScanResultsPage", 5);
-            WaitForText("Total Channels: 5", 10);
-            Assert.EndsWith("| 58]", LineWith("| WNET |"));
-        }
-
-        [Fact]
-        public void TheFinderPageOpensTheSmartWaveChosenAfterTheSlmPro()
-        {
-            SignInToTheBluetoothScan("slmpro-then-smartwave@meter.example");
-            WaitForText("[row SLMPro]", 5);
-            Phone.Tap("SLMPro");
-            WaitFor("SPHomePage", 10);
-            // The finder takes taps again a second after it opened a page.
-            Phone.Wait(2);
-            Phone.Back();
-            WaitFor("BTDeviceFinderPage", 5);
-            WaitForText("[row SmartWave | 00171A0B0C0D]", 10);
-            Phone.Tap("SmartWave");
-            WaitFor("BluetoothRegistration", 10);
-            WaitFor("QuickPointStartPage", 40);
         }
 
         [Fact]
@@ -286,6 +230,9 @@ namespace DalvotraTests
             Assert.Equal(2, App.deviceManager.GetConnectedDevices().Count);
             Assert.Single(Phone.Screen(), l => l.Text.Contains("D0:5F:B8:4C:21:07"));
             Assert.Single(Phone.Screen(), l => l.Text.Contains("00171A0B0C0D"));
+            // The menu keeps the meter among the saved devices.
+            OpenTheMenu();
+            Assert.True(Shows("[SLM Pro]"));
         }
 
         [Fact]

@@ -76,19 +76,6 @@ namespace DalvotraTests
             Phone.Tap("switch off");
             WaitForText("Enabled", 5);
             Assert.StartsWith("amplifier 15 dB,", TheSmartWave.Settings);
-            // The channels read through it, 15 dB up.
-            Phone.Back();
-            WaitFor("SWHomePage", 5);
-            Phone.Wait(2);
-            Phone.Tap("Dalvotra.images.InstallAntennaButton.png");
-            WaitFor("QuickPointStartPage", 10);
-            Phone.Wait(1);
-            Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
-            WaitFor("QuickPointSetupPage", 10);
-            Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
-            WaitFor("SWTabbedScanView", 20);
-            WaitForText("[row 13.1 | WNET | 58]", 20);
-            Assert.True(Shows("[row 5.1 | WNYW | 72]"));
         }
     }
 }

@@ -34,6 +34,8 @@ namespace DalvotraTests
 
             Phone.Back();
             WaitFor("TermsAndConditions", 2);
+            Phone.Tap("Dalvotra.images.AcceptButton.png");
+            WaitFor("LoginStartUp", 2);
         }
     }
 }

@@ -26,19 +26,6 @@ namespace DalvotraTests
             Unit.Restore();
         }
 
-        // A new user signs in, finds the Traveler with the Bluetooth scan and registers it: its home page, the dish stowed.
-        void ToTheHomePage(string email)
-        {
-            SignInToTheBluetoothScan(email);
-            WaitForText("[row Traveler | 00171A0E0F10]", 5);
-            Phone.Tap("Traveler");
-            WaitFor("TravRegistration", 10);
-            WaitForText("[Continue]", 20);
-            Phone.Tap("Continue");
-            WaitFor("TravHomePage", 30);
-            WaitForText("Stowed", 10);
-        }
-
         void OpenSettings()
         {
             Phone.Tap("Dalvotra.images.SettingsButton.png");
@@ -72,7 +59,7 @@ namespace DalvotraTests
         [Fact]
         public void RaiseTheDishToAnElevation()
         {
-            ToTheHomePage("trav-raise@example.com");
+            RegisterTheTravelerToItsHomePage("trav-raise@example.com");
             OpenSettings();
             Phone.Tap("Raise");
             WaitFor("TravInstallAntennaPopup", 5);
@@ -98,7 +85,7 @@ namespace DalvotraTests
         [Fact]
         public void CalibrateTheElevation()
         {
-            ToTheHomePage("trav-elcal@example.com");
+            RegisterTheTravelerToItsHomePage("trav-elcal@example.com");
             OpenSettings();
             Phone.Tap("Go");
             WaitFor("TravElCalPopup", 5);
@@ -123,7 +110,7 @@ namespace DalvotraTests
         [Fact]
         public void ChangeTheAntennaType()
         {
-            ToTheHomePage("trav-antenna@example.com");
+            RegisterTheTravelerToItsHomePage("trav-antenna@example.com");
             OpenSettings();
             TapNth("Dalvotra.images.Edit.png", 0);
             WaitFor("TravChangeAntennaPopup", 5);
@@ -148,7 +135,7 @@ namespace DalvotraTests
         [Fact]
         public void SaveASearchModeForTheNextSearch()
         {
-            ToTheHomePage("trav-searchmode@example.com");
+            RegisterTheTravelerToItsHomePage("trav-searchmode@example.com");
             OpenSettings();
             TapNth("Dalvotra.images.Edit.png", 1);
             WaitFor("TravSearchModePopup", 5);
@@ -173,7 +160,7 @@ namespace DalvotraTests
         [Fact]
         public void JoinAProtectedNetworkThenAnOpenOne()
         {
-            ToTheHomePage("trav-wifi@example.com");
+            RegisterTheTravelerToItsHomePage("trav-wifi@example.com");
             Phone.Tap("Dalvotra.images.SetupWiFiButton.png");
             WaitFor("TravWifiSetupOverviewPage", 5);
             Phone.Tap("Dalvotra.images.NextButtonTextGreen.png");
@@ -218,7 +205,7 @@ namespace DalvotraTests
         [Fact]
         public void ChangeThePowerMode()
         {
-            ToTheHomePage("trav-power@example.com");
+            RegisterTheTravelerToItsHomePage("trav-power@example.com");
             Phone.Tap("Dalvotra.images.PowerModeButton2.png");
             WaitFor("TravPowerOffPopup", 5);
             Assert.True(Shows("[picker Select Power Mode: Normal Mode]"));
@@ -233,7 +220,7 @@ namespace DalvotraTests
         public void UpdateTheIduAndOduFirmware()
         {
             Environment.SetEnvironmentVariable("DALVOTRA_TRAVELER_FIRMWARE", "3.3.0,2.4.0");
-            ToTheHomePage("trav-update@example.com");
+            RegisterTheTravelerToItsHomePage("trav-update@example.com");
             // Stowed first, as the update check asks.
             Phone.Tap("Dalvotra.images.StowButton.png");
             WaitFor("TravStowPopup", 5);
@@ -300,7 +287,7 @@ namespace DalvotraTests
         [Fact]
         public void AboutShowsWhatTheUnitReports()
         {
-            ToTheHomePage("trav-about@example.com");
+            RegisterTheTravelerToItsHomePage("trav-about@example.com");
             Phone.Tap("Dalvotra.images.AboutButton.png");
             WaitFor("TravAboutPage", 5);
             var lines = Phone.Screen().Select(l => l.Text.Trim()).ToList();
@@ -317,7 +304,7 @@ namespace DalvotraTests
         [Fact]
         public void AdjustTheDishWithTheArrows()
         {
-            ToTheHomePage("trav-adjust@example.com");
+            RegisterTheTravelerToItsHomePage("trav-adjust@example.com");
             OpenSettings();
             TapNth("Adjust", 0);
             // The stowed dish is below the safe angle.
@@ -337,7 +324,7 @@ namespace DalvotraTests
         [Fact]
         public void DisconnectFromTheHomePage()
         {
-            ToTheHomePage("trav-disconnect@example.com");
+            RegisterTheTravelerToItsHomePage("trav-disconnect@example.com");
             Phone.Tap("Dalvotra.images.DisconnectButton.png");
             WaitForText("Device Disconnected", 5);
             WaitFor("GridPage", 10);

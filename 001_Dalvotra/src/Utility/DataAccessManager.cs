@@ -11,11 +11,11 @@ namespace Dalvotra.IPDataClasses
     {
         public static DalvotraWebServer GetDalvotraWebServerData()
         {
-            if (Application.Current == null || !Application.Current.Properties.TryGetValue("DalvotraWebServer", out object stored))
+            if (!Application.Current.Properties.TryGetValue("DalvotraWebServer", out object stored))
             {
                 return null;
             }
-            return JsonConvert.DeserializeObject<DalvotraWebServer>(stored as string ?? "null");
+            return JsonConvert.DeserializeObject<DalvotraWebServer>((string)stored);
         }
     }
 }

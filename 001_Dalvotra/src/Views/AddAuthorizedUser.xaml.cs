@@ -163,12 +163,12 @@ namespace Dalvotra.Views
                         WifiSourceError.Text = "An email address for the guest must be entered";
                         shouldSubmit = false;
                     }
-                    // Owners are sent without an expiry. access_expires_at is only assigned in the
-                    // non-owner branch, so a value set by an earlier non-owner attempt in this
-                    // popup is still present on the object.
+                    // Owners are sent without an expiry, even after an earlier non-owner attempt
+                    // in this popup.
                     if (isOwner)
                     {
                         userRegistration.owner = "1";
+                        userRegistration.access_expires_at = null;
                     }
                     else
                     {

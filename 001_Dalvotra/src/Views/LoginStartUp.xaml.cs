@@ -169,6 +169,7 @@ namespace Dalvotra.Views
                                 if (tt.access_token != null && !tt.access_token.Equals("failed"))
                                 {
                                     CrossSecureStorage.Current.SetValue("authToken", tt.access_token);
+                                    App.towerDataManager.UpdateLocalTowerData();
                                 }
                             }
                             // The setup popup is popped before every navigation. The empty catch
@@ -255,6 +256,7 @@ namespace Dalvotra.Views
                 if (tt4.access_token != null && !tt4.access_token.Equals("failed"))
                 {
                     CrossSecureStorage.Current.SetValue("authToken", tt4.access_token);
+                    App.towerDataManager.UpdateLocalTowerData();
                 }
                 try
                 {

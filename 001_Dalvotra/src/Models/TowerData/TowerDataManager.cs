@@ -245,6 +245,10 @@ namespace Dalvotra.Models.TowerData
                 {
                     RestService.TowerDataByLatLon($"{locationManager.lastKnownLocation.Latitude}", $"{locationManager.lastKnownLocation.Longitude}", 70, TitanTVSerialNum, (towerData) =>
                     {
+                        // A refused load (no token yet at a first start) is not kept; the towers
+                        // are asked again once the app has its token.
+                        if (towerData[0].callsign == "failed" || towerData[0].callsign == "error")
+                            return;
                         updatedTitanTVData = true;
                         SetInitialTowerData( towerData);
                     });
