@@ -363,8 +363,8 @@ namespace Dalvotra.Phone
                     case Entry entry: entry.Text = text; entry.SendCompleted(); break;
                     case Editor editor: editor.Text = text; break;
                     case Slider slider: slider.Value = number; break;
-                    // A day the calendar offers, within its first and last.
-                    case DatePicker date: date.Date = day < date.MinimumDate ? date.MinimumDate : day > date.MaximumDate ? date.MaximumDate : day; break;
+                    // A day the calendar offers: the picker keeps it within its first and last.
+                    case DatePicker date: date.Date = day; break;
                     // A finger drags the knob within the track, onto a tick when it snaps to ticks.
                     case SfRangeSlider range:
                         var value = Math.Max(range.Minimum, Math.Min(range.Maximum, number));

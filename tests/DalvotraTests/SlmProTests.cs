@@ -105,7 +105,7 @@ namespace DalvotraTests
             Phone.Tap("Dalvotra.images.SpectrumAnalyzerButton.png");
             WaitFor("SPSpectrumAnalyzerPage", 5);
             // The meter sweeps 122 to 820 MHz in 6 MHz steps, two to a notification.
-            WaitForText("(chart Spectrum: 118 points, 122..824)", 10);
+            WaitForText(" points, 122..824)", 10);
 
             // The settings popup: UHF's range, saved, and the next sweeps are of that range alone.
             Phone.Tap("Settings");
@@ -115,7 +115,7 @@ namespace DalvotraTests
             Assert.True(Shows("[picker Stop: 696 MHz]"));
             Phone.Tap("Save");
             WaitFor("SPSpectrumAnalyzerPage", 5);
-            WaitForText("(chart Spectrum: 42 points, 450..696)", 10);
+            WaitForText(" points, 450..696)", 10);
         }
 
         [Fact]

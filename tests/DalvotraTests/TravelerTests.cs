@@ -262,8 +262,9 @@ namespace DalvotraTests
             Phone.Tap("Done");
             WaitFor("TravHomePage", 5);
 
-            // Then the ODU.
+            // Then the ODU: the home page checks for updates a moment after it shows.
             WaitForText("App: Stow", 10);
+            WaitForText("[image Dalvotra.images.UpdateNeededButton.png]", 10);
             Phone.Tap("Dalvotra.images.UpdateNeededButton.png");
             WaitFor("TravUpdateCheckPage", 5);
             WaitForText("ODU Update Available", 25);
