@@ -50,8 +50,8 @@ namespace Dalvotra.Models.TowerData
         public LocationManager locationManager;
 
         /// <summary>
-        /// Set once any serial-based load has returned; after that, location updates only move the
-        /// origin and no longer trigger a fetch.
+        /// Set once a serial-based load has come back with towers; after that, location updates only
+        /// move the origin and no longer trigger a fetch.
         /// </summary>
         private bool updatedTitanTVData;
         /// <summary>
