@@ -1,11 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
-using Xamarin.Forms;
-using Xamarin.Forms.Maps;
-using Syncfusion.SfChart.XForms;
 using Dalvotra;
-using Dalvotra.ViewModels;
 using Dalvotra.Peripherals;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -46,21 +41,6 @@ namespace DalvotraTests
         // The line that shows the text (a list row), for what it says beside it.
         string LineWith(string text) => Phone.Screen().Select(l => l.Text).FirstOrDefault(t => t.Contains(text)) ?? "";
 
-        // The views of a kind on screen that the Phone doesn't print as lines (a map's pins, a chart's series).
-        List<T> OnScreen<T>() where T : Element
-        {
-            var found = new List<T>();
-            void Walk(Element element)
-            {
-                if (element is T match)
-                    found.Add(match);
-                foreach (var child in ((IElementController)element).LogicalChildren)
-                    Walk(child);
-            }
-            Walk(Phone.Current);
-            return found;
-        }
-
         [Fact]
         public void TheChannelScanListsTheChannelsTheMeterFoundOverTheTowersAroundThePhoneWithTheirLevels()
         {
@@ -94,8 +74,9 @@ namespace DalvotraTests
             WaitFor("SPViewTowersPage", 5);
             WaitForText("70 mi", 5);
             // A pin per station with its place (the second channel of a station has none of its own) and the phone's.
-            var pins = OnScreen<Map>().Single().Pins.Select(p => p.Label + " " + p.Address).OrderBy(p => p).ToList();
-            Assert.Equal(new[] { "ABC 2.7miles", "CBS 0.4miles", "FOX 2.7miles", "NBC 0.4miles", "PBS 0.4miles" }, pins.Where(p => p.Contains("miles")));
+            var pins = Phone.Screen().Select(l => l.Text).Where(t => t.StartsWith("(pin ")).OrderBy(t => t).ToList();
+            Assert.Equal(new[] { "(pin ABC: 2.7miles)", "(pin CBS: 0.4miles)", "(pin FOX: 2.7miles)", "(pin NBC: 0.4miles)", "(pin PBS: 0.4miles)" },
+                pins.Where(p => p.Contains("miles")));
         }
     
         [Fact]
