@@ -472,10 +472,9 @@ namespace Dalvotra
                     {
                         firmwareLabel.Text = connectInformation.auth.modem.firmware;
                     }
+                }
 
-                    // GPS text is filled only when modem data exists, yet the GPS rows are added
-                    // below regardless of it. Without a modem they show the default
-                    // "Unavailable"/"Off" text.
+                    // GPS text is filled whenever GPS data exists, matching the GPS rows added below.
                     if (connectInformation.gps != null)
                     {
                         if (connectInformation.gps.latitude != null && connectInformation.gps.longitude != null)
@@ -490,7 +489,6 @@ namespace Dalvotra
                             gpsTrackingLabel.Text = "On";
                         }
                     }
-                }
 
                 // This order is the on-screen order. The modem and GPS groups are appended only
                 // when their data exists, so the list has no empty rows.
@@ -625,11 +623,11 @@ namespace Dalvotra
             {
                 // Any return value other than the exact string "success" counts as failure. A null
                 // return throws and lands in the catch.
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3))).Equals("success"))
                 {
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(6).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6))).Equals("success"))
                 {
                     ErrorData errorData = new ErrorData();
                     errorData.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": First internet retry: 6";
@@ -641,7 +639,7 @@ namespace Dalvotra
 
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(9).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9))).Equals("success"))
                 {
                     ErrorData errorData = new ErrorData();
                     errorData.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": Second internet retry: 9";
@@ -929,6 +927,15 @@ namespace Dalvotra
             }
             catch (Exception e)
             {
+                ButtonClicked = false;
+                try
+                {
+                    await PopupNavigation.Instance.PopAsync(true);
+                }
+                catch
+                {
+                    //Do nothing, no pages in stack
+                }
                 RollbarLocator.RollbarInstance.Log(ErrorLevel.Critical, e);
                 if (App.displayErrorMSG)
                 {
