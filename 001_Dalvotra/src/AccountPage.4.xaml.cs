@@ -150,55 +150,51 @@ namespace Dalvotra
 						tokenResponse tokenOnly = await Task.Run(() => QueryServerWithLogin(login));
 
 
-						if (tokenOnly.access_token != null)
+						// "failed" is a sentinel string in the access_token field, not a
+						// token. A null reply or access_token is handled the same way as "failed".
+						if (tokenOnly?.access_token == null || tokenOnly.access_token.Equals("failed"))
 						{
-							// "failed" is a sentinel string in the access_token field, not a
-							// token. A null access_token skips both branches, which leaves the
-							// "Signing you in..." popup open and both login buttons hidden.
-							if (tokenOnly.access_token.Equals("failed"))
+							TogoLoginButton.IsVisible = true;
+							DalvotraLoginButton.IsVisible = true;
+							TogoLoginButton.Clicked += OnButtonPressedTogoSignIn;
+
+							try
 							{
-								TogoLoginButton.IsVisible = true;
-								DalvotraLoginButton.IsVisible = true;
-
-								try
-								{
-									// PopAsync throws when the popup stack is empty, for example
-									// if the popup was already dismissed. The error is swallowed
-									// so the message dialog still appears.
-									await PopupNavigation.Instance.PopAsync();
-								}
-								catch
-								{
-
-								}
-
-
-								PopupPage credDialog = new PopupPage(true);
-								credDialog.setLabelText("There was an issue associating with the Dalvotra Server. Please try again later.", false);
-
-								await PopupNavigation.Instance.PushAsync(credDialog, true);
+								// PopAsync throws when the popup stack is empty, for example
+								// if the popup was already dismissed. The error is swallowed
+								// so the message dialog still appears.
+								await PopupNavigation.Instance.PopAsync();
 							}
-							else
+							catch
 							{
-								try
-								{
-									await PopupNavigation.Instance.PopAsync();
-								}
-								catch
-								{
 
-								}
-
-								// Two values are stored: the server token under "userToken" and
-								// the provider's access_token under "identityToken". The api
-								// callback runs 200 ms later, after the popup has been popped.
-								CrossSecureStorage.Current.SetValue("userToken", tokenOnly.access_token);
-
-								CrossSecureStorage.Current.SetValue("identityToken", login.token);
-
-								Device.StartTimer(TimeSpan.FromMilliseconds(200), api);
 							}
 
+
+							PopupPage credDialog = new PopupPage(true);
+							credDialog.setLabelText("There was an issue associating with the Dalvotra Server. Please try again later.", false);
+
+							await PopupNavigation.Instance.PushAsync(credDialog, true);
+						}
+						else
+						{
+							try
+							{
+								await PopupNavigation.Instance.PopAsync();
+							}
+							catch
+							{
+
+							}
+
+							// Two values are stored: the server token under "userToken" and
+							// the provider's access_token under "identityToken". The api
+							// callback runs 200 ms later, after the popup has been popped.
+							CrossSecureStorage.Current.SetValue("userToken", tokenOnly.access_token);
+
+							CrossSecureStorage.Current.SetValue("identityToken", login.token);
+
+							Device.StartTimer(TimeSpan.FromMilliseconds(200), api);
 						}
 
 					}
@@ -213,8 +209,10 @@ namespace Dalvotra
 
 						}
 
-						// Only the exception path reattaches the button handler. The "failed"
-						// branch shows the buttons again but leaves OnTogoButtonClick detached.
+						// The exception path shows the buttons and reattaches the button handler,
+						// as the "failed" branch does.
+						TogoLoginButton.IsVisible = true;
+						DalvotraLoginButton.IsVisible = true;
 						TogoLoginButton.Clicked += OnButtonPressedTogoSignIn;
 
 						PopupPage credDialog = new PopupPage(true);
@@ -432,6 +430,17 @@ namespace Dalvotra
                     await PopupNavigation.Instance.PushAsync(popup, true);
                 }
 
+
+                WaitingLabel.IsVisible = false;
+                activityIndicator.IsVisible = false;
+                signInLabel.IsVisible = true;
+                userEntry.IsVisible = true;
+                passwordEntry.IsVisible = true;
+                showPassword.IsVisible = true;
+                checkbox.IsVisible = true;
+                createAccount.IsVisible = true;
+                buttongrid.IsVisible = true;
+                forgotLabel.IsVisible = true;
 
                 Device.StartTimer(TimeSpan.FromSeconds(1), MedDateDecrement);
             }
