@@ -129,6 +129,10 @@ namespace Dalvotra
                     }
                 }
             }
+            else if (!string.IsNullOrEmpty(login_forgot_email.Text))
+            {
+                return;
+            }
 
             if (string.IsNullOrEmpty(login_forgot_email.Text)) {
                 error_message.Text = "Email/Username is empty.";
@@ -243,6 +247,7 @@ namespace Dalvotra
                     switch (login_type.SelectedIndex) { 
                         case 2:
                             {
+                                bool backup = false;
                                 tokenResponse responses = await Task.Run(() => Xamarin.Forms.DependencyService.Get<IAuth>().identityAuth(id, secret, token));
                                 switch (responses.message) {
                                     default:
@@ -274,11 +279,13 @@ namespace Dalvotra
                                             case "request_failed":
                                                 await Task.Run(() => UserDialogs.Instance.HideLoading());
                                                 error_message.Text = "Request failed.";
+                                                backup = true;
                                                 break;   
                                         }
                                     break;
                                 }
 
+                                if (!backup) break;
                                 //Instant Failed Backup
                                 LoginServer loginserver = new LoginServer
                                 {
@@ -293,6 +300,7 @@ namespace Dalvotra
                             break;
                         case 1:
                             {
+                                bool backup = false;
                                 tokenResponse responser = await Task.Run(() => Xamarin.Forms.DependencyService.Get<IAuth>().auth(id, secret));
                                 switch (responser.message) {
                                     default:
@@ -323,10 +331,12 @@ namespace Dalvotra
                                             case "request_failed":
                                                 await Task.Run(() => UserDialogs.Instance.HideLoading());
                                                 error_message.Text = "Request Failed.";
+                                                backup = true;
                                                 break;   
                                         }
                                     break;
                                 }
+                                if (!backup) break;
                                 //Instant Failed Backup
                                 LoginServer loginserver = new LoginServer
                                 {
@@ -341,6 +351,7 @@ namespace Dalvotra
                             break;
                         default:
                             {
+                                bool backup = false;
                                 tokenResponse responser = await Task.Run(() => Xamarin.Forms.DependencyService.Get<IAuth>().auth(id, secret));
                                 switch (responser.message) {
                                     default:
@@ -370,11 +381,13 @@ namespace Dalvotra
                                             case "request_failed":
                                                 await Task.Run(() => UserDialogs.Instance.HideLoading());
                                                 error_message.Text = "Request Failed.";
+                                                backup = true;
                                                 break;   
                                         }
                                     break;
                                 }
 
+                                if (!backup) break;
                                 //Instant Failed Backup
                                 LoginServer loginserver = new LoginServer
                                 {
@@ -411,7 +424,8 @@ namespace Dalvotra
             bool logins = await ValidateCustomerID(serial_number, password);
             if (logins is true)
             { 
-                Action act = async () => { 
+                Action act = null;
+                act = async () => { 
                     UserDialogs.Instance.Loading("Loading...");
                     await Navigation.PushAsync(new MainPage());
                     await Task.Run(() => UserDialogs.Instance.HideLoading());
