@@ -123,11 +123,11 @@ namespace Dalvotra
                 IDownloadFile service = DependencyService.Get<IDownloadFile>();
                 // The timeout grows on each try, 3 then 6 then 9; only a success on a later try is
                 // reported to the server as a slow connection.
-                if (service.CheckForInternet(3).Equals("success"))
+                if ((await Task.Run(() => service.CheckForInternet(3))).Equals("success"))
                 {
                     return true;
                 }
-                else if (service.CheckForInternet(6).Equals("success"))
+                else if ((await Task.Run(() => service.CheckForInternet(6))).Equals("success"))
                 {
                     ErrorData errorData = new ErrorData();
                     errorData.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": First internet retry: 6";
@@ -144,7 +144,7 @@ namespace Dalvotra
 
                     return true;
                 }
-                else if (service.CheckForInternet(9).Equals("success"))
+                else if ((await Task.Run(() => service.CheckForInternet(9))).Equals("success"))
                 {
                     var errorData = new ErrorData()
                     {
@@ -218,8 +218,8 @@ namespace Dalvotra
 
         internal static string GenerateRandomToken()
         {
-            // Four random bytes give one Int32 that is mixed with the current time before hashing.
-            byte[] randomBytes = new byte[4];
+            // Thirty-two random bytes are mixed with the current time before hashing.
+            byte[] randomBytes = new byte[32];
             using (RandomNumberGenerator random = RandomNumberGenerator.Create())
             {
                 random.GetBytes(randomBytes);
@@ -232,7 +232,7 @@ namespace Dalvotra
             DateTime dateTime = DateTime.Now;
             // The SHA-1 hex is 40 ASCII characters, so the Base64 of those bytes is 56 characters
             // with no padding; the Replace only matters if the hash length changes.
-            return Convert.ToBase64String(Encoding.ASCII.GetBytes(HashSha1(dateTime.ToString() + randomValue.ToString()))).Replace("=", "");
+            return Convert.ToBase64String(Encoding.ASCII.GetBytes(HashSha1(dateTime.ToString() + ByteArrayToString(randomBytes)))).Replace("=", "");
         }
 
         internal static string CreateToken()
