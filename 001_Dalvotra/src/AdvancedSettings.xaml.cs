@@ -496,7 +496,7 @@ namespace Dalvotra
             };
 
             // With no modem data the APN label stays empty.
-            if (connectInformation.auth.modem != null)
+            if (connectInformation.auth != null && connectInformation.auth.modem != null)
             {
                 APNValueLabel.Text = connectInformation.auth.modem.apn;
             }
@@ -690,7 +690,7 @@ namespace Dalvotra
             layout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(0.1, GridUnitType.Star) });
 
             //Checks if the modem is a type of modem to determine if it has a cell connection and GPS capability
-            if ((connectInformation.variant != "TH2") && (connectInformation.gps != null) && (connectInformation.auth.modem != null) && API >= 1.2)
+            if ((connectInformation.variant != "TH2") && (connectInformation.gps != null) && (connectInformation.auth != null) && (connectInformation.auth.modem != null) && API >= 1.2)
             {
                 //Creates a layout grid for the Settings content page that contains GPS, services and APN components
                 layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(5, GridUnitType.Absolute) });
@@ -794,7 +794,14 @@ namespace Dalvotra
                             }
                             var responseObject = await Task.Run(() =>
                             {
-                                return DependencyService.Get<ISendCommand>().SendCommand(commandobject);
+                                try
+                                {
+                                    return DependencyService.Get<ISendCommand>().SendCommand(commandobject);
+                                }
+                                catch (Exception)
+                                {
+                                    return new ResponseObject { task = "failed" };
+                                }
                             });
                             if (responseObject.task.Equals("success"))
                             {
@@ -884,7 +891,7 @@ namespace Dalvotra
                 Grid.SetColumnSpan(RebootLabel, 3);
                 Grid.SetColumnSpan(RebootLabel1, 3);
             }
-            else if (connectInformation.variant != "TH2" && (connectInformation.gps != null) && (connectInformation.auth.modem != null)) //Checks if the modem is a type of modem to determine if it has a cell connection and GPS capability
+            else if (connectInformation.variant != "TH2" && (connectInformation.gps != null) && (connectInformation.auth != null) && (connectInformation.auth.modem != null)) //Checks if the modem is a type of modem to determine if it has a cell connection and GPS capability
             {
                 //Creates a layout grid for the Settings content page that contains GPS and APN components
                 layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(5, GridUnitType.Absolute) });
@@ -977,7 +984,7 @@ namespace Dalvotra
                 Grid.SetColumnSpan(RebootLabel, 3);
                 Grid.SetColumnSpan(RebootLabel1, 3);
             }
-            else if (connectInformation.auth.modem != null && connectInformation.variant != "TH2") //Checks if the modem is a type of cell modem
+            else if (connectInformation.auth != null && connectInformation.auth.modem != null && connectInformation.variant != "TH2") //Checks if the modem is a type of cell modem
             {
                 //Creates a layout grid for the Settings content page that contains the APN components
                 layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(5, GridUnitType.Absolute) });
@@ -1143,17 +1150,17 @@ namespace Dalvotra
                 });
             });
 
-            // Runs every 3 seconds for as long as it returns true. The IP label is re-read only
-            // after the IP popup was opened and no popup is showing, so a changed address appears
-            // once the popup closes.
-            Device.StartTimer(TimeSpan.FromSeconds(3), () =>
+            // Runs every 3 seconds while this page is shown; OnAppearing starts it and
+            // OnDisappearing stops it. The IP label is re-read only after the IP popup was opened
+            // and no popup is showing, so a changed address appears once the popup closes.
+            refreshLabels = () =>
             {
                 if (getinfo == true && PopupNavigation.Instance.PopupStack.Count == 0)
                 {
                     IPValueLabel.Text = Application.Current.Properties["ConnectIP"] as String;
                 }
                 return true;
-            });
+            };
         }
 
         /// <summary>
@@ -1275,13 +1282,22 @@ namespace Dalvotra
             }
         }
 
+        private Func<bool> refreshLabels;
+        private int refreshGeneration;
+
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            if (refreshLabels != null)
+            {
+                int generation = ++refreshGeneration;
+                Device.StartTimer(TimeSpan.FromSeconds(3), () => generation == refreshGeneration && refreshLabels());
+            }
         }
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            refreshGeneration++;
         }
 
         //Called when the hardware back button is selected
@@ -1430,11 +1446,22 @@ namespace Dalvotra
                 {
                     Navigation.InsertPageBefore(new Login(true, ip, true, true, connectInformation), this);
                     await Navigation.PopAsync();
+                    try
+                    {
+                        await PopupNavigation.Instance.PopAsync(true);
+                    }
+                    catch { }
                 }
             }
             catch (Exception exception)
             {
                 RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, exception);
+                try
+                {
+                    await PopupNavigation.Instance.PopAsync(true);
+                }
+                catch { }
+                Device.StartTimer(TimeSpan.FromSeconds(1), ClickButtonAgain); //Resets the button to not being clicked after a second
                 if (App.displayErrorMSG)
                 {
                     Console.WriteLine(exception.ToString());
