@@ -122,7 +122,9 @@ namespace Dalvotra.BluetoothViews
             otaPopupView = new OTAPopupView();
             otaPopupView.OnCancelPressed += HideOTAPopup;
             otaPopupView.OnStartUpdatePressed += Start;
+            viewModel.OnReadyToStart -= ViewModel_OnReadyToStart;
             viewModel.OnReadyToStart += ViewModel_OnReadyToStart;
+            viewModel.OnUpdatedOTACompletion -= ViewModel_OnUpdatedOTACompletionAsync;
             viewModel.OnUpdatedOTACompletion += ViewModel_OnUpdatedOTACompletionAsync;
             await PopupNavigation.Instance.PushAsync(otaPopupView);
         }
