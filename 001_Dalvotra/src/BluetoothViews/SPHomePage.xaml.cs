@@ -110,7 +110,7 @@ namespace Dalvotra.BluetoothViews
         {
             // Row heights scale with the page width, e.g. a 400-wide page gives a 200 header row,
             // a 40 separator row and three 120 button rows.
-            var pageWidth = this.Width;
+            var pageWidth = Math.Max(this.Width, 0);
 
             List<ImageButton> buttonImages = new List<ImageButton>();
             foreach (var image in buttonImageStrings)
