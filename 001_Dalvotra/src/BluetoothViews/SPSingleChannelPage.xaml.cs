@@ -208,7 +208,7 @@ namespace Dalvotra.BluetoothViews
 
             carouselItems = new ObservableCollection<SfCarouselItem>();
 
-            for (int i = 0; i < shows.Count - 1; i++)
+            for (int i = 0; i < shows.Count; i++)
             {
                 ImageSource image = shows[i].image;
 
