@@ -26,7 +26,7 @@ namespace Dalvotra.BluetoothViews
 
         protected override bool OnBackButtonPressed()
         {
-            // Portrait is restored only on the hardware or software back path handled here.
+            // Portrait is restored here on the hardware or software back path, and in OnDisappearing.
             // Leaving the page any other way does not pass through this method.
             CrossDeviceOrientation.Current.LockOrientation(DeviceOrientations.Portrait);
             return base.OnBackButtonPressed();
@@ -35,12 +35,14 @@ namespace Dalvotra.BluetoothViews
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            CrossDeviceOrientation.Current.LockOrientation(DeviceOrientations.Portrait);
             viewModel.Teardown();
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            CrossDeviceOrientation.Current.LockOrientation(DeviceOrientations.Landscape);
 
             // The view is rebuilt on each appearance but shares the single view model created in
             // the constructor. Setup runs last, after the new view is attached, and pairs with
