@@ -449,7 +449,7 @@ namespace Dalvotra
                     if (!ButtonClicked)
                     {
                         // The flag is set before any await, so a second tap that arrives while the
-                        // pop is in flight is ignored. Nothing shown here sets it back to false.
+                        // pop is in flight is ignored. It is set back to false only if navigation fails.
                         ButtonClicked = true;
                         // Only the twelve back views carry this recognizer, so in the shown code
                         // this check always holds. It still limits the action to those views if
@@ -488,6 +488,7 @@ namespace Dalvotra
                                 // The error is logged before the display check, so it is reported
                                 // even when the popup is turned off.
                                 RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
+                                ButtonClicked = false;
                                 // When this is false the failure is only logged, and the user sees
                                 // nothing.
                                 if (App.displayErrorMSG)
