@@ -840,10 +840,6 @@ namespace Dalvotra
                     if (SSIDEntry.Text != null)
                     {
                         quickSetupCommand.SSID = SSIDEntry.Text;
-                        // "ssid" is stored before the command is sent. It is therefore updated
-                        // even if the device later reports failure.
-                        LoginInformation temppassword = new LoginInformation(quickSetupCommand.SSID);
-                        Application.Current.Properties["ssid"] = temppassword._password;
                     }
                     if (passwordNetworkEntry != null)
                     {
@@ -878,10 +874,18 @@ namespace Dalvotra
                     // the error path.
                     if (response.task == "success")
                     {
-                        // The stored "password" property changes only after the device confirms
-                        // success. A failed send leaves the previous value in place.
-                        LoginInformation temppassword = new LoginInformation(quickSetupCommand.AdminPassword);
-                        Application.Current.Properties["password"] = temppassword._password;
+                        // The stored "password" and "ssid" properties change only after the device
+                        // confirms success. A failed send leaves the previous values in place.
+                        if (!string.IsNullOrEmpty(quickSetupCommand.AdminPassword))
+                        {
+                            LoginInformation temppassword = new LoginInformation(quickSetupCommand.AdminPassword);
+                            Application.Current.Properties["password"] = temppassword._password;
+                        }
+                        if (quickSetupCommand.SSID != null)
+                        {
+                            LoginInformation tempssid = new LoginInformation(quickSetupCommand.SSID);
+                            Application.Current.Properties["ssid"] = tempssid._password;
+                        }
 
                         WaitingLabel.IsVisible = false;
                         activityIndicator.IsVisible = false;
