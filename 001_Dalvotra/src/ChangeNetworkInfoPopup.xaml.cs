@@ -294,6 +294,17 @@ namespace Dalvotra
                                 enableNetworkLabel.IsVisible = true;
                                 enableNetwork.IsVisible = true;
                                 this.commandObject.ChangeNetwork = "guest2ghz";
+                                if (connectInformation.auth.guest2ghz.disabled == "false")
+                                {
+                                    enableNetwork.IsToggled = true;
+                                    enableNetworkLabel.Text = "Enabled";
+                                }
+                                else
+                                {
+                                    enableNetwork.IsToggled = false;
+                                    enableNetworkLabel.Text = "Disabled";
+                                }
+                                this.commandObject.Enable = null;
                             }
                             else if (network.Equals("5 GHz"))
                             {
@@ -411,11 +422,13 @@ namespace Dalvotra
                             NetworkPicker.Unfocus();
                             string Key = passwordEntry.Text;
                             string Ssid = SSIDEntry.Text;
+                            string pendingSsid = null;
 
                             // An empty field is treated the same as an untouched one (null). This
                             // lets the checks below test only for null.
                             if (Key != null && Key.Length == 0) Key = null;
                             if (Ssid != null && Ssid.Length == 0) Ssid = null;
+                            if (!passwordEntry.IsVisible) { Key = null; commandObject.Key = null; }
                             // This branch handles both an SSID and a password entered. Each one is
                             // validated on its own, and the command is valid only if neither error
                             // label ends up visible.
@@ -450,13 +463,13 @@ namespace Dalvotra
                                             SSIDError.IsVisible = false;
 
                                             // Only a change to the main 2.4 GHz network updates
-                                            // the stored "ssid" property. It is set to the value
-                                            // LoginInformation derives from the new SSID. Guest
-                                            // and 5 GHz changes leave it alone.
+                                            // the stored "ssid" property. After a successful send it
+                                            // is set to the value LoginInformation derives from the
+                                            // new SSID. Guest and 5 GHz changes leave it alone.
                                             if (network.Equals("2.4 GHz"))
                                             {
                                                 LoginInformation loginInformation2 = new LoginInformation(Ssid);
-                                                Xamarin.Forms.Application.Current.Properties["ssid"] = loginInformation2._password;
+                                                pendingSsid = loginInformation2._password;
                                             }
                                         }
                                     }
@@ -515,7 +528,7 @@ namespace Dalvotra
                                         if (network.Equals("2.4 GHz"))
                                         {
                                             LoginInformation loginInformation2 = new LoginInformation(Ssid);
-                                            Xamarin.Forms.Application.Current.Properties["ssid"] = loginInformation2._password;
+                                            pendingSsid = loginInformation2._password;
                                         }
                                     }
                                 }
@@ -593,6 +606,7 @@ namespace Dalvotra
                                 // value shows the error text.
                                 if (result.task == "success")
                                 {
+                                    if (pendingSsid != null) Xamarin.Forms.Application.Current.Properties["ssid"] = pendingSsid;
                                     WaitingLabel.IsVisible = false;
                                     activityIndicator.IsVisible = false;
                                     activityIndicator.IsRunning = false;
