@@ -285,6 +285,11 @@ namespace Dalvotra
                 // Exceptions are always reported, logged at Info level. The user sees the popup
                 // only when App.displayErrorMSG is set.
                 Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Info, ex);
+                try
+                {
+                    await PopupNavigation.Instance.PopAsync();
+                }
+                catch { }
                 if (App.displayErrorMSG)
                 {
                     Console.WriteLine(ex.ToString());
