@@ -67,6 +67,14 @@ namespace Dalvotra {
                                 content.Children.Add (supportContinue);
 
                             } else if (newUnit.outdated) {
+                                try {
+                                    await PopupNavigation.Instance.PopAsync (true);
+                                } catch {
+
+                                }
+                                PopupPage popup = new PopupPage (true);
+                                popup.outOfDate (hostIP, newUnit);
+                                await PopupNavigation.Instance.PushAsync (popup);
 
                             } else {
                                 try {
