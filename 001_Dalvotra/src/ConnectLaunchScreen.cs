@@ -857,6 +857,8 @@ namespace Dalvotra
                     }
                     catch (Exception exp)
                     {
+                        pullToRefresh.IsRefreshing = false;
+                        ButtonClicked = false;
                         RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, exp);
                         if (App.displayErrorMSG)
                         {
@@ -1534,11 +1536,11 @@ namespace Dalvotra
         {
             try
             {
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3.0).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3.0))).Equals("success"))
                 {
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(6.0).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6.0))).Equals("success"))
                 {
                     var errorData = new ErrorData()
                     {
@@ -1547,7 +1549,7 @@ namespace Dalvotra
                     await Task.Run(() => DependencyService.Get<IGetDalvotraServerInformation>().SendErrorData(JsonConvert.SerializeObject(errorData), "app.example"));
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(9.0).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9.0))).Equals("success"))
                 {
                     var errorData = new ErrorData()
                     {
@@ -1736,6 +1738,8 @@ namespace Dalvotra
             }
             catch (Exception exp)
             {
+                ClosePopup();
+                ButtonClicked = false;
                 RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, exp);
                 if (App.displayErrorMSG)
                 {
