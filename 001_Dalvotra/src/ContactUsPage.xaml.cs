@@ -193,6 +193,14 @@ namespace Dalvotra
                             popUp.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             await PopupNavigation.Instance.PushAsync(popUp);
                         }
+                        if (activity.IsVisible)
+                        {
+                            Load.IsVisible = false;
+                            activity.IsVisible = false;
+                            SuccessOrFailureLabel.Text = ("There was an issue communicating to the Dalvotra Server. Please check your internet connection and try again");
+                            SuccessOrFailureLabel.IsVisible = true;
+                            ContinueButton.IsVisible = true;
+                        }
                         // The flag is also reset on failure, so an exception does not leave
                         // Submit, Cancel and Continue locked.
                         Device.StartTimer(TimeSpan.FromSeconds(1), () =>
@@ -447,6 +455,11 @@ namespace Dalvotra
                     popUp.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                     await PopupNavigation.Instance.PushAsync(popUp);
                 }
+                Load.IsVisible = false;
+                activity.IsVisible = false;
+                SuccessOrFailureLabel.Text = ("There was an issue communicating to the Dalvotra Server. Please check your internet connection and try again");
+                SuccessOrFailureLabel.IsVisible = true;
+                ContinueButton.IsVisible = true;
             }
 
         }
