@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Dalvotra.CustomViews.MapViews.Legends;
 using Dalvotra.Models.TowerData;
@@ -22,7 +23,7 @@ namespace Dalvotra.CustomViews.MapViews
             // or Parse throws.
             if (tower.latitude == null || tower.longitude == null) return;
 
-            Position pos = new Position(double.Parse(tower.latitude), double.Parse(tower.longitude));
+            Position pos = new Position(double.Parse(tower.latitude, CultureInfo.InvariantCulture), double.Parse(tower.longitude, CultureInfo.InvariantCulture));
             if (this.mapType == MapType.ColoredPin)
             {
                 // Signal thresholds: 25 or more is high, 17 to 24 is medium, 1 to 16 is low, and 0
@@ -86,13 +87,15 @@ namespace Dalvotra.CustomViews.MapViews
         /// </summary>
         public void UpdateTower(Tower tower)
         {
-            Position pos = new Position(double.Parse(tower.latitude), double.Parse(tower.longitude));
+            if (tower.latitude == null || tower.longitude == null) return;
+            Position pos = new Position(double.Parse(tower.latitude, CultureInfo.InvariantCulture), double.Parse(tower.longitude, CultureInfo.InvariantCulture));
             // Iterating a copy allows Pins to be modified inside the loop.
             foreach (Pin pin in map.Pins.ToList())
             {
                 if (pin.Position == pos)
                 {
                     map.Pins.Remove(pin);
+                    map.CustomPins.Remove(pin as CustomPin);
                     this.AddTower(tower);
                 }
                     
