@@ -158,6 +158,7 @@ namespace Dalvotra.CustomViews.QuickCompare {
 
             startScanButton.Clicked += (sender, e) => {
                 // Register handler for setting the view
+                viewModel.OnFinishedScan -=  scanCompletionHandler;
                 viewModel.OnFinishedScan +=  scanCompletionHandler;
                 // The handler is registered before the scan starts so a scan that finishes at once
                 // still reaches it.
