@@ -61,9 +61,9 @@ namespace Dalvotra.CustomViews.SettingsConfigViews
 
             if (UserSettings.GetInstance().locationSettings.ManualLocation != null)
             {
-                // Shown as "longitude, latitude", the reverse of the usual order, so editing this
+                // Shown as "latitude, longitude", the usual order, so editing this
                 // text sends that string to the geocoder.
-                string viewDetails = $"{UserSettings.GetInstance().locationSettings.ManualLocation.Longitude}, {UserSettings.GetInstance().locationSettings.ManualLocation.Latitude}";
+                string viewDetails = $"{UserSettings.GetInstance().locationSettings.ManualLocation.Latitude}, {UserSettings.GetInstance().locationSettings.ManualLocation.Longitude}";
                 locationTextBox.Text = viewDetails;
             }
            
@@ -108,6 +108,8 @@ namespace Dalvotra.CustomViews.SettingsConfigViews
             try
             {
                 var locations = await Geocoding.GetLocationsAsync(location);
+                if (locationTextBox.Text != location)
+                    return;
 
                 var returnTest = locations?.FirstOrDefault();
                 if (returnTest != null)
