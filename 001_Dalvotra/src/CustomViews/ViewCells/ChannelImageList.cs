@@ -16,7 +16,7 @@ namespace Dalvotra.CustomViews.ViewCells
                 //declaring type
                  declaringType: typeof(ChannelImageList),
                 //Default value
-                 defaultValue: new ObservableCollection<ChannelCarouselItem>() { 
+                 defaultValueCreator: bindable => new ObservableCollection<ChannelCarouselItem>() { 
                  new ChannelCarouselItem{source = ImageSource.FromResource("Dalvotra.images.abc.png") } } ,
                 //Default binding model
                  defaultBindingMode: BindingMode.TwoWay,
