@@ -58,9 +58,9 @@ namespace Dalvotra.CustomViews.ViewCells
 
             ChannelCellDetailLabelBottomAlt label_direction = new ChannelCellDetailLabelBottomAlt { TextColor = DalvotraColors.DalvotraBlue() };
 
-            // The "distance" value goes into the label named for direction, which the grid
-            // receives as "dist" and does not place either; label_distance has no binding at all.
-            label_direction.SetBinding(Label.TextProperty, "distance");
+            // The "distance" value goes into label_distance, which the grid places as RFC;
+            // label_direction is received as "dist" and is not placed.
+            label_distance.SetBinding(Label.TextProperty, "distance");
 
 
             // Hidden label used only to carry the bound "signal" value into code: its text changes
