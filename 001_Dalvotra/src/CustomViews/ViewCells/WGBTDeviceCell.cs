@@ -83,11 +83,31 @@ namespace Dalvotra.CustomViews.ViewCells
         {
             base.OnAppearing();
 
-            // Before layout Height is -1, which would set a negative font size, so this relies on
-            // the cell already having been measured when it appears.
+            // Before layout Height is -1, which would set a negative font size, so sizing waits
+            // for the labels' first measurement when the cell has not been laid out yet.
+            if (wgDeviceName.Height > 0 && wgDeviceId.Height > 0)
+            {
+                wgDeviceName.FontSize = wgDeviceName.Height;
+                wgDeviceId.FontSize = wgDeviceId.Height * .7;
+            }
+            else
+            {
+                wgDeviceName.SizeChanged -= OnLabelSizeChanged;
+                wgDeviceId.SizeChanged -= OnLabelSizeChanged;
+                wgDeviceName.SizeChanged += OnLabelSizeChanged;
+                wgDeviceId.SizeChanged += OnLabelSizeChanged;
+            }
+
+        }
+
+        private void OnLabelSizeChanged(object sender, System.EventArgs e)
+        {
+            if (wgDeviceName.Height <= 0 || wgDeviceId.Height <= 0)
+                return;
+            wgDeviceName.SizeChanged -= OnLabelSizeChanged;
+            wgDeviceId.SizeChanged -= OnLabelSizeChanged;
             wgDeviceName.FontSize = wgDeviceName.Height;
             wgDeviceId.FontSize = wgDeviceId.Height * .7;
-
         }
 
 
