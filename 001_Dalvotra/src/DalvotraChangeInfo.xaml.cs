@@ -220,6 +220,8 @@ namespace Dalvotra
             AcceptButton.Clicked += async (sender, e) => {
                 string psk = passwordEntry.Text;
                 string ssid = SSIDEntry.Text;
+                commandObject.G3CommandObject.ChangeNetworkAtmel.SSID = null;
+                commandObject.G3CommandObject.ChangeNetworkAtmel.Key = null;
                 if (psk != null && ssid != null && psk.Length != 0 && ssid.Length != 0) // both entered
                 {
                     if (ssid != null)
@@ -244,9 +246,9 @@ namespace Dalvotra
                         }
                         else
                         {
-                            // Values are written straight into the shared command object, so a
-                            // field accepted on an earlier tap stays in the command even if
-                            // cleared later.
+                            // Values are written straight into the shared command object; the
+                            // SSID and password are reset on each Accept before the fields are
+                            // checked.
                             commandObject.G3CommandObject.ChangeNetworkAtmel.SSID = ssid;
                             SSIDError.IsVisible = false;
                         }
@@ -455,9 +457,9 @@ namespace Dalvotra
                     }
                 }
 
-                // Any selection, including "N/A", marks the command valid before Accept
+                // A selection other than "N/A" marks the command valid before Accept
                 // revalidates the fields.
-                ValidCommand = true;
+                ValidCommand = encryption_set;
             };
 
             channelPicker.SelectedIndexChanged += (sender, e) => {
