@@ -208,7 +208,7 @@ namespace Dalvotra
             {
                 hotkeygrid.Children.Add(travCommandButton, 1, 0);
             }
-            hotkeygrid.Children.Add(getLogsButton, 1, 0);
+            hotkeygrid.Children.Add(getLogsButton, information.model.StartsWith("Trav") ? 2 : 1, 0);
 
             TapGestureRecognizer tappedBackButton = new TapGestureRecognizer();
             backbuttonimage.GestureRecognizers.Add(tappedBackButton);
