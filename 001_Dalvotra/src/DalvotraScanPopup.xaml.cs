@@ -253,12 +253,23 @@ namespace Dalvotra
                         }
                         catch
                         {
+                            count++;
                         }
                     }
 
                     // If no poll returned a scan, connectInformation3.scan stays at its default
-                    // and the foreach below depends on it being non-null.
+                    // and the error label is shown instead of the picker.
                     scanListReponse = connectInformation3.scan;
+                    if (scanListReponse == null)
+                    {
+                        ScanningLabel.IsVisible = false;
+                        ScanningIndicator.IsEnabled = false;
+                        ScanningIndicator.IsRunning = false;
+                        ScanningIndicator.IsVisible = false;
+                        stack.Children.Add(ErrorLabel);
+                        stack.Children.Add(ContinueButton);
+                        return;
+                    }
                     foreach (ScanResponse i in scanListReponse)
                     {
                         if (i.encrypt == "OPEN")
