@@ -1262,6 +1262,7 @@ namespace Dalvotra
                 // this reset.
                 progress.Value = 0;
 
+                emails = musicHours = surfHours = socialPosts = sdHours = hdHours = downHours = gameHours = 0;
                 data = 0;
                 dataDisplay.Text = Math.Round(data, 2) + "KB";
             }
