@@ -746,8 +746,8 @@ namespace Dalvotra
                         // The error text is hidden until a check fails.
                         ErrorLabel.IsVisible = false;
 
-                        // Stops live geocoding while the search runs. It is subscribed again only
-                        // on the validation-failure path.
+                        // Stops live geocoding while the search runs. It is subscribed again when
+                        // the inputs are shown again without a map, and by Reset.
                         addressEntry.TextChanged -= addressEntry_TextChanged;
                         bool isValid = true;
 
@@ -845,8 +845,8 @@ namespace Dalvotra
 
                                             // When a coordinate does not parse, it stays 0, so
                                             // that dealer is drawn at latitude/longitude 0.
-                                            Double.TryParse(item.latitude, out lat);
-                                            Double.TryParse(item.longitude, out longitude);
+                                            Double.TryParse(item.latitude, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out lat);
+                                            Double.TryParse(item.longitude, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out longitude);
 
                                             // Spaces become '+' for the Apple Maps daddr
                                             // parameter. City and state code are appended as they
@@ -964,6 +964,7 @@ namespace Dalvotra
                                     addressEntry.IsVisible = true;
                                     distanceEntry.IsVisible = true;
                                     buttongrid.IsVisible = true;
+                                    addressEntry.TextChanged += addressEntry_TextChanged;
 
                                 }
                             }
@@ -988,6 +989,7 @@ namespace Dalvotra
                                 addressEntry.IsVisible = true;
                                 distanceEntry.IsVisible = true;
                                 buttongrid.IsVisible = true;
+                                addressEntry.TextChanged += addressEntry_TextChanged;
 
                             }
                         }
@@ -1012,6 +1014,25 @@ namespace Dalvotra
                     catch (Exception ex)
                     {
                         Rollbar.RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
+
+                        try
+                        {
+                            await PopupNavigation.Instance.PopAsync(true);
+                        }
+                        catch
+                        {
+
+                        }
+
+                        DealerTypePicker.IsVisible = true;
+                        SearchTypePicker.IsVisible = true;
+                        addressText.IsVisible = true;
+                        addressEntry.IsVisible = true;
+                        distanceEntry.IsVisible = true;
+                        buttongrid.IsVisible = true;
+                        addressEntry.TextChanged -= addressEntry_TextChanged;
+                        addressEntry.TextChanged += addressEntry_TextChanged;
+                        ButtonClicked = false;
 
                         if (App.displayErrorMSG)
                         {
@@ -1146,8 +1167,8 @@ namespace Dalvotra
                                             // A dealer whose coordinates do not parse is placed at
                                             // 0,0. If it is the first dealer, the map centers
                                             // there.
-                                            Double.TryParse(item.latitude, out lat);
-                                            Double.TryParse(item.longitude, out longitude);
+                                            Double.TryParse(item.latitude, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out lat);
+                                            Double.TryParse(item.longitude, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out longitude);
 
                                             // This builds the same '+'-joined address as in the
                                             // address branch.
@@ -1310,6 +1331,22 @@ namespace Dalvotra
                     {
                         Rollbar.RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
 
+                        try
+                        {
+                            await PopupNavigation.Instance.PopAsync(true);
+                        }
+                        catch
+                        {
+
+                        }
+
+                        DealerTypePicker.IsVisible = true;
+                        SearchTypePicker.IsVisible = true;
+                        CountryPicker.IsVisible = true;
+                        StatesPicker.IsVisible = true;
+                        buttongrid.IsVisible = true;
+                        ButtonClicked = false;
+
                         if (App.displayErrorMSG)
                         {
                             if (Device.RuntimePlatform.Equals("iOS"))
@@ -1360,6 +1397,8 @@ namespace Dalvotra
                 }
                 else if (!ButtonClicked)
                 {
+                    try
+                    {
                     ButtonClicked = true;
 
                     // The error text is cleared at the start of the click, so an old message is
@@ -1410,9 +1449,9 @@ namespace Dalvotra
                         popuppage.setLabelText("Finding Dealers...", true);
                         await PopupNavigation.Instance.PushAsync(popuppage);
 
-                            // userLat and userLong are doubles converted to text with the current
+                            // userLat and userLong are doubles converted to text with the invariant
                             // culture, then joined directly into the query.
-                            DalvotraWebServer dalvotraServerCurrent = await Task.Run(() => DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.dalvotra.example/dealers/search?search_type=byLocation&dealer_type_id=" + dealerNumber + "&latitude=" + userLat + "&longitude=" + userLong + "&within=" + distanceEntry.Text + ""));
+                            DalvotraWebServer dalvotraServerCurrent = await Task.Run(() => DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.dalvotra.example/dealers/search?search_type=byLocation&dealer_type_id=" + dealerNumber + "&latitude=" + userLat.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&longitude=" + userLong.ToString(System.Globalization.CultureInfo.InvariantCulture) + "&within=" + distanceEntry.Text + ""));
 
                             // A null dealers array means the request failed.
                             if (dalvotraServerCurrent.dealers != null)
@@ -1437,8 +1476,8 @@ namespace Dalvotra
                                             lat = 0;
                                             longitude = 0;
 
-                                            Double.TryParse(item.latitude, out lat);
-                                            Double.TryParse(item.longitude, out longitude);
+                                            Double.TryParse(item.latitude, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out lat);
+                                            Double.TryParse(item.longitude, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out longitude);
 
                                             // This builds the same '+'-joined address as in the
                                             // address branch.
@@ -1585,12 +1624,42 @@ namespace Dalvotra
                     }
 
                     // The current-location branch also releases ButtonClicked after 1 second. When
-                    // an exception has escaped before this line, the flag is never released.
+                    // an exception is thrown, the catch below releases the flag.
                     Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                     {
                         ButtonClicked = false;
                         return false;
                     });
+                    }
+                    catch (Exception ex)
+                    {
+                        Rollbar.RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
+
+                        try
+                        {
+                            await PopupNavigation.Instance.PopAsync(true);
+                        }
+                        catch
+                        {
+
+                        }
+
+                        DealerTypePicker.IsVisible = true;
+                        SearchTypePicker.IsVisible = true;
+                        addressText.IsVisible = true;
+                        addressEntry.IsVisible = true;
+                        distanceEntry.IsVisible = true;
+                        buttongrid.IsVisible = true;
+                        ButtonClicked = false;
+
+                        if (App.displayErrorMSG)
+                        {
+                            Console.WriteLine(ex.ToString());
+                            PopupPage popuppage = new PopupPage(true);
+                            popuppage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
+                            await PopupNavigation.Instance.PushAsync(popuppage);
+                        }
+                    }
                 }
             };
 
@@ -1860,19 +1929,26 @@ namespace Dalvotra
             {
                 Rollbar.RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
 
+                try
+                {
+                    // The pop is wrapped in try because the popup stack may already be empty.
+                    await PopupNavigation.Instance.PopAsync(true);
+                }
+                catch
+                {
+
+                }
+
+                if (!stack.Children.Contains(DealerTypePicker))
+                {
+                    stack.Children.Add(DealerTypePicker);
+                    stack.Children.Add(SearchTypePicker);
+                }
+
                 // The error popups appear only when App.displayErrorMSG is set. Rollbar logging
                 // happens either way.
                 if (App.displayErrorMSG)
                 {
-                    try
-                    {
-                        // The pop is wrapped in try because the popup stack may already be empty.
-                        await PopupNavigation.Instance.PopAsync(true);
-                    }
-                    catch
-                    {
-
-                    }
                     Console.WriteLine(ex.ToString());
                     // PopupPage(true) shows an error popup that the user can dismiss.
                     PopupPage popuppage = new PopupPage(true);
@@ -1885,8 +1961,8 @@ namespace Dalvotra
         /// <summary>
         /// Geocodes the address while it is being typed. A successful lookup writes
         /// numericLat/numericLong (the center of the map) and requestLatitude/requestLongitude (the
-        /// query strings). A failed lookup does not reset the request strings, so an earlier valid
-        /// result stays in use.
+        /// query strings). A failed lookup sets the request strings back to "N/A", so an earlier
+        /// result is not used.
         /// </summary>
         async void addressEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
@@ -1936,11 +2012,11 @@ namespace Dalvotra
                             // These are stored as strings because they are concatenated straight
                             // into the byLocation query. The "N/A" sentinel they start with is
                             // what findBtn checks to reject an address that was never resolved.
-                            // ToString() uses the current culture, so on a device whose decimal
-                            // separator is a comma the query text contains commas.
-                            requestLongitude = location.Longitude.ToString();
-                            // This is the same culture-dependent conversion as requestLongitude.
-                            requestLatitude = location.Latitude.ToString();
+                            // They are written with the invariant culture, so the decimal
+                            // separator is always a period.
+                            requestLongitude = location.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                            // This is the same invariant conversion as requestLongitude.
+                            requestLatitude = location.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
                             addressText.IsVisible = true;
                             // This is debug output only.
@@ -1948,8 +2024,10 @@ namespace Dalvotra
                         }
                         else
                         {
-                            // A lookup with no result only changes the label. The stored
-                            // coordinates from the last success remain.
+                            // A lookup with no result changes the label and sets the stored
+                            // request coordinates back to "N/A".
+                            requestLatitude = "N/A";
+                            requestLongitude = "N/A";
                             addressText.TextColor = Color.Red;
                             // The red label shows that no match was found.
                             addressText.Text = "Invalid Address";
@@ -1963,7 +2041,9 @@ namespace Dalvotra
                     catch (Exception ex)
                     {
                         // Any geocoding error is shown as "Invalid Address". The stored
-                        // coordinates are left unchanged.
+                        // request coordinates are set back to "N/A".
+                        requestLatitude = "N/A";
+                        requestLongitude = "N/A";
                         addressText.TextColor = Color.Red;
                         addressText.Text = "Invalid Address";
                         // Handle exception that may have occurred in geocoding
