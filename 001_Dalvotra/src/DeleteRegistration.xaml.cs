@@ -170,6 +170,14 @@ namespace Dalvotra
                              page.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                              await PopupNavigation.Instance.PushAsync(page);
                          }
+                         if (!buttongrid.IsVisible && !stack.Children.Contains(ContinueButton))
+                         {
+                             WaitingLabel.IsVisible = false;
+                             activityIndicator.IsVisible = false;
+
+                             stack.Children.Add(ErrorLabel);
+                             stack.Children.Add(ContinueButton);
+                         }
                          // The flag is also reset after an exception; otherwise Remove and Cancel
                          // would stay dead for good.
                          Device.StartTimer(TimeSpan.FromSeconds(1), () =>
@@ -211,11 +219,11 @@ namespace Dalvotra
             try
             {
                 //the point of this is to quickly call CheckForInternet three times, but, if the app has been opened after a long period of dormancy, usually the first few calls fail because they're too quick. We send a caught exception to server when fail because it's likely to be legit.
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3.0).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3.0))).Equals("success"))
                 {
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(6.0).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6.0))).Equals("success"))
                 {
                     // A pass on a retry still returns true, but the retry is reported with the
                     // device maker and model.
@@ -228,7 +236,7 @@ namespace Dalvotra
                     });
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(9.0).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9.0))).Equals("success"))
                 {
                     ErrorData errorData = new ErrorData { ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": Second internet retry: 9" };
                     await Task.Run(() =>
