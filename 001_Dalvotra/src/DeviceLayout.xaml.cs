@@ -270,7 +270,7 @@ namespace Dalvotra
 					{
 						if (connectInformation.policy == "wwan_only")
 						{
-							if (connectInformation.internet_status.StartsWith("Connected to"))
+							if (connectInformation.internet_status != null && connectInformation.internet_status.StartsWith("Connected to"))
 							{
 								if (connectInformation.modem_signal != null)
 								{
@@ -372,7 +372,7 @@ namespace Dalvotra
 						}
 						else if (connectInformation.policy.Equals("ewan_only"))
 						{
-							if (connectInformation.internet_status.StartsWith("Connected to"))
+							if (connectInformation.internet_status != null && connectInformation.internet_status.StartsWith("Connected to"))
 							{
                                 internetSignalImg.Source = ImageSource.FromResource(imagePath + "APSig.png");
 							}
@@ -722,7 +722,7 @@ namespace Dalvotra
                                                 foundAdd = true;
                                                 connectInformation = getConnect;
 
-                                                LoginInformation newIP = new LoginInformation(freezeHost);
+                                                LoginInformation newIP = new LoginInformation(hostIP);
                                                 Application.Current.Properties["ConnectIP"] = newIP._password;
 
                                                 freezeHost = hostIP;
