@@ -355,6 +355,14 @@ namespace Dalvotra
                     }
                     catch (Exception ex) {
                         Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Error, ex);
+                        WaitingLabel.IsVisible = false;
+                        activityIndicator.IsVisible = false;
+                        if (!buttongrid.IsVisible && !stack.Children.Contains(ContinueButton))
+                        {
+                            ErrorLabel.Text = "There was an issue changing the nickname. Please try again later.";
+                            ErrorLabel.IsVisible = true;
+                            stack.Children.Add(ContinueButton);
+                        }
                         if (App.displayErrorMSG)
                         {
                             Console.WriteLine(ex.ToString());
