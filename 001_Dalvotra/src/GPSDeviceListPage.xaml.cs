@@ -312,11 +312,10 @@ namespace Dalvotra
 
 
                 }
-                // The handler unsubscribes itself on the first message, so each subscription
-                // performs at most one reload.
+                // The handler stays subscribed so that each message performs a reload.
                 MessagingCenter.Subscribe<UpdateGPSDevicePage>(this, "UpdateGPSDevicePage", message => {
-                    MessagingCenter.Unsubscribe<UpdateGPSDevicePage>(this, "UpdateGPSDevicePage");
                     Device.BeginInvokeOnMainThread(async () => {
+                        PopupPage popup = null;
                         try
                         {
                             // The short delay lets the edit popup finish closing. The reload runs
@@ -325,7 +324,7 @@ namespace Dalvotra
                             if(Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 0)
                             {
                                 //show loading screen
-                                PopupPage popup = new PopupPage(false);
+                                popup = new PopupPage(false);
                                 popup.setLabelText("Getting Registered GPS Products...", true);
                                 await PopupNavigation.Instance.PushAsync(popup, true);
                                 // The web request runs off the main thread so that the loading
@@ -552,12 +551,24 @@ namespace Dalvotra
                                     await PopupNavigation.Instance.PushAsync(popupError, true);
                                     // When there are no registrations, the message popup stays
                                     // open and the page itself is popped.
+                                    MessagingCenter.Unsubscribe<UpdateGPSDevicePage>(this, "UpdateGPSDevicePage");
                                     await Navigation.PopAsync();
                                 }
                             }
                         }
                         catch (Exception ex)
                         {
+                            try
+                            {
+                                if (popup != null && PopupNavigation.Instance.PopupStack.Contains(popup))
+                                {
+                                    await PopupNavigation.Instance.RemovePageAsync(popup, true);
+                                }
+                            }
+                            catch
+                            {
+                                //nothing
+                            }
                             // Errors from the reload are reported and shown only when
                             // App.displayErrorMSG is set.
                             RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
@@ -622,6 +633,8 @@ namespace Dalvotra
         {
             try
             {
+                // The page is left, so it no longer reloads on a rename.
+                MessagingCenter.Unsubscribe<UpdateGPSDevicePage>(this, "UpdateGPSDevicePage");
                 await Navigation.PopAsync();
             }
             catch (Exception e)
