@@ -273,6 +273,13 @@ namespace Dalvotra
                             pop.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(pop); ;
                         }
+                        if (stack.Children.Contains(WaitingLabel) && !stack.Children.Contains(ContinueButton))
+                        {
+                            WaitingLabel.IsVisible = false;
+                            activityIndicator.IsVisible = false;
+                            stack.Children.Add(ErrorLabel);
+                            stack.Children.Add(ContinueButton);
+                        }
                         // The reset timer is also armed after a failure. Continue and Cancel then
                         // work again once a second has passed.
                         Device.StartTimer(TimeSpan.FromSeconds(1), cha);
