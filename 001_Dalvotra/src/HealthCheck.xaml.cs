@@ -252,8 +252,7 @@ namespace Dalvotra
         }
 
         /// <summary>
-        /// This sets ButtonClicked but never clears it, so after calibration is opened no button on
-        /// this page responds while the page lives.
+        /// This sets ButtonClicked and clears it one second after the calibration popup is pushed.
         /// </summary>
         private async void Calibrate_Clicked (object sender, EventArgs e)
         {
@@ -263,6 +262,11 @@ namespace Dalvotra
                 ButtonClicked = true;
                 // Push the popup
                 await PopupNavigation.Instance.PushAsync(new TravElCalPopup());
+                Device.StartTimer(new TimeSpan(0, 0, 1), () => {
+                    ButtonClicked = false;
+
+                    return false; // True = Repeat again, False = Stop the timer
+                });
             }
         }
 
