@@ -300,6 +300,14 @@ namespace Dalvotra
                     catch (Exception ex)
                     {
                         RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
+                        if (ButtonClicked)
+                        {
+                            try
+                            {
+                                await PopupNavigation.Instance.PopAsync(true);
+                            }
+                            catch { }
+                        }
                         if (App.displayErrorMSG)
                         {
                             Console.WriteLine(ex.ToString());
@@ -317,6 +325,7 @@ namespace Dalvotra
                 var recoverPasswordTap = new TapGestureRecognizer();
                 recoverPasswordTap.Tapped += async (s, e) =>
                 {
+                    PopupPage loadingPopup = null;
                     try
                     {
                         if (ButtonClicked)
@@ -330,6 +339,7 @@ namespace Dalvotra
                             PopupPage pop = new PopupPage(false);
                             pop.setLabelText("Getting Registered Products...", true);
                             await PopupNavigation.Instance.PushAsync(pop);
+                            loadingPopup = pop;
 
                             var s1 = Task.Run(() => {
                                 DalvotraWebServer returnDalvotraServerInfo = DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.vendor.example/v2/products/registrations?paginated=false");
@@ -381,6 +391,10 @@ namespace Dalvotra
                     }
                     catch (Exception ex)
                     {
+                        if (loadingPopup != null && PopupNavigation.Instance.PopupStack.Contains(loadingPopup))
+                        {
+                            try { await PopupNavigation.Instance.RemovePageAsync(loadingPopup); } catch { }
+                        }
                         RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
                         if (App.displayErrorMSG)
                         {
@@ -446,11 +460,11 @@ namespace Dalvotra
         {
             try
             {
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3))).Equals("success"))
                 {
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(6).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6))).Equals("success"))
                 {
                     ErrorData errorData = new ErrorData();
                     errorData.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": First internet retry: 6";
@@ -459,7 +473,7 @@ namespace Dalvotra
                     });
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(9).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9))).Equals("success"))
                 {
                     ErrorData errorData = new ErrorData();
                     errorData.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": Second internet retry: 9";
