@@ -21,6 +21,11 @@ namespace Dalvotra
         private ImageButton menuimage;
         private Label serialErrorLabel;
         private Grid errorgrid;
+        private int timerGeneration;
+        private bool timersPaused;
+        private bool refreshStarted;
+        private bool trackingStarted;
+        private bool userPinScheduled;
 
         public Position position { get; set; }
 
@@ -234,6 +239,30 @@ namespace Dalvotra
             return true;
         }
 
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (timersPaused)
+            {
+                timersPaused = false;
+                if (refreshStarted)
+                {
+                    StartRefreshTimer();
+                }
+                if (trackingStarted)
+                {
+                    StartTrackingTimer();
+                }
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            timersPaused = true;
+            timerGeneration++;
+            base.OnDisappearing();
+        }
+
         /// <summary>
         /// ButtonClicked blocks a second popup while the first is being built. It is cleared one
         /// second later on both the success and error paths, so the button becomes usable again.
@@ -270,6 +299,20 @@ namespace Dalvotra
         {
             ButtonClicked = false;
             return false;
+        }
+
+        private void StartRefreshTimer()
+        {
+            refreshStarted = true;
+            int generation = timerGeneration;
+            Device.StartTimer(TimeSpan.FromSeconds(30), () => generation == timerGeneration && !timersPaused && RefreshConnect());
+        }
+
+        private void StartTrackingTimer()
+        {
+            trackingStarted = true;
+            int generation = timerGeneration;
+            Device.StartTimer(TimeSpan.FromSeconds(8), () => generation == timerGeneration && !timersPaused && TrackUser());
         }
 
         private async void OnBackTapped(object sender, EventArgs e)
@@ -324,8 +367,9 @@ namespace Dalvotra
                 {
                     dalvotraMap.IsShowingUser = true;
                 }
-                else if (Device.RuntimePlatform.Equals("iOS"))
+                else if (Device.RuntimePlatform.Equals("iOS") && !userPinScheduled)
                 {
+                    userPinScheduled = true;
                     Device.StartTimer(TimeSpan.FromSeconds(8), AddUserPin);
                 }
             }
@@ -353,11 +397,12 @@ namespace Dalvotra
                 var userMapPosition = new Position(userPosition.Latitude, userPosition.Longitude);
                 AddPin(CreateUserPin(userMapPosition));
                 // Tracking starts only after the first user pin was placed successfully. TrackUser
-                // returns true, so it repeats every 8 seconds.
-                Device.StartTimer(TimeSpan.FromSeconds(8), TrackUser);
+                // returns true, so it repeats every 8 seconds while the page is shown.
+                StartTrackingTimer();
             }
             catch (Exception ex)
             {
+                userPinScheduled = false;
                 await ReportErrorAsync(ex);
             }
         }
@@ -484,10 +529,9 @@ namespace Dalvotra
                                 // Starts the 30-second refresh only after the first fix is shown.
                                 // RefreshConnect returns true, so the refresh repeats for as long
                                 // as the timer runs.
-                                Device.StartTimer(TimeSpan.FromSeconds(30), RefreshConnect);
-                                // Called a second time here. On iOS this schedules another
-                                // AddUserPin, so a second user pin and a second TrackUser timer
-                                // can be added alongside the one from the constructor.
+                                StartRefreshTimer();
+                                // Called a second time here. On iOS another AddUserPin is
+                                // scheduled only if the one from the constructor did not succeed.
                                 UpdateUserLocationDisplay();
                             }
                         }
@@ -497,7 +541,7 @@ namespace Dalvotra
                             WaitingLabel.IsVisible = false;
                             activityIndicator.IsVisible = false;
                             dalvotraMap.IsVisible = true;
-                            Device.StartTimer(TimeSpan.FromSeconds(30), RefreshConnect);
+                            StartRefreshTimer();
                             UpdateUserLocationDisplay();
                         }
                         // Returns only after a fix was parsed. Any missing field or thrown
