@@ -70,6 +70,7 @@ namespace Dalvotra
                             {
                                 // load menu
                                 App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                                MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                                 // If creating or pushing the page throws, a fresh menu replaces
                                 // the current one and the drawer closes.
                                 App.MasterDetailPage.IsPresented = false;
@@ -79,6 +80,7 @@ namespace Dalvotra
                         {
                             // load menu
                             App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                            MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                             App.MasterDetailPage.IsPresented = false;
                         }
                     }
@@ -86,6 +88,7 @@ namespace Dalvotra
                     {
                         // load menu
                         App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                        MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                         // This catch also covers the device query failing, for example when
                         // deviceManager is null, and ends in the same menu rebuild.
                         App.MasterDetailPage.IsPresented = false;
@@ -145,6 +148,7 @@ namespace Dalvotra
                             {
                                 // load menu
                                 App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                                MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                                 App.MasterDetailPage.IsPresented = false;
                             }
                         }
@@ -152,6 +156,7 @@ namespace Dalvotra
                         {
                             // load menu
                             App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                            MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                             App.MasterDetailPage.IsPresented = false;
                         }
                     }
@@ -159,6 +164,7 @@ namespace Dalvotra
                     {
                         // load menu
                         App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                        MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                         App.MasterDetailPage.IsPresented = false;
                     }
 
@@ -213,6 +219,7 @@ namespace Dalvotra
                             {
                                 // load menu
                                 App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                                MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                                 App.MasterDetailPage.IsPresented = false;
                             }
                         }
@@ -220,6 +227,7 @@ namespace Dalvotra
                         {
                             // load menu
                             App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                            MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                             App.MasterDetailPage.IsPresented = false;
                         }
                     }
@@ -227,6 +235,7 @@ namespace Dalvotra
                     {
                         // load menu
                         App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                        MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                         App.MasterDetailPage.IsPresented = false;
                     }
 
