@@ -51,6 +51,7 @@ namespace Dalvotra {
                 } catch { }
 
                 if (CrossSecureStorage.Current.HasKey("userToken")) {
+                    bool noCountriesHandled = false;
                     try {
                         DalvotraWebServer serverinfo = await Task.Run(() => { return DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.dalvotra.example/v2/locations/countries"); });
 
@@ -72,6 +73,7 @@ namespace Dalvotra {
                                 toolsgrid.Children.Add(this.quickStartImage, 0, 4);
                             }
                         } else {
+                            noCountriesHandled = true;
                             if (connectInfo.wifi_signal != null && connectInfo.variant != "TH2" && !connectInfo.outdated) {
                                 toolsgrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(25) });
                                 toolsgrid.Children.Add(this.quickStartLabel, 1, 3);
@@ -124,6 +126,7 @@ namespace Dalvotra {
                             }
                         }
                     } catch {
+                        if (noCountriesHandled) return;
                         if (connectInfo.wifi_signal != null && connectInfo.variant != "TH2" && !connectInfo.outdated) {
                             toolsgrid.Children.Add(this.quickStartLabel, 1, 3);
                             toolsgrid.Children.Add(this.quickStartImage, 0, 3);
@@ -210,6 +213,8 @@ namespace Dalvotra {
             } else {
                 // Non-members see only the quick-start entry, placed in row 3, and no tokens are
                 // touched.
+                toolsgrid.Children.Remove(quickStartLabel);
+                toolsgrid.Children.Remove(quickStartImage);
                 if (connectInfo.wifi_signal != null && connectInfo.variant != "TH2" && !connectInfo.outdated) {
                     toolsgrid.Children.Add(this.quickStartLabel, 1, 3);
                     toolsgrid.Children.Add(this.quickStartImage, 0, 3);
