@@ -234,12 +234,14 @@ namespace Dalvotra
                 {
                     // Stop analysis until we navigate away so we don't keep reading barcodes
                     scanPage.IsAnalyzing = false;
+                    try
+                    {
 
                     //Split QR code string 
                     var connectionInfo = result.Text;
                     // The QR text must hold at least ten colon-separated fields; fewer throws
-                    // IndexOutOfRange inside this handler, which the surrounding try does not
-                    // catch because it runs later on scan. Order is uniqueId, ipAddress,
+                    // IndexOutOfRange, which the catch below handles by closing the scanner
+                    // with no result. Order is uniqueId, ipAddress,
                     // idealTablet, tv, cabinetMask, multipleAntenna, statusTest,
                     // visionRVConnectivityUniqueId, then two booleans.
                     var uniqueId = connectionInfo.Split(':')[0];
@@ -286,6 +288,14 @@ namespace Dalvotra
                         // Returning false makes the timer fire once only.
                         return false;
                     });
+                    }
+                    catch (Exception ex)
+                    {
+                        Rollbar.RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
+                        Console.WriteLine(ex.ToString());
+                        scanCompleted.TrySetResult(null);
+                        lambda();
+                    }
                 };
 
                 //No result when the scanner is closed without a scan
