@@ -130,8 +130,11 @@ namespace Dalvotra.Models.Bluetooth
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     // Runs later on the main thread. If the peripheral disconnected in the
-                    // meantime, or was never registered, this lookup throws KeyNotFoundException.
-                    BLEManager.characteristicUpdateHandlers[peripheralID].Dispatch(update);
+                    // meantime, or was never registered, the update is not dispatched.
+                    if (BLEManager.characteristicUpdateHandlers.TryGetValue(peripheralID, out var handlers))
+                    {
+                        handlers.Dispatch(update);
+                    }
                 });
                 /// Invoke the new characteristic value event
                 OnNewCharacteristicValue?.Invoke(peripheralID, serviceUuid, characteristicUuid, data);
