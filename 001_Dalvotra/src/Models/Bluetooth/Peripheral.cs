@@ -39,11 +39,15 @@ namespace Dalvotra.Models.Bluetooth
         /// and add action in the charracteristicUpdateHandlersof the device
         private void Owner_OnCompletedGattDiscovery(string peripheralID)
         {
+            // Only attach to updates of the device this object wraps
+            if (peripheralID != this.peripheralID) return;
             // Display Message in the console
             Console.WriteLine("Peripheral: Finished Setup " + peripheralID);
 
-            // Add action in the characteristicUpdateHandlers
-            BLEManager.characteristicUpdateHandlers[peripheralID] += (charUpdate) =>
+            // Add action in the characteristicUpdateHandlers; a device that was never registered,
+            // or has disconnected since, has no entry and gets none
+            if (!BLEManager.characteristicUpdateHandlers.TryGetValue(peripheralID, out var handlers)) return;
+            handlers += (charUpdate) =>
             {
                 /// Process the updates in the characteristic
                 ProcessNewCharacteristicData(charUpdate);
