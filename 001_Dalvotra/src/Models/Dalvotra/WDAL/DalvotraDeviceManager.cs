@@ -47,6 +47,7 @@ namespace Dalvotra.Models.Dalvotra.WDAL
 
         private string TargetMacAddress;
         private bool didConnect = false;
+        private int searchGeneration = 0;
         private bool deviceFound = false;
         public TargettedProduct product;
 
@@ -113,7 +114,8 @@ namespace Dalvotra.Models.Dalvotra.WDAL
             TargetMacAddress = MacAddress.ToLower();
             OnConnectedToTargetDevice = connectedToTargetDevice;
             FindDalvotraDevices(ScanMode.Targetted);
-            Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(10), SearchAndConnectTimeout);
+            int generation = ++searchGeneration;
+            Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(10), () => generation == searchGeneration ? SearchAndConnectTimeout() : false);
         }
 
         /// <summary>
@@ -127,7 +129,8 @@ namespace Dalvotra.Models.Dalvotra.WDAL
             TargetMacAddress = MacAddress.ToLower();
             OnConnectedToTargetDevice = connectedToTargetDevice;
             FindDalvotraDevices(ScanMode.Targetted);
-            Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(8), SearchAndConnectTimeout);
+            int generation = ++searchGeneration;
+            Xamarin.Forms.Device.StartTimer(TimeSpan.FromSeconds(8), () => generation == searchGeneration ? SearchAndConnectTimeout() : false);
         }
 
         /// <summary>
