@@ -49,8 +49,8 @@ namespace Dalvotra.Models.GenericTypes
 
         public TestEventElement()
         {
-            // Array slots start null, so this + throws NullReferenceException until commands[0] is
-            // assigned.
+            // Array slots start null, so commands[0] is assigned before + is applied to it.
+            commands[0] = new EventElement<Bluetooth.DataStructures.CharacteristicUpdate>();
             commands[0] += (kEvent) =>
             {
                 System.Console.WriteLine("Event occured: " + kEvent);
