@@ -55,8 +55,8 @@ namespace Dalvotra.Models.Location
                     if (results.ContainsKey(Permission.Camera)) {
                     }
                 }
-                // Tell the thread to sleep for 4 seconds to wait for the permission
-                Thread.Sleep(4000);
+                // Wait 4 seconds for the permission without blocking the thread
+                await Task.Delay(4000);
 
                 // 2. Get the PermissionStatus of Location Permission
                 var status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.LocationWhenInUse);
@@ -74,8 +74,8 @@ namespace Dalvotra.Models.Location
                     }
                 }
 
-                /// Tell the thread to sleep for 4 seconds to wait for location permission
-                Thread.Sleep(4000);
+                /// Wait 4 seconds for location permission without blocking the thread
+                await Task.Delay(4000);
 
                 // 3. Get the status of the status
 				status = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.LocationWhenInUse);
@@ -112,7 +112,7 @@ namespace Dalvotra.Models.Location
                 if (loc == null) {
                     Console.WriteLine($"Location was null");
                     // Retries by recursion with no limit, so a device that keeps returning null
-                    // goes through the permission checks and both 4 second sleeps on every
+                    // goes through the permission checks and both 4 second waits on every
                     // attempt.
                     await GetCurrentLocation();
                     return;
