@@ -199,6 +199,12 @@ namespace Dalvotra.Models.OTA
                     break;
                 case BootloaderConstants.BootloaderState.ProgramRow:
                     Console.WriteLine("OTABootloader: Recieve program row");
+                    if (dataBytes[1] != 0)
+                    {
+                        writeRowDataSuccess = false;
+                        bootloaderState = BootloaderConstants.BootloaderState.Failed;
+                        break;
+                    }
                     writeRowDataSuccess = true;
                     bootloaderState = BootloaderConstants.BootloaderState.VerifyRow;
                     
@@ -207,6 +213,11 @@ namespace Dalvotra.Models.OTA
                     break;
                 case BootloaderConstants.BootloaderState.VerifyRow:
                     Console.WriteLine("OTABootloader: Recieve verify row");
+                    if (!VerifyChecksum(dataBytes))
+                    {
+                        bootloaderState = BootloaderConstants.BootloaderState.Failed;
+                        break;
+                    }
                     currentIndex++;
                     if (currentIndex < otaFile.dataPayloads.Count())
                     {
@@ -232,6 +243,11 @@ namespace Dalvotra.Models.OTA
                     break;
                 case BootloaderConstants.BootloaderState.VerifyChecksum:
                     Console.WriteLine("OTABootloader: Recieve verify checksum");
+                    if (dataBytes[4] == 0)
+                    {
+                        bootloaderState = BootloaderConstants.BootloaderState.Failed;
+                        break;
+                    }
                     bootloaderState = BootloaderConstants.BootloaderState.ExitBootloader;
                     ProcessOutgoingBootloaderMessage();
                     break;
