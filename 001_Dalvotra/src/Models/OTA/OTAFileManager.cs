@@ -122,7 +122,7 @@ namespace Dalvotra.Models.OTA
                 }
 
                 currentProcessingCount++;
-                if (currentProcessingCount == lineCount-1) {
+                if (currentProcessingCount == lineCount) {
                     Console.WriteLine($"Finished Processing file");
                     if (onFinishedProcessing != null) {
                         onFinishedProcessing(processedOtaFile);
