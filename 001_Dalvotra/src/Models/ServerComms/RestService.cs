@@ -41,11 +41,11 @@ namespace Dalvotra.Models.ServerComms
         {
             if (full == false)
             {
-                return new Uri(String.Format(RequestConstants.TowersByAddressFull, address, range));
+                return new Uri(String.Format(RequestConstants.TowersByAddressFull, Uri.EscapeDataString(address), range));
             }
             else
             {
-                return new Uri(String.Format(RequestConstants.TowersByAddress, address, range));
+                return new Uri(String.Format(RequestConstants.TowersByAddress, Uri.EscapeDataString(address), range));
             }
         }
 
