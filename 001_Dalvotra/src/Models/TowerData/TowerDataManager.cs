@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Threading.Tasks;
 using Dalvotra.Models.Location;
 using Dalvotra.Models.ServerComms;
@@ -100,7 +101,7 @@ namespace Dalvotra.Models.TowerData
             initialLocalTowerData.Clear();
             towerOrigin = location;
             // The 70 is the search radius, passed into the miles parameter of the tower query.
-            RestService.TowerDataByLatLon($"{location.Latitude}", $"{location.Longitude}", 70, serialNumber, (towerData) =>
+            RestService.TowerDataByLatLon(location.Latitude.ToString(CultureInfo.InvariantCulture), location.Longitude.ToString(CultureInfo.InvariantCulture), 70, serialNumber, (towerData) =>
             {
                 // A result that arrives during another load is deferred rather than run alongside
                 // it.
@@ -148,7 +149,7 @@ namespace Dalvotra.Models.TowerData
 
             // A new object drops the "No Location" code, so a success leaves errorCode null.
             tempResponse = new TowerResponse() { isSuccessful = false };
-            await RestService.TowerDataByLatLon($"{location.Latitude}", $"{location.Longitude}", 70, serialNumber, (towerData) =>
+            await RestService.TowerDataByLatLon(location.Latitude.ToString(CultureInfo.InvariantCulture), location.Longitude.ToString(CultureInfo.InvariantCulture), 70, serialNumber, (towerData) =>
             {
                 if (towerData != null)
                 {
@@ -231,7 +232,7 @@ namespace Dalvotra.Models.TowerData
 
         private void UpdateLocalTowerData(Xamarin.Essentials.Location location, string serialNumber)
         {
-            RestService.TowerDataByLatLon($"{location.Latitude}", $"{location.Longitude}", 70, serialNumber, (towerData) =>
+            RestService.TowerDataByLatLon(location.Latitude.ToString(CultureInfo.InvariantCulture), location.Longitude.ToString(CultureInfo.InvariantCulture), 70, serialNumber, (towerData) =>
             {
                 SetInitialTowerData( towerData);
             });
@@ -243,7 +244,7 @@ namespace Dalvotra.Models.TowerData
             {
                 if (TitanTVSerialNum != null)
                 {
-                    RestService.TowerDataByLatLon($"{locationManager.lastKnownLocation.Latitude}", $"{locationManager.lastKnownLocation.Longitude}", 70, TitanTVSerialNum, (towerData) =>
+                    RestService.TowerDataByLatLon(locationManager.lastKnownLocation.Latitude.ToString(CultureInfo.InvariantCulture), locationManager.lastKnownLocation.Longitude.ToString(CultureInfo.InvariantCulture), 70, TitanTVSerialNum, (towerData) =>
                     {
                         // A refused load (no token yet at a first start) is not kept; the towers
                         // are asked again once the app has its token.
@@ -264,10 +265,13 @@ namespace Dalvotra.Models.TowerData
             TitanTVSerialNum = serialNumber;
             if (locationManager.lastKnownLocation != null)
             {
-                RestService.TowerDataByLatLon($"{locationManager.lastKnownLocation.Latitude}", $"{locationManager.lastKnownLocation.Longitude}", 70, serialNumber, (towerData) =>
+                RestService.TowerDataByLatLon(locationManager.lastKnownLocation.Latitude.ToString(CultureInfo.InvariantCulture), locationManager.lastKnownLocation.Longitude.ToString(CultureInfo.InvariantCulture), 70, serialNumber, (towerData) =>
                 {
                     updatedTitanTVData = true;
                     initialDataSet = false;
+                    mappedTowerData.Clear();
+                    localTowerData.Clear();
+                    initialLocalTowerData.Clear();
                     SetInitialTowerData( towerData);
                 });
             }
@@ -296,7 +300,7 @@ namespace Dalvotra.Models.TowerData
             {
                 try
                 {
-                    await RestService.TowerDataByLatLon($"{locationManager.lastKnownLocation.Latitude}", $"{locationManager.lastKnownLocation.Longitude}", 70, serialNumber, (towerData) =>
+                    await RestService.TowerDataByLatLon(locationManager.lastKnownLocation.Latitude.ToString(CultureInfo.InvariantCulture), locationManager.lastKnownLocation.Longitude.ToString(CultureInfo.InvariantCulture), 70, serialNumber, (towerData) =>
                     {
                         if (towerData != null)
                         {
@@ -344,7 +348,7 @@ namespace Dalvotra.Models.TowerData
                     {
                         try
                         {
-                            await RestService.TowerDataByLatLon($"{userLocation.Latitude}", $"{userLocation.Longitude}", 70, serialNumber, (towerData) =>
+                            await RestService.TowerDataByLatLon(userLocation.Latitude.ToString(CultureInfo.InvariantCulture), userLocation.Longitude.ToString(CultureInfo.InvariantCulture), 70, serialNumber, (towerData) =>
                                 {
                                     if (towerData != null)
                                     {
@@ -406,7 +410,7 @@ namespace Dalvotra.Models.TowerData
         /// </summary>
         private void SetInitialTowerData(List<TowerResponseData> data)
         {
-            if(initialDataSet == true)
+            if(initialDataSet == true || data == null)
             {
                 return;
             }
@@ -446,10 +450,10 @@ namespace Dalvotra.Models.TowerData
             processingTowerData = false;
             if(pendingTowerDataEvent != null)
             {
-                // Adding an empty handler leaves the queued handlers in place, so a later load
-                // replays them again.
-                pendingTowerDataEvent?.Invoke();
-                pendingTowerDataEvent += () => { };
+                // The queue is emptied before the handlers run, so each one is replayed once.
+                PendingTowerDataEvent pending = pendingTowerDataEvent;
+                pendingTowerDataEvent = null;
+                pending?.Invoke();
             }
         }
 
