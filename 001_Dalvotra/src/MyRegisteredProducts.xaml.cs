@@ -270,6 +270,7 @@ namespace Dalvotra
                     // thread.
                     Device.BeginInvokeOnMainThread(async () =>
                     {
+                        PopupPage loadingPopup = null;
 
                         try
                         {
@@ -290,6 +291,7 @@ namespace Dalvotra
                                 // The loading popup is pushed before the server call. Every branch
                                 // below tries to pop it again.
                                 await PopupNavigation.Instance.PushAsync(popup);
+                                loadingPopup = popup;
 
 
                                 // The server call runs on a worker thread so the UI stays
@@ -397,6 +399,10 @@ namespace Dalvotra
                         }
                         catch (Exception e)
                         {
+                            if (loadingPopup != null && PopupNavigation.Instance.PopupStack.Contains(loadingPopup))
+                            {
+                                try { await PopupNavigation.Instance.RemovePageAsync(loadingPopup); } catch { }
+                            }
                             // Errors are always sent to Rollbar. The alert popup appears only when
                             // App.displayErrorMSG is set.
                             RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Error, e);
@@ -478,18 +484,18 @@ namespace Dalvotra
             {
                 // The result must equal "success" exactly. Any other string moves on to the next
                 // check.
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3))).Equals("success"))
                 {
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(6).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6))).Equals("success"))
                 {
                     ErrorData errdata = new ErrorData();
                     errdata.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": First internet retry: 6";
                     await Task.Run(() => DependencyService.Get<IGetDalvotraServerInformation>().SendErrorData(JsonConvert.SerializeObject(errdata), "app.vendor.example"));
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(9).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9))).Equals("success"))
                 {
                     ErrorData errdata = new ErrorData();
                     errdata.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": Second internet retry: 9";
