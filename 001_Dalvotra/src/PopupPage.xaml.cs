@@ -190,7 +190,7 @@ namespace Dalvotra
             }
             else
             {
-                return false;
+                return true;
             }
 
         }
