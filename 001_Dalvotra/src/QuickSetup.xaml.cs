@@ -794,7 +794,7 @@ namespace Dalvotra
         /// <summary>
         /// Left swipe moves forward one step. It does nothing on the first page and on the
         /// confirmation page. Each step advances only when its entry passes the check below, and
-        /// page2 advances for any non-null text.
+        /// page2 advances for empty text or text of at least 4 characters.
         /// </summary>
         public void onLeftSwipe(View view)
         {
@@ -804,7 +804,7 @@ namespace Dalvotra
             {
                 if (pageState.Equals("page2"))
                 {
-                    if (passwordEntry.Text != null)
+                    if (passwordEntry.Text != null && (passwordEntry.Text.Length == 0 || passwordEntry.Text.Length >= 4))
                     {
                         adminPassword = passwordEntry.Text;
                         page2("hide");
