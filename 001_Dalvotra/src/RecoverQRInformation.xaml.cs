@@ -207,6 +207,15 @@ namespace Dalvotra
                     {
                         Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Error, ex);
 
+                        if (stack.Children.Contains(WaitingLabel) && WaitingLabel.IsVisible)
+                        {
+                            WaitingLabel.IsVisible = false;
+                            activityIndicator.IsVisible = false;
+
+                            stack.Children.Add(ErrorLabel);
+                            stack.Children.Add(ContinueButton);
+                        }
+
                         if (App.displayErrorMSG)
                         {
                             Console.WriteLine(ex.ToString());
@@ -261,14 +270,14 @@ namespace Dalvotra
         {
             try
             {
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3))).Equals("success"))
                 {
                     return true;
                 }
                 else
                 {
 
-                    if (DependencyService.Get<IDownloadFile>().CheckForInternet(6).Equals("success"))
+                    if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6))).Equals("success"))
                     {
                         ErrorData errorData = new ErrorData();
                         errorData.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": First internet retry: 6";
@@ -282,7 +291,7 @@ namespace Dalvotra
                     }
                     else
                     {
-                        if (DependencyService.Get<IDownloadFile>().CheckForInternet(9).Equals("success"))
+                        if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9))).Equals("success"))
                         {
                             ErrorData errorData = new ErrorData();
                             errorData.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": Second internet retry: 9";
