@@ -178,9 +178,9 @@ namespace Dalvotra
                                     return DependencyService.Get<IRegisterUser>().RegisterUser(registerUser);
                                 });
 
-                                // Exactly the string "created" counts as success. If msg or
-                                // msg.message is null, this throws and the catch below handles it.
-                                if (msg.message.Equals("created"))
+                                // Exactly the string "created" counts as success. If msg is
+                                // null, this throws and the catch below handles it.
+                                if ("created".Equals(msg.message))
                                 {
                                     Load.IsVisible = false;
                                     activity.IsVisible = false;
@@ -253,6 +253,12 @@ namespace Dalvotra
                             popup.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             await PopupNavigation.Instance.PushAsync(popup, true);
                         }
+
+                        Load.IsVisible = false;
+                        activity.IsVisible = false;
+                        ContactForm.IsVisible = true;
+                        grid.IsVisible = true;
+                        buttongrid.IsVisible = true;
 
                         // Re-arms Submit after a failure as well; without this, the button would
                         // stay dead for the rest of the page's life.
