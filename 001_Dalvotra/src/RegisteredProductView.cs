@@ -255,6 +255,7 @@ namespace Dalvotra
             // Column numbers must stay within the six columns defined above. A higher index adds
             // an implicit column and breaks the 45/11 split.
             grid.Children.Add(stacklayout, 0, 0);
+            grid.Children.Add(passwordGrid, 1, 0);
             grid.Children.Add(gridAuthorize, 2, 0);
             grid.Children.Add(trackerGrid, 3, 0);
             grid.Children.Add(editGrid, 4, 0);
