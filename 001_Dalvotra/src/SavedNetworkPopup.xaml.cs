@@ -133,6 +133,12 @@ namespace Dalvotra {
                     Button buttonConnect = new Button() { Text = "Connect", FontSize = 12, HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand, BackgroundColor = Color.FromHex("#008bce"), TextColor = Color.White };
                     buttonConnect.Command = new Command(async () =>
                     {
+                        if (ButtonClicked)
+                        {
+                            return;
+                        }
+                        ButtonClicked = true;
+                        bool connectingShown = false;
 
                         try
                         {
@@ -144,6 +150,7 @@ namespace Dalvotra {
                             PopupPage displayPopup = new PopupPage(false);
                             displayPopup.setLabelText("Connecting to " + savedNetworks.ssid + "...", true);
                             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(displayPopup, true);
+                            connectingShown = true;
                             // The resource id is a random number from 0 to 998, sent as text with
                             // the command.
                             String resourceid = new Random().Next(0, 999).ToString();
@@ -189,6 +196,7 @@ namespace Dalvotra {
                                 {
 
                                 }
+                                connectingShown = false;
                                 //Open a popup just to notify if a sucess occured
                                 PopupPage loginSucessPopup = new PopupPage(true);
                                 loginSucessPopup.SetLabels("The ConnecT is attempting to connect to " + savedNetworks.ssid + ".", "You may need to reconnect your device to the ConnecT.");
@@ -204,6 +212,7 @@ namespace Dalvotra {
                                 {
 
                                 }
+                                connectingShown = false;
                                 PopupPage loginSucessPopup = new PopupPage(true);
                                 loginSucessPopup.SetLabels("There was an issue communicating to the ConnecT.", "Please try again later.");
                                 await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(loginSucessPopup, true);
@@ -223,6 +232,17 @@ namespace Dalvotra {
                         }
                         catch (Exception err)
                         {
+                            if (connectingShown)
+                            {
+                                try
+                                {
+                                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync(true);
+                                }
+                                catch (Exception)
+                                {
+
+                                }
+                            }
                             // Errors are always sent to Rollbar at Info level. The on-screen popup
                             // and console output appear only when App.displayErrorMSG is set.
                             Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Info, err);
