@@ -553,11 +553,10 @@ namespace Dalvotra
                             {
                                 if (this.connectInformation.internet_status.Equals("Connected to WiFi \"" + result3.SSID + "\""))
                                 {
-                                    // Dictionary.Add throws ArgumentException when two scan
-                                    // entries produce the same label. The outer catch then logs
-                                    // it, and the picker is never shown.
-                                    this.dictionary.Add(result3.quality_percent +
-                                                "%  " + result3.SSID + "  " + dataAsString, result3.SSID); //open
+                                    // Scan entries that produce the same label share one
+                                    // dictionary entry, since the label already names the SSID.
+                                    this.dictionary[result3.quality_percent +
+                                                "%  " + result3.SSID + "  " + dataAsString] = result3.SSID; //open
                                     connected = true;
                                 }
                             }
@@ -566,8 +565,8 @@ namespace Dalvotra
                             {
                                 if (this.connectInformation.internet_status.Equals("Connected to WiFi \"" + result3.SSID + "\""))
                                 {
-                                    this.dictionary.Add(result3.quality_percent +
-                                                "%  " + result3.SSID + "  " + lockAsString + "  " + dataAsString, result3.SSID);//encrypt
+                                    this.dictionary[result3.quality_percent +
+                                                "%  " + result3.SSID + "  " + lockAsString + "  " + dataAsString] = result3.SSID;//encrypt
                                     connected = true;
                                 }
                             }
@@ -582,8 +581,8 @@ namespace Dalvotra
                                 {
                                     if (!this.connectInformation.internet_status.Equals("Connected to WiFi \"" + result4.SSID + "\""))
                                     {
-                                        this.dictionary.Add(result4.quality_percent +
-                                                    "%  " + result4.SSID, result4.SSID);
+                                        this.dictionary[result4.quality_percent +
+                                                    "%  " + result4.SSID] = result4.SSID;
                                     }
                                 }
 
@@ -591,8 +590,8 @@ namespace Dalvotra
                                 {
                                     if (!this.connectInformation.internet_status.Equals("Connected to WiFi \"" + result4.SSID + "\""))
                                     {
-                                        this.dictionary.Add(result4.quality_percent +
-                                                "%  " + result4.SSID + "  " + lockAsString, result4.SSID);
+                                        this.dictionary[result4.quality_percent +
+                                                "%  " + result4.SSID + "  " + lockAsString] = result4.SSID;
                                     }
                                 }
                             }
@@ -621,11 +620,11 @@ namespace Dalvotra
                             {
                                 if (this.connectInformation.internet_status.Equals("Connected to WiFi \"" + result3.SSID + "\""))
                                 {
-                                    this.dictionary.Add(result3.quality_percent +
-                                                "%  " + result3.SSID + "  " + dataAsString, result3.SSID);
+                                    this.dictionary[result3.quality_percent +
+                                                "%  " + result3.SSID + "  " + dataAsString] = result3.SSID;
                                 }
                                 else
-                                    this.dictionary.Add(result3.quality_percent + "%  " + result3.SSID, result3.SSID);
+                                    this.dictionary[result3.quality_percent + "%  " + result3.SSID] = result3.SSID;
                             }
 
                             else
@@ -638,12 +637,12 @@ namespace Dalvotra
                                 {
                                     // Encrypted and current network: the lock comes before the
                                     // check mark.
-                                    this.dictionary.Add(result3.quality_percent +
-                                                "%  " + result3.SSID + "  " + encodedText + "  " + dataAsString, result3.SSID);
+                                    this.dictionary[result3.quality_percent +
+                                                "%  " + result3.SSID + "  " + encodedText + "  " + dataAsString] = result3.SSID;
                                 }
                                 else
-                                    this.dictionary.Add(result3.quality_percent + "%  " + result3.SSID + "  "
-                                    + encodedText, result3.SSID);
+                                    this.dictionary[result3.quality_percent + "%  " + result3.SSID + "  "
+                                    + encodedText] = result3.SSID;
                             }
                         }
 
