@@ -342,6 +342,8 @@ namespace Dalvotra
                         loginstack.Children.Remove(buttongrid1);
                         loginstack.Children.Remove(SuccessLabel);
                         loginstack.Children.Remove(ContinueButton1);
+                        loginstack.Children.Remove(WaitingLabel);
+                        loginstack.Children.Remove(activityIndicator);
                         LblErrorMsg.IsVisible = false;
 
                         loginstack.Children.Add(signInLabel);
@@ -565,6 +567,8 @@ namespace Dalvotra
                             loginserver.remember_me = "0";
                         }
 
+                        loginstack.Children.Remove(WaitingLabel);
+                        loginstack.Children.Remove(activityIndicator);
                         loginstack.Children.Add(WaitingLabel);
                         loginstack.Children.Add(activityIndicator);
 
@@ -619,6 +623,13 @@ namespace Dalvotra
                             passwordEntry.IsVisible = true;
                             checkbox.IsVisible = true;
                             loginstack.Children.Add(buttongrid);
+                            loginstack.Children.Remove(createAccount);
+                            loginstack.Children.Remove(forgotLabel);
+                            loginstack.Children.Add(createAccount);
+                            loginstack.Children.Add(forgotLabel);
+                            signInLabel.IsVisible = true;
+                            createAccount.IsVisible = true;
+                            forgotLabel.IsVisible = true;
 
                         }
                         else
@@ -642,6 +653,13 @@ namespace Dalvotra
                             passwordEntry.IsVisible = true;
                             checkbox.IsVisible = true;
                             loginstack.Children.Add(buttongrid);
+                            loginstack.Children.Remove(createAccount);
+                            loginstack.Children.Remove(forgotLabel);
+                            loginstack.Children.Add(createAccount);
+                            loginstack.Children.Add(forgotLabel);
+                            signInLabel.IsVisible = true;
+                            createAccount.IsVisible = true;
+                            forgotLabel.IsVisible = true;
                         }
                         }
 
@@ -656,6 +674,15 @@ namespace Dalvotra
                 catch (Exception ex)
                 {
                     Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Error, ex);
+                    WaitingLabel.IsVisible = false;
+                    activityIndicator.IsVisible = false;
+                    signInLabel.IsVisible = true;
+                    userEntry.IsVisible = true;
+                    passwordEntry.IsVisible = true;
+                    checkbox.IsVisible = true;
+                    buttongrid.IsVisible = true;
+                    createAccount.IsVisible = true;
+                    forgotLabel.IsVisible = true;
                     if (App.displayErrorMSG)
                     {
                         Console.WriteLine(ex.ToString());
