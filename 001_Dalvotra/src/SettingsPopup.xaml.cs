@@ -503,8 +503,8 @@ namespace Dalvotra
           if (ButtonClicked == false)
           {
             ButtonClicked = true;
-            // ButtonClicked is not reset on this path, so later taps stay blocked until the page
-            // is replaced.
+            // ButtonClicked is reset on this path only if navigation fails, so otherwise later
+            // taps stay blocked until the page is replaced.
             NavigateToLaunchScreen();
           }
         };
@@ -514,9 +514,9 @@ namespace Dalvotra
         // as the back target.
         backButtonFrame.GestureRecognizers.Add(backButtonSStap1);
 
-        // Starts the refresh poll 3 s after construction. IpCheck always returns true, so the
-        // timer repeats every 3 s for as long as the app runs, including after this page is gone.
-        Device.StartTimer(TimeSpan.FromSeconds(3), IpCheck);
+        // The refresh poll runs every 3 s while this page is shown. OnAppearing starts it and
+        // OnDisappearing stops it.
+        refreshLabels = IpCheck;
 
         //function to refresh the displayed settings after a change popup has closed
         bool IpCheck()
@@ -649,13 +649,22 @@ namespace Dalvotra
     }
 
 
+    private Func<bool> refreshLabels;
+    private int refreshGeneration;
+
     protected override void OnAppearing()
     {
       base.OnAppearing();
+      if (refreshLabels != null)
+      {
+        int generation = ++refreshGeneration;
+        Device.StartTimer(TimeSpan.FromSeconds(3), () => generation == refreshGeneration && refreshLabels());
+      }
     }
     protected override void OnDisappearing()
     {
       base.OnDisappearing();
+      refreshGeneration++;
     }
     protected override bool OnBackButtonPressed()
     {
@@ -681,9 +690,10 @@ namespace Dalvotra
     /// </summary>
     async void NavigateToLaunchScreen()
     {
+      PopupPage loadingPopup = null;
       try
       {
-        PopupPage loadingPopup = new PopupPage(true);
+        loadingPopup = new PopupPage(true);
         loadingPopup.setLabelText("Loading...", true);
         await PopupNavigation.Instance.PushAsync(loadingPopup);
 
@@ -806,6 +816,14 @@ namespace Dalvotra
       }
       catch (Exception es)
       {
+        ButtonClicked = false;
+        try
+        {
+          await PopupNavigation.Instance.RemovePageAsync(loadingPopup);
+        }
+        catch
+        {
+        }
         Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Error, es);
   if (App.displayErrorMSG == true)
   {
