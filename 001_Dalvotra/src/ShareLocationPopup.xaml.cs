@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
@@ -92,10 +93,9 @@ namespace Dalvotra
                         {
                             ButtonClicked = true;
 
-                            // Copies as "latitude, longitude" using the current culture's
-                            // ToString, so a culture with a comma decimal separator gives output
-                            // like "47,5, 8,2".
-                            CrossClipboard.Current.SetText(currentConnectLocation.Latitude.ToString() + ", " + currentConnectLocation.Longitude.ToString());
+                            // Copies as "latitude, longitude" using the invariant culture, so the
+                            // decimal separator is always a period whatever the device culture.
+                            CrossClipboard.Current.SetText(currentConnectLocation.Latitude.ToString(CultureInfo.InvariantCulture) + ", " + currentConnectLocation.Longitude.ToString(CultureInfo.InvariantCulture));
 
                             var pagee = new PopupPage(true);
                             pagee.setLabelText("Your location information has been copied to the clipboard", false);
@@ -143,7 +143,7 @@ namespace Dalvotra
                         {
                             ButtonClicked = true;
 
-                            CrossClipboard.Current.SetText(currentPhoneLocation.Latitude.ToString() + ", " + currentPhoneLocation.Longitude.ToString());
+                            CrossClipboard.Current.SetText(currentPhoneLocation.Latitude.ToString(CultureInfo.InvariantCulture) + ", " + currentPhoneLocation.Longitude.ToString(CultureInfo.InvariantCulture));
 
                             var pagee = new PopupPage(true);
                             pagee.setLabelText("Your location information has been copied to the clipboard", false);
