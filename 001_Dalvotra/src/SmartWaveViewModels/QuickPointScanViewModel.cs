@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using Dalvotra.Models.Scan;
 using Xamarin.Forms;
@@ -366,17 +367,21 @@ namespace Dalvotra.SmartWaveViewModels
             {
                 // A result with only one tower is treated as incomplete when the cache holds more,
                 // and the cached list is shown instead. Otherwise this result becomes the cache.
-                // Either way, both fields then point to the same collection.
+                // The cache is kept as a separate copy, and the shown list keeps its instance.
                 if (localTowerData.Count == 1 && cachedLocalTowerData.Count > 1)
                 {
-                    localTowerData = cachedLocalTowerData;
+                    localTowerData.Clear();
+                    foreach (var tower in cachedLocalTowerData)
+                        localTowerData.Add(tower);
                 } else
                 {
-                    cachedLocalTowerData = localTowerData;
+                    cachedLocalTowerData = new ObservableCollection<Dalvotra.Models.TowerData.Tower>(localTowerData);
                 }
             } else
             {
-                localTowerData = cachedLocalTowerData;
+                localTowerData.Clear();
+                foreach (var tower in cachedLocalTowerData)
+                    localTowerData.Add(tower);
             }
 
             OnUpdatedTowerPins?.Invoke(localTowerData);
@@ -390,8 +395,8 @@ namespace Dalvotra.SmartWaveViewModels
         {
             double intA = 0;
             double intB = 0;
-            _ = double.TryParse(a.channel, out intA);
-            _ = double.TryParse(b.channel, out intB);
+            _ = double.TryParse(a.channel, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out intA);
+            _ = double.TryParse(b.channel, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out intB);
             return intA.CompareTo(intB);
         }
 
