@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Dalvotra.Models;
 using Dalvotra.Models.Scan;
 using Dalvotra.Models.Dalvotra.Device.SmartWave;
@@ -23,6 +24,7 @@ namespace Dalvotra.SmartWaveViewModels
         /// </summary>
         Queue<int> signalQueue = new Queue<int>();
         Dictionary<int, int> channel;
+        int trackedChannel;
 
         public event UpdatedChannelSignal OnUpdatedChannelSignal;
 
@@ -38,7 +40,8 @@ namespace Dalvotra.SmartWaveViewModels
                 channel = new Dictionary<int, int>();
                 // The rfchannel string is parsed as a double and truncated, so "33.0" or "33.7"
                 // both map to channel 33.
-                channel[(int)double.Parse(tower.rfchannel)] = 1;
+                trackedChannel = (int)double.Parse(tower.rfchannel, CultureInfo.InvariantCulture);
+                channel[trackedChannel] = 1;
                 smartWave.SetScanMode(ScanController.ScanMode.SingleChannel);
                 Console.WriteLine("Set channel " + tower.channel);
                 smartWave.SetChannelsToDetect(channel);
@@ -69,6 +72,7 @@ namespace Dalvotra.SmartWaveViewModels
         public void Setup()
         {
             smartWave.SetScanMode(ScanController.ScanMode.SingleChannel);
+            channel[trackedChannel] = 1;
             smartWave.SetChannelsToDetect(channel);
             SetupHandlers();
         }
@@ -76,13 +80,14 @@ namespace Dalvotra.SmartWaveViewModels
         public void restart()
         {
             smartWave.SetScanMode(ScanController.ScanMode.SingleChannel);
+            channel[trackedChannel] = 1;
             smartWave.SetChannelsToDetect(channel);
         }
 
         public void Teardown()
         {
-            // Teardown clears the channel map, so a later restart or Setup would send an empty
-            // channel set.
+            // Teardown clears the channel map; a later restart or Setup refills it with the
+            // tracked channel before sending.
             channel.Clear();
             smartWave.SetScanMode(ScanController.ScanMode.Disabled);
             SmartWave.OnUpdatedSingelChannelData -= SmartWave_OnUpdatedSingelChannelData;
