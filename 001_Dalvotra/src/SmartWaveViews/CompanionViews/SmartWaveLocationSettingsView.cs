@@ -40,6 +40,7 @@ namespace Dalvotra.SmartWaveViews.CompanionViews
         SizableFontLabel useGpsLabel;
         string enteredAddress;
         bool validAddress;
+        int geocodeRequest;
         /// <summary>
         /// Blocks a second Save until ClickButtonAgain clears it one second after the first.
         /// </summary>
@@ -90,8 +91,8 @@ namespace Dalvotra.SmartWaveViews.CompanionViews
             gpsSwitch.Toggled += GpsSwitch_Toggled;
             if (Models.User.UserSettings.GetInstance().locationSettings.ManualLocation != null)
             {
-                // Fills the box as "longitude, latitude" from the saved location.
-                var text = string.Format("{0}, {1}", Models.User.UserSettings.GetInstance().locationSettings.ManualLocation.Longitude, Models.User.UserSettings.GetInstance().locationSettings.ManualLocation.Latitude);
+                // Fills the box as "latitude, longitude" from the saved location.
+                var text = string.Format("{0}, {1}", Models.User.UserSettings.GetInstance().locationSettings.ManualLocation.Latitude, Models.User.UserSettings.GetInstance().locationSettings.ManualLocation.Longitude);
                 locationTextBox.Text = text;
             }
 
@@ -261,13 +262,16 @@ namespace Dalvotra.SmartWaveViews.CompanionViews
         /// </summary>
         async void LocationTextBox_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Lookups are not cancelled. One that finishes late can overwrite the result of a
-            // newer one.
+            // Lookups are not cancelled. One that finishes after a newer one has started is
+            // ignored.
             var address = e.NewTextValue;
+            var request = ++geocodeRequest;
 
             try
             {
                 var locations = await Geocoding.GetLocationsAsync(address);
+                if (request != geocodeRequest)
+                    return;
 
                 var location = locations?.FirstOrDefault();
 
