@@ -95,8 +95,8 @@ namespace Dalvotra.SmartWaveViews
         void UpdatedChannelBuckets(ChannelBucket bucket)
         {
 
-            // The first bucket fixes the reference count and does not change the rate.
-            if (baseCount == null)
+            // The first bucket with channels fixes the reference count and does not change the rate.
+            if (baseCount == null || baseCount == 0)
             {
                 baseCount = (double)bucket.TotalChannelCount;
             }
@@ -104,7 +104,7 @@ namespace Dalvotra.SmartWaveViews
             {                
                 var newBaseRate = baseRate + (((baseCount - bucket.TotalChannelCount) / baseCount));
                 Console.WriteLine($"New beep rate {newBaseRate}");
-                VariableRateAudioToneManager.Instance.UpdateRate((double)newBaseRate);
+                VariableRateAudioToneManager.Instance.UpdateRate(Math.Max(0.0, (double)newBaseRate));
             }
             else if (baseCount < bucket.TotalChannelCount){
                 var newBaseRate = baseRate + (((baseCount - bucket.TotalChannelCount) / baseCount));
