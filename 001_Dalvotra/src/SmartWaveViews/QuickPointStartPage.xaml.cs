@@ -38,8 +38,8 @@ namespace Dalvotra.SmartWaveViews
         #region -- Private Properties --
 
         /// <summary>
-        /// Double-tap guard shared by every navigation action on this page. Only NextButtonPressed
-        /// schedules a reset, so the other paths leave the page locked.
+        /// Double-tap guard shared by every navigation action on this page. NextButtonPressed
+        /// schedules a reset, and the guard is also cleared whenever the page appears.
         /// </summary>
         private bool ButtonClicked
         {
@@ -65,6 +65,7 @@ namespace Dalvotra.SmartWaveViews
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            this.ButtonClicked = false;
             this.ObserveDisconnects();
             this.InitView();
 
@@ -193,7 +194,7 @@ namespace Dalvotra.SmartWaveViews
 
         /// <summary>
         /// Skips setup and opens the home page. If the model name is still the placeholder, it
-        /// first looks up this device's registration online. The guard is never reset on this path.
+        /// first looks up this device's registration online. The guard is cleared when the page appears again.
         /// </summary>
         private async void NotnowGesture_Tapped(object sender, EventArgs e)
         {
@@ -209,9 +210,8 @@ namespace Dalvotra.SmartWaveViews
                         PopupPage loadingPopup = new PopupPage(false);
                         loadingPopup.setLabelText("Loading...", true);
                         await PopupNavigation.Instance.PushAsync(loadingPopup, true);
-                        // If the selected device is not a SmartWave, the method returns without
-                        // navigating and leaves ButtonClicked set. The loading popup also stays
-                        // open.
+                        // If the selected device is not a SmartWave, the loading popup is closed,
+                        // ButtonClicked is cleared and the method returns without navigating.
                         if (App.deviceManager.selectedDalvotraDevice.Type == DalvotraDevice.SmartWave)
                         {
                             SmartWave selectedSmartWave = (SmartWave)App.deviceManager.selectedDalvotraDevice;
@@ -345,12 +345,21 @@ namespace Dalvotra.SmartWaveViews
                         }
                         else
                         {
+                            this.ButtonClicked = false;
+                            await PopupNavigation.Instance.PopAsync();
                             return;
                         }
 
 
                     }
-                    catch { }
+                    catch
+                    {
+                        try
+                        {
+                            await PopupNavigation.Instance.PopAsync();
+                        }
+                        catch { }
+                    }
                 }
                 SWHomePage homePage = new SWHomePage();
                 await Navigation.PushAsync(homePage);
