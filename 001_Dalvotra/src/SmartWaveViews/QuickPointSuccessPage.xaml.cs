@@ -51,6 +51,7 @@ namespace Dalvotra.SmartWaveViews
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            ButtonClicked = false;
             ObserveDisconnects();
             bottomControlStack.changeNextButton();
             // The whole layout is rebuilt on every appearance, so returning to this page adds a
@@ -182,8 +183,8 @@ namespace Dalvotra.SmartWaveViews
         }
 
         /// <summary>
-        /// ButtonClicked is never reset on this path, so once the page navigates away every later
-        /// button press here is ignored.
+        /// ButtonClicked is not reset on this path until the page appears again, so further
+        /// button presses here are ignored until then.
         /// </summary>
         public override async void NextButtonPressed()
         {
@@ -200,10 +201,17 @@ namespace Dalvotra.SmartWaveViews
                         PopupPage popupPage = new PopupPage(false);
                         popupPage.setLabelText("Loading...", true);
                         await PopupNavigation.Instance.PushAsync(popupPage);
-                        // The loading popup has already been pushed at this point, so returning
-                        // here leaves it on screen and skips the navigation below.
+                        // The loading popup has already been pushed at this point, so it is
+                        // removed and the guard cleared before returning; the navigation below is
+                        // skipped.
                         if (App.deviceManager.selectedDalvotraDevice.Type != DalvotraDevice.SmartWave)
                         {
+                            try
+                            {
+                                await PopupNavigation.Instance.PopAsync(true);
+                            }
+                            catch { }
+                            ButtonClicked = false;
                             return;
                         }
                         Models.Dalvotra.Device.SmartWave.SmartWave smartWave = (Models.Dalvotra.Device.SmartWave.SmartWave)App.deviceManager.selectedDalvotraDevice;
@@ -301,7 +309,17 @@ namespace Dalvotra.SmartWaveViews
                         catch { }
                     }
                     catch
-                    { }
+                    {
+                        try
+                        {
+                            // Remove the loading popup if it is still showing
+                            if (PopupNavigation.Instance.PopupStack.Count > 0)
+                            {
+                                await PopupNavigation.Instance.PopAsync(true);
+                            }
+                        }
+                        catch { }
+                    }
                    
                     
                 }
