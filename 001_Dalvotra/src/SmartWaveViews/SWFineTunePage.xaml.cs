@@ -113,13 +113,13 @@ namespace Dalvotra.SmartWaveViews
         }
 
         /// <summary>
-        /// The first call after the page is built only records the tower count as the baseline;
+        /// The first call after the page is built, or any call while the baseline is zero, only records the tower count as the baseline;
         /// later calls set the tone rate from how far the count has moved from it. The baseline is
         /// never reset, so it outlives leaving and returning to the page.
         /// </summary>
         private void UpdateTowerPins(System.Collections.ObjectModel.ObservableCollection<Tower> towers)
         {
-            if(baseCount == null)
+            if(baseCount == null || baseCount == 0)
             {
                 this.baseCount = (double)(towers.Count());
             
@@ -143,7 +143,7 @@ namespace Dalvotra.SmartWaveViews
                     double? val = (((double)this.baseCount - (double)towers.Count()) / ((double)this.baseCount));
                     
                     double? resultRate = (this.baseRate + val);
-                    VariableRateAudioToneManager.Instance.UpdateRate((double)(resultRate));
+                    VariableRateAudioToneManager.Instance.UpdateRate(Math.Max(0.0, (double)(resultRate)));
 
                 }
             }
