@@ -81,6 +81,20 @@ public partial class SWHomePage : WGStandardPage
         void InitView ()
         {
             double width = this.Width;
+            if (width <= 0)
+            {
+                EventHandler handler = null;
+                handler = (s, e) =>
+                {
+                    if (this.Width > 0)
+                    {
+                        SizeChanged -= handler;
+                        InitView();
+                    }
+                };
+                SizeChanged += handler;
+                return;
+            }
             List<Xamarin.Forms.ImageButton> selectImageButtons = new List<Xamarin.Forms.ImageButton>();
 
             for (int i = 0; i < buttonImageStrings.Length; i++)
@@ -107,8 +121,8 @@ public partial class SWHomePage : WGStandardPage
 
 			Grid frameGrid = new Grid();
 			frameGrid.Padding = new Thickness (20, 20, 20, 20);
-            // Row heights follow the page width read when the page appears; a width of 0 or -1
-            // before layout would give zero or negative heights.
+            // Row heights follow the page width, read once layout has assigned a positive width;
+            // a width of 0 or -1 before layout would give zero or negative heights.
             frameGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(width*0.5, GridUnitType.Absolute) });
             frameGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(width*0.1, GridUnitType.Absolute) });
             frameGrid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(width*0.3, GridUnitType.Absolute) });
