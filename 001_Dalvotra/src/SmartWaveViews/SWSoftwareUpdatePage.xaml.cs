@@ -58,10 +58,17 @@ namespace Dalvotra.SmartWaveViews {
 
 		protected override void OnAppearing () {
 			base.OnAppearing ();
-            // Called on every appearance, so the controls are rebuilt and the button text resets
-            // to "Check for Updates" while currentState keeps its last value, and the view model
+            // Called on every appearance, so the controls are rebuilt and the button text is set
+            // again to match currentState, which keeps its last value, and the view model
             // keeps its handlers from the constructor.
             InitView();
+            if (currentState == ViewState.UpdateAvailable) {
+                updateStatusLabel.Text = "Update Available";
+                button.Text = "Prepare to Update";
+            } else if (currentState == ViewState.BeginUpdate) {
+                updateStatusLabel.Text = "Ready to start";
+                button.Text = "Begin Update";
+            }
 		}
 
 		/// <summary>
