@@ -56,6 +56,7 @@ namespace Dalvotra.SmartWaveViews
 
         private BucketView bucketView;
         private bool mapInit = false;
+        private bool isShown = false;
 
         private object scrollItem;
 
@@ -187,11 +188,20 @@ namespace Dalvotra.SmartWaveViews
         void ViewModel_OnOriginSet(Location origin)
         {
             InitView();
+            if (isShown)
+            {
+                fineTuneListView.ItemsSource = scanViewModel.localTowerData;
+                if (SmartWave.scanEnabled)
+                {
+                    circularProgressBar.Start();
+                }
+            }
         }
 
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            isShown = true;
             ObserveDisconnects();
             // The subscription is paired with the unsubscribe in OnDisappearing so this page only
             // reacts to fine-tune taps while it is shown.
@@ -232,6 +242,7 @@ namespace Dalvotra.SmartWaveViews
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            isShown = false;
             IgnoreDisconnects();
             MessagingCenter.Unsubscribe<FineTuneButtonTappedMessage>(this, typeof(FineTuneButtonTappedMessage).ToString());
             scanViewModel.OnUpdatedTowerPins -= UpdateTowerPins;
