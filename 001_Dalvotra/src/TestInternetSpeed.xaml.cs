@@ -180,6 +180,13 @@ namespace Dalvotra
                     }
                     catch (Exception ex)
                     {
+                        WaitingLabel.IsVisible = false;
+                        activityIndicator.IsVisible = false;
+                        if (!stack.Children.Contains(ContinueButton))
+                        {
+                            stack.Children.Add(FailureLabel);
+                            stack.Children.Add(ContinueButton);
+                        }
 
                         RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Critical, ex);
                         // Errors are always sent to Rollbar; the on-screen error popup appears
