@@ -315,6 +315,10 @@ namespace Dalvotra
                     }
                     catch (Exception ex)
                     {
+                        WaitingLabel.IsVisible = false;
+                        activityIndicator.IsVisible = false;
+                        stack.Children.Add(ErrorLabel);
+                        stack.Children.Add(ContinueButton);
                         // Every failure is reported to Rollbar. The error popup appears only when
                         // displayErrorMSG is on.
                         Rollbar.RollbarLocator.RollbarInstance.Log(
@@ -328,7 +332,7 @@ namespace Dalvotra
                             page.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             await PopupNavigation.Instance.PushAsync(page, true);
                         }
-                        // Clears the flag so Cancel still works after an exception. Accept stays
+                        // Clears the flag so Continue still works after an exception. Accept stays
                         // unsubscribed.
                         Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                         {
