@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
@@ -43,7 +44,7 @@ namespace Dalvotra
             // send an update without one.
             if (hasCurrentLocation)
             {
-                geofence.coordinates = new string[] { currentPosition.Latitude.ToString(), currentPosition.Longitude.ToString() };
+                geofence.coordinates = new string[] { currentPosition.Latitude.ToString(CultureInfo.InvariantCulture), currentPosition.Longitude.ToString(CultureInfo.InvariantCulture) };
 
             }
             
@@ -129,9 +130,12 @@ namespace Dalvotra
             mainGrid.Children.Add(registerButton, 3, 0);
 
             // Resetting IsToggled after a failed update raises this handler again with the
-            // opposite value, so a failed arm sends a disarm request.
+            // opposite value; that nested call is ignored so no request is sent for it.
+            bool resettingToggle = false;
             toggleGeofence.Toggled += async (s, e) =>
             {
+                if (resettingToggle)
+                    return;
                 if (hasCurrentLocation)
                 {
                     
@@ -182,7 +186,9 @@ namespace Dalvotra
 
                             await PopupNavigation.Instance.PushAsync(popUpPage);
 
+                            resettingToggle = true;
                             toggleGeofence.IsToggled = false;
+                            resettingToggle = false;
 
                         }
 
@@ -226,7 +232,9 @@ namespace Dalvotra
 
                             await PopupNavigation.Instance.PushAsync(popUpPage);
 
+                            resettingToggle = true;
                             toggleGeofence.IsToggled = true;
+                            resettingToggle = false;
 
                         }
                     }
