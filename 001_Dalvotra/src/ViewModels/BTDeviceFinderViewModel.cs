@@ -139,9 +139,10 @@ namespace Dalvotra.ViewModels
                     }
                 });
             });
-            // Throws if the selected device is no longer in the dictionary, for example after a
-            // Refresh cleared it.
-            var d = discoveredDevices[device.WgDeviceId];
+            // Nothing is connected if the selected device is no longer in the dictionary, for
+            // example after a Refresh cleared it.
+            if (!discoveredDevices.TryGetValue(device.WgDeviceId, out IDalvotraDevice d))
+                return;
             App.deviceManager.ConnectDalvotraDevice(d, connectedDalvotraDevice);
         }
     }
