@@ -40,8 +40,7 @@ namespace Dalvotra.ViewModels
             if (App.deviceManager.selectedDalvotraDevice.Type != Dalvotra.Models.Dalvotra.Enums.DalvotraDevice.SLMPro)
                 return;
 
-            // Only its starting value is set; it is never advanced, so every result with no name
-            // is stored as "Location0" and replaces the last one.
+            // Advanced each time a result with no name is stored under a generated name.
             currentLocationIndex = 0;
             slmPro = (SLMPro)App.deviceManager.selectedDalvotraDevice;
             localTowerData = new ObservableCollection<Tower>();
@@ -64,7 +63,7 @@ namespace Dalvotra.ViewModels
             if (quickCompareResult.location == "" || quickCompareResult.location == null)
             {
                 // A null or empty location is stored under a generated "Location{n}" name.
-                quickCompareResults[string.Format("Location{0}", currentLocationIndex)] = quickCompareResult;
+                quickCompareResults[string.Format("Location{0}", currentLocationIndex++)] = quickCompareResult;
             }
             else
             {
@@ -97,12 +96,22 @@ namespace Dalvotra.ViewModels
         }
 
         /// <summary>
-        /// Removes by location name only and does not rebuild summaryData. A result stored under a
-        /// generated name is not found by its null or empty location.
+        /// Removes the stored result, also one stored under a generated name, and rebuilds summaryData.
         /// </summary>
         public void Remove(QuickCompareResult quickCompareResult)
         {
-            quickCompareResults.Remove(quickCompareResult.location);
+            string key = quickCompareResult.location;
+            foreach (var entry in quickCompareResults)
+            {
+                if (entry.Value.Equals(quickCompareResult))
+                {
+                    key = entry.Key;
+                    break;
+                }
+            }
+            if (key != null)
+                quickCompareResults.Remove(key);
+            ProcessSummaryData();
         }
 
         void SetInitialValues()
@@ -143,29 +152,30 @@ namespace Dalvotra.ViewModels
 
             if (slmPro != null)
             {
-                // Each call adds another anonymous handler to the static event and none are ever
-                // removed, so repeated scans run ProcessChannelData several times for each
-                // summary.
-                SLMPro.OnUpdatedChannelSummaryData += (List<ChannelDataEntry> summaryChannelUpdate) =>
-                {
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        Console.WriteLine("SPScanResultsViewModel: New Scan Summary Data");
-                        scannedChannelMap.Clear();
-                        foreach (var channelData in summaryChannelUpdate)
-                        {
-                            Console.WriteLine("SPScanResultsViewModel: Channel {0} Power {1}", channelData.channel, channelData.power);
-                            scannedChannelMap[channelData.channel] = channelData.power;
-                        }
-
-                        ProcessChannelData();
-                    });
-                };
+                // The handler is detached before it is attached, so it is registered only once.
+                SLMPro.OnUpdatedChannelSummaryData -= HandleChannelSummaryData;
+                SLMPro.OnUpdatedChannelSummaryData += HandleChannelSummaryData;
 
                 slmPro.SetScanMode(ScanMode.ChannelSummary);
                 slmPro.SetChannelsToDetect(channelFilterMap);
                 
             }
+        }
+
+        void HandleChannelSummaryData(List<ChannelDataEntry> summaryChannelUpdate)
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                Console.WriteLine("SPScanResultsViewModel: New Scan Summary Data");
+                scannedChannelMap.Clear();
+                foreach (var channelData in summaryChannelUpdate)
+                {
+                    Console.WriteLine("SPScanResultsViewModel: Channel {0} Power {1}", channelData.channel, channelData.power);
+                    scannedChannelMap[channelData.channel] = channelData.power;
+                }
+
+                ProcessChannelData();
+            });
         }
 
         // Process the firmware scan
