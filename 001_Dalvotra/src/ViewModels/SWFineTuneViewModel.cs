@@ -122,6 +122,7 @@ namespace Dalvotra.ViewModels
                 }
                 OnUpdatedChannelsToScan?.Invoke(channels);
             };
+            App.towerDataManager.OnLocalTowerDataUpdated += towerDataDelegate;
 
         }
 
