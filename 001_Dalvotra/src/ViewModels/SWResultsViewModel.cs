@@ -122,6 +122,8 @@ namespace Dalvotra.ViewModels
 
         void SetupHandlers()
         {
+            // Setup runs on every appearance, so the handler of the last one is removed first.
+            App.towerDataManager.OnLocalTowerDataUpdated -= towerDataDelegate;
             towerDataDelegate = delegate (ObservableCollection<Tower> localTowers)
             {
                 // towerMap is rebuilt, but the filter only grows, so old channels stay selected.
@@ -139,6 +141,7 @@ namespace Dalvotra.ViewModels
                 }
                 OnUpdatedChannelsToScan?.Invoke(channels);
             };
+            App.towerDataManager.OnLocalTowerDataUpdated += towerDataDelegate;
 
         }
 
