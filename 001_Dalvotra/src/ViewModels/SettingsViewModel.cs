@@ -17,8 +17,8 @@ namespace Dalvotra.ViewModels
 
         public SettingsViewModel()
         {
-            // slmPro is only set for an SLMPro, so the preamp and energy updates throw for any
-            // other device type.
+            // slmPro is only set for an SLMPro, so the preamp and energy updates skip device calls
+            // for any other device type.
             if (App.deviceManager.selectedDalvotraDevice.Type == Models.Dalvotra.Enums.DalvotraDevice.SLMPro)
             {
                 slmPro = (SLMPro)App.deviceManager.selectedDalvotraDevice;
@@ -55,6 +55,7 @@ namespace Dalvotra.ViewModels
             UserSettings.GetInstance().preampFilterSettings.auxFilter = preampFilterSettings.auxFilter;
             // Selecting either aux filter sets the bypass flag to true; only NO_FILTER sets it to
             // false.
+            if (slmPro != null)
             switch (preampFilterSettings.auxFilter)
             {
                 case SLMPro.AuxFilter.FILT_612:
@@ -75,6 +76,7 @@ namespace Dalvotra.ViewModels
             UserSettings.GetInstance().preampFilterSettings.ampOption = preampFilterSettings.ampOption;
             // Each option sets both amplifier stages: the chosen gain stage is passed false and
             // the other true, and pass-through passes true to both.
+            if (slmPro != null)
             switch (preampFilterSettings.ampOption)
             {
                 case SLMPro.AmpOption.TENdB:
@@ -107,7 +109,7 @@ namespace Dalvotra.ViewModels
             var updatedrepbatwarn = energySettings.RepBattWarning;
 
             //save sleep settings
-            slmPro.SetSleepTime(energySettings.sleepOption);
+            slmPro?.SetSleepTime(energySettings.sleepOption);
             UserSettings.GetInstance().energySettings.sleepOption = energySettings.sleepOption;
 
             //save voltage settings
@@ -116,21 +118,21 @@ namespace Dalvotra.ViewModels
                 // Choosing a voltage also turns external power on and records PowerExternalAntenna
                 // as true, keeping the stored flag consistent with the device.
                 case SLMPro.VoltageOption.FIVE:
-                    slmPro.SetExternalVoltage(SLMPro.VoltageOption.FIVE);
+                    slmPro?.SetExternalVoltage(SLMPro.VoltageOption.FIVE);
                     UserSettings.GetInstance().energySettings.voltageOption = SLMPro.VoltageOption.FIVE;
-                    slmPro.SetExternalPower(true);
+                    slmPro?.SetExternalPower(true);
                     UserSettings.GetInstance().energySettings.PowerExternalAntenna = true;
                     break;
                 case SLMPro.VoltageOption.TWELVE:
-                    slmPro.SetExternalVoltage(SLMPro.VoltageOption.TWELVE);
+                    slmPro?.SetExternalVoltage(SLMPro.VoltageOption.TWELVE);
                     UserSettings.GetInstance().energySettings.voltageOption = SLMPro.VoltageOption.TWELVE;
-                    slmPro.SetExternalPower(true);
+                    slmPro?.SetExternalPower(true);
                     UserSettings.GetInstance().energySettings.PowerExternalAntenna = true;
                     break;
                 // OFF only disables external power; the previously sent voltage is not changed on
                 // the device.
                 case SLMPro.VoltageOption.OFF:
-                    slmPro.SetExternalPower(false);
+                    slmPro?.SetExternalPower(false);
                     UserSettings.GetInstance().energySettings.PowerExternalAntenna = false;
                     break;
             }
