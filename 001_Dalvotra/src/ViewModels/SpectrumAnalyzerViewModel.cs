@@ -85,7 +85,7 @@ namespace Dalvotra.ViewModels
         int lastFrequency;
         /// <summary>
         /// Chart position where the next pair of points is overwritten during a repeat sweep;
-        /// advances by 2 per update.
+        /// advances by 2 per overwritten pair and wraps at the chart length.
         /// </summary>
         int index = 0;
         public SpectrumAnalyzerViewModel()
@@ -306,7 +306,7 @@ namespace Dalvotra.ViewModels
                 Console.WriteLine("New Spectral Data  " + newSpectralData.Last().frequency.ToString());
                 // A last frequency above the highest plotted value means the sweep is still
                 // extending, so the pair is appended. Chart values are in MHz.
-                if (newSpectralData.Last().frequency > currentMaxFrequency)
+                if (newSpectralData.Last().frequency / 1000000 > currentMaxFrequency)
                 {
 
                     ChartData.Add(new SpectrumDataPoint
@@ -327,7 +327,7 @@ namespace Dalvotra.ViewModels
                     Console.WriteLine("Two");
                     // Otherwise the sweep has wrapped around; if the lowest plotted value is above
                     // the configured start, the chart is cleared and redrawn from the beginning.
-                    if (currnetMinFrequency > currentConfig.startFrequency)
+                    if (currnetMinFrequency > currentConfig.startFrequency / 1000000)
                     {
 
                         index = 0;
@@ -347,7 +347,7 @@ namespace Dalvotra.ViewModels
                         });
 
                     }
-                    else if (currnetMinFrequency == currentConfig.startFrequency)
+                    else if (currnetMinFrequency == currentConfig.startFrequency / 1000000)
                     {
                         ChartData.RemoveAt(index);
                         ChartData.Insert(index, new SpectrumDataPoint
@@ -363,9 +363,9 @@ namespace Dalvotra.ViewModels
                             Frequency = newSpectralData.Last().frequency / 1000000,
                             Power = newSpectralData.Last().power
                         });
+                        index = (index + 2) % ChartData.Count;
                     }
                 }
-                        index = index + 2;
 
                         // Max and min are recomputed from the chart after every update and steer
                         // the branch choice above on the next batch.
@@ -422,6 +422,7 @@ namespace Dalvotra.ViewModels
                 scansPerFrequency = AveragingSetting.currentSelection + 1
             };
 
+            currentConfig = config;
             currentMaxFrequency = 0;
             currnetMinFrequency = config.startFrequency;
             lastFrequency = 0;
