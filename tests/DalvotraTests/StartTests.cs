@@ -11,10 +11,11 @@ namespace DalvotraTests
             WaitFor("TermsAndConditions");
 
             Phone.Tap("Dalvotra.images.AcceptButton.png");
-            WaitFor("LoginStartUp", 2);
+            // Start-up's popup over its page while it checks the internet.
+            WaitForText("Setting things up...", 2);
             // Online (the web APIs' stand-in), not signed in and with no devices, start-up goes on to the account page.
             WaitFor("AccountPage");
-            Assert.True(Shows("[Sign In]"));
+            WaitForText("[Sign In]", 5);
 
             Phone.Stop();
             Phone.Start();
@@ -35,7 +36,8 @@ namespace DalvotraTests
             Phone.Back();
             WaitFor("TermsAndConditions", 2);
             Phone.Tap("Dalvotra.images.AcceptButton.png");
-            WaitFor("LoginStartUp", 2);
+            WaitForText("Setting things up...", 2);
+            WaitFor("AccountPage");
         }
     }
 }

@@ -70,11 +70,11 @@ namespace Dalvotra.Views
         {
             try
             {
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3))).Equals("success"))
                 {
                     return true;
                 }
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(6).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6))).Equals("success"))
                 {
                     ErrorData data = new ErrorData
                     {
@@ -86,7 +86,7 @@ namespace Dalvotra.Views
                     });
                     return true;
                 }
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(9).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9))).Equals("success"))
                 {
                     ErrorData data = new ErrorData
                     {
@@ -275,7 +275,7 @@ namespace Dalvotra.Views
                 // the local product table and the "HasConnecT" key.
                 try
                 {
-                    await PopupNavigation.Instance.PopAsync();
+                    await PopupNavigation.Instance.RemovePageAsync(page);
                 }
                 catch
                 {
