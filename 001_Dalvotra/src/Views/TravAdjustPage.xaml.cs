@@ -982,7 +982,13 @@ namespace Dalvotra.Views
                 "5",
                 "10",
             };
-            IncrementPicker.SelectedIndex = 0;
+            IncrementPicker.SelectedIndexChanged -= IncrementPicker_SelectedIndexChanged;
+            IncrementPicker.SelectedIndex = Math.Max(0, IncrementPicker.ItemsSource.IndexOf(incrementValue.ToString()));
+            IncrementPicker.SelectedIndexChanged += IncrementPicker_SelectedIndexChanged;
+            if (IncrementPicker.SelectedIndex > 0 && !adjustmentInProcess)
+            {
+                arrowGrid.Opacity = 1;
+            }
 
             pickerContainer.Children.Add(title, 0, 0);
             pickerContainer.Children.Add(IncrementPicker, 1, 0);
