@@ -16,8 +16,8 @@ namespace Dalvotra.Views
         public bool ButtonClicked { get; set; } = false;
 
         /// <summary>
-        /// Set once status 10611 is seen and never cleared, so after the first move later terminal
-        /// statuses are handled even before a new 10611 arrives.
+        /// Set once status 10611 is seen and cleared when a new move is sent, so terminal
+        /// statuses are only handled after the current move's 10611 arrives.
         /// </summary>
         public bool commandInProgress;
         public int angleRetries;
@@ -210,6 +210,8 @@ namespace Dalvotra.Views
                     stack.Children.Add(CancelButton);
                     // The move command goes through the settings page's view model, while status
                     // and angle updates come from this popup's own view model.
+                    commandInProgress = false;
+                    angleRetries = 0;
                     page.viewModel.MoveMotor(MotorMovement.Absolute, Motor.EL, degreesSelected);
                     // Handlers are attached after MoveMotor is sent, so updates raised during the
                     // send itself are not observed.
@@ -338,10 +340,12 @@ namespace Dalvotra.Views
                             angleRetries = angleRetries + 1;
                         }
 
-                        // angleRetries is a field and is never reset here, so retries carry over
-                        // across Move Again within the same popup.
+                        // angleRetries is a field and is reset when a new move is sent, so retries
+                        // do not carry over across Move Again within the same popup.
                         if (angleRetries > 5)
                         {
+                            viewModel.OnSendStatusToView -= OnStatusReceived;
+                            viewModel.OnSendAnglesToView -= OnAnglesReceived;
                             // After more than five misses the actual reported EL is shown instead
                             // of the target.
                             SuccessLabel.Text = $"The elevation has been adjusted to {currentAngles.EL} but not to the desired value of {degreesSelected} degrees. Please try again or contact Dalvotra support if this issue persists.";
