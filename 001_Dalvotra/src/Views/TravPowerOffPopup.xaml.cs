@@ -190,6 +190,12 @@ namespace Dalvotra.Views
                 stack.Children.Add(powerModePicker);
                 stack.Children.Add(buttongrid1);
             }
+            else
+            {
+                stack.Children.Add(powerLabel);
+                stack.Children.Add(powerModesLabel);
+                stack.Children.Add(buttongrid);
+            }
             
             var powerModesLabelTapGesture = new TapGestureRecognizer();
             powerModesLabelTapGesture.Tapped += async (sender, e) =>
