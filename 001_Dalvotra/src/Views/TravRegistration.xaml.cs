@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Plugin.Geolocator;
 using Plugin.SecureStorage;
@@ -1548,11 +1549,11 @@ namespace Dalvotra.Views
 
             // Runs once, because the callback returns false. If Bluetooth setup has not finished
             // within 45 seconds, the devices are disconnected and the page is left. The callback
-            // still runs if the page has already closed.
+            // does nothing if the page has already closed.
             Device.StartTimer(TimeSpan.FromSeconds(45), () =>
             {
 
-                if (!BLESetupComplete)
+                if (!BLESetupComplete && Navigation.NavigationStack.Contains(this))
                 {
                     IgnoreDisconnects();
                     fromDashboard = false;
@@ -1691,12 +1692,13 @@ namespace Dalvotra.Views
 
         /// <summary>
         /// Returning true stops the default back behaviour, because the page pops itself after
-        /// disconnecting. Disconnect handling is not removed first, unlike the on-screen back
-        /// button, so the disconnect popup may still be raised.
+        /// disconnecting. Disconnect handling is removed first, like the on-screen back button,
+        /// so the disconnect popup is not raised.
         /// </summary>
         protected override bool OnBackButtonPressed()
         {
 
+            IgnoreDisconnects();
             NavigateToLaunchScreen();
             return true;
         }
