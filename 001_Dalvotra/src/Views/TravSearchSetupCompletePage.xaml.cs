@@ -83,9 +83,9 @@ namespace Dalvotra.Views
             ResultsFromSearchGrid.Children.Add(new SizableFontLabel() { Text = "Satellite", HorizontalOptions = LayoutOptions.Center, FontSizeFactor = 1, HorizontalTextAlignment = TextAlignment.Center }, 0, 0);
             ResultsFromSearchGrid.Children.Add(new SizableFontLabel() { Text = "Lock Status", HorizontalOptions = LayoutOptions.Center, FontSizeFactor = 1, HorizontalTextAlignment = TextAlignment.Center }, 1, 0);
 
-            // The list is a field and is never cleared, so each time the page appears these three
-            // results are added again. After a second appearance the list holds six entries, and
-            // all six are drawn.
+            // The list is a field, so it is cleared before these three results are added each time
+            // the page appears.
+            satelliteLockResults.Clear();
             satelliteLockResults.Add(new SatelliteLockResult { isLocked = true, satelliteNumber = "110" });
             satelliteLockResults.Add(new SatelliteLockResult { isLocked = true, satelliteNumber = "119" });
             satelliteLockResults.Add(new SatelliteLockResult { isLocked = false, satelliteNumber = "129" });
