@@ -330,8 +330,13 @@ namespace Dalvotra.Views
         /// Hiding Continue and showing Update moves the flow to the confirmation step. Continue
         /// stays hidden for the rest of the page's life.
         /// </summary>
-        private void ContinueButton_Clicked(object sender, EventArgs e)
+        private async void ContinueButton_Clicked(object sender, EventArgs e)
         {
+            if (ContinueButton.Text == "Done")
+            {
+                await Navigation.PopAsync();
+                return;
+            }
             ContinueButton.IsVisible = false;
             UpdateButton.IsVisible = true;
         }
