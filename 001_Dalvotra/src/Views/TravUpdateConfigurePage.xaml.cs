@@ -241,6 +241,13 @@ namespace Dalvotra.Views
                 oduCheckBox.IsVisible = true;
                 oduVersionLabel.IsVisible = true;
             }
+
+            if (updateAll)
+            {
+                allCheckBox.IsVisible = true;
+                iduAllVersionLabel.IsVisible = true;
+                oduAllVersionLabel.IsVisible = true;
+            }
         }
 
 		/// <summary>
