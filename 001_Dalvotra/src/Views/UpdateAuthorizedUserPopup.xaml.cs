@@ -316,6 +316,13 @@ namespace Dalvotra.Views
             }
             catch (Exception ex)
             {
+                // Show the form again so the user can retry.
+                Load.IsVisible = false;
+                activity.IsVisible = false;
+                grid.IsVisible = true;
+                ContactForm.IsVisible = true;
+                buttongrid.IsVisible = true;
+
                 // Logged to Rollbar without awaiting; the discard makes that explicit.
                 _ = RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
 
