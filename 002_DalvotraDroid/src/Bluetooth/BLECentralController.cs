@@ -109,7 +109,13 @@ namespace Dalvotra.Droid.Bluetooth
         async private Task StartScanning()
         {
             Console.WriteLine("BLECentralController: Start scanning for BLE Devices");
-            bleAdapter.BluetoothLeScanner.StartScan(this);
+            BluetoothLeScanner scanner = bleAdapter.BluetoothLeScanner;
+            if (scanner == null)
+            {
+                performingScan = false;
+                return;
+            }
+            scanner.StartScan(this);
         }
 
         public void StartScan()
@@ -141,7 +147,7 @@ namespace Dalvotra.Droid.Bluetooth
             // Scanning is stopped before connecting, and it stops even when the ID is unknown and
             // the method returns early.
             performingScan = false;
-            bleAdapter.BluetoothLeScanner.StopScan(this);
+            bleAdapter.BluetoothLeScanner?.StopScan(this);
             // Only devices seen in the current scan can be connected; an unknown ID is ignored
             // without any event.
             if (!discoveredPeripherals.ContainsKey(peripheralID))
