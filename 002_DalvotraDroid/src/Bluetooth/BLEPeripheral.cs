@@ -53,6 +53,7 @@ namespace Dalvotra.Droid.Bluetooth
         private int retryCount = 0;
         private const int maxRetry = 10;
         private bool retry = false;
+        private int operationGeneration = 0;
         /// <summary>
         /// Null means idle. Each completion callback clears it only when its request type matches
         /// the pending one.
@@ -159,14 +160,15 @@ namespace Dalvotra.Droid.Bluetooth
                     // pendingRequest is set before the operation runs so that a completion
                     // callback arriving immediately can match it.
                     pendingRequest = request;
-                    request.operation();
-                    // retry is set after operation() returns. A callback that completes before
-                    // this line leaves retry true with no pending request, so that timer then
-                    // keeps firing and does nothing.
+                    int generation = ++operationGeneration;
+                    // retry is set before operation() runs, so a completion that arrives at once
+                    // clears it.
                     retry = true;
+                    request.operation();
                     // One timer is started per operation; its first tick comes 2 seconds later, so
-                    // a reply within 2 seconds means no retry.
-                    Device.StartTimer(TimeSpan.FromSeconds(2), () => { return retryOperation(); });
+                    // a reply within 2 seconds means no retry. A timer stops once a later
+                    // operation has started.
+                    Device.StartTimer(TimeSpan.FromSeconds(2), () => { return generation == operationGeneration && retryOperation(); });
                 } 
             }
         }
@@ -184,9 +186,11 @@ namespace Dalvotra.Droid.Bluetooth
                 {
                     case ProfileState.Disconnected:
                         Console.WriteLine("BLEPeripheral: disconnected");
-                        // Drops queued requests, but pendingRequest stays set, so a request
-                        // enqueued on a later connection waits behind the stale one.
+                        // Drops queued requests and the pending one, so a request enqueued on a
+                        // later connection starts right away.
                         gattRequestQueue.Clear();
+                        pendingRequest = null;
+                        retry = false;
                         if (OnDisconnected != null)
                         {
                             OnDisconnected(peripheral.Address);
@@ -267,12 +271,6 @@ namespace Dalvotra.Droid.Bluetooth
         public override void OnServicesDiscovered(BluetoothGatt gatt, GattStatus status)
         {
             base.OnServicesDiscovered(gatt, status);
-            if (pendingRequest?.requestType == GATTRequestType.discoverServices)
-            {
-                // The next queued operation is started before this discovery's results are cached,
-                // so it can run against an empty or stale gattProfile.
-                signalEndOfOperation();
-            }
             try
             {
                 Console.WriteLine("OnServicesDiscovered: " + status.ToString());
@@ -290,6 +288,12 @@ namespace Dalvotra.Droid.Bluetooth
                         gattProfile[service.Uuid.ToString()].characteristics[characteristic.Uuid.ToString()] = characteristic;
                         Console.WriteLine("BLEPeriperal: Discovered characteristic" + characteristic.Uuid?.ToString());
                     }
+                }
+                // The next queued operation is started only after this discovery's results are
+                // cached.
+                if (pendingRequest?.requestType == GATTRequestType.discoverServices)
+                {
+                    signalEndOfOperation();
                 }
                 if (OnCompletedGattDiscovery != null)
                 {
@@ -324,14 +328,15 @@ namespace Dalvotra.Droid.Bluetooth
         public override void OnCharacteristicRead(BluetoothGatt gatt, BluetoothGattCharacteristic characteristic, [GeneratedEnum] GattStatus status)
         {
             base.OnCharacteristicRead(gatt, characteristic, status);
-            // Like discovery, the queue moves on before this read's value is passed up.
+            // The value is taken before the queue moves on, since the next operation may set it.
+            var readValue = characteristic.GetValue();
             if (pendingRequest?.requestType == GATTRequestType.read)
             {
                 signalEndOfOperation();
             }
             try
             {
-                foreach (byte dataByte in characteristic.GetValue())
+                foreach (byte dataByte in readValue)
                 {
                     Console.WriteLine("DataByte {0:x}", dataByte);
                 }
@@ -342,7 +347,7 @@ namespace Dalvotra.Droid.Bluetooth
                     // are logged and dropped.
                     if (servicesByCharacteristic.ContainsKey(characteristic.Uuid.ToString()))
                     {
-                        OnCharValueUpdate(peripheral.Address, servicesByCharacteristic[characteristic.Uuid.ToString()], characteristic.Uuid.ToString(), characteristic.GetValue());
+                        OnCharValueUpdate(peripheral.Address, servicesByCharacteristic[characteristic.Uuid.ToString()], characteristic.Uuid.ToString(), readValue);
                     }
 
                 }
@@ -456,8 +461,9 @@ namespace Dalvotra.Droid.Bluetooth
                     else { Console.WriteLine("No matching characteristic"); }
                 }
                 else { Console.WriteLine("No matching service"); }
-                // If the service or characteristic is missing, nothing is sent, no callback
-                // arrives, and the timer re-runs this lookup every 2 seconds.
+                // If the service or characteristic is missing, nothing is sent and no callback
+                // arrives, so the request is ended here.
+                signalEndOfOperation();
                 return false;
             };
             enqueueOperation(request);
@@ -481,6 +487,7 @@ namespace Dalvotra.Droid.Bluetooth
                     else { Console.WriteLine("No matching characteristic"); }
                 }
                 else { Console.WriteLine("No matching service"); }
+                signalEndOfOperation();
                 return false;
             };
             enqueueOperation(request);
@@ -513,6 +520,7 @@ namespace Dalvotra.Droid.Bluetooth
                         return successFlag;
                     } else { Console.WriteLine("No matching characteristic"); }
                 }else { Console.WriteLine("No matching service"); }
+                signalEndOfOperation();
                 return false;
             };
             enqueueOperation(request);
