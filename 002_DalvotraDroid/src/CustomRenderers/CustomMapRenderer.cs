@@ -50,7 +50,7 @@ namespace Dalvotra.Droid.CustomRenderers
 
         private CustomPin GetCustomPin(MarkerOptions marker)
         {
-            // An empty pin list yields null, which CreateMarker then dereferences.
+            // An empty pin list yields null, for which CreateMarker keeps the default icon.
             if (customPins.Count < 1)
             {
                 return null;
@@ -109,6 +109,11 @@ namespace Dalvotra.Droid.CustomRenderers
             marker.SetTitle(pin.Label);
             marker.SetSnippet(pin.Address);
             var customPin = GetCustomPin(marker);
+            if (customPin == null)
+            {
+                return marker;
+            }
+
             // The current-location icon takes precedence over any signal level the pin carries.
             if (customPin.IsCurrentLocaton)
             {
