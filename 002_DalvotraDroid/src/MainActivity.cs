@@ -92,8 +92,6 @@ namespace Dalvotra.Droid
 
             UserDialogs.Init(this);
 
-            LoadApplication(new App());
-
             BLEManager.bleCentral = new BLECentralController();
 
             LoadApplication(new App());
