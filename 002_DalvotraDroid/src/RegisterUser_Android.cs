@@ -41,7 +41,7 @@ namespace Dalvotra.Droid
             }
             else
             {
-                RegisterUserErrorMsg data = JsonConvert.DeserializeObject<RegisterUserErrorMsg>(response.Content);
+                RegisterUserErrorMsg data = JsonConvert.DeserializeObject<RegisterUserErrorMsg>(response.Content ?? "") ?? new RegisterUserErrorMsg();
                 data.message = response.StatusCode.ToString();
                 return data;
             }
