@@ -126,12 +126,12 @@ namespace Dalvotra.Droid
             if (commandObject.CommandDestination == "ConnecT")
             {
                 destGet = "http://" + commandObject.DestinationIP + "/cgi-bin/luci/sys_request?luci_password=" + commandObject.admin_Password + "&luci_username=admin";  //destination ip address
-                destAlt = String.Format("http://" + commandObject.DestinationIP + "/cgi-bin/luci/sys_response?luci_password=" + commandObject.admin_Password + "&luci_username=admin&resourceid={0}", commandObject.resourceid);
+                destAlt = String.Format("http://" + commandObject.DestinationIP + "/cgi-bin/luci/sys_response?luci_password={0}&luci_username=admin&resourceid={1}", commandObject.admin_Password, commandObject.resourceid);
             }
             else
             {
                 destGet = "http://" + commandObject.DestinationIP;  //destination ip address
-                destAlt = String.Format("http://" + commandObject.DestinationIP + "sys_response?resourceid={0}", commandObject.resourceid);
+                destAlt = String.Format("http://" + commandObject.DestinationIP + "/sys_response?resourceid={0}", commandObject.resourceid);
             }
             try
             {
