@@ -87,6 +87,9 @@ namespace DalvotraTests
             WaitFor("SPSpectrumAnalyzerPage", 5);
             // The meter sweeps 122 to 820 MHz in 6 MHz steps, two to a notification.
             WaitForText(" points, 122..824)", 10);
+            // Each sweep is drawn over the last one: a few sweeps on, the chart still holds one sweep's points.
+            Phone.Wait(3);
+            Assert.True(Shows("(chart Spectrum: 118 points, 122..824)"), Phone.Show());
 
             // The settings popup: UHF's range, saved, and the next sweeps are of that range alone.
             Phone.Tap("Settings");
