@@ -927,11 +927,11 @@ namespace Dalvotra
 		{
 			try
 			{
-				if (DependencyService.Get<IDownloadFile>().CheckForInternet(3.0).Equals("success"))
+				if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3.0))).Equals("success"))
 				{
 					return true;
 				}
-				if (DependencyService.Get<IDownloadFile>().CheckForInternet(6.0).Equals("success"))
+				if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6.0))).Equals("success"))
 				{
 					ErrorData err = new ErrorData();
 					err.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": First internet retry: " + 6;
@@ -942,7 +942,7 @@ namespace Dalvotra
 
 					return true;
 				}
-				if (DependencyService.Get<IDownloadFile>().CheckForInternet(9.0).Equals("success"))
+				if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9.0))).Equals("success"))
 				{
 					ErrorData err = new ErrorData();
 					err.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": Second internet retry: " + 9;
