@@ -285,13 +285,13 @@ namespace Dalvotra
             try
             {
                 // The check is tried with 3, then 6, then 9, and only the exact string "success"
-                // counts. In the worst case the three calls run one after another on the calling
+                // counts. In the worst case the three calls run one after another on a worker
                 // thread before false is returned.
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3))).Equals("success"))
                 {
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(6).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6))).Equals("success"))
                 {
                     // A success on a retry still returns true, but first sends the device make and
                     // model to the error endpoint so slow connections can be traced.
@@ -301,7 +301,7 @@ namespace Dalvotra
                     await Task.Run(() => DependencyService.Get<IGetDalvotraServerInformation>().SendErrorData(json, "app.dalvotra.example"));
                     return true;
                 }
-                else if (DependencyService.Get<IDownloadFile>().CheckForInternet(9).Equals("success"))
+                else if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9))).Equals("success"))
                 {
                     ErrorData data = new ErrorData();
                     data.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": Second internet retry: 9";
