@@ -171,7 +171,7 @@ namespace Dalvotra.BluetoothViews
             {
                 // Each check is tried with a larger argument, 3 then 6 then 9; only a result equal
                 // to "success" counts as online.
-                string connectivityResult = DependencyService.Get<IDownloadFile>().CheckForInternet(3);
+                string connectivityResult = await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3));
 
                 if (connectivityResult.Equals("success"))
                 {
@@ -179,7 +179,7 @@ namespace Dalvotra.BluetoothViews
                 }
                 else
                 {
-                    connectivityResult = DependencyService.Get<IDownloadFile>().CheckForInternet(6);
+                    connectivityResult = await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6));
                     if (connectivityResult.Equals("success"))
                     {
                         // A success on a retry is still reported, so devices that need the longer
@@ -195,7 +195,7 @@ namespace Dalvotra.BluetoothViews
                     }
                     else
                     {
-                        connectivityResult = DependencyService.Get<IDownloadFile>().CheckForInternet(9);
+                        connectivityResult = await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9));
                         if (connectivityResult.Equals("success"))
                         {
                             var errorData = new ErrorData
