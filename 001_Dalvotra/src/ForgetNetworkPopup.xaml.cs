@@ -222,8 +222,16 @@ namespace Dalvotra
                             ErrorPopup.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             await PopupNavigation.Instance.PushAsync(ErrorPopup);
                         }
-                        // The flag is also released on failure so the Cancel button works again.
-                        // Accept stays unsubscribed, so the user can only close the popup.
+                        if (stack.Children.Contains(WaitingLabel) && !stack.Children.Contains(ContinueButton))
+                        {
+                            WaitingLabel.IsVisible = false;
+                            activityIndicator.IsVisible = false;
+                            stack.Children.Add(ErrorLabel);
+                            stack.Children.Add(ContinueButton);
+                        }
+                        // The flag is also released on failure so the Continue or Cancel button
+                        // works again. Accept stays unsubscribed, so the user can only close the
+                        // popup.
                         Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                         {
                             ButtonClicked = false;
