@@ -245,6 +245,13 @@ namespace Dalvotra
             alert.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
             await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PushAsync(alert);
           }
+          if (stack.Children.Contains(WaitingLabel) && !stack.Children.Contains(ContinueButton))
+          {
+            WaitingLabel.IsVisible = false;
+            activityIndicator.IsVisible = false;
+            stack.Children.Add(ErrorLabel);
+            stack.Children.Add(ContinueButton);
+          }
 
           Device.StartTimer(TimeSpan.FromSeconds(1), () =>
           {
