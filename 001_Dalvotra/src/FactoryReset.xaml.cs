@@ -278,6 +278,13 @@ namespace Dalvotra
 							popupPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
 							await PopupNavigation.Instance.PushAsync(popupPage);
 						}
+						if (stack.Children.Contains(WaitingLabel) && !stack.Children.Contains(ContinueButton))
+						{
+							WaitingLabel.IsVisible = false;
+							activityIndicator.IsVisible = false;
+							stack.Children.Add(ErrorLabel);
+							stack.Children.Add(ContinueButton);
+						}
 						// The flag is also cleared on an unexpected error, so Continue and Cancel
 						// are not blocked for good.
 						Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
