@@ -309,6 +309,17 @@ namespace Dalvotra
                     catch (Exception ex)
                     {
                         Rollbar.RollbarLocator.RollbarInstance.Log(Rollbar.ErrorLevel.Error, ex);
+                        if (stack.Children.Contains(activityIndicator) && activityIndicator.IsVisible)
+                        {
+                            try
+                            {
+                                await PopupNavigation.Instance.PopAllAsync(true);
+                            }
+                            catch { }
+                            PopupPage popup = new PopupPage(true);
+                            popup.setLabelText("There was an issue downloading the log file. Please try again later.", false);
+                            await PopupNavigation.Instance.PushAsync(popup, true);
+                        }
                         if (App.displayErrorMSG)
                         {
                             System.Console.WriteLine(ex.ToString());
@@ -338,13 +349,13 @@ namespace Dalvotra
             {
 
 
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3))).Equals("success"))
                 {
                     return true;
                 }
                 else
                 {
-                    if (DependencyService.Get<IDownloadFile>().CheckForInternet(6).Equals("success"))
+                    if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6))).Equals("success"))
                     {
                         ErrorData ed = new ErrorData { ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": First internet retry: 6" };
                         await Task.Run(() => DependencyService.Get<IGetDalvotraServerInformation>().SendErrorData(Newtonsoft.Json.JsonConvert.SerializeObject(ed), "app.vendorhost.example"));
@@ -352,7 +363,7 @@ namespace Dalvotra
                     }
                     else
                     {
-                        if (DependencyService.Get<IDownloadFile>().CheckForInternet(9).Equals("success"))
+                        if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9))).Equals("success"))
                         {
                             ErrorData ed = new ErrorData { ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": Second internet retry: 9" };
                             await Task.Run(() => DependencyService.Get<IGetDalvotraServerInformation>().SendErrorData(Newtonsoft.Json.JsonConvert.SerializeObject(ed), "app.vendorhost.example"));
