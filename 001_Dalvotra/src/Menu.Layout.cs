@@ -94,16 +94,16 @@ namespace Dalvotra
         {
             try
             {
-                // The checks are synchronous calls, so this method blocks its caller's thread
-                // until each check returns.
-                var FirstCheck = Xamarin.Forms.DependencyService.Get<IDownloadFile>().CheckForInternet(3);
+                // The checks are synchronous calls, so each one runs on a worker thread and is
+                // awaited, keeping the caller's thread free.
+                var FirstCheck = await Task.Run(() => Xamarin.Forms.DependencyService.Get<IDownloadFile>().CheckForInternet(3));
                 if (FirstCheck.Equals("success"))
                 {
                     return true;
                 }
                 else
                 {
-                    var SecondCheck = Xamarin.Forms.DependencyService.Get<IDownloadFile>().CheckForInternet(6);
+                    var SecondCheck = await Task.Run(() => Xamarin.Forms.DependencyService.Get<IDownloadFile>().CheckForInternet(6));
                     if (SecondCheck.Equals("success"))
                     {
                         ErrorData errorData = new ErrorData()
@@ -118,7 +118,7 @@ namespace Dalvotra
                     }
                     else
                     {
-                        var ThirdCheck = Xamarin.Forms.DependencyService.Get<IDownloadFile>().CheckForInternet(9);
+                        var ThirdCheck = await Task.Run(() => Xamarin.Forms.DependencyService.Get<IDownloadFile>().CheckForInternet(9));
                         if (ThirdCheck.Equals("success"))
                         {
                             ErrorData errorData = new ErrorData()
