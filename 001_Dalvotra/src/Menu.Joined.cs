@@ -135,6 +135,7 @@ namespace Dalvotra
                         {
                             // load menu
                             App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                            MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                             // If creating or pushing the page throws, a fresh menu replaces
                             // the current one and the drawer closes.
                             App.MasterDetailPage.IsPresented = false;
@@ -144,6 +145,7 @@ namespace Dalvotra
                     {
                         // load menu
                         App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                        MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                         App.MasterDetailPage.IsPresented = false;
                     }
                 }
@@ -151,6 +153,7 @@ namespace Dalvotra
                 {
                     // load menu
                     App.MasterDetailPage.Master = new Menu(connectInfo, hostIP);
+                    MessagingCenter.Unsubscribe<UpdateMenuMessage>(this, "UpdateMenuMessage");
                     // This catch also covers the device query failing, for example when
                     // deviceManager is null, and ends in the same menu rebuild.
                     App.MasterDetailPage.IsPresented = false;
