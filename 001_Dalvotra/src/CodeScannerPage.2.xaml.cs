@@ -64,12 +64,12 @@ namespace Dalvotra
             try
             {
                 // First attempt to check for Internet connection.
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3.0).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3.0))).Equals("success"))
                 {
                     return true;
                 }
                 // Second attempt to check for Internet connection.
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(6.0).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6.0))).Equals("success"))
                 {
                     ErrorData errorData = new ErrorData
                     {
@@ -87,7 +87,7 @@ namespace Dalvotra
                     return true;
                 }
                 // Third attempt to check for Internet connection.
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(9.0).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9.0))).Equals("success"))
                 {
                     ErrorData errorData = new ErrorData
                     {
