@@ -549,13 +549,13 @@ namespace Dalvotra
            
             try
             {
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3))).Equals("success"))
                 {
                     return true;
                 }
                 else
                 {
-                    if (DependencyService.Get<IDownloadFile>().CheckForInternet(6).Equals("success"))
+                    if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6))).Equals("success"))
                     {
                         ErrorData serverErrorData = new ErrorData
                         {
@@ -568,7 +568,7 @@ namespace Dalvotra
                     }
                     else
                     {
-                        if (DependencyService.Get<IDownloadFile>().CheckForInternet(9).Equals("success"))
+                        if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9))).Equals("success"))
                         {
                             ErrorData serverErrorData = new ErrorData
                             {
