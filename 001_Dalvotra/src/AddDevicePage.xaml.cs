@@ -727,13 +727,13 @@ namespace Dalvotra
                 // The check is retried with arguments 3, 6 and 9. A success on a retry is reported
                 // to the server so slow connections can be traced. Only a failure of all three
                 // returns false.
-                if (DependencyService.Get<IDownloadFile>().CheckForInternet(3).Equals("success"))
+                if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(3))).Equals("success"))
                 {
                     return true;
                 }
                 else
                 {
-                    if (DependencyService.Get<IDownloadFile>().CheckForInternet(6).Equals("success"))
+                    if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(6))).Equals("success"))
                     {
                         ErrorData errorData = new ErrorData();
                         errorData.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": " + 
@@ -748,7 +748,7 @@ namespace Dalvotra
                     }
                     else
                     {
-                        if (DependencyService.Get<IDownloadFile>().CheckForInternet(9).Equals("success"))
+                        if ((await Task.Run(() => DependencyService.Get<IDownloadFile>().CheckForInternet(9))).Equals("success"))
                         {
                             ErrorData errorData = new ErrorData();
                             errorData.ErrDesc = App.PhoneManufacturer + ", " + App.PhoneModel + ": " +
