@@ -36,7 +36,7 @@ namespace Dalvotra.Droid
                 {
                     try
                     {
-                        RegisterUserErrorMsg data = JsonConvert.DeserializeObject<RegisterUserErrorMsg>(response.Content);
+                        RegisterUserErrorMsg data = JsonConvert.DeserializeObject<RegisterUserErrorMsg>(response.Content) ?? new RegisterUserErrorMsg();
                         return data;
                     }
                     catch
