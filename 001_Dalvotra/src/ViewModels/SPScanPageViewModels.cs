@@ -112,6 +112,8 @@ namespace Dalvotra.ViewModels
 
         void SetupHandlers()
         {
+            // Setup runs on every appearance, so the handler of the last one is removed first.
+            App.towerDataManager.OnLocalTowerDataUpdated -= towerDataDelegate;
             towerDataDelegate = delegate (ObservableCollection<Tower> localTowers)
             {
                 // towerMap is rebuilt from scratch, but channelFilterMap is only added to, so
@@ -130,6 +132,7 @@ namespace Dalvotra.ViewModels
                 }
                 OnUpdatedChannelsToScan?.Invoke(channels);
             };
+            App.towerDataManager.OnLocalTowerDataUpdated += towerDataDelegate;
 
         }
 
