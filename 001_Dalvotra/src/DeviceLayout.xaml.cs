@@ -421,7 +421,7 @@ namespace Dalvotra
                         {
                             GridPage.ButtonClicked = false;
                             return false;
-                        });//For the pages that have timers *cough ticket 8*
+                        });//For the pages that have timers
                     }
                 }
                 catch (Exception exc)
@@ -440,7 +440,7 @@ namespace Dalvotra
                         {
                             GridPage.ButtonClicked = false;
                             return false;
-                        });//For the pages that have timers *cough ticket 8*
+                        });//For the pages that have timers
                     }
                 }
             };
@@ -839,7 +839,7 @@ namespace Dalvotra
                         {
                             GridPage.ButtonClicked = false;
                             return false;
-                        });//For the pages that have timers *cough ticket 8*
+                        });//For the pages that have timers
                     }
                 }
                 catch (Exception exc)
@@ -858,7 +858,7 @@ namespace Dalvotra
                     {
                         GridPage.ButtonClicked = false;
                         return false;
-                    });//For the pages that have timers *cough ticket 8*
+                    });//For the pages that have timers
                 }
             };
 
