@@ -341,7 +341,7 @@ namespace Dalvotra
                             // settings.
                             if (connectInfo.variant != "TH2")
                             {
-                                Device.StartTimer(new TimeSpan(0, 0, 0, 2, 500), eventSetupClickConnect);
+                                Device.StartTimer(new TimeSpan(0, 0, 0, 2, 500), ShowQuickSetupOnce);
                             }
                         }
                     }
@@ -977,9 +977,9 @@ namespace Dalvotra
 		/// <summary>
 		/// A timer callback that shows the no-antenna popup once and then returns false to stop.
 		/// </summary>
-		internal static bool DronWorks()
+		internal static bool ShowNoAntennaPopupOnce()
 		{
-			removeMarkers("blah", new EventArgs());
+			ShowNoAntennaPopup("blah", new EventArgs());
 			return false;
 		}
 
@@ -1174,7 +1174,7 @@ namespace Dalvotra
 		/// <summary>
 		/// A static handler shared by timers; it always shows the no-antenna popup.
 		/// </summary>
-		internal static async void removeMarkers(object sender, EventArgs e)
+		internal static async void ShowNoAntennaPopup(object sender, EventArgs e)
 		{
 			PopupPage popUpPage = new PopupPage(true);
             popUpPage.SetLabels("No Dalvotra antennas detected on this network.", "Please make sure your phone or tablet WiFi is connected to the same network as the Dalvotra antenna and scan for antennas again.", false);
@@ -1368,16 +1368,16 @@ namespace Dalvotra
 			popUpPage.outOfDate(hostIP, connectInfo);
 			await PopupNavigation.Instance.PushAsync(popUpPage);
 		}
-		bool eventSetupClickConnect()
+		bool ShowQuickSetupOnce()
 		{
-			eventKindaSetupClickConnect("blah", new EventArgs());
+			ShowQuickSetup("blah", new EventArgs());
 			return false;
 		}
 
 		/// <summary>
 		/// Both platforms push the same QuickSetup popup.
 		/// </summary>
-		async void eventKindaSetupClickConnect(object sender, System.EventArgs e)
+		async void ShowQuickSetup(object sender, System.EventArgs e)
 		{
 
             if (Device.RuntimePlatform == "iOS")
