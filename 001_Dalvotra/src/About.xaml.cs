@@ -844,8 +844,8 @@ namespace Dalvotra
                         var ipParts = deviceIP.Split('.'); //192.168.1.152
 
                         int i = 0;
-                        bool f = false;
-                        List<String> zipCodes = new List<String>()
+                        bool done = false;
+                        List<String> hostSuffixes = new List<String>()
                 {
                     "1",
                     "99",
@@ -856,9 +856,9 @@ namespace Dalvotra
                         // stops once i passes 1, so "100" in the list is never tried. Every
                         // candidate is probed even after a device answers, so a later match
                         // overwrites hostIP, storedIP and connectInformation from an earlier one.
-                        while (!f)
+                        while (!done)
                         {
-                            hostIP = ipParts[0] + "." + ipParts[1] + "." + ipParts[2] + "." + zipCodes[i];
+                            hostIP = ipParts[0] + "." + ipParts[1] + "." + ipParts[2] + "." + hostSuffixes[i];
 
                             //if we get a response back it was done so successfully
                             if ((await Task.Run(async () => { return await DependencyService.Get<INetworkDiscovery>().NetworkPingAsync(hostIP + "/dalvotra.ico"); })) != "Invalid")
@@ -887,7 +887,7 @@ namespace Dalvotra
                             i++;
                             if (i > 1)
                             {
-                                f = true;
+                                done = true;
                             }
                         }
                     }
