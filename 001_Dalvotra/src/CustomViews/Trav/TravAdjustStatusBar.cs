@@ -88,7 +88,7 @@ namespace Dalvotra.CustomViews.Trav
 
             };
 
-            SizableFontLabel tollFreeListening = new SizableFontLabel
+            SizableFontLabel adjustHintLabel = new SizableFontLabel
             {
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -99,7 +99,7 @@ namespace Dalvotra.CustomViews.Trav
                 FontSize = (App.fontSize - 4),
             };
 
-            SizableFontLabel tollFreeListening1 = new SizableFontLabel
+            SizableFontLabel elevationHintLabel = new SizableFontLabel
             {
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -110,7 +110,7 @@ namespace Dalvotra.CustomViews.Trav
                 FontSize = (App.fontSize - 5),
             };
 
-            SizableFontLabel tollFreeListening2 = new SizableFontLabel
+            SizableFontLabel azimuthHintLabel = new SizableFontLabel
             {
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -121,7 +121,7 @@ namespace Dalvotra.CustomViews.Trav
                 FontSize = (App.fontSize - 5)
             };
 
-            SizableFontLabel tollFreeListening3 = new SizableFontLabel
+            SizableFontLabel skewHintLabel = new SizableFontLabel
             {
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -138,16 +138,16 @@ namespace Dalvotra.CustomViews.Trav
             if (App.ScreenWidth / App.PixelDensity > 595)
             {
                 wifiLabel.FontSize = App.fontSize - 2;
-                tollFreeListening.FontSize = App.fontSize - 8;
-                tollFreeListening1.FontSize = App.fontSize - 8;
-                tollFreeListening2.FontSize = App.fontSize - 8;
-                tollFreeListening3.FontSize = App.fontSize - 8;
+                adjustHintLabel.FontSize = App.fontSize - 8;
+                elevationHintLabel.FontSize = App.fontSize - 8;
+                azimuthHintLabel.FontSize = App.fontSize - 8;
+                skewHintLabel.FontSize = App.fontSize - 8;
             }
 
-            helpStack.Children.Add(tollFreeListening);
-            helpStack.Children.Add(tollFreeListening1);
-            helpStack.Children.Add(tollFreeListening2);
-            helpStack.Children.Add(tollFreeListening3);
+            helpStack.Children.Add(adjustHintLabel);
+            helpStack.Children.Add(elevationHintLabel);
+            helpStack.Children.Add(azimuthHintLabel);
+            helpStack.Children.Add(skewHintLabel);
 
 
             // Insertion order sets drawing order: frames first, then text on top. Moving the
