@@ -23,7 +23,7 @@ namespace Dalvotra.Views
             // construction, so the page is laid out before the setup popup appears.
             Func<bool> runStartUp = delegate
             {
-                err();
+                RunStartUp();
                 return false;
             };
             imagePath = "Dalvotra.images.";
@@ -66,7 +66,7 @@ namespace Dalvotra.Views
         /// first "success". A pass on the first try is silent. A pass on a retry is reported with
         /// the device and the retry that worked. False means all three failed or one threw.
         /// </summary>
-        internal static async Task<bool> erq()
+        internal static async Task<bool> HasInternetWithRetries()
         {
             try
             {
@@ -128,7 +128,7 @@ namespace Dalvotra.Views
         /// Runs the whole startup flow: setup popup, connectivity check, token refresh, then
         /// exactly one navigation push chosen by the token state and the locally stored products.
         /// </summary>
-        internal static async void err()
+        internal static async void RunStartUp()
         {
             // Any popup already on the stack means a flow is running or a popup is showing, so
             // this run is skipped rather than stacking a second "Setting things up..." popup.
@@ -144,7 +144,7 @@ namespace Dalvotra.Views
             // destination both online and offline.
             List<DalvotraProduct> details = (from x in App.connection.Table<DalvotraProduct>()
                                              select x).ToList();
-            if (await erq())
+            if (await HasInternetWithRetries())
             {
                 if (CrossSecureStorage.Current.HasKey("userToken"))
                 {
