@@ -77,9 +77,9 @@ namespace Dalvotra
 
 						winepresenter.Login(togo.authenticator);
 
-						// MedDateDecrement is scheduled after the presenter is launched; on
+						// ResetButtonClicked is scheduled after the presenter is launched; on
 						// failure the catch block schedules it after 1 s instead.
-						Device.StartTimer(TimeSpan.FromSeconds(2), MedDateDecrement);
+						Device.StartTimer(TimeSpan.FromSeconds(2), ResetButtonClicked);
                 }
             }
             catch (Exception x)
@@ -100,7 +100,7 @@ namespace Dalvotra
                 }
 
                
-                Device.StartTimer(TimeSpan.FromSeconds(1), MedDateDecrement);
+                Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
             }
         }
 
@@ -240,7 +240,7 @@ namespace Dalvotra
                     await PopupNavigation.Instance.PushAsync(popup, true);
                 }
                
-                Device.StartTimer(TimeSpan.FromSeconds(1), MedDateDecrement);
+                Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
             }
         }
 
@@ -278,7 +278,7 @@ namespace Dalvotra
                     }
 
                     // The guard is set at this point and never cleared in this method. Repeat
-                    // attempts depend on MedDateDecrement, or other code, resetting it.
+                    // attempts depend on ResetButtonClicked, or other code, resetting it.
                     if (togo.ButtonClicked == false)
                     {
                         togo.ButtonClicked = true;
@@ -401,7 +401,7 @@ namespace Dalvotra
                         }
                         // This runs after every outcome of an attempt, whether success, unverified
                         // or failure.
-                        Device.StartTimer(TimeSpan.FromSeconds(1), MedDateDecrement);
+                        Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
 
                     }
                 }
@@ -442,7 +442,7 @@ namespace Dalvotra
                 buttongrid.IsVisible = true;
                 forgotLabel.IsVisible = true;
 
-                Device.StartTimer(TimeSpan.FromSeconds(1), MedDateDecrement);
+                Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
             }
 
 

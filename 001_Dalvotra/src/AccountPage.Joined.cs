@@ -66,7 +66,7 @@ namespace Dalvotra
                         popup.setLabelText("No internet connection. Check your network and try again.", false);
                         await PopupNavigation.Instance.PushAsync(popup);
                     }
-                    Device.StartTimer(TimeSpan.FromSeconds(1), MedDateDecrement);
+                    Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
                 }
             }
             catch (Exception ex)
@@ -79,7 +79,7 @@ namespace Dalvotra
                     popup.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                     await PopupNavigation.Instance.PushAsync(popup);
                 }
-                Device.StartTimer(TimeSpan.FromSeconds(1), MedDateDecrement);
+                Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
             }
         }
 
@@ -220,7 +220,7 @@ namespace Dalvotra
         }
 
         // Releases the tap lock of the sign-in buttons (AccountPage.4.xaml.cs).
-        bool MedDateDecrement()
+        bool ResetButtonClicked()
         {
             ButtonClicked = false;
             return false;
@@ -241,7 +241,7 @@ namespace Dalvotra
         void OnAuthError(object sender, AuthenticatorErrorEventArgs e)
         {
             RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, e.Message);
-            Device.StartTimer(TimeSpan.FromSeconds(1), MedDateDecrement);
+            Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
         }
 
         // Exchanges the provider's access token for a Dalvotra user token (IAuth.identityAuth,

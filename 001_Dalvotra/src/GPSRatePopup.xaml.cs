@@ -255,10 +255,10 @@ namespace Dalvotra
                                     stack.Children.Add(ContinueButton);
                                 }
                             }
-                            // Runs once, because cha returns false. After one second it clears
+                            // Runs once, because ResetButtonClicked returns false. After one second it clears
                             // ButtonClicked, so Accept responds again. This matters when no rate
                             // was picked, since the handler is still attached in that case.
-                            Device.StartTimer(TimeSpan.FromSeconds(1), cha);
+                            Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
                         }
                     }
                     catch (Exception ex)
@@ -282,7 +282,7 @@ namespace Dalvotra
                         }
                         // The reset timer is also armed after a failure. Continue and Cancel then
                         // work again once a second has passed.
-                        Device.StartTimer(TimeSpan.FromSeconds(1), cha);
+                        Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
                     }
                 };
                 AcceptButton.Clicked += acceptClicked;
@@ -329,7 +329,7 @@ namespace Dalvotra
         /// <summary>
         /// Timer callback. Returning false stops the timer after its first tick.
         /// </summary>
-        bool cha()
+        bool ResetButtonClicked()
         {
             ButtonClicked = false;
             return false;

@@ -21,15 +21,15 @@ namespace Dalvotra
         {
             try
             {
-                // ButtonClicked acts as a re-entry guard: a second tap before timeExpired runs
+                // ButtonClicked acts as a re-entry guard: a second tap before ResetButtonClicked runs
                 // does nothing, so the popup is not pushed twice.
                 if (btn_connect.ButtonClicked == false)
                 {
                     btn_connect.ButtonClicked = true;
                     await PopupNavigation.Instance.PushAsync(new RegisterProduct(), true);
-                    // The guard is cleared only through timeExpired, so every path that sets
+                    // The guard is cleared only through ResetButtonClicked, so every path that sets
                     // ButtonClicked must also start this timer or the button stays locked.
-                    Device.StartTimer(TimeSpan.FromSeconds(1), timeExpired);
+                    Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
                 }
             }
             catch (Exception e)
@@ -43,7 +43,7 @@ namespace Dalvotra
                     await PopupNavigation.Instance.PushAsync(popup, true);
                 }
                 // Restarting the timer here keeps the button usable again after a failure.
-                Device.StartTimer(TimeSpan.FromSeconds(1), timeExpired);
+                Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
             }
         }
 
@@ -114,7 +114,7 @@ namespace Dalvotra
 
                         // Runs only after the guarded work, releasing btn_products one second
                         // later.
-                        Device.StartTimer(TimeSpan.FromSeconds(1), timeExpired);
+                        Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
                         testALL = null;
                     }
                 }
@@ -135,7 +135,7 @@ namespace Dalvotra
                     popup.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                     await PopupNavigation.Instance.PushAsync(popup, true);
                 }
-                Device.StartTimer(TimeSpan.FromSeconds(1), timeExpired);
+                Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
             }
         }
 
@@ -166,7 +166,7 @@ namespace Dalvotra
                         MessagingCenter.Send(message, "UserTokenMessage");
                     });
                 }
-                Device.StartTimer(TimeSpan.FromSeconds(1), timeExpired);
+                Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
             }
         }
 
@@ -189,7 +189,7 @@ namespace Dalvotra
                         popup.setLabelText("No internet connection. Check your network and try again.", false);
                         await PopupNavigation.Instance.PushAsync(popup, true);
                     }
-                    Device.StartTimer(TimeSpan.FromSeconds(1), timeExpired);
+                    Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
                 }
             }
             catch (Exception e)
@@ -202,7 +202,7 @@ namespace Dalvotra
                     popup.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                     await PopupNavigation.Instance.PushAsync(popup, true);
                 }
-                Device.StartTimer(TimeSpan.FromSeconds(1), timeExpired);
+                Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
             }
         }
     }

@@ -35,19 +35,13 @@ namespace Dalvotra
         bool ButtonClicked = false;
 
         // The handlers of Menu.3 (btn_connect/btn_products/btn_logout/btn_account.ButtonClicked,
-        // released by timeExpired) and Menu.4 (btn.ButtonClicked) guard their taps with the same
+        // released by ResetButtonClicked) and Menu.4 (btn.ButtonClicked) guard their taps with the same
         // one lock, ButtonClicked.
         Menu btn => this;
         Menu btn_connect => this;
         Menu btn_products => this;
         Menu btn_logout => this;
         Menu btn_account => this;
-
-        bool timeExpired()
-        {
-            ButtonClicked = false;
-            return false;
-        }
 
         // The internet check of the menu (CheckInternetConnection, Menu.Layout.cs), under the
         // names the handlers of Menu.3 (IsConnected), Menu.4 (IsInternetAvailable) and Menu.5

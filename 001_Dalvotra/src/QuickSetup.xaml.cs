@@ -320,15 +320,15 @@ namespace Dalvotra
                     try
                     {
                         // ButtonClicked blocks repeated taps. Each handler sets it, and a
-                        // one-second timer clears it through dei, so every path that sets it must
+                        // one-second timer clears it through ResetButtonClicked, so every path that sets it must
                         // also start that timer.
                         if (!ButtonClicked)
                         {
                             ButtonClicked = true;
                             page1("hide");
                             page2("show");
-                            // Returning false from dei makes Device.StartTimer fire only once.
-                            Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                            // Returning false from ResetButtonClicked makes Device.StartTimer fire only once.
+                            Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
 
                         }
                     }
@@ -345,7 +345,7 @@ namespace Dalvotra
                         }
                         // The timer is restarted in the catch as well, so an exception cannot
                         // leave ButtonClicked set and lock every button.
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                     }
                 };
 
@@ -381,7 +381,7 @@ namespace Dalvotra
                             }
                             // The timer starts on every path, including the error path, so the
                             // user can retry after fixing the entry.
-                            Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                            Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                         }
                     }
                     catch (Exception ex)
@@ -395,7 +395,7 @@ namespace Dalvotra
                             popupPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             PopupNavigation.Instance.PushAsync(popupPage);
                         }
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                     }
                 };
 
@@ -408,7 +408,7 @@ namespace Dalvotra
                             ButtonClicked = true;
                             page2("hide");
                             page1("show");
-                            Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                            Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                         }
                     }
                     catch (Exception ex)
@@ -422,7 +422,7 @@ namespace Dalvotra
                             popupPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             PopupNavigation.Instance.PushAsync(popupPage);
                         }
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                     }
                 };
 
@@ -455,7 +455,7 @@ namespace Dalvotra
                                 page3("hide");
                                 page4("show");
                             }
-                            Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                            Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                         }
                     }
                     catch (Exception ex)
@@ -469,7 +469,7 @@ namespace Dalvotra
                             popupPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             PopupNavigation.Instance.PushAsync(popupPage);
                         }
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                     }
                 };
 
@@ -485,7 +485,7 @@ namespace Dalvotra
                             // The SSID error is cleared when leaving the step so it is not still
                             // showing when the user comes back.
                             SSIDError.IsVisible = false;
-                            Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                            Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                         }
                     }
                     catch (Exception ex)
@@ -499,7 +499,7 @@ namespace Dalvotra
                             popupPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             PopupNavigation.Instance.PushAsync(popupPage);
                         }
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                     }
                 };
 
@@ -532,7 +532,7 @@ namespace Dalvotra
                                 page4("hide");
                                 page5("show");
                             }
-                            Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                            Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                         }
                     }
                     catch (Exception ex)
@@ -546,7 +546,7 @@ namespace Dalvotra
                             popupPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             PopupNavigation.Instance.PushAsync(popupPage);
                         }
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                     }
                 };
 
@@ -560,7 +560,7 @@ namespace Dalvotra
                             page4("hide");
                             page3("show");
                             PasswordNetworkError.IsVisible = false;
-                            Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                            Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                         }
                     }
                     catch (Exception ex)
@@ -574,7 +574,7 @@ namespace Dalvotra
                             popupPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             PopupNavigation.Instance.PushAsync(popupPage);
                         }
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                     }
                 };
 
@@ -587,7 +587,7 @@ namespace Dalvotra
                             ButtonClicked = true;
                             page5("hide");
                             page4("show");
-                            Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                            Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                         }
                     }
                     catch (Exception ex)
@@ -601,7 +601,7 @@ namespace Dalvotra
                             popupPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             PopupNavigation.Instance.PushAsync(popupPage);
                         }
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                     }
                 };
 
@@ -695,7 +695,7 @@ namespace Dalvotra
                             }
                             // The one-shot timer clears ButtonClicked a second after the command
                             // returns, not when it starts, so taps during the wait are ignored.
-                            Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                            Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                         }
                     }
                     catch (Exception ex)
@@ -710,7 +710,7 @@ namespace Dalvotra
                             popupPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                             PopupNavigation.Instance.PushAsync(popupPage);
                         }
-                        Device.StartTimer(TimeSpan.FromSeconds(1), () => dei());
+                        Device.StartTimer(TimeSpan.FromSeconds(1), () => ResetButtonClicked());
                     }
                 };
 
@@ -756,7 +756,7 @@ namespace Dalvotra
         /// Timer callback that re-enables the buttons. It returns false so the timer does not
         /// repeat.
         /// </summary>
-        private bool dei()
+        private bool ResetButtonClicked()
         {
             ButtonClicked = false;
             return false;

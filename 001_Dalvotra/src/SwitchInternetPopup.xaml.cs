@@ -221,7 +221,7 @@ namespace Dalvotra
                 //Events
                 Doneheader.Clicked += async (sender, e) =>
                 {
-                    // This flag is shared with Close and guards against double taps. Stopper
+                    // This flag is shared with Close and guards against double taps. ResetButtonClicked
                     // clears it one second after each Accept attempt, so the user can retry after
                     // picking a source.
                     try
@@ -320,7 +320,7 @@ namespace Dalvotra
                                 stack.Children.Add(successlabel2);
                                 stack.Children.Add(successlabel3);
                                 // Continue is the only way out after a result. It becomes usable
-                                // once Stopper has cleared the flag.
+                                // once ResetButtonClicked has cleared the flag.
                                 stack.Children.Add(ContinueButton);
                             }
                             else
@@ -336,7 +336,7 @@ namespace Dalvotra
 
                         // This is scheduled on every path, including the "N/A" case, so the flag
                         // is always released after about one second.
-                        Device.StartTimer(TimeSpan.FromSeconds(1), Stopper);
+                        Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
                     }
                     catch (Exception exe)
                     {
@@ -350,7 +350,7 @@ namespace Dalvotra
                         }
                         // The flag is also released after an exception, so Accept can be tried
                         // again.
-                        Device.StartTimer(TimeSpan.FromSeconds(1), Stopper);
+                        Device.StartTimer(TimeSpan.FromSeconds(1), ResetButtonClicked);
                     }
 
                 };
@@ -410,7 +410,7 @@ namespace Dalvotra
         /// Timer callback that clears the re-entry flag. Returning false makes Device.StartTimer
         /// run it only once.
         /// </summary>
-        private bool Stopper()
+        private bool ResetButtonClicked()
         {
             this.ButtonClicked = false;
             return false;
