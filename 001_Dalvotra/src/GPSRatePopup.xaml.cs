@@ -93,7 +93,7 @@ namespace Dalvotra
                     BackgroundColor = Color.FromHex("#008bce"),
                     Margin = new Thickness(0, 0, 0, 10)
                 };
-                CancelButton.Clicked += chb;
+                CancelButton.Clicked += OnCancelOrContinueClicked;
 
                 var ContinueButton = new Button()
                 {
@@ -103,7 +103,7 @@ namespace Dalvotra
                     BackgroundColor = Color.FromHex("#008bce"),
                     Margin = new Thickness(0, 0, 0, 10)
                 };
-                ContinueButton.Clicked += chb;
+                ContinueButton.Clicked += OnCancelOrContinueClicked;
 
                 var WaitingLabel = new Label()
                 {
@@ -205,7 +205,7 @@ namespace Dalvotra
                 {
                     try {
                         // Blocks taps that land while a send is running. Cancel and Continue also
-                        // check this flag through chb, so neither can close the popup mid-send.
+                        // check this flag through OnCancelOrContinueClicked, so neither can close the popup mid-send.
                         if (!ButtonClicked) {
                             ButtonClicked = true;
                             // GpsRate stays null until the picker raises SelectedIndexChanged.
@@ -229,7 +229,7 @@ namespace Dalvotra
                                 // can render while the device replies.
                                 var response = await Task.Run(() => DependencyService.Get<ISendCommand>().SendCommand(commandObject));
                                 // Any task value other than "success" shows the error text. Both
-                                // outcomes add Continue, which closes the popup through chb.
+                                // outcomes add Continue, which closes the popup through OnCancelOrContinueClicked.
                                 if (response.task.Equals("success")) {
 
                                     WaitingLabel.IsVisible = false;
@@ -338,7 +338,7 @@ namespace Dalvotra
         /// <summary>
         /// Shared by Cancel and Continue. While ButtonClicked is true the click is ignored.
         /// </summary>
-        async void chb(object sender, EventArgs e)
+        async void OnCancelOrContinueClicked(object sender, EventArgs e)
         {
             if (!ButtonClicked)
             {

@@ -714,9 +714,9 @@ namespace Dalvotra
                     }
                 };
 
-                CancelButton.Clicked += det;
+                CancelButton.Clicked += OnNoOrCancelClicked;
 
-                CancelButton2.Clicked += det;
+                CancelButton2.Clicked += OnNoOrCancelClicked;
 
                 // Continue only closes the popup. The result of the command was already handled
                 // before this button became visible.
@@ -766,7 +766,7 @@ namespace Dalvotra
         /// closing the popup. It uses the same ButtonClicked guard as the other buttons, but never
         /// clears it because the page closes.
         /// </summary>
-        private async void det(object sender, EventArgs e)
+        private async void OnNoOrCancelClicked(object sender, EventArgs e)
         {
             if (!ButtonClicked)
             {
