@@ -188,13 +188,13 @@ namespace Dalvotra
 							}
 
 							// Two values are stored: the server token under "userToken" and
-							// the provider's access_token under "identityToken". The api
+							// the provider's access_token under "identityToken". The ReloadAfterSignIn
 							// callback runs 200 ms later, after the popup has been popped.
 							CrossSecureStorage.Current.SetValue("userToken", tokenOnly.access_token);
 
 							CrossSecureStorage.Current.SetValue("identityToken", login.token);
 
-							Device.StartTimer(TimeSpan.FromMilliseconds(200), api);
+							Device.StartTimer(TimeSpan.FromMilliseconds(200), ReloadAfterSignIn);
 						}
 
 					}
@@ -330,7 +330,7 @@ namespace Dalvotra
                             WaitingLabel.IsVisible = false;
                             activityIndicator.IsVisible = false;
 
-                            Device.StartTimer(TimeSpan.FromMilliseconds(500), api);
+                            Device.StartTimer(TimeSpan.FromMilliseconds(500), ReloadAfterSignIn);
 
                         }
                         else if (tokenOnly.access_token.Equals("not verified"))

@@ -253,7 +253,7 @@ namespace Dalvotra
 
         // After a sign-in on this page stored the user token: the page goes on as OnAppearing
         // does for a signed-in user (the signed-in layout, or the page the NavigateTo flags name).
-        bool api()
+        bool ReloadAfterSignIn()
         {
             OnAppearing();
             return false;
