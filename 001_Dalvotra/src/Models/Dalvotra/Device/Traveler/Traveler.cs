@@ -967,20 +967,21 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                             {
                                 break;
                             }
-                            // GeIntFromInt16Bytes reads both bytes as unsigned, so apn and cts
-                            // range from 0 to 65535. Values with no matching case leave the
-                            // previous state unchanged.
-                            Int32 apn = GeIntFromInt16Bytes(new List<byte>() {data[0], data[1]});
-                            Int32 cts = GeIntFromInt16Bytes(new List<byte>() {data[2], data[3]});
-                            Int32 dir = GeIntFromInt32Bytes(new List<byte>() {data[4], data[5], data[6], data[7]});
-                            Int32 end = GeIntFromInt32Bytes(new List<byte>() {data[8], data[9], data[10], data[11]});
-                            // Progress is computed as (dir - end × 4096) / dir. For example, dir =
-                            // 100000 and end = 12 gives 100000 - 49152 = 50848, which is 0.508 and
-                            // is reported as 50. This is float math, so a dir of 0 does not throw.
-                            float exe = dir - (end * 4096f);
-                            Console.WriteLine(string.Format("Download = {0}", exe));
-                            float fix = exe / (float)dir;
-                            switch (apn)
+                            // GeIntFromInt16Bytes reads both bytes as unsigned, so otaStateCode and
+                            // imageStateCode range from 0 to 65535. Values with no matching case leave
+                            // the previous state unchanged.
+                            Int32 otaStateCode = GeIntFromInt16Bytes(new List<byte>() {data[0], data[1]});
+                            Int32 imageStateCode = GeIntFromInt16Bytes(new List<byte>() {data[2], data[3]});
+                            Int32 imageSize = GeIntFromInt32Bytes(new List<byte>() {data[4], data[5], data[6], data[7]});
+                            Int32 blocksLeft = GeIntFromInt32Bytes(new List<byte>() {data[8], data[9], data[10], data[11]});
+                            // Progress is computed as (imageSize - blocksLeft × 4096) / imageSize. For
+                            // example, imageSize = 100000 and blocksLeft = 12 gives 100000 - 49152 = 50848,
+                            // which is 0.508 and is reported as 50. This is float math, so an imageSize of
+                            // 0 does not throw.
+                            float bytesDone = imageSize - (blocksLeft * 4096f);
+                            Console.WriteLine(string.Format("Download = {0}", bytesDone));
+                            float progress = bytesDone / (float)imageSize;
+                            switch (otaStateCode)
                             {
                                 case -1:
                                     _otaState = OTAState.UNKOWN;
@@ -1012,7 +1013,7 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                                     _otaState = OTAState.SHUTTING_DOWN;
                                     break;
                             }
-                            switch (cts)
+                            switch (imageStateCode)
                             {
                                 case 0:
                                     _imageState = FirmwareImageState.UNKNOWN;
@@ -1033,7 +1034,7 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                             // Subscribers always get the percentage together with the latest image
                             // and OTA states. Those states may be left over from an earlier
                             // notification if this one carried unknown codes.
-                            this.OnFirmwareIDUUpdateProgressChanged?.Invoke((int)(fix * 100), _imageState, _otaState);
+                            this.OnFirmwareIDUUpdateProgressChanged?.Invoke((int)(progress * 100), _imageState, _otaState);
                             break;
                         }
                         #endregion
@@ -1047,17 +1048,17 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                             {
                                 break;
                             }
-                            Int32 edt = GeIntFromInt16Bytes(new List<byte>() { data[0], data[1] });
+                            Int32 oduVersionStatus = GeIntFromInt16Bytes(new List<byte>() { data[0], data[1] });
                             Int32 sdm = GeIntFromInt16Bytes(new List<byte>() { data[2], data[3] });
-                            Int32 acm = GeIntFromInt16Bytes(new List<byte>() { data[4], data[5] });
+                            Int32 oduProgress = GeIntFromInt16Bytes(new List<byte>() { data[4], data[5] });
                             // The ODU update flag is true only when the first value is exactly 0.
                             // Every notification overwrites it, so the flag reflects the most
                             // recent report.
-                            if (edt == 0)
+                            if (oduVersionStatus == 0)
                                 this.oduFirmwareVersionMismatch = true;
                             else
                                 this.oduFirmwareVersionMismatch = false;
-                            this.OnFirmwareODUUpdateProgessChanged?.Invoke(acm);
+                            this.OnFirmwareODUUpdateProgessChanged?.Invoke(oduProgress);
                             break;
                         }
                         #endregion
