@@ -846,8 +846,8 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                                 {
                                     break;
                                 }
-                                int idu= GeIntFromInt16Bytes(new List<byte>() {data[1], data[2]});
-                                switch ((CommandSource) GeIntFromInt16Bytes(new List<byte>() {data[3], data[4]}))
+                                int idu= GetIntFromInt16Bytes(new List<byte>() {data[1], data[2]});
+                                switch ((CommandSource) GetIntFromInt16Bytes(new List<byte>() {data[3], data[4]}))
                                 {
                                     case CommandSource.NONE:
                                         TravHomePage.commandSource = "";
@@ -967,13 +967,13 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                             {
                                 break;
                             }
-                            // GeIntFromInt16Bytes reads both bytes as unsigned, so otaStateCode and
+                            // GetIntFromInt16Bytes reads both bytes as unsigned, so otaStateCode and
                             // imageStateCode range from 0 to 65535. Values with no matching case leave
                             // the previous state unchanged.
-                            Int32 otaStateCode = GeIntFromInt16Bytes(new List<byte>() {data[0], data[1]});
-                            Int32 imageStateCode = GeIntFromInt16Bytes(new List<byte>() {data[2], data[3]});
-                            Int32 imageSize = GeIntFromInt32Bytes(new List<byte>() {data[4], data[5], data[6], data[7]});
-                            Int32 blocksLeft = GeIntFromInt32Bytes(new List<byte>() {data[8], data[9], data[10], data[11]});
+                            Int32 otaStateCode = GetIntFromInt16Bytes(new List<byte>() {data[0], data[1]});
+                            Int32 imageStateCode = GetIntFromInt16Bytes(new List<byte>() {data[2], data[3]});
+                            Int32 imageSize = GetIntFromInt32Bytes(new List<byte>() {data[4], data[5], data[6], data[7]});
+                            Int32 blocksLeft = GetIntFromInt32Bytes(new List<byte>() {data[8], data[9], data[10], data[11]});
                             // Progress is computed as (imageSize - blocksLeft × 4096) / imageSize. For
                             // example, imageSize = 100000 and blocksLeft = 12 gives 100000 - 49152 = 50848,
                             // which is 0.508 and is reported as 50. This is float math, so an imageSize of
@@ -1048,9 +1048,9 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                             {
                                 break;
                             }
-                            Int32 oduVersionStatus = GeIntFromInt16Bytes(new List<byte>() { data[0], data[1] });
-                            Int32 sdm = GeIntFromInt16Bytes(new List<byte>() { data[2], data[3] });
-                            Int32 oduProgress = GeIntFromInt16Bytes(new List<byte>() { data[4], data[5] });
+                            Int32 oduVersionStatus = GetIntFromInt16Bytes(new List<byte>() { data[0], data[1] });
+                            Int32 sdm = GetIntFromInt16Bytes(new List<byte>() { data[2], data[3] });
+                            Int32 oduProgress = GetIntFromInt16Bytes(new List<byte>() { data[4], data[5] });
                             // The ODU update flag is true only when the first value is exactly 0.
                             // Every notification overwrites it, so the flag reflects the most
                             // recent report.
@@ -1101,7 +1101,7 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                                     {
                                         break;
                                     }
-                                    int odu = GeIntFromInt16Bytes(new List<byte> { data[1], data[2] });
+                                    int odu = GetIntFromInt16Bytes(new List<byte> { data[1], data[2] });
                                     Console.WriteLine(string.Format("IDU Status =========>: {0}", odu));
                                     OnUpdateIDUStatus?.Invoke(odu.ToString());
                                     break;
@@ -1111,9 +1111,9 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                                         {
                                             break;
                                         }
-                                        Int32 odus = GeIntFromInt16Bytes(new List<byte>() { data[1], data[2] });
-                                        Int32 osdi = GeIntFromInt16Bytes(new List<byte>() { data[3], data[4] });
-                                        Int32 oses = GeIntFromInt16Bytes(new List<byte>() { data[5], data[6] });
+                                        Int32 odus = GetIntFromInt16Bytes(new List<byte>() { data[1], data[2] });
+                                        Int32 osdi = GetIntFromInt16Bytes(new List<byte>() { data[3], data[4] });
+                                        Int32 oses = GetIntFromInt16Bytes(new List<byte>() { data[5], data[6] });
                                             Console.WriteLine(string.Format("ODU status =========> {0}, state status: {1}, error status: {2}", odus, osdi, oses));
                                         OnUpdateStatus?.Invoke(new DisplayStatus
                                         {
@@ -1129,9 +1129,9 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                                         {
                                             break;
                                         }
-                                        int odum1 = GeIntFromInt32Bytes(new List<byte>() { data[1], data[2], data[3], data[4] });
-                                        int odum2 = GeIntFromInt32Bytes(new List<byte>() { data[5], data[6], data[7], data[8] });
-                                        int odum3 = GeIntFromInt32Bytes(new List<byte>() { data[9], data[10], data[11], data[12] });
+                                        int odum1 = GetIntFromInt32Bytes(new List<byte>() { data[1], data[2], data[3], data[4] });
+                                        int odum2 = GetIntFromInt32Bytes(new List<byte>() { data[5], data[6], data[7], data[8] });
+                                        int odum3 = GetIntFromInt32Bytes(new List<byte>() { data[9], data[10], data[11], data[12] });
                                         break;
                                     }
                                 case 0x03:
@@ -1140,10 +1140,10 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                                         {
                                             break;
                                         }
-                                        int odu_state = GeIntFromInt32Bytes(new List<byte>() { data[1], data[2], data[3], data[4] });
-                                        int odu_bits = GeIntFromInt32Bytes(new List<byte>() { data[5], data[6], data[7], data[8] });
-                                        int skew_ticks = GeIntFromInt32Bytes(new List<byte>() { data[9], data[10], data[11], data[12] });
-                                        int skew_deg = GeIntFromInt32Bytes(new List<byte>() { data[13], data[14], data[15], data[16] });
+                                        int odu_state = GetIntFromInt32Bytes(new List<byte>() { data[1], data[2], data[3], data[4] });
+                                        int odu_bits = GetIntFromInt32Bytes(new List<byte>() { data[5], data[6], data[7], data[8] });
+                                        int skew_ticks = GetIntFromInt32Bytes(new List<byte>() { data[9], data[10], data[11], data[12] });
+                                        int skew_deg = GetIntFromInt32Bytes(new List<byte>() { data[13], data[14], data[15], data[16] });
                                         break;
                                     }
                                     case 0x04:
@@ -1152,9 +1152,9 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                                         {
                                             break;
                                         }
-                                        int odu_state = GeIntFromInt32Bytes(new List<byte>() { data[1], data[2], data[3], data[4] });
-                                        int odu_bits = GeIntFromInt32Bytes(new List<byte>() { data[5], data[6], data[7], data[8] });
-                                        int ele_ticks = GeIntFromInt32Bytes(new List<byte>() { data[9], data[10], data[11], data[12] });
+                                        int odu_state = GetIntFromInt32Bytes(new List<byte>() { data[1], data[2], data[3], data[4] });
+                                        int odu_bits = GetIntFromInt32Bytes(new List<byte>() { data[5], data[6], data[7], data[8] });
+                                        int ele_ticks = GetIntFromInt32Bytes(new List<byte>() { data[9], data[10], data[11], data[12] });
                                         break;
                                     }
                                     case 0x05:
@@ -1163,10 +1163,10 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                                         {
                                             break;
                                         }
-                                        int odu_state = GeIntFromInt32Bytes(new List<byte>() { data[1], data[2], data[3], data[4] });
-                                        int odu_bits = GeIntFromInt32Bytes(new List<byte>() { data[5], data[6], data[7], data[8] });
-                                        int azi_ticks = GeIntFromInt32Bytes(new List<byte>() { data[9], data[10], data[11], data[12] });
-                                        int azi_deg = GeIntFromInt32Bytes(new List<byte>() { data[13], data[14], data[15], data[16] });
+                                        int odu_state = GetIntFromInt32Bytes(new List<byte>() { data[1], data[2], data[3], data[4] });
+                                        int odu_bits = GetIntFromInt32Bytes(new List<byte>() { data[5], data[6], data[7], data[8] });
+                                        int azi_ticks = GetIntFromInt32Bytes(new List<byte>() { data[9], data[10], data[11], data[12] });
+                                        int azi_deg = GetIntFromInt32Bytes(new List<byte>() { data[13], data[14], data[15], data[16] });
                                         break;
                                     }
                                     case 0x06:
@@ -1175,9 +1175,9 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                                             {
                                                 break;
                                             }
-                                            int oduAzi = GeIntFromInt32Bytes(new List<byte>() { data[1], data[2], data[3], data[4] });
-                                            int oduEle = GeIntFromInt32Bytes(new List<byte>() { data[5], data[6], data[7], data[8] });
-                                            int oduSkew= GeIntFromInt32Bytes(new List<byte>() { data[9], data[10], data[11], data[12] });
+                                            int oduAzi = GetIntFromInt32Bytes(new List<byte>() { data[1], data[2], data[3], data[4] });
+                                            int oduEle = GetIntFromInt32Bytes(new List<byte>() { data[5], data[6], data[7], data[8] });
+                                            int oduSkew= GetIntFromInt32Bytes(new List<byte>() { data[9], data[10], data[11], data[12] });
 
                                         // Angles arrive as signed hundredths of a degree. For
                                         // example, 18050 becomes 180.5. The log prints the raw
@@ -1226,14 +1226,14 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
                                 // 2-byte patch 4-7; boot major, minor and 2-byte patch 8-11; board
                                 // id 12-13; board rev 14-17; system id 18-21; three satellites
                                 // 22-33; binary version 34-37. All values are big-endian.
-                                Int32 antennaID = GeIntFromInt32Bytes(new List<byte> {data[0], data[1], data[2], data[3]});
+                                Int32 antennaID = GetIntFromInt32Bytes(new List<byte> {data[0], data[1], data[2], data[3]});
                                 Int32 appMajor = data[4];
                                 Int32 appMinor = data[5];
-                                Int32 appPatch = GeIntFromInt16Bytes(new List<byte> {data[6], data[7]});
+                                Int32 appPatch = GetIntFromInt16Bytes(new List<byte> {data[6], data[7]});
                                 Int32 bootMajor = data[8];
                                 Int32 bootMinor = data[9];
-                                Int32 bootPatch = GeIntFromInt16Bytes(new List<byte> {data[10], data[11]});
-                                Int32 board_id = GeIntFromInt16Bytes(new List<byte> {data[12], data[13]});
+                                Int32 bootPatch = GetIntFromInt16Bytes(new List<byte> {data[10], data[11]});
+                                Int32 board_id = GetIntFromInt16Bytes(new List<byte> {data[12], data[13]});
                                 // Despite the helper's name, the result is a signed int. A value
                                 // with the top bit set, such as 0x80000000, comes out negative.
                                 Int32 board_rev = GetUIntFromUInt32Bytes(new List<byte>() {data[14], data[15], data[16], data[17]});
@@ -1396,7 +1396,7 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
         /// Reads four bytes in big-endian order into a signed int, so a first byte of 0x80 or above
         /// gives a negative result.
         /// </summary>
-        private int GeIntFromInt32Bytes(List<byte> bytes)
+        private int GetIntFromInt32Bytes(List<byte> bytes)
         {
             return (Convert.ToInt32(bytes[0])) << 24 |
                    (Convert.ToInt32(bytes[1])) << 16 |
@@ -1416,7 +1416,7 @@ namespace Dalvotra.Models.Dalvotra.Device.Traveler
         /// Reads two bytes in big-endian order with no sign extension, so the result is always
         /// between 0 and 65535. For example, FF FF gives 65535, not -1.
         /// </summary>
-        private int GeIntFromInt16Bytes(List<byte> bytes)
+        private int GetIntFromInt16Bytes(List<byte> bytes)
         {
             return (Convert.ToInt32(bytes[0])) << 8 |
                    Convert.ToInt32(bytes[1]);
