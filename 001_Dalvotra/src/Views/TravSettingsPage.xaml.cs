@@ -76,9 +76,9 @@ namespace Dalvotra.Views
                     Opacity = 1
                 };
 
-                Frame b1 = new Frame();
-                b1.BackgroundColor = Color.Transparent;
-                b1.HasShadow = false;
+                Frame backButtonFrame = new Frame();
+                backButtonFrame.BackgroundColor = Color.Transparent;
+                backButtonFrame.HasShadow = false;
 
                 ImageButton backButton = new ImageButton
                 {
@@ -101,7 +101,7 @@ namespace Dalvotra.Views
                     }
                 };
 
-                Label gcm = new Label
+                Label settingsLabel = new Label
                 {
                     Text = "Settings",
                     TextColor = Color.White,
@@ -110,7 +110,7 @@ namespace Dalvotra.Views
                     Margin = new Thickness(25, 0, 0, 0)
                 };
 
-                Image opener = new Image
+                Image menuButton = new Image
                 {
                     Source = ImageSource.FromResource(imagePath + "MenuButtonWhite.png"),
                     Aspect = Aspect.AspectFit,
@@ -122,7 +122,7 @@ namespace Dalvotra.Views
                 grid.Children.Add(homeButton, 2, 0);
                 // The transparent frame and the back button share cell (0,0). The frame is added
                 // first, so the button draws on top and receives taps.
-                grid.Children.Add(b1, 0, 0);
+                grid.Children.Add(backButtonFrame, 0, 0);
                 grid.Children.Add(backButton, 0, 0);
 
                 Label title = new Label
@@ -151,7 +151,7 @@ namespace Dalvotra.Views
 
                 titleRow.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
 
-                Label ele = new Label
+                Label antennaTypeHeading = new Label
                 {
                     Text = "Antenna Type",
                     TextColor = DalvotraColors.DalvotraBlue(),
@@ -160,7 +160,7 @@ namespace Dalvotra.Views
                     VerticalOptions = LayoutOptions.Center
                 };
 
-                Label e1 = new Label
+                Label antennaTypeText = new Label
                 {
                     Text = antennaProvider,
                     TextColor = Color.FromHex("#565656"),
@@ -171,9 +171,9 @@ namespace Dalvotra.Views
 
                 // Kept in a property so code outside the constructor, such as the antenna popup,
                 // can update the text later.
-                antennaTypeLabel = e1;
+                antennaTypeLabel = antennaTypeText;
 
-                Label aang = new Label
+                Label searchModeHeading = new Label
                 {
                     Text = "Search Mode",
                     TextColor = DalvotraColors.DalvotraBlue(),
@@ -182,7 +182,7 @@ namespace Dalvotra.Views
                     VerticalOptions = LayoutOptions.Center
                 };
 
-                Label ss = new Label
+                Label searchModeText = new Label
                 {
                     TextColor = Color.FromHex("#565656"),
                     FontSize = smaller,
@@ -191,9 +191,9 @@ namespace Dalvotra.Views
                 };
 
                 // Exposed as properties for the same reason as antennaTypeLabel.
-                ModeLabel = ss;
+                ModeLabel = searchModeText;
 
-                Label st = new Label
+                Label satelliteValuesText = new Label
                 {
                     TextColor = Color.FromHex("#565656"),
                     FontSize = smaller,
@@ -201,7 +201,7 @@ namespace Dalvotra.Views
                     VerticalOptions = LayoutOptions.Center
                 };
 
-                SatelliteValuesLabel = st;
+                SatelliteValuesLabel = satelliteValuesText;
 
                 // Checks run top to bottom and the first match wins, so the multi-satellite
                 // combinations must stay ahead of the single-satellite ones. For example, Primary
@@ -460,7 +460,7 @@ namespace Dalvotra.Views
                     VerticalOptions = LayoutOptions.Center
                 };
 
-                Button cl0 = new Button
+                Button raiseButton = new Button
                 {
                     Text = "Raise",
                     FontSize = App.fontSize - 2,
@@ -470,7 +470,7 @@ namespace Dalvotra.Views
                     HorizontalOptions = LayoutOptions.Center
                 };
 
-                cl0.Clicked += async (sender, e) => {
+                raiseButton.Clicked += async (sender, e) => {
                     try
                     {
                         if (ButtonClicked == false)
@@ -694,14 +694,14 @@ namespace Dalvotra.Views
 
                 // Rows 7 and 8 are placed before their definitions are added below. The grid grows
                 // to fit, so the definitions added later give these rows their sizes.
-                layout.Children.Add(ele, 1, 7);
+                layout.Children.Add(antennaTypeHeading, 1, 7);
                 layout.Children.Add(e1Edit, 4, 7);
-                layout.Children.Add(e1, 2, 8);
+                layout.Children.Add(antennaTypeText, 2, 8);
 
                 // Headings start in column 1 and span three columns. Values start in column 2 and
                 // span two, so they sit indented under their headings.
-                Grid.SetColumnSpan(ele, 3);
-                Grid.SetColumnSpan(e1, 2);                
+                Grid.SetColumnSpan(antennaTypeHeading, 3);
+                Grid.SetColumnSpan(antennaTypeText, 2);                
 
                 // With seven rows already defined, these become rows 7 to 9: the antenna type
                 // heading, its value, and a spacer.
@@ -709,14 +709,14 @@ namespace Dalvotra.Views
                 layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(30) });
                 layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(10) });
 
-                layout.Children.Add(aang, 1, 10);
+                layout.Children.Add(searchModeHeading, 1, 10);
                 layout.Children.Add(e0, 4, 10);
-                layout.Children.Add(ss, 2, 11);
-                layout.Children.Add(st, 2, 12);
+                layout.Children.Add(searchModeText, 2, 11);
+                layout.Children.Add(satelliteValuesText, 2, 12);
 
-                Grid.SetColumnSpan(aang, 3);
-                Grid.SetColumnSpan(ss, 2);
-                Grid.SetColumnSpan(st, 2);
+                Grid.SetColumnSpan(searchModeHeading, 3);
+                Grid.SetColumnSpan(searchModeText, 2);
+                Grid.SetColumnSpan(satelliteValuesText, 2);
 
                 // These become rows 10 to 13. Row 12 holds the satellite values under the mode
                 // label, so this block has one extra 30-unit row.
@@ -726,7 +726,7 @@ namespace Dalvotra.Views
                 layout.RowDefinitions.Add(new RowDefinition { Height = new GridLength(10) });
 
                 layout.Children.Add(clRaise, 1, 14);
-                layout.Children.Add(cl0, 4, 14);
+                layout.Children.Add(raiseButton, 4, 14);
                 layout.Children.Add(clRaiseText, 2, 15);
 
                 Grid.SetColumnSpan(clRaise, 3);
