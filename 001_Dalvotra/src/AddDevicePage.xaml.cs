@@ -529,22 +529,22 @@ namespace Dalvotra
                                 // When the icon does not answer, this host is queried through the
                                 // other information interface. Success sets FoundConnecT, which
                                 // ends the loop without a break.
-                                ConnectInformation const2 = await Task.Run(() =>
+                                ConnectInformation hostInfo = await Task.Run(() =>
                                 {
                                     return DependencyService.Get<IGetDalvotraInfo>().GetDalvotraInformation(hostIP);
                                 });
 
-                                if (const2.ValidPassword != "Invalid")
+                                if (hostInfo.ValidPassword != "Invalid")
                                 {
                                     FoundConnecT = true;
-                                    connectInformation.model = const2.model;
-                                    connectInformation.mac_address = const2.mac_address;
-                                    connectInformation.wifi_version = const2.wifi_version;
-                                    connectInformation.boot_version = const2.boot_version;
-                                    connectInformation.app_version = const2.app_version;
-                                    connectInformation.errorfix = const2.errorfix;
-                                    connectInformation.errorcause = const2.errorcause;
-                                    connectInformation.lasterror = const2.lasterror;
+                                    connectInformation.model = hostInfo.model;
+                                    connectInformation.mac_address = hostInfo.mac_address;
+                                    connectInformation.wifi_version = hostInfo.wifi_version;
+                                    connectInformation.boot_version = hostInfo.boot_version;
+                                    connectInformation.app_version = hostInfo.app_version;
+                                    connectInformation.errorfix = hostInfo.errorfix;
+                                    connectInformation.errorcause = hostInfo.errorcause;
+                                    connectInformation.lasterror = hostInfo.lasterror;
 
                                     //determine the model name of the device
                                     string imageFileName = "";
