@@ -393,20 +393,20 @@ namespace Dalvotra.SmartWaveViewModels
         /// </summary>
         private static int CompareVirtualChannel(Dalvotra.Models.TowerData.Tower a, Dalvotra.Models.TowerData.Tower b)
         {
-            double intA = 0;
-            double intB = 0;
-            _ = double.TryParse(a.channel, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out intA);
-            _ = double.TryParse(b.channel, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out intB);
-            return intA.CompareTo(intB);
+            double channelA = 0;
+            double channelB = 0;
+            _ = double.TryParse(a.channel, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out channelA);
+            _ = double.TryParse(b.channel, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out channelB);
+            return channelA.CompareTo(channelB);
         }
 
         private static int CompareMinorChannel(Dalvotra.Models.TowerData.Tower a, Dalvotra.Models.TowerData.Tower b)
         {
-            double intA = 0;
-            double intB = 0;
-            _ = double.TryParse(a.channel.Split('.')[1], out intA);
-            _ = double.TryParse(b.channel.Split('.')[1], out intB); ;
-            return intA.CompareTo(intB);
+            double channelA = 0;
+            double channelB = 0;
+            _ = double.TryParse(a.channel.Split('.')[1], out channelA);
+            _ = double.TryParse(b.channel.Split('.')[1], out channelB); ;
+            return channelA.CompareTo(channelB);
         }
 
         private static int CompareCallSign(Dalvotra.Models.TowerData.Tower a, Dalvotra.Models.TowerData.Tower b)
