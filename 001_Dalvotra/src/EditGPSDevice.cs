@@ -73,26 +73,26 @@ namespace Dalvotra
 
 						// SelectedIndex is -1 when the selection is cleared, and indexing Items
 						// with it throws into the catch below.
-						String iconSelectedIndex = imagePicker.Items[imagePicker.SelectedIndex];
-						if (iconSelectedIndex.Equals("RV"))
+						String selectedIcon = imagePicker.Items[imagePicker.SelectedIndex];
+						if (selectedIcon.Equals("RV"))
 						{
 							imageConnecT.Source = ImageSource.FromResource(imagePath + "RV.png");
 						}
-						else if (iconSelectedIndex.Equals("Cabin"))
+						else if (selectedIcon.Equals("Cabin"))
 						{
 							imageConnecT.Source = ImageSource.FromResource(imagePath + "Cabin.png");
 						}
-						else if (iconSelectedIndex.Equals("Truck"))
+						else if (selectedIcon.Equals("Truck"))
 						{
 							// The "Truck" label maps to "TruckIcon.png", unlike the other names,
 							// which match their label.
 							imageConnecT.Source = ImageSource.FromResource(imagePath + "TruckIcon.png");
 						}
-						else if (iconSelectedIndex.Equals("Marine"))
+						else if (selectedIcon.Equals("Marine"))
 						{
 							imageConnecT.Source = ImageSource.FromResource(imagePath + "Marine.png");
 						}
-						else if (iconSelectedIndex.Equals("Home"))
+						else if (selectedIcon.Equals("Home"))
 						{
 							imageConnecT.Source = ImageSource.FromResource(imagePath + "Home.png");
 						}
@@ -287,24 +287,24 @@ namespace Dalvotra
                                     // The picker selection is read again here instead of caching
                                     // the earlier choice, which assumes SelectedIndex is still
                                     // valid.
-                                    String iconSelectedIndex = imagePicker.Items[imagePicker.SelectedIndex];
-                                    if (iconSelectedIndex.Equals("RV"))
+                                    String selectedIcon = imagePicker.Items[imagePicker.SelectedIndex];
+                                    if (selectedIcon.Equals("RV"))
                                     {
                                         CrossSecureStorage.Current.SetValue(serialNumber, "RVSmall");
                                     }
-                                    else if (iconSelectedIndex.Equals("Cabin"))
+                                    else if (selectedIcon.Equals("Cabin"))
                                     {
                                         CrossSecureStorage.Current.SetValue(serialNumber, "CabinSmall");
                                     }
-                                    else if (iconSelectedIndex.Equals("Truck"))
+                                    else if (selectedIcon.Equals("Truck"))
                                     {
                                         CrossSecureStorage.Current.SetValue(serialNumber, "TruckSmall");
                                     }
-                                    else if (iconSelectedIndex.Equals("Marine"))
+                                    else if (selectedIcon.Equals("Marine"))
                                     {
                                         CrossSecureStorage.Current.SetValue(serialNumber, "MarineSmall");
                                     }
-                                    else if (iconSelectedIndex.Equals("Home"))
+                                    else if (selectedIcon.Equals("Home"))
                                     {
                                         CrossSecureStorage.Current.SetValue(serialNumber, "HomeSmall");
                                     }
