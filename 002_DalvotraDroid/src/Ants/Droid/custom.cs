@@ -1,19 +1,17 @@
 using Android.Content;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using Ants;
-using Ants.Droid;
 /// <summary>
 /// Custom renderer that just sets the buttons to have no padding.  This is to get the customization we need,
 /// because Xamarin native cannot provide that level of flexibility in their naitve rendering.
 /// </summary>
 
-[assembly: ExportRenderer(typeof(Button), typeof(custom))]
-namespace Ants.Droid
+[assembly: ExportRenderer(typeof(Button), typeof(Dalvotra.Droid.CustomRenderers.NoPaddingButtonRenderer))]
+namespace Dalvotra.Droid.CustomRenderers
 {
-    class custom : ButtonRenderer
+    class NoPaddingButtonRenderer : ButtonRenderer
     {
-        public custom(Context context) : base(context)
+        public NoPaddingButtonRenderer(Context context) : base(context)
         {
             AutoPackage = false;
         }
