@@ -91,7 +91,7 @@ namespace Dalvotra
 
             } catch (Exception ex)
             {
-                ((ILogger)RollbarLocator.RollbarInstance).Log(ErrorLevel.Error, ex);
+                RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
 
                 // The error is always logged, but the popup is only shown when App.displayErrorMSG
                 // is set.
@@ -140,7 +140,7 @@ namespace Dalvotra
             }
             catch (Exception ex)
             {
-                ((ILogger)RollbarLocator.RollbarInstance).Log(ErrorLevel.Error, ex);
+                RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
 
                 if (App.displayErrorMSG)
                 {
@@ -220,7 +220,7 @@ namespace Dalvotra
             }
             catch (Exception ex)
             {
-                ((ILogger)RollbarLocator.RollbarInstance).Log(ErrorLevel.Error, ex);
+                RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
 
                 if (App.displayErrorMSG)
                 {
@@ -273,7 +273,7 @@ namespace Dalvotra
             }
             catch (Exception ex)
             {
-                ((ILogger)RollbarLocator.RollbarInstance).Log(ErrorLevel.Error, ex);
+                RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, ex);
 
                 if (App.displayErrorMSG)
                 {
