@@ -100,7 +100,7 @@ namespace Dalvotra
 
                     // Lets the layout settle for one second before refreshing. Device.StartTimer
                     // repeats only while RefreshLayout returns true.
-                    Device.StartTimer(TimeSpan.FromSeconds((double)1f), RefreshLayout);
+                    Device.StartTimer(TimeSpan.FromSeconds(1), RefreshLayout);
                 }
             }
             catch (Exception outer_x)
@@ -115,7 +115,7 @@ namespace Dalvotra
                 }
                 // The refresh is scheduled on failure too, so a partly rebuilt layout still gets
                 // redrawn.
-                Device.StartTimer(TimeSpan.FromSeconds((double)1f), RefreshLayout);
+                Device.StartTimer(TimeSpan.FromSeconds(1), RefreshLayout);
             }
         }
 
@@ -231,7 +231,7 @@ namespace Dalvotra
             // Half a second passes before the popup opens.
             await Task.Delay(TimeSpan.FromSeconds(0.5));
             await PopupNavigation.Instance.PushAsync(new ServerLogin());
-            Device.StartTimer(TimeSpan.FromSeconds((double)1f), RefreshLayout);
+            Device.StartTimer(TimeSpan.FromSeconds(1), RefreshLayout);
         }
 
         private void OnLogoutTokenMessage(UserTokenMessage message)
@@ -352,7 +352,7 @@ namespace Dalvotra
                         LblErrorMsg.Text = "Couldn't reach the server to reset password. Please try again later.";
                         loginstack.Children.Add(ContinueButton1);
                     }
-                    Device.StartTimer(TimeSpan.FromSeconds((double)1f), RefreshLayout);
+                    Device.StartTimer(TimeSpan.FromSeconds(1), RefreshLayout);
                 }
             }
             catch (Exception outer_x)
@@ -367,7 +367,7 @@ namespace Dalvotra
                     popupPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                     await PopupNavigation.Instance.PushAsync(popupPage);
                 }
-                Device.StartTimer(TimeSpan.FromSeconds((double)1f), RefreshLayout);
+                Device.StartTimer(TimeSpan.FromSeconds(1), RefreshLayout);
             }
         }
     }
