@@ -168,8 +168,7 @@ namespace Dalvotra
                             if (first3hostIPstring == first3phoneIPstring)
                             {
                                 var s6 = Task.Run(() => {
-                                    ConnectInformation returnConnectInfo = DependencyService.Get<IConnectInformation>().GetConnectInformation(hostIP, loginInformation._password);
-                                    return returnConnectInfo;
+                                    return DependencyService.Get<IConnectInformation>().GetConnectInformation(hostIP, loginInformation._password);
                                 });
                                 connectInformation = await s6;
 
@@ -342,8 +341,7 @@ namespace Dalvotra
                             loadingPopup = pop;
 
                             var s1 = Task.Run(() => {
-                                DalvotraWebServer returnDalvotraServerInfo = DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.vendor.example/v2/products/registrations?paginated=false");
-                                return returnDalvotraServerInfo;
+                                return DependencyService.Get<IGetDalvotraServerInformation>().GetDalvotraServerInformation("https://api.vendor.example/v2/products/registrations?paginated=false");
                             });
                             DalvotraWebServer dalvotraServerInformation = await s1;
 

@@ -176,8 +176,7 @@ namespace Dalvotra {
                             // stays responsive while SendCommand waits for the device.
                             ResponseObject commandResponse = await Task.Run(() =>
                             {
-                                var comm = DependencyService.Get<ISendCommand>().SendCommand(commandObject);
-                                return comm;
+                                return DependencyService.Get<ISendCommand>().SendCommand(commandObject);
                             });
 
 

@@ -27,8 +27,7 @@ namespace Dalvotra.ViewModels
 
         public bool GoGetBoostStatus()
         {
-            var result = smartWave.GetBoostFeature();
-            return result;
+            return smartWave.GetBoostFeature();
         }
 
         public void GoGetStatus()

@@ -357,8 +357,7 @@ namespace Dalvotra.Models.OTA
                 {
                     sum += b;
                 }
-                ushort result = (ushort)(~sum + 1);
-                return result;
+                return (ushort)(~sum + 1);
             }
             return 0;
         }
