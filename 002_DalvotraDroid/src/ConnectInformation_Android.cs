@@ -62,18 +62,15 @@ namespace Dalvotra.Droid
                         }
                         catch (JsonReaderException)
                         {
-                            var result = new ConnectInformation { ValidPassword = "Invalid",outdated = true };
-                            return result;
+                            return new ConnectInformation { ValidPassword = "Invalid",outdated = true };
                         }
                     }
                 }
-                var results = new ConnectInformation { ValidPassword = "Invalid" };
-                return results;
+                return new ConnectInformation { ValidPassword = "Invalid" };
             }
             catch (Exception e)
             {
-                var finalresult = new ConnectInformation { ValidPassword = "Invalid" };
-                return finalresult;
+                return new ConnectInformation { ValidPassword = "Invalid" };
             }
         }
 
@@ -90,22 +87,18 @@ namespace Dalvotra.Droid
                     var outputInfo = responseString.Result.Content.ReadAsStringAsync();
                     try
                     {
-                        var result = JsonConvert.DeserializeObject<DebugArray>(outputInfo.Result);
-                        return result;
+                        return JsonConvert.DeserializeObject<DebugArray>(outputInfo.Result);
                     }
                     catch
                     {
-                        var result = new DebugArray();
-                        return result;
+                        return new DebugArray();
                     }
                 }
-                var failedResult = new DebugArray();
-                return failedResult;
+                return new DebugArray();
             }
             catch
             {
-                var finalFailedResult = new DebugArray();
-                return finalFailedResult;
+                return new DebugArray();
             }
         }
     }

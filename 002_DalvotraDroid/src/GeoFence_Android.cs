@@ -87,23 +87,19 @@ namespace Dalvotra.Droid
 
                     try
                     {
-                        var result = JsonConvert.DeserializeObject<SpecificGeoFenceInformation>(content);
-                        return result;
+                        return JsonConvert.DeserializeObject<SpecificGeoFenceInformation>(content);
                     }
                     catch (JsonReaderException e)
                     {
-                        var result = new SpecificGeoFenceInformation();
-                        return result;
+                        return new SpecificGeoFenceInformation();
                     }
                 }
 
-                var failedResult = new SpecificGeoFenceInformation();
-                return failedResult;
+                return new SpecificGeoFenceInformation();
             }
             catch (Exception e)
             {
-                var finalFailedResult = new SpecificGeoFenceInformation();
-                return finalFailedResult;
+                return new SpecificGeoFenceInformation();
             }
         }
         
@@ -135,23 +131,19 @@ namespace Dalvotra.Droid
 
                     try
                     {
-                        var result = JsonConvert.DeserializeObject<GetGeoFence>(content);
-                        return result;
+                        return JsonConvert.DeserializeObject<GetGeoFence>(content);
                     }
                     catch (JsonReaderException e)
                     {
-                        var result = new GetGeoFence();
-                        return result;
+                        return new GetGeoFence();
                     }
                 }
 
-                var failedResult = new GetGeoFence();
-                return failedResult;
+                return new GetGeoFence();
             }
             catch (Exception e)
             {
-                var finalFailedResult = new GetGeoFence();
-                return finalFailedResult;
+                return new GetGeoFence();
             }
         }
         

@@ -22,22 +22,18 @@ namespace Dalvotra.Droid
                     var outputInfo = responseString.Result.Content.ReadAsStringAsync();
                     try
                     {
-                        var result = JsonConvert.DeserializeObject<ConnectInformation>(outputInfo.Result);
-                        return result;
+                        return JsonConvert.DeserializeObject<ConnectInformation>(outputInfo.Result);
                     }
                     catch
                     {
-                        var result = new ConnectInformation { ValidPassword = "Invalid" };
-                        return result;
+                        return new ConnectInformation { ValidPassword = "Invalid" };
                     }
                 }
-                var failedResult = new ConnectInformation { ValidPassword = "Invalid" };
-                return failedResult;
+                return new ConnectInformation { ValidPassword = "Invalid" };
             }
             catch
             {
-                var finalFailedResult = new ConnectInformation { ValidPassword = "Invalid" };
-                return finalFailedResult;
+                return new ConnectInformation { ValidPassword = "Invalid" };
             }
             
         }
