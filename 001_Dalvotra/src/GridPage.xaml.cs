@@ -736,7 +736,7 @@ namespace Dalvotra
                     }
                     // ButtonClicked stays true for one second after navigation, which debounces
                     // repeated pulls and taps across every handler that checks it.
-                    Device.StartTimer(TimeSpan.FromSeconds(1), clearButtonClick);
+                    Device.StartTimer(TimeSpan.FromSeconds(buttonDelay), clearButtonClick);
                 }
             }catch(Exception err)
             {
@@ -1229,7 +1229,7 @@ namespace Dalvotra
                         await PopupNavigation.Instance.PushAsync(popUpPage);
                     }
 
-                    Device.StartTimer(TimeSpan.FromSeconds(1), clearButtonClick);
+                    Device.StartTimer(TimeSpan.FromSeconds(buttonDelay), clearButtonClick);
                 }
             }
 		}
@@ -1242,7 +1242,7 @@ namespace Dalvotra
                 {
                     GridPage.ButtonClicked = true;
                     await this.Navigation.PushAsync(new CodeScannerPage(connectionInformation));
-                    Device.StartTimer(TimeSpan.FromSeconds(1), clearButtonClick);
+                    Device.StartTimer(TimeSpan.FromSeconds(buttonDelay), clearButtonClick);
                 }
             }
             catch (Exception esg)
@@ -1256,7 +1256,7 @@ namespace Dalvotra
                     popUpPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                     await PopupNavigation.Instance.PushAsync(popUpPage);
                 }
-                Device.StartTimer(TimeSpan.FromSeconds(1), clearButtonClick);
+                Device.StartTimer(TimeSpan.FromSeconds(buttonDelay), clearButtonClick);
             }
 		}
 		async void handle_addDevice(object sender, System.EventArgs e)
@@ -1289,7 +1289,7 @@ namespace Dalvotra
                         }
                         await this.Navigation.PopAsync();
                     }
-                    Device.StartTimer(TimeSpan.FromSeconds(1), clearButtonClick);
+                    Device.StartTimer(TimeSpan.FromSeconds(buttonDelay), clearButtonClick);
                 }
             }
             catch (Exception esg)
@@ -1303,7 +1303,7 @@ namespace Dalvotra
                     popUpPage.SetLabels("An error has occurred.", "A message has been sent to Dalvotra support.", false);
                     await PopupNavigation.Instance.PushAsync(popUpPage);
                 }
-                Device.StartTimer(TimeSpan.FromSeconds(1), clearButtonClick);
+                Device.StartTimer(TimeSpan.FromSeconds(buttonDelay), clearButtonClick);
             }
 		}
 		/// <summary>
