@@ -44,7 +44,7 @@ namespace Dalvotra
         string imagePath;
 
         /// <summary>
-        /// The constructor's arguments. OnAppearing (AccountPage.6.xaml.cs) goes on to the page the
+        /// The constructor's arguments. OnAppearing (AccountPage.Appearing.cs) goes on to the page the
         /// NavigateTo flags name once the user is signed in; isStartUp makes Back close the app.
         /// </summary>
         ConnectInformation connectInfoProp;
@@ -67,11 +67,11 @@ namespace Dalvotra
         bool rememberMe;
 
         /// <summary>
-        /// The authenticator of the provider sign-in that is under way (AccountPage.4.xaml.cs).
+        /// The authenticator of the provider sign-in that is under way (AccountPage.Login.cs).
         /// </summary>
         CustomOAuth2Authenticator authenticator;
 
-        // AccountPage.3.xaml.cs reads and clears the NavigateTo flags under these names.
+        // AccountPage.Tokens.cs reads and clears the NavigateTo flags under these names.
         bool codeScan { get => NavigateToCodeScan; set => NavigateToCodeScan = value; }
         bool bluetooth { get => NavigateToBluetooth; set => NavigateToBluetooth = value; }
         bool startUp { get => NavigateToStartUp; set => NavigateToStartUp = value; }

@@ -47,7 +47,7 @@ namespace Dalvotra
             return false;
         }
 
-        // "Register New Device" (Button_Clicked1 in AccountPage.3.xaml.cs): the product
+        // "Register New Device" (Button_Clicked1 in AccountPage.Tokens.cs): the product
         // registration popup, as "Register New Device" on MyRegisteredProducts opens it.
         async void OnRegisterLabelClicked(object sender, EventArgs e)
         {
@@ -83,7 +83,7 @@ namespace Dalvotra
             }
         }
 
-        // "Sign Out" (Button_Clicked3 in AccountPage.3.xaml.cs). Moved from
+        // "Sign Out" (Button_Clicked3 in AccountPage.Tokens.cs). Moved from
         // AccountPage.5.xaml.cs (OnLogoutButtonClicked), with this page's tap lock in place of
         // that page's view model lock and this app's internet check.
         async void OnLogoutLabelClicked(object sender, EventArgs e)
@@ -204,13 +204,13 @@ namespace Dalvotra
             }
         }
         // The sign-in state of the page changed (a UserTokenMessage with no NavigateTo flag set,
-        // AccountPage.3.xaml.cs): lay the page out again for it, as on appearing.
+        // AccountPage.Tokens.cs): lay the page out again for it, as on appearing.
         void applyAppTheme()
         {
             OnAppearing();
         }
 
-        // One second after the sign-in form was rebuilt (AccountPage.3.xaml.cs): the layout is
+        // One second after the sign-in form was rebuilt (AccountPage.Tokens.cs): the layout is
         // drawn again and the tap lock released.
         bool RefreshLayout()
         {
@@ -219,7 +219,7 @@ namespace Dalvotra
             return false;
         }
 
-        // Releases the tap lock of the sign-in buttons (AccountPage.4.xaml.cs).
+        // Releases the tap lock of the sign-in buttons (AccountPage.Login.cs).
         bool ResetButtonClicked()
         {
             ButtonClicked = false;

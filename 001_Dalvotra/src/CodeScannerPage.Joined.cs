@@ -13,8 +13,8 @@ namespace Dalvotra
 {
     /// <summary>
     /// Joins the CodeScannerPage parts. The constructor (CodeScannerPage.xaml.cs) builds the page
-    /// in code on the layout of InitializeComponent (CodeScannerPage.2.xaml.cs) and wires handlers
-    /// under names the other parts give other names. CodeScannerPage.7.xaml.cs carries two of them
+    /// in code on the layout of InitializeComponent (CodeScannerPage.Helpers.cs) and wires handlers
+    /// under names the other parts give other names. CodeScannerPage.Continue.cs carries two of them
     /// under the wired names now; the others were moved here from copies that stay out of the
     /// build: CodeScannerPage.3.xaml.cs (another app's Active Directory sign-in, and it repeats
     /// members of CodeScannerPage.xaml.cs) and CodeScannerPage.4.xaml.cs (its other members are
@@ -28,7 +28,7 @@ namespace Dalvotra
     /// </summary>
     public partial class CodeScannerPage : ContentPage
     {
-        // Created by InitializeComponent (CodeScannerPage.2.xaml.cs).
+        // Created by InitializeComponent (CodeScannerPage.Helpers.cs).
         StackLayout layout;
         Grid grid;
         StackLayout content;
@@ -124,11 +124,11 @@ namespace Dalvotra
         bool ResetTapBool() => ResetButtonClicked();
         bool ChangeIsBusy() => ResetButtonClicked();
 
-        // The page's internet check (CodeScannerPage.2.xaml.cs) under the name
-        // CodeScannerPage.7.xaml.cs calls.
+        // The page's internet check (CodeScannerPage.Helpers.cs) under the name
+        // CodeScannerPage.Continue.cs calls.
         Task<bool> checkInternetConnection() => CheckInternetConnectionAsync();
 
-        // Continue (CodeScannerPage.7.xaml.cs) looks for the unit at hostIP the way the device
+        // Continue (CodeScannerPage.Continue.cs) looks for the unit at hostIP the way the device
         // search of AddDevicePage does: the unit answers hostIP/dalvotra.ico ...
         Task<string> getInformation()
         {

@@ -10,7 +10,7 @@ namespace Dalvotra
     {
         public string _password;
         /// <summary>
-        /// The provider sign-in (AccountPage.4.xaml.cs) carries the provider's access token and
+        /// The provider sign-in (AccountPage.Login.cs) carries the provider's access token and
         /// the app's client id and secret here; the side menu reads token from App.user.
         /// </summary>
         public string token;

@@ -65,7 +65,7 @@ namespace Dalvotra
         }
 
         /// <summary>
-        /// Whether the menu may call the Dalvotra web service in OnAppearing (Menu.6.xaml.cs): the
+        /// Whether the menu may call the Dalvotra web service in OnAppearing (Menu.Appearing.cs): the
         /// app's client credentials, which every token renewal there sends, are stored.
         /// </summary>
         Task<bool> member_category()

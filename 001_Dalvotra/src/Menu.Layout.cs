@@ -28,7 +28,7 @@ namespace Dalvotra
         // Set by Menu.cs.
         string imagePath;
 
-        // Menu.cs creates these entries; OnAppearing (Menu.6.xaml.cs) places them in toolsgrid.
+        // Menu.cs creates these entries; OnAppearing (Menu.Appearing.cs) places them in toolsgrid.
         Image findDeviceImage;
         Label findDeviceLabel;
         Image quickStartImage;

@@ -1,9 +1,9 @@
 namespace Dalvotra
 {
     /// <summary>
-    /// The app's client id and secret, for a new service access token (AccountPage.6.xaml.cs).
+    /// The app's client id and secret, for a new service access token (AccountPage.Appearing.cs).
     /// Each method asks IAuth.auth (client credentials) for it, as the menu renews the token
-    /// (Menu.6.xaml.cs); a failure comes back as access_token "failed". The three names are the
+    /// (Menu.Appearing.cs); a failure comes back as access_token "failed". The three names are the
     /// three cases of the caller: the stored token was refused, checking it failed, there is none.
     /// </summary>
     public class workingIDs
