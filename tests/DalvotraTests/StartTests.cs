@@ -7,8 +7,11 @@ namespace DalvotraTests
         [Fact]
         public void FirstRunAsksForTheTermsThenGoesOnToLoginAndRemembersThem()
         {
+            var starting = System.Diagnostics.Stopwatch.StartNew();
             Phone.Start();
             WaitFor("TermsAndConditions");
+            // The location lookup the app starts waits for its permissions without holding up the start.
+            Assert.True(starting.Elapsed < System.TimeSpan.FromSeconds(6), $"the terms came after {starting.Elapsed}");
 
             Phone.Tap("Dalvotra.images.AcceptButton.png");
             // Start-up's popup over its page while it checks the internet.
