@@ -224,9 +224,6 @@ namespace Dalvotra
             {
                 random.GetBytes(randomBytes);
             }
-            // Masking with int.MaxValue clears the sign bit, so randomValue is always 0 to
-            // 2147483647 and its text never carries a minus sign.
-            int randomValue = BitConverter.ToInt32(randomBytes, 0) & int.MaxValue;
             // DateTime.Now.ToString() follows the current culture, so the hashed text differs
             // between device locales.
             DateTime dateTime = DateTime.Now;
