@@ -597,11 +597,12 @@ namespace Dalvotra
 
                                                 // Example: "SSID=Abc DEF" gives "Abc" and "DEF",
                                                 // which are joined as "Abcdef". Only the part after
-                                                // the space is lower-cased.
+                                                // the space is lower-cased; a name without one is
+                                                // kept as it is.
                                                 var serialTxt = entry.Replace("SSID=", "");
                                                 var ssidArray = serialTxt.Split(' ');
                                                 var ssidTxt = ssidArray[0].Replace(" ", "");
-                                                var ssidTxt2 = ssidArray[1].Replace(" ", "");
+                                                var ssidTxt2 = ssidArray.Length > 1 ? ssidArray[1].Replace(" ", "") : "";
                                                 var ssidV3 = serialTxt.Replace("v3","");
 
                                                 if (ssidV3.Contains("v3"))

@@ -319,7 +319,7 @@ namespace Dalvotra
                 refreshButton.Clicked += async (s, e) =>
                 {
                     ShowRefresh("blah", new EventArgs());
-                    Navigation.InsertPageBefore(new ConnectLaunchScreen(connectInformation, hostIP, true, false), this);
+                    Navigation.InsertPageBefore(new ConnectLaunchScreen(connectInformation, hostIP, true, true), this);
                     await Navigation.PopAsync();
                 };
                 Backbutton.GestureRecognizers.Add(BackButtonTap);
@@ -1524,7 +1524,7 @@ namespace Dalvotra
             hostIP = Application.Current.Properties["ConnectIP"] as string;
 
             ShowRefresh("blah", new EventArgs());
-            Navigation.InsertPageBefore(new ConnectLaunchScreen(connectInfoProp, hostIP, true, false), this);
+            Navigation.InsertPageBefore(new ConnectLaunchScreen(connectInfoProp, hostIP, true, true), this);
             await Navigation.PopAsync();
         }
 

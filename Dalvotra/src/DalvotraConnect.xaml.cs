@@ -113,13 +113,18 @@ namespace Dalvotra
 				//Shows refreshing popup until the webview loads
 				Device.StartTimer(new TimeSpan(0, 0, 1), () =>
 				{
-					// pageloaded is set only by the Navigated handler once a page without the
-					// login query loads, so the timer stops at the first successful load.
+					// pageloaded is set by the Navigated handler once a page loads, or once the device
+					// asks for credentials and the Login page is pushed, so the timer stops there.
 					if (pageloaded)
 					{
 						ClosePopup();
 						ButtonClicked = false;
 
+						return false;
+					}
+					// The back paths set ButtonClicked before leaving; the page is gone, so is its timer.
+					else if (ButtonClicked)
+					{
 						return false;
 					}
 					else
@@ -161,6 +166,7 @@ namespace Dalvotra
 						if (e.Url.Contains("luci_username=admin&luci_password=") == true)
 						{
 							var PopUpAction = true;
+							pageloaded = true;
 							await Navigation.PushAsync(new Login(PopUpAction, networkAddress, false, false, connectInfo));
 						}
 						else

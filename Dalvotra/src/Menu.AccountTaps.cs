@@ -128,6 +128,8 @@ namespace Dalvotra
             catch (Exception e)
             {
                 Rollbar.RollbarLocator.RollbarInstance.Log(ErrorLevel.Error, e);
+                // The loading popup can't be closed by the user; a failed pop is swallowed.
+                try { await PopupNavigation.Instance.PopAsync(true); } catch { }
                 if (App.displayErrorMSG == true)
                 {
                     Console.WriteLine(e.ToString());

@@ -176,10 +176,11 @@ namespace Dalvotra
                 if (result != null && result.Length > 0)
                 {
                     // Split always returns at least one element, so parts[0] exists for any
-                    // non-empty result.
+                    // non-empty result. Remove starts at 0 at the least, so a first part shorter than two
+                    // characters does not throw.
                     var parts = result.Split('#');
                     int num = parts[0].Length;
-                    parts[0].Remove(num - 2);
+                    parts[0].Remove(Math.Max(num - 2, 0));
 
                     PopupPage currPop = new PopupPage(false);
                     // The popup shows the full scanned text, including any part after '#'.

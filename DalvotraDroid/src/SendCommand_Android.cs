@@ -161,8 +161,15 @@ namespace Dalvotra.Droid
                     case 202:
                         HttpClient client = new HttpClient();
                         bool findData = false;
+                        // Polled every half second for no longer than the command's own time-out;
+                        // past it the command has failed.
+                        DateTime pollUntil = DateTime.Now.AddMilliseconds(request.Timeout);
                         while(findData == false)
                         {
+                            if (DateTime.Now > pollUntil)
+                            {
+                                throw new TimeoutException();
+                            }
                             Task<HttpResponseMessage> response1 = client.GetAsync(destAlt);
                             if(response1.Result.IsSuccessStatusCode)
                             {
@@ -177,6 +184,10 @@ namespace Dalvotra.Droid
                                     response.hotspots = data1.hotspots;
                                     response.url = data1.url;
                                 }
+                            }
+                            if (findData == false)
+                            {
+                                Task.Delay(500).Wait();
                             }
                         }
                         

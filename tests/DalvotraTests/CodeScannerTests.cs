@@ -57,6 +57,14 @@ namespace DalvotraTests
             WaitFor("AddDevicePage", 10);
         }
 
+        // A ConnecT whose network name is one word: the name is shown as the code has it.
+        [Fact]
+        public void AConnecTsCodeWithAOneWordNetworkNameShowsThatName()
+        {
+            ScanFromTheStart("scan-connect-name@example.com", "dpm=dsn=WGC00171A002100#SSID=Dalvotra2GHZ002100|/pwd.html?pwd=connect2100");
+            WaitForText("Device Network Dalvotra2GHZ002100", 10);
+        }
+
         // A SmartWave's code names its MAC and type: the app connects to it and registers it as the Bluetooth
         // scan does, then its home page.
         [Fact]

@@ -67,7 +67,7 @@ namespace DalvotraTests
         }
 
         [Fact]
-        public void ViewTowersShowsTheTowersAroundThePhoneOnTheMap()
+        public void ViewTowersShowsTheTowersAroundThePhoneOnTheMapAndAboutTheMetersAddress()
         {
             ConnectTheSlmPro("slmpro-towers@meter.example");
             Phone.Tap("Dalvotra.images.ViewTowersButton.png");
@@ -77,6 +77,14 @@ namespace DalvotraTests
             var pins = Phone.Screen().Select(l => l.Text).Where(t => t.StartsWith("(pin ")).OrderBy(t => t).ToList();
             Assert.Equal(new[] { "(pin ABC: 2.7miles)", "(pin CBS: 0.4miles)", "(pin FOX: 2.7miles)", "(pin NBC: 0.4miles)", "(pin PBS: 0.4miles)" },
                 pins.Where(p => p.Contains("miles")));
+
+            // About: the meter's Bluetooth address on the Mac Address row.
+            Phone.Back();
+            WaitFor("SPHomePage", 5);
+            Phone.Wait(2);
+            Phone.Tap("Dalvotra.images.AboutButton.png");
+            WaitFor("SPAboutPage", 5);
+            WaitForText("[row Mac Address | D0:5F:B8:4C:21:07]", 5);
         }
     
         [Fact]

@@ -86,7 +86,7 @@ namespace Dalvotra.BluetoothViews
             Console.WriteLine($"Model {model}");
             items.Add(new DeviceInfoItem { ItemTitle = "Model#", ItemValue = device.GetModelNumber() });
             items.Add(new DeviceInfoItem { ItemTitle = "Serial#", ItemValue = device.GetSerialNumber() });
-            items.Add(new DeviceInfoItem { ItemTitle = "Mac Address", ItemValue = device.GetFirmwareRevision()});
+            items.Add(new DeviceInfoItem { ItemTitle = "Mac Address", ItemValue = device.MacAddress});
             items.Add(new DeviceInfoItem { ItemTitle = "Software Version", ItemValue = device.GetSoftwareRevision() });
             deviceInfo.ItemsSource = items;
 

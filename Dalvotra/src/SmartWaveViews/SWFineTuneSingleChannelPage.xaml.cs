@@ -299,11 +299,11 @@ public partial class SWFineTuneSingleChannelPage : QuickPointBasePage
 
             if (hasBoostFunction)
             {
-                boostViewModel.GoGetStatus();
-                // Reset the sentinel after requesting status; the loop then polls once per second
-                // until the value changes. If it never changes, the loop never ends and no page is
-                // pushed.
+                // Reset the sentinel before requesting status, so an answer that comes at once is
+                // kept; the loop then polls once per second until the value changes. If it never
+                // changes, the loop never ends and no page is pushed.
                 boostViewModel.boostEnabled = "N/A";
+                boostViewModel.GoGetStatus();
                 string boostStatus = boostViewModel.boostEnabled;
                 while (boostStatus.Equals("N/A"))
                 {

@@ -507,10 +507,10 @@ namespace Dalvotra.SmartWaveViews
                 // A boost-capable board is asked for its status before the success page is chosen.
                 if (hasBoostFunction)
                 {
-                    scanViewModel.GoGetStatus();
-                    // "N/A" is a sentinel reset here so the loop below waits for a fresh answer
-                    // rather than a stale one.
+                    // "N/A" is a sentinel reset before the request so the loop below waits for a
+                    // fresh answer rather than a stale one, and keeps one that comes at once.
                     scanViewModel.boostEnabled = "N/A";
+                    scanViewModel.GoGetStatus();
                     string boostStatus = scanViewModel.boostEnabled;
                     int timeelapsed = 0;
                     while (boostStatus.Equals("N/A"))

@@ -79,14 +79,14 @@ namespace Dalvotra.ViewModels
         {
             if (!scanInProgress)
             {
-                // The flag is set before the empty check; with no local towers it stays true, and
-                // later PerformScan calls do nothing.
-                scanInProgress = true;
+                // The flag is set after the empty check, so with no local towers yet a later
+                // PerformScan tries again.
                 if (App.towerDataManager.localTowerData.Count <= 0)
                 {
                     Console.WriteLine("LOCAL TOWER DATA IS ZERO");
                     return;
                 }
+                scanInProgress = true;
                 // Set local tower and channel filter data
                 foreach (var t in App.towerDataManager.localTowerData)
                 {

@@ -255,6 +255,7 @@ namespace Dalvotra.Views
                     // The handler is attached only after a 10 second delay, so status reports
                     // arriving while the antenna is still going down are ignored. Removing the
                     // delay would let a status sent before the restart finish the flow early.
+                    oduRebooted = true;
                     viewModel.OnSendIDUStatusToView += updateIDUStatusWithTimer;
                 }
             };
@@ -264,14 +265,13 @@ namespace Dalvotra.Views
             // popup waiting, either for a later status or for the 45 second fallback.
             async void updateIDUStatusWithTimer(string iduStatus)
             {
-                oduRebooted = true;
                 if (oduRebooted)
                 {
                     if (iduStatus.Equals("4120") || iduStatus.Equals("4127") || iduStatus.Equals("4130"))
                     {
                         // Reset before the request so the status check is not repeated while this
-                        // request is outstanding, since oduRebooted is set to true at the top of
-                        // every call.
+                        // request is outstanding; oduRebooted is set to true once, when this
+                        // handler is attached.
                         oduRebooted = false;
                         viewModel.traveler.UpdateODUInformation(isSuccessful =>
                         {

@@ -39,8 +39,7 @@ namespace Dalvotra.Views
                 Text = "Let's search for your TV satellites.",
             };
 
-            // Styled as a link, but no tap gesture is attached here, so tapping it does nothing on
-            // this page.
+            // Styled as a link; tapping it skips the search and goes to the home page.
             notnowLabel = new SizableFontLabel
             {
                 VerticalOptions = LayoutOptions.Center,
@@ -53,6 +52,9 @@ namespace Dalvotra.Views
                 FontSizeFactor = 1,
                 Text = "Not now, I'll search later.",
             };
+            var notnowGesture = new TapGestureRecognizer();
+            notnowGesture.Tapped += (sender, e) => Navigation.PushAsync(new TravHomePage(false));
+            notnowLabel.GestureRecognizers.Add(notnowGesture);
 
             havingTroubleLabel = new SizableFontLabel
             {
