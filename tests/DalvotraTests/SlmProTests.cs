@@ -64,6 +64,34 @@ namespace DalvotraTests
             WaitFor("SPSingleChannelPage", 5);
             WaitForText("43dBm", 10);
             Assert.True(Shows("WNET"));
+
+            // The meter's 15 dB amplifier comes on meanwhile: back on the results, they follow the meter again.
+            SlmPro.Write(Meter.SpectrumAnalyzer, Meter.ScanConfiguration, new byte[] { 0x08, 0x00 });
+            Phone.Back();
+            WaitFor("SPScanResultsPage", 5);
+            for (double waited = 0; waited < 10 && !LineWith("| WNET |").EndsWith("| 58]"); waited += 0.5)
+                Phone.Wait(0.5);
+            Assert.EndsWith("| 58]", LineWith("| WNET |"));
+        }
+
+        // Scan, tapped before the phone has its position and so the towers around it, scans once they are in.
+        [Fact]
+        public void AScanTappedBeforeTheTowersAreInScansOnceTheyAre()
+        {
+            Environment.SetEnvironmentVariable("DALVOTRA_GPS", null);
+            ConnectTheSlmPro("slmpro-early@meter.example");
+            Phone.Tap("Scan");
+            Phone.Wait(2);
+            Assert.False(Shows("Channels Available"));
+
+            // The app's location code tries again every few seconds; Scan works once it has the towers.
+            Environment.SetEnvironmentVariable("DALVOTRA_GPS", "40.7128,-74.0060");
+            for (double waited = 0; waited < 30 && !Shows("5 Channels Available"); waited += 2)
+            {
+                Phone.Tap("Scan");
+                Phone.Wait(2);
+            }
+            Assert.True(Shows("5 Channels Available"), Phone.Show());
         }
 
         [Fact]

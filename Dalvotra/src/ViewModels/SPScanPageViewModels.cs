@@ -61,7 +61,10 @@ namespace Dalvotra.ViewModels
         public void Setup()
         {
             // Handlers and the channel filter are built before the scan mode is set, so the first
-            // scan request already carries the filter.
+            // scan request already carries the filter. Teardown removed the summary handler, so a
+            // page that appears again attaches it again (once).
+            SLMPro.OnUpdatedChannelSummaryData -= ChannelSummaryDelegate;
+            SLMPro.OnUpdatedChannelSummaryData += ChannelSummaryDelegate;
             SetupHandlers();
             SetInitialValues();
             progressTimerActive = true;
