@@ -294,6 +294,12 @@ namespace Dalvotra
 
 							connectInfo.admin_Password = password;
 							connectInfo.IP = hostIP;
+
+							// The same firmware strings as in the fallback below mark the device as outdated.
+							if (connectInfo.model != null && connectInfo.model.Contains("Dalvotra Connec") && (connectInfo.board.firmware.Equals("WGEX-BOTH-20170830") || connectInfo.board.firmware.Equals("WGEX-BOTH-20170503") || connectInfo.board.firmware.Equals("WGEX-BOTH-20180212") || connectInfo.board.firmware.Equals("WGEX-BOTH-20180430") || connectInfo.board.firmware.Equals("WGEX-BOTH-20180431")))
+							{
+								connectInfo.outdated = true;
+							}
 						}
 					}
 				}
@@ -307,7 +313,7 @@ namespace Dalvotra
 					string[] IPAddress = retStuff.Split('.');
 
 					// The loop does not break, so when both candidates answer, the values from .2
-					// win.
+					// win. hostIP ends on .2 either way; IP holds the address that answered.
 					for (var i = 1; i <= 2; i++)
 					{
 						hostIP = IPAddress[0] + "." + IPAddress[1] + "." + IPAddress[2] + "." + i;
@@ -338,10 +344,8 @@ namespace Dalvotra
 									connectInfo.admin_Password = password;
 									connectInfo.IP = hostIP;
 
-									// Only this fallback path marks known firmware strings as
-									// outdated; the try path never sets outdated, so a device
-									// found there always goes to ConnectLaunchScreen when decide
-									// is 2.
+									// Known firmware strings mark the device as outdated, as in
+									// the try path above, so it goes to GridPage when decide is 2.
 									if (connectInfo.model.Contains("Dalvotra Connec") == true)
 									{
 										if (connectInfo.board.firmware.Equals("WGEX-BOTH-20170830") ||
@@ -385,7 +389,7 @@ namespace Dalvotra
 				}
 				else
 				{
-					Navigation.InsertPageBefore(new ConnectLaunchScreen(connectInfo, hostIP, false, true), this);
+					Navigation.InsertPageBefore(new ConnectLaunchScreen(connectInfo, IP, false, true), this);
 					await Navigation.PopAsync();
 				}
 			}

@@ -315,6 +315,7 @@ namespace Dalvotra.ViewModels
         public event OriginSet OnOriginSet;
 
         Dictionary<int, Tower> mappedTowers = new Dictionary<int, Tower>();
+        TowerDataOriginSet originSetHandler;
 
         public SPViewTowersViewModel() {
             origin = App.towerDataManager.towerOrigin;
@@ -323,18 +324,19 @@ namespace Dalvotra.ViewModels
         public void Shutdown()
         {
             App.towerDataManager.OnLocalTowerDataUpdated -= null;
-            App.towerDataManager.OnTowerDataOriginSet -= null;
+            App.towerDataManager.OnTowerDataOriginSet -= originSetHandler;
         }
 
         public void BeginTowerUpdates()
         {
-            // Each call adds another anonymous handler, so calling this twice reports each origin
-            // twice.
-            App.towerDataManager.OnTowerDataOriginSet += delegate (Location location)
+            // Each call adds another handler, which Shutdown removes, so calling this twice
+            // without Shutdown reports each origin twice.
+            originSetHandler = delegate (Location location)
             {
                 System.Console.WriteLine("Origin set in SPViewTowerViewModel");
                 OnOriginSet?.Invoke(location);
             };
+            App.towerDataManager.OnTowerDataOriginSet += originSetHandler;
 
             // An origin that is already known is reported at once, since the event only fires when
             // a new origin is set.
